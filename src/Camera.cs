@@ -1,0 +1,179 @@
+using System;
+using Franca;
+using RalsaFen.Audio;
+using RalsaFen.Backgrounds;
+using RalsaFen.Maps;
+
+namespace RalsaFen
+{
+    /// <summary>
+    /// Tracks the top-left of a 480x270 view in world pixels, with optional clamping to the map and
+    /// timed moves.
+    /// </summary>
+    public class Camera
+    {
+        public Point Scroll { get; private set; }
+        public Vector2 Position => new Vector2(x, y);
+        /// <summary>
+        /// Tiles are 16 pixels, so a camera at x 320 sits on tile column 20.
+        /// </summary>
+        public Vector2 TilePos => new Vector2(x, y) / 16;
+
+        public RectangleF Bounds { get; set; }
+
+        public GameRenderer Renderer { get; set; }
+
+        /// <summary>
+        /// Fractional edges are widened outward with Floor on the left and top and Ceiling on the
+        /// right and bottom, so the integer rectangle fully contains the fractional one.
+        /// </summary>
+        public readonly Rectangle DefaultBounds = Rectangle.FromLTRB(
+            Calc.Floor(217.6d),
+            Calc.Floor(64),
+            Calc.Ceiling(299.2d),
+            Calc.Ceiling(176));
+
+        public readonly Rectangle FlyBounds = Rectangle.FromLTRB(
+            Calc.Floor(217.6d),
+            Calc.Floor(132),
+            Calc.Ceiling(299.2d),
+            Calc.Ceiling(156));
+
+        public const double PanScalar = 0.0625 / 4;
+        public const double TickSeconds = 1d / 240;
+
+        public const double DefaultToFlyBoundsSeconds = 1d;           // camera takes 1 seconds to switch to flying bounds
+        /// <summary>
+        /// Equal to 2/3, about 0.667.
+        /// </summary>
+        public const double DefaultToFlyBoundsScalar = 150d / 225d;
+
+        public bool Clamp { get; set; }
+
+        private double x, y;
+        
+        private double ticks;
+        private bool locked;
+        private TimeSpan lerpStart;
+        private TimeSpan lerpTime;
+        private Vector2 lerpFrom;
+        private Vector2? lerpTo;
+
+        private double flyBoundsFactor;
+
+        public Camera(GameRenderer renderer)
+        {
+            this.Renderer = renderer;
+            Bounds = DefaultBounds;
+            Shake = new Shake(new RNG());
+            Clamp = true;
+        }
+
+        public void Lock()
+        {
+            locked = true;
+        }
+
+        public void Unlock()
+        {
+            Unlock(TimeSpan.Zero);
+        }
+
+        /// <summary>
+        /// Starts the interpolation from the current position and clears any pending target; a zero
+        /// lerpTime leaves no easing.
+        /// </summary>
+        public void Unlock(TimeSpan lerpTime)
+        {
+            lerpStart = Time.Real;
+            this.lerpTime = lerpTime;
+            locked = false;
+            lerpFrom = Position;
+            lerpTo = null;
+        }
+
+        public void Set(double x, double y)
+        {
+            Set(x, y, TimeSpan.Zero);
+        }
+
+        public void Set(double x, double y, TimeSpan lerpTime)
+        {
+            // The lerp target keeps the requested, unclamped coordinates, while the stored
+            // position below is clamped.
+            if (lerpTime > TimeSpan.Zero)
+            {
+                lerpStart = Time.Real;
+                this.lerpTime = lerpTime;
+                this.lerpFrom = Position;
+                this.lerpTo = new Vector2(x, y);
+            }
+
+            if (Clamp)
+            {
+                // The largest scroll keeps the view inside the map. A 40x20-tile map gives 640-480
+                // = 160 by 320-270 = 50. Maps smaller than the screen give 0, which pins the
+                // camera to the origin.
+                int maxWidth = Math.Max(0, Renderer.Map.Width * 16 - 480);
+                int maxHeight = Math.Max(0, Renderer.Map.Height * 16 - 270);
+                x = Calc.Clamp(x, 0, maxWidth);
+                y = Calc.Clamp(y, 0, maxHeight);
+            }
+
+            this.x = x;
+            this.y = y;
+
+            // Scroll floors the position, so drawing uses whole pixels while x and y keep the
+            // fraction.
+            Scroll = new Point(Calc.Floor(x), Calc.Floor(y));
+        }
+
+        public void CenterOn(double x, double y)
+        {
+            CenterOn(x, y, TimeSpan.Zero);
+        }
+
+        public void CenterOn(Vector2 pos)
+        {
+            CenterOn(pos, TimeSpan.Zero);
+        }
+
+        public void CenterOn(double x, double y, TimeSpan lerpTime)
+        {
+            // Subtracts half the view, 240 by 135, so the given point lands in the middle of the
+            // screen.
+            Set(x - 480 / 2, y - 270 / 2, lerpTime);
+        }
+
+        public void CenterOn(Vector2 pos, TimeSpan lerpTime)
+        {
+            Set(pos.X - 480 / 2, pos.Y - 270 / 2, lerpTime);
+        }
+
+        public bool IsOnScreen(Vector2 position, double marginX, double marginY)
+        {
+            // Margins grow the view on every side; a margin of 16 tests a 512x302 area.
+            RectangleF r = new RectangleF(x - marginX, y - marginY, 480 + marginX * 2, 270 + marginY * 2);
+            return r.Contains(position);
+        }
+
+        /// <summary>
+        /// Only X changes: the result is placed marginX beyond the chosen screen edge, and Y is
+        /// returned unchanged.
+        /// </summary>
+        public Vector2 PositionOffSide(Vector2 position, bool right, double marginX)
+        {
+            double newX = position.X,
+                   newY = position.Y;
+
+            RectangleF r = new RectangleF(x, y, 480, 270);
+
+            if (right) newX = r.Right + marginX;
+            else newX = r.Left - marginX;
+
+            return new Vector2(newX, newY);
+        }
+
+        public Shake Shake { get; private set; }
+    }
+}

@@ -1,0 +1,18 @@
+using RalsaFen.Entities.AI;
+using RalsaFen.Entities.AI.Map;
+using RalsaFen.Particles;
+using RalsaFen.Sprites;
+
+namespace RalsaFen.Entities
+{
+    /// <summary>
+    /// Exposes the shell state of an entity that has a shell.
+    /// </summary>
+    public interface IShellEntity
+    {
+        /// <summary>
+        /// Read-only; the state is changed inside the implementation.
+        /// </summary>
+        ShellState ShellState { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using RalsaFen.Entities;
+
+namespace RalsaFen;
+
+/// <summary>
+/// Modes that own a player entity.
+/// </summary>
+public interface IModeWithPlayer
+{
+    Player Player { get; }
+}

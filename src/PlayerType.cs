@@ -1,0 +1,10 @@
+namespace RalsaFen;
+
+/// <summary>
+/// The two playable characters.
+/// </summary>
+public enum PlayerType
+{
+    Yuzu,
+    Kiri,
+}

@@ -1,0 +1,10 @@
+namespace RalsaFen;
+
+/// <summary>
+/// Display mode options.
+/// </summary>
+public enum WindowType
+{
+    Fullscreen,
+    Windowed,
+}
