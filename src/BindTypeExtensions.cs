@@ -1,5 +1,4 @@
 using Franca.Localization;
-using Franca.Serialization;
 using System;
 using System.Linq;
 

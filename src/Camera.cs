@@ -1,7 +1,5 @@
 using System;
 using Franca;
-using RalsaFen.Audio;
-using RalsaFen.Backgrounds;
 using RalsaFen.Maps;
 
 namespace RalsaFen

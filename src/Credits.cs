@@ -12,7 +12,6 @@ using RalsaFen.Sprites;
 using RalsaFen.Scenes;
 using RalsaFen.Scenes.MainScript;
 using RalsaFen.Scenes.Vignettes;
-using RalsaFen.Scripting;
 using static RalsaFen.StringMacros;
 
 namespace RalsaFen

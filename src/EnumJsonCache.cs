@@ -2,7 +2,6 @@ using Franca;
 using System;
 using System.Collections.Generic;
 
-using RalsaFen.Components;
 
 namespace RalsaFen
 {

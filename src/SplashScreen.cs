@@ -1,7 +1,6 @@
 using Franca;
 using Franca.Audio;
 using Franca.Json;
-using Franca.Platform;
 using Franca.Tweening;
 using RalsaFen.Transitions;
 using System;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using Franca;
 using RalsaFen;
-using RalsaFen.Actions;
-using RalsaFen.Core;
 using RalsaFen.Sprites;
-using RalsaFen.Hitbox;
 
 namespace RalsaFen.Entities
 {

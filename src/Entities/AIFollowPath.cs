@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RalsaFen.Maps;
-using RalsaFen.Core;
 using Franca;
 
 namespace RalsaFen.Entities {

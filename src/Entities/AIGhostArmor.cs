@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Franca;
 using RalsaFen;
-using RalsaFen.Actions;
-using RalsaFen.Core;
 using RalsaFen.Sprites;
-using RalsaFen.Hitbox;
 using Franca.Easing;
 
 namespace RalsaFen.Entities

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using RalsaFen.Sprites;
 using Franca;
-using JsonFormat;
 
 namespace RalsaFen.Entities {
 	/// <summary>

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using RalsaFen;
 using Franca;
-using RalsaFen.Actions;
 using RalsaFen.Sprites;
-using RalsaFen.Hitbox;
-using RalsaFen.Core;
 
 namespace RalsaFen.Entities
 {

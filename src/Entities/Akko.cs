@@ -1,8 +1,5 @@
 using Franca;
-using RalsaFen.Assets;
-using RalsaFen.Media;
 using RalsaFen.Sprites;
-using RalsaFen.Util;
 
 using System;
 using System.Collections.Generic;

@@ -5,9 +5,7 @@ using RalsaFen.Sprites;
 using RalsaFen.GUI;
 using Franca;
 using Coroutines;
-using Language.Lua;
 using System.Reflection;
-using RalsaFen.Effects;
 using Franca.Easing;
 
 namespace RalsaFen.Entities

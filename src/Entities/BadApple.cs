@@ -4,7 +4,6 @@ using System.Reflection;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 using Franca;
-using JsonFormat;
 
 namespace RalsaFen.Entities {
 	[PooledEntityType(8)]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Coroutines;
 using Franca;
-using RalsaFen.Entities.Intelligence;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 

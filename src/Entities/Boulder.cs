@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Reflection;
-using RalsaFen.Core;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 using Franca;
-using JsonFormat;
 
 namespace RalsaFen.Entities {
 	[PooledEntityType(16)]

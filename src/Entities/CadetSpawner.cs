@@ -1,8 +1,6 @@
-using RalsaFen.Core;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 using Franca;
-using JsonFormat;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using RalsaFen.Sprites;
 using RalsaFen.GUI;
-using RalsaFen.Effects;
 using Franca;
 using Franca.Easing;
 using System.Reflection;

@@ -5,13 +5,8 @@ using Coroutines;
 using ICSC = ICSharpCode.SharpZipLib.Zip;
 using Franca;
 using Franca.Audio;
-using RalsaFen.Entities.Intelligence;
 using RalsaFen.Sprites;
-using RalsaFen.Entities.Particles;
-using RalsaFen.ModeEngine;
 using RalsaFen.Maps;
-using RalsaFen.Entities.Collision;
-using RalsaFen.Region;
 using System.Runtime.CompilerServices;
 using RalsaFen.Localization;
 

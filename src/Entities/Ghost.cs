@@ -5,7 +5,6 @@ using System.Reflection;
 using Coroutines;
 using Franca;
 using Franca.Audio;
-using RalsaFen.Entities.Intelligence;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 

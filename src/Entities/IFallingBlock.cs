@@ -1,5 +1,4 @@
 using Franca;
-using RalsaFen.Entities.AI.Map;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.Entities

@@ -1,4 +1,3 @@
-using RalsaFen.Entities.AI;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.Entities

@@ -1,8 +1,6 @@
 using Franca;
-using RalsaFen.Entities.AI;
 using RalsaFen.Particles;
 using RalsaFen.Sprites;
-using RalsaFen.States;
 
 namespace RalsaFen.Entities
 {

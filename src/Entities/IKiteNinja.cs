@@ -1,4 +1,3 @@
-using RalsaFen.Entities.AI;
 
 namespace RalsaFen.Entities
 {

@@ -1,5 +1,4 @@
 using Franca;
-using RalsaFen.Entities.AI.Map;
 using RalsaFen.Maps;
 
 namespace RalsaFen.Entities

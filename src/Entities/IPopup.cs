@@ -1,5 +1,4 @@
 using Franca;
-using RalsaFen.Entities.AI;
 
 namespace RalsaFen.Entities
 {

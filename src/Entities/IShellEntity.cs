@@ -1,5 +1,3 @@
-using RalsaFen.Entities.AI;
-using RalsaFen.Entities.AI.Map;
 using RalsaFen.Particles;
 using RalsaFen.Sprites;
 

@@ -1,4 +1,3 @@
-using RalsaFen.Entities.AI.Map;
 
 namespace RalsaFen.Entities
 {

@@ -1,6 +1,5 @@
 using Franca;
 using RalsaFen.Sprites;
-using RalsaFen.States;
 
 namespace RalsaFen.Entities
 {

@@ -6,7 +6,6 @@ using System.Reflection;
 
 using Franca;
 
-using RalsaFen.Logging;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 

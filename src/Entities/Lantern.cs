@@ -5,7 +5,6 @@ using CoDelay = Coroutines.CoDelay;
 using Coroutine = Coroutines.Coroutine;
 using Franca;
 using Franca.Audio;
-using RalsaFen.Entities.Intelligence;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.Entities {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Coroutines;
 using Franca;
-using RalsaFen.Entities.Intelligence;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 

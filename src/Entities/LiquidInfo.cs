@@ -1,8 +1,6 @@
 using System;
-using RalsaFen.Core;
 using RalsaFen.Maps;
 using Franca;
-using JsonFormat;
 
 namespace RalsaFen.Entities {
 	public readonly struct LiquidInfo {

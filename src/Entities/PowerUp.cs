@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Franca;
 using RalsaFen.Sprites;
-using RalsaFen.UI;
 using Coroutines;
 
 namespace RalsaFen.Entities;

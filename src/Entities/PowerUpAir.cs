@@ -5,7 +5,6 @@ using System.Reflection;
 
 using Franca;
 
-using RalsaFen.Logging;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Franca;
-using Franca.Maps;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 using RalsaFen.Transitions;

@@ -1,6 +1,5 @@
 using Franca;
 using RalsaFen.Sprites;
-using RalsaFen.Interfaces;
 using System.Collections.Generic;
 using System.Reflection;
 using System;

@@ -1,4 +1,3 @@
-using GardaRel.Json;
 using Franca;
 
 namespace RalsaFen.Entities

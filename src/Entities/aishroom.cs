@@ -1,4 +1,3 @@
-using GardaRel.Json;
 using System.Collections.Generic;
 
 namespace RalsaFen.Entities

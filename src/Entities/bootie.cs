@@ -1,5 +1,4 @@
 using Franca;
-using GardaRel.Json;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
 using SpikeDirection = RalsaFen.Maps.SpikeDirection;

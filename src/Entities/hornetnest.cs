@@ -1,5 +1,4 @@
 using Franca;
-using GardaRel.Json;
 using RalsaFen.Sprites;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Franca;
-using GardaRel.Json;
 using RalsaFen.Sprites;
 using System.Collections.Generic;
 using System.Reflection;

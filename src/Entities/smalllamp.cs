@@ -1,5 +1,4 @@
 using Franca;
-using GardaRel.Json;
 using RalsaFen.Sprites;
 using RalsaFen.Maps;
 using System.Collections.Generic;

@@ -7,10 +7,7 @@ using System.IO;
 using Franca;
 using Franca.Gui;
 using Franca.Localization;
-using Franca.Tilemaps;
 using RalsaFen.Sprites;
-using RalsaFen.Tilemaps;
-using RalsaFen.Scripting;
 using RalsaFen.Entities;
 
 namespace RalsaFen.GUI

@@ -1,12 +1,8 @@
 using Franca;
-using RalsaFen.Backend;
-using RalsaFen.Config;
 using RalsaFen.Entities;
 using RalsaFen.Particles;
-using RalsaFen.Scripting;
 using RalsaFen.Sprites;
 using RalsaFen.Steam;
-using RalsaFen.Village;
 
 namespace RalsaFen.GUI
 {

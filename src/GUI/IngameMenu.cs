@@ -1,7 +1,6 @@
 using Franca;
 using Franca.Localization;
 using RalsaFen.Dialogue;
-using RalsaFen.Minigame;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.GUI {

@@ -1,6 +1,5 @@
 using System;
 using Franca;
-using RalsaFen.Minigame;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.GUI {

@@ -2,7 +2,6 @@ using Franca;
 using Franca.Localization;
 
 using RalsaFen.Entities;
-using RalsaFen.Geom;
 using RalsaFen.Localization;
 using RalsaFen.Scenes;
 using RalsaFen.Sprites;

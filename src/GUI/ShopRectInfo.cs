@@ -4,9 +4,7 @@ using Franca;
 using Franca.Gui;
 using Franca.Localization;
 
-using RalsaFen.Data;
 using RalsaFen.Entities;
-using RalsaFen.Geom;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.GUI {

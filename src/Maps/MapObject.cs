@@ -1,7 +1,6 @@
 using Franca;
 using RalsaFen.Scenes;
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Globalization;
 

@@ -3,7 +3,6 @@ using RalsaFen.Entities;
 using RalsaFen.Sprites;
 using RalsaFen.Steam;
 using System;
-using System.Drawing.Text;
 
 namespace RalsaFen.Maps
 {

@@ -1,10 +1,7 @@
 namespace RalsaFen.Maps
 {
     using System;
-    using RalsaFen.Core;
-    using RalsaFen.Maps.PathFinding;
     using RalsaFen.Sprites;
-    using RalsaFen.States;
 
     /// <summary>
     /// One bit per side, stored in a byte; Up | Right is 9 and all four sides are 15.

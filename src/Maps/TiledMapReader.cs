@@ -1,4 +1,3 @@
-using Better;
 using Franca;
 using Franca.Audio;
 using Franca.Text;

@@ -5,11 +5,7 @@ using System.Linq;
 using Franca;
 using Franca.Text;
 
-using RalsaFen.Collisions;
-using RalsaFen.Graphics;
 using RalsaFen.Maps.LayerScript;
-using RalsaFen.Scripting;
-using RalsaFen.Simulation;
 
 namespace RalsaFen.Maps
 {

@@ -1,5 +1,4 @@
 using Franca;
-using RalsaFen.Audio;
 using RalsaFen.MiniGames;
 using System.Security.Principal;
 

@@ -5,7 +5,6 @@ using Franca;
 using Franca.Audio;
 using KeraLua;
 using RalsaFen.Api;
-using RalsaFen.Audio;
 using RalsaFen.Input;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;

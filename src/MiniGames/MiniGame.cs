@@ -1,6 +1,5 @@
 using Franca;
 using Franca.Gui;
-using Franca.Input;
 using Franca.Text;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;

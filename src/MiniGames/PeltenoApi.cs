@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Franca;
 using KeraLua;
-using RalsaFen.Core;
 using RalsaFen.Sprites;
 
 namespace RalsaFen.MiniGames

@@ -1,8 +1,6 @@
 using System;
 using Franca;
-using RalsaFen.Collision;
 using RalsaFen.Sprites;
-using RalsaFen.Storage;
 
 namespace RalsaFen.Particles
 {

@@ -6,7 +6,6 @@ using RalsaFen.Dialogue;
 using RalsaFen.Sprites;
 using static Franca.Calc;
 using RalsaFen.Maps;
-using RalsaFen.Environments;
 
 namespace RalsaFen.Scenes {
 	/// <summary>

@@ -2,7 +2,6 @@ using EntityShim = RalsaFen.Entities.Entity;
 using PlayerShim = RalsaFen.Entities.Player;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
-using RalsaFen.Vehicles;
 using System.Collections;
 using System.Collections.Generic;
 

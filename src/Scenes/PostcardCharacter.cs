@@ -1,6 +1,5 @@
 using RalsaFen.Sprites;
 using Franca;
-using RalsaFen.UI;
 
 namespace RalsaFen.Scenes
 {

@@ -1,6 +1,5 @@
 using Franca;
 using Franca.Audio;
-using Franca.Graphics;
 using Franca.Localization;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using static Franca.Calc;
-using RalsaFen.Vehicles;
 using RalsaFen.Maps;
 
 namespace RalsaFen.Scenes {

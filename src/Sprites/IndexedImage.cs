@@ -1,5 +1,4 @@
 using Franca;
-using Franca.IO;
 using Franca.Png;
 
 namespace RalsaFen.Sprites

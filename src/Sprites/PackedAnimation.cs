@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Franca;
-using Franca.Extensions;
 
 namespace RalsaFen.Sprites
 {

@@ -1,4 +1,3 @@
-using RalsaFen.Backend;
 
 namespace RalsaFen.Steam
 {

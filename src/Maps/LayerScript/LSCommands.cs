@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Franca;
 using Franca.Easing;
-using RalsaFen.Entities.Physics;
 
 namespace RalsaFen.Maps.LayerScript {
     public abstract class LSCommand {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RalsaFen.Entities.Physics;
 using static RalsaFen.Maps.LayerScript.LSTokenizer;
 
 namespace RalsaFen.Maps.LayerScript {

@@ -8,7 +8,6 @@ using Franca.Localization;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 using RalsaFen.Sprites;
-using Steamworks;
 
 namespace RalsaFen.Scenes.MainScript
 {

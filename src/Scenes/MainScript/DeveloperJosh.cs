@@ -1,5 +1,4 @@
 using Franca.Localization;
-using RalsaFen.Util;
 using System.Collections.Generic;
 
 namespace RalsaFen.Scenes.MainScript {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RalsaFen.Core;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 using RalsaFen.Sprites;

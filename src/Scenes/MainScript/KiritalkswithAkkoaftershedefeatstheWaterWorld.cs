@@ -3,8 +3,6 @@ using RalsaFen.Entities;
 using RalsaFen.Dialogue;
 using Franca.Localization;
 using RalsaFen.Maps;
-using RalsaFen.Musics;
-using RalsaFen.Scripting.SceneActions;
 using RalsaFen.Sprites;
 using Franca;
 

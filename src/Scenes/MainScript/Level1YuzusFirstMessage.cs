@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Franca;
 using Franca.Localization;
-using RalsaFen.Gui;
 using RalsaFen.Dialogue;
 using RalsaFen.Maps;
 

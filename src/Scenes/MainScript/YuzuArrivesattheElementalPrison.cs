@@ -5,9 +5,7 @@ using RalsaFen.Dialogue;
 using Franca.Localization;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
-using RalsaFen.Musics;
 using RalsaFen.Particles;
-using RalsaFen.Scripting.SceneActions;
 using RalsaFen.Sprites;
 using Franca;
 

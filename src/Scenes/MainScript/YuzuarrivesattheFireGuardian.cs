@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Franca;
 using Franca.Localization;
-using RalsaFen.Cutscenes;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Franca;
 using Franca.Localization;
-using RalsaFen.Cutscenes;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 

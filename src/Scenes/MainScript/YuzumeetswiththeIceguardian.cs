@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
-using RalsaFen.Entities.AI;
-using RalsaFen.Entities.Actions;
-using RalsaFen.VFX;
 using Franca.Localization;
-using Steamworks;
 
 namespace RalsaFen.Scenes.MainScript
 {

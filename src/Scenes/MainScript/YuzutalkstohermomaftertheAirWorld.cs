@@ -3,11 +3,7 @@ using System.Linq;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
-using RalsaFen.Entities.AI;
-using RalsaFen.Entities.Actions;
-using RalsaFen.VFX;
 using Franca.Localization;
-using Steamworks;
 
 namespace RalsaFen.Scenes.MainScript
 {

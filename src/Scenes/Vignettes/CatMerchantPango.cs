@@ -2,7 +2,6 @@ using Franca;
 using Franca.Easing;
 using RalsaFen.Entities;
 using RalsaFen.Sprites;
-using RalsaFen.Util;
 using System;
 using System.Collections.Generic;
 

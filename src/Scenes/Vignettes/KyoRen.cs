@@ -1,7 +1,6 @@
 using Franca;
 using RalsaFen.Entities;
 using RalsaFen.Sprites;
-using RalsaFen.Util;
 using System;
 using System.Collections.Generic;
 

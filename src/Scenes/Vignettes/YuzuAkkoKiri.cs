@@ -1,8 +1,6 @@
 using Franca;
 using RalsaFen.Entities;
 using RalsaFen.Scenes.Actions;
-using RalsaFen.Scenes.Actors;
-using RalsaFen.Util;
 using System;
 using System.Collections.Generic;
 
