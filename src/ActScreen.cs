@@ -197,7 +197,7 @@ namespace RalsaFen
             // Text is drawn even when the backdrop textures are missing, centred in the 480x270
             // screen.
             MainFont.DrawInto(text, new Rectangle(0, 0, 480, 270),
-                Core.Colors.TextColor, HAlign.Center, VAlign.Center, shadow: true, stroke: Core.Colors.TextStroke);
+                Core.Colors.TextColor, HAlign.Center, VAlign.Center, strokeColor: Core.Colors.TextStroke);
         }
 
         public override Color? ClearColor

@@ -8,9 +8,9 @@ using RalsaFen.Sprites;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using Calc = Franca.Calc;
-using JTools = Franca.JSON.Tools;
 
 namespace RalsaFen {
 	public static class Assets {

@@ -269,7 +269,7 @@ namespace RalsaFen
 			currentVoice = null;
 		}
 
-		public static void StopAllMusic(Music nextMusic)
+		public static void StopAllMusic(Music nextMusic = null)
 		{
 			var m = currentMusic;
 			// Music keeps playing only when the caller asks for the same track that is already
@@ -299,7 +299,7 @@ namespace RalsaFen
 			Effects.StopAllInstances();
 		}
 
-		public static void PlayMusic(AssetType type, bool loop, MusicTag tag)
+		public static void PlayMusic(AssetType type, bool loop = true, MusicTag tag = MusicTag.Base)
 		{
 			Music music;
 			try
@@ -313,7 +313,7 @@ namespace RalsaFen
 			PlayMusic(music, loop, tag);
 		}
 
-		public static void PlayMusic(Music music, bool loop, MusicTag tag)
+		public static void PlayMusic(Music music, bool loop = true, MusicTag tag = MusicTag.Base)
 		{
 			var m = currentMusic;
 			// The same track that is already playing with the same loop flag is left alone;

@@ -58,6 +58,7 @@ namespace RalsaFen
         private Vector2? lerpTo;
 
         private double flyBoundsFactor;
+        private bool placed;
 
         public Camera(GameRenderer renderer)
         {
@@ -146,6 +147,70 @@ namespace RalsaFen
         public void CenterOn(Vector2 pos, TimeSpan lerpTime)
         {
             Set(pos.X - 480 / 2, pos.Y - 270 / 2, lerpTime);
+        }
+
+        /// <summary>
+        /// Runs once a frame. A timed move set by Set or CenterOn plays out first; a locked camera
+        /// stays put; otherwise the camera pans in steps of TickSeconds, each closing PanScalar of
+        /// the distance needed to bring the followed entity back inside Bounds (screen pixels).
+        /// Bounds shift toward FlyBounds over DefaultToFlyBoundsSeconds while the entity flies.
+        /// After Unlock with a time, the follow position is blended in from where the camera was.
+        /// </summary>
+        public void Update(Entities.Entity target)
+        {
+            double lerpAlpha = lerpTime > TimeSpan.Zero ? Calc.Clamp((Time.Real - lerpStart).TotalSeconds / lerpTime.TotalSeconds, 0, 1) : 1;
+            if (lerpTo != null)
+            {
+                Vector2 to = lerpTo.Value;
+                SetPosition(lerpFrom.X + (to.X - lerpFrom.X) * lerpAlpha, lerpFrom.Y + (to.Y - lerpFrom.Y) * lerpAlpha);
+                if (lerpAlpha >= 1)
+                    lerpTo = null;
+                return;
+            }
+            if (locked || target == null)
+                return;
+
+            double elapsed = Time.GameElapsed.TotalSeconds;
+            bool flying = target.Flying;
+            flyBoundsFactor = Calc.Clamp(flyBoundsFactor + (flying ? elapsed : -elapsed) / DefaultToFlyBoundsSeconds, 0, 1);
+            Bounds = RectangleF.FromLTRB(
+                DefaultBounds.Left + (FlyBounds.Left - DefaultBounds.Left) * flyBoundsFactor,
+                DefaultBounds.Top + (FlyBounds.Top - DefaultBounds.Top) * flyBoundsFactor,
+                DefaultBounds.Right + (FlyBounds.Right - DefaultBounds.Right) * flyBoundsFactor,
+                DefaultBounds.Bottom + (FlyBounds.Bottom - DefaultBounds.Bottom) * flyBoundsFactor);
+
+            double px = target.X * 16, py = target.Y * 16;
+            double cx = x, cy = y;
+            // The first update places the camera at once; after that it pans.
+            ticks = placed ? ticks + elapsed / TickSeconds : 1;
+            for (; ticks >= 1; ticks--)
+            {
+                double sx = px - cx, sy = py - cy;
+                double dx = sx < Bounds.Left ? sx - Bounds.Left : sx > Bounds.Right ? sx - Bounds.Right : 0;
+                double dy = sy < Bounds.Top ? sy - Bounds.Top : sy > Bounds.Bottom ? sy - Bounds.Bottom : 0;
+                double scalar = placed ? PanScalar : 1;
+                cx += dx * scalar;
+                cy += dy * scalar;
+            }
+            placed = true;
+            if (lerpAlpha < 1)
+            {
+                cx = lerpFrom.X + (cx - lerpFrom.X) * lerpAlpha;
+                cy = lerpFrom.Y + (cy - lerpFrom.Y) * lerpAlpha;
+            }
+            SetPosition(cx, cy);
+        }
+
+        private void SetPosition(double x, double y)
+        {
+            if (Clamp && Renderer != null && Renderer.Map != null)
+            {
+                x = Calc.Clamp(x, 0, Math.Max(0, Renderer.Map.Width * 16 - 480));
+                y = Calc.Clamp(y, 0, Math.Max(0, Renderer.Map.Height * 16 - 270));
+            }
+            this.x = x;
+            this.y = y;
+            Scroll = new Point(Calc.Floor(x), Calc.Floor(y));
         }
 
         public bool IsOnScreen(Vector2 position, double marginX, double marginY)

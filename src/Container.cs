@@ -80,7 +80,7 @@ namespace RalsaFen
                 if (container.ScreenState != this.lastScreenState)
                 {
                     this.lastScreenState = container.ScreenState;
-                    WindowType windowType = container.ScreenState == Core.FullscreenState ? WindowType.Fullscreen : WindowType.Window;
+                    WindowType windowType = container.ScreenState == Core.FullscreenState ? WindowType.Fullscreen : WindowType.Windowed;
                     DeviceConfig.SaveOption("WindowStyle", windowType, (int)windowType);
                 }
             };
@@ -181,7 +181,7 @@ namespace RalsaFen
             // Debug keys are bound after the binds are cleared, so they survive every rebinding.
             base.Input.Bind(
                 Key.F3,
-                InputType.Down,
+                Franca.InputType.Down,
                 e =>
                 {
                     if (!Core.DebugMenuEnabled)
@@ -192,7 +192,7 @@ namespace RalsaFen
                 });
             base.Input.Bind(
                 Key.F11,
-                InputType.Down,
+                Franca.InputType.Down,
                 e => {
                     if (Core.DisableF11Fullscreen)
                         return;
@@ -571,7 +571,7 @@ namespace RalsaFen
             return true;
         }
 
-        public void EnterOverworld(MapInstance fromMap, bool doPostScene, bool preserveTemporaryState = false)
+        public void EnterOverworld(MapInstance fromMap = null, bool doPostScene = false, bool preserveTemporaryState = false)
         {
             if (Core.CustomLevelLoader != null && this.ExitFromLoader())
                 return;
@@ -625,7 +625,7 @@ namespace RalsaFen
             this.ChangeMode(new OverworldMode(this, Core.GameState.CurrentOverworld, preserveTemporaryState));
         }
 
-        public void StartGame(GameState state, bool isNewGame)
+        public void StartGame(GameState state, bool isNewGame = true)
         {
             Core.GameState = state;
             if (isNewGame)
@@ -667,7 +667,7 @@ namespace RalsaFen
             this.ChangeMode(new Titlescreen(this));
         }
 
-        public void SaveAndExitToTitle(bool enterOverworld)
+        public void SaveAndExitToTitle(bool enterOverworld = false)
         {
             if (Core.CustomLevelLoader != null && this.ExitFromLoader())
                 return;
@@ -837,7 +837,7 @@ namespace RalsaFen
             if (this.cheatIndex >= cheatSequence.Count)
             {
                 Core.CheatsEnabled = !Core.CheatsEnabled;
-                Audio.PlaySound(Core.CheatsEnabled ? AssetType.SFX_Unlock : AssetType.SFX_Cancel, 2, 1, false);
+                Audio.PlaySound(Core.CheatsEnabled ? AssetType.SfxReveal : AssetType.SfxMenu2, 2, 1, false);
                 this.cheatIndex = 0;
             }
         }
@@ -1261,22 +1261,22 @@ namespace RalsaFen
             if (!Core.HideUI && !customClear) {
                 if (Core.CheatsEnabled) {
                     if (Core.GodMode) {
-                        this.MainFont.Draw("God mode on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 16), Franca.Color.White, Franca.Color.Black);
+                        MainFont.Draw("God mode on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 16), Franca.Color.White, Franca.Color.Black);
                     }
                     if (Core.AntiGrav) {
-                        this.MainFont.Draw("Antigrav on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 32), Franca.Color.White, Franca.Color.Black);
+                        MainFont.Draw("Antigrav on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 32), Franca.Color.White, Franca.Color.Black);
                     }
                     if (Core.SkipLevels) {
-                        this.MainFont.Draw("Level skip on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 48), Franca.Color.White, Franca.Color.Black);
+                        MainFont.Draw("Level skip on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 48), Franca.Color.White, Franca.Color.Black);
                     }
                 }
                 if (Core.SwitchBlockOverride) {
-                    this.MainFont.Draw("Switch blocks on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 64), Franca.Color.White, Franca.Color.Black);
+                    MainFont.Draw("Switch blocks on", new Franca.Vector2(renderFrame.Left + 8, renderFrame.Bottom - 64), Franca.Color.White, Franca.Color.Black);
                 }
                 if (Program.ShowFPS) {
                     // The FPS counter is placed relative to the container size, not the render
                     // frame, so it stays in the window corner even when there are letterbox bars.
-                    this.MainFont.DrawAligned(StringCache.ToStringCached(base.FPS), base.Width - 8, base.Height - 16, Franca.Color.White, HAlign.Right, VAlign.Top, Franca.Color.Black);
+                    MainFont.DrawAligned(StringCache.ToStringCached(base.FPS), base.Width - 8, base.Height - 16, Franca.Color.White, HAlign.Right, VAlign.Top, Franca.Color.Black);
                 }
             }
             base.Render(gameTime, elapsed);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using File = System.IO.File;
 using Franca;
 using Franca.Audio;
 using Franca.Localization;
@@ -119,7 +120,7 @@ namespace RalsaFen
 			}
 
 			// Determine length of the song to play during credits
-			musAsset = this.isEndOfGameCredits ? AssetType.MusCatPopUp : AssetType.MusEvenMoreErin;
+			musAsset = AssetType.MusCredits;
 			var song = Assets.Get<Music>(musAsset);
 
 			if (song != null)

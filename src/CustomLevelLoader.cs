@@ -7,6 +7,7 @@ using RalsaFen.Sprites;
 using RalsaFen.Transitions;
 using System;
 using System.IO;
+using File = System.IO.File;
 
 namespace RalsaFen
 {
@@ -131,7 +132,7 @@ namespace RalsaFen
         /// </summary>
         public void Exit()
         {
-            Audio.Audio.StopAllMusic();
+            Audio.StopAllMusic();
             Parent.ClearMode();
             Parent.PushMode(prevMode, false);
             prevMode.Continue();

@@ -105,7 +105,7 @@ namespace RalsaFen
 
             using (MemoryStream a = new MemoryStream(data))
             {
-                a.Seek(deflateOffset, SeekOrigin.Begin);
+                a.Seek(deflateOffset, System.IO.SeekOrigin.Begin);
                 using (DeflateStream z = new DeflateStream(a, CompressionMode.Decompress))
                 {
                     using (BinaryStream b = new BinaryStream())

@@ -9,7 +9,7 @@ namespace RalsaFen
     {
         public readonly GameInput Event;
         public readonly GameInputInfo Info;
-        public GameInputTuple(GameInput evt, GameInputInfo info)
+        public GameInputTuple(GameInput evt, GameInputInfo info = default)
         {
             this.Event = evt;
             this.Info = info;
@@ -40,6 +40,12 @@ namespace RalsaFen
         /// </summary>
         public GameInput(Gamepad gamepad, GamepadAxis? gamepadAxis, bool axisInverted, double lastAxisValue)
             : this(InputDevice.Gamepad, gamepad, null, null, gamepadAxis, axisInverted, lastAxisValue)
+        {}
+        /// <summary>
+        /// The input a bind fired with: the pad button, or the keyboard key.
+        /// </summary>
+        public GameInput(InputEvent e)
+            : this(e.Device, e.Gamepad, e.GamepadBind?.Button, e.KeyboardButton, null, false, 0)
         {}
         public GameInput(InputDevice device, Gamepad gamepad, GamepadButtons? gamepadButton, KeyboardButton keyboardButton, GamepadAxis? gamepadAxis, bool axisInverted, double lastAxisValue)
         {

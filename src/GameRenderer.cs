@@ -936,7 +936,7 @@ namespace RalsaFen
                         if (ent is IEnterable enter && !enter.HideEnterPrompt)
                         {
                             EnterPrompt prompt = enter.GetEnterPrompt(player);
-                            if (prompt.Direction != InputDirection.Unspecified)
+                            if (prompt.Direction != InputDirection.None)
                             {
                                 chosenPrompt = prompt;
                                 chosenEntity = enter;
@@ -982,7 +982,7 @@ namespace RalsaFen
                         lastEnterPromptText = contents;
                         lastEnterPromptTime = Time.Real;
                     }
-                    if (chosenPrompt.Direction != InputDirection.Unspecified)
+                    if (chosenPrompt.Direction != InputDirection.None)
                     {
                         lastEnterPrompt = chosenPrompt;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using Franca;
 
@@ -180,7 +181,7 @@ namespace RalsaFen
                 {
                     // A string that names no known button is dropped, not stored as null, so later
                     // slots move up one index.
-                    button = val.StringValue.ParseEnum<GamepadButtons>();
+                    button = val.AsString().ParseEnum<GamepadButtons>();
                     if (!button.HasValue) continue;
                 }
                 else button = (GamepadButtons)(int)val;
@@ -281,7 +282,7 @@ namespace RalsaFen
                         {
                             case ControllerType.PlayStationGamepad: return "X";
                             case ControllerType.XboxGamepad:
-                            case ControllerType.GenericGamepad: return "B";
+                            case ControllerType.XInputGamepad: return "B";
                         }
                         break;
                     case GamepadButtons.ButtonWest:
@@ -289,7 +290,7 @@ namespace RalsaFen
                         {
                             case ControllerType.PlayStationGamepad: return "Square";
                             case ControllerType.XboxGamepad:
-                            case ControllerType.GenericGamepad: return "Y";
+                            case ControllerType.XInputGamepad: return "Y";
                         }
                         break;
                     case GamepadButtons.ButtonEast:
@@ -297,7 +298,7 @@ namespace RalsaFen
                         {
                             case ControllerType.PlayStationGamepad: return "O";
                             case ControllerType.XboxGamepad:
-                            case ControllerType.GenericGamepad: return "A";
+                            case ControllerType.XInputGamepad: return "A";
                         }
                         break;
                     case GamepadButtons.ButtonNorth:
@@ -305,7 +306,7 @@ namespace RalsaFen
                         {
                             case ControllerType.PlayStationGamepad: return "Triangle";
                             case ControllerType.XboxGamepad:
-                            case ControllerType.GenericGamepad: return "X";
+                            case ControllerType.XInputGamepad: return "X";
                         }
                         break;
                 }

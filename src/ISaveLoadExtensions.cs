@@ -29,7 +29,7 @@ namespace RalsaFen
             return StringCache.FromStringCached((string)json[key], defaultValue, ignoreCase);
         }
 
-        public static int GetInt(this JVal json, string key, int defaultValue)
+        public static int GetInt(this JVal json, string key, int defaultValue = 0)
         {
             if (!json.IsObject)
             {
@@ -44,7 +44,7 @@ namespace RalsaFen
             return (int)json[key];
         }
 
-        public static long GetLong(this JVal json, string key, long defaultValue)
+        public static long GetLong(this JVal json, string key, long defaultValue = 0)
         {
             if (!json.IsObject)
             {
@@ -61,7 +61,7 @@ namespace RalsaFen
             return (long)json[key];
         }
 
-        public static double GetDouble(this JVal json, string key, double defaultValue)
+        public static double GetDouble(this JVal json, string key, double defaultValue = 0)
         {
             if (!json.IsObject)
             {
@@ -77,7 +77,7 @@ namespace RalsaFen
             return (double)json[key];
         }
 
-        public static bool GetBool(this JVal json, string key, bool defaultValue)
+        public static bool GetBool(this JVal json, string key, bool defaultValue = false)
         {
             if (!json.IsObject)
             {
@@ -92,7 +92,7 @@ namespace RalsaFen
             return (bool)json[key];
         }
 
-        public static string GetString(this JVal json, string key, string defaultValue)
+        public static string GetString(this JVal json, string key, string defaultValue = null)
         {
             if (!json.IsObject)
             {
@@ -107,7 +107,7 @@ namespace RalsaFen
             return (string)json[key];
         }
 
-        public static IEnumerable<string> GetStrings(this JVal json, string key, bool throwIfNull, bool throwIfNotArray)
+        public static IEnumerable<string> GetStrings(this JVal json, string key, bool throwIfNull = false, bool throwIfNotArray = true)
         {
             // Null and other non-array types are controlled separately, so a caller can treat null
             // as "empty" while still rejecting, say, a string where an array is expected.
@@ -132,7 +132,7 @@ namespace RalsaFen
             }
         }
 
-        public static IEnumerable<int> GetInts(this JVal json, string key, bool throwIfNull, bool throwIfNotArray)
+        public static IEnumerable<int> GetInts(this JVal json, string key, bool throwIfNull = false, bool throwIfNotArray = true)
         {
             switch (json[key].TypeCode)
             {
@@ -180,7 +180,7 @@ namespace RalsaFen
             }
         }
 
-        public static IEnumerable<KeyValuePair<string, Point>> GetPointPairs(this JVal json, string key, bool throwIfNull, bool throwIfNotObject)
+        public static IEnumerable<KeyValuePair<string, Point>> GetPointPairs(this JVal json, string key, bool throwIfNull = false, bool throwIfNotObject = true)
         {
             switch (json[key].TypeCode)
             {
@@ -207,7 +207,7 @@ namespace RalsaFen
             }
         }
 
-        public static IEnumerable<KeyValuePair<string, InputDirection>> GetInputDirectionPairs(this JVal json, string key, bool throwIfNull, bool throwIfNotObject)
+        public static IEnumerable<KeyValuePair<string, InputDirection>> GetInputDirectionPairs(this JVal json, string key, bool throwIfNull = false, bool throwIfNotObject = true)
         {
             switch (json[key].TypeCode)
             {

@@ -91,7 +91,7 @@ public class InventoryState : ISavable, ILoadable<InventoryState>
 			foreach (var n in p.ArrayValues) {
 				var pr = new PendingReward().Load(n);
 				// Pending rewards whose item loads as Unknown are dropped.
-				if (pr.Item != InventoryItems.Unknown) Pending.Add(pr);
+				if (pr.Item != InventoryItems.None) Pending.Add(pr);
 			}
 		}
 

@@ -246,7 +246,7 @@ namespace RalsaFen
         /// <summary>
         /// Downcast from a JVal to a double. Will throw if the JVal is not a number.
         /// </summary>
-        public static explicit operator double(JVal v)
+        public static implicit operator double(JVal v)
         {
             // The double cast is the single gate for every numeric cast, arithmetic operator and
             // comparison operator below. All of them throw InvalidCastException for non-numbers
@@ -273,7 +273,7 @@ namespace RalsaFen
         /// <summary>
         /// Downcast from a JVal to an int. Will throw if the JVal is not a number.
         /// </summary>
-        public static explicit operator int(JVal v) => (int)(double)v;
+        public static implicit operator int(JVal v) => (int)(double)v;
 
         /// <summary>
         /// Downcast from a JVal to a uint. Will throw if the JVal is not a number.
@@ -303,7 +303,7 @@ namespace RalsaFen
         /// <summary>
         /// Downcast from a JVal to a bool. Will throw if the JVal is not a bool.
         /// </summary>
-        public static explicit operator bool(JVal v)
+        public static implicit operator bool(JVal v)
         {
             // Same gate for bools, and also for the ! operator and for bool equality.
             if (!v.IsBool) throw new InvalidCastException("Can't cast JVal of type " + v.ValueTypeString + " to bool");
@@ -336,7 +336,7 @@ namespace RalsaFen
         /// <summary>
         /// Downcast from a JVal to a string. Will throw if the JVal is not a string.
         /// </summary>
-        public static explicit operator string?(JVal v)
+        public static implicit operator string?(JVal v)
         {
             // Null casts to a null string, so comparing Null with a string operand gives true only
             // when that operand is null.

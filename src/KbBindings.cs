@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using Franca;
 

@@ -1,3 +1,4 @@
+using Franca;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
 

@@ -61,7 +61,7 @@ namespace RalsaFen
         /// pixels; flashing ones sit at a fixed -3 offset and pulse in brightness, more slowly
         /// under ReduceFlashing.
         /// </summary>
-        public static void DrawCursor(Franca.SpriteBatch batch, Franca.Vector2 pos, bool beginEndBatch, bool flashing = false)
+        public static void DrawCursor(Franca.SpriteBatch batch, Franca.Vector2 pos, bool beginEndBatch = true, bool flashing = false)
         {
             float shine = flashing
                 ? Calc.WaveF(Time.Real, Core.ReduceFlashing ? 8 : 45) * 1.5f

@@ -189,7 +189,7 @@ namespace RalsaFen
             for (int i = 0; i < top.Options.Count; i++)
             {
                 var opt = top.Options[i];
-                MainFont.DrawAligned(opt.Text, opt.Location, opt.TextColor ?? Core.Colors.TextColor, opt.Align, stroke: opt.StrokeColor ?? Core.Colors.TextStroke);
+                MainFont.DrawAligned(opt.Text, opt.Location.X, opt.Location.Y, opt.TextColor ?? Core.Colors.TextColor, opt.Align, Franca.VAlign.Top, opt.StrokeColor ?? Core.Colors.TextStroke);
                 // index counts only selectable options, matching how Menu numbers Selected.
                 // Calc.Mod keeps the cursor on a valid option even if Selected is out of range.
                 if (opt.Selectable && top.SelectableCount > 0)

@@ -185,7 +185,7 @@ namespace RalsaFen
             {
                 // When the stack empties, it falls back to the title screen so the host is never
                 // left without a mode.
-                Parent.PopMode(forceStop: true);
+                Parent.PopMode(stop: true);
                 if(Parent.PeekMode() == null)
                 {
                     Parent.ChangeMode(new Titlescreen(Parent));

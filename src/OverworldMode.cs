@@ -882,7 +882,7 @@ namespace RalsaFen
 
 			int levelIndex;
 			string level, warp;
-			if (this.playerTraversal.TryEnter(x, y, out levelIndex, out level, out warp, true) != OverworldEnterResult.Success)
+			if (this.playerTraversal.TryEnter(x, y, out levelIndex, out level, out warp, true) != TryEnterResult.Success)
 			{
 				Audio.PlaySound(AssetType.SfxWrong, 1, 1, false);
 				return false;
@@ -1028,7 +1028,7 @@ namespace RalsaFen
 			}
 			if (cloudsLower != null)
 			{
-				batch.Draw(cloudsLower, new Vector2(Core.VirtualWidth - cloudsLower.Width, Core.VirtualHeight - cloudsLower.Height + Calc.Wave((Time.Game.TotalSeconds + Math.PI / 4) * 2) * 2).Round(), Color.White, SpriteEffects.None, 0);
+				batch.Draw(cloudsLower, new Vector2(Core.ScreenWidth - cloudsLower.Width, Core.ScreenHeight - cloudsLower.Height + Calc.Wave((Time.Game.TotalSeconds + Math.PI / 4) * 2) * 2).Round(), Color.White, SpriteEffects.None, 0);
 			}
 
 			batch.End();
@@ -1043,7 +1043,7 @@ namespace RalsaFen
 			batch.Begin(BatchSortMode.Tiled, TextureFilter.Point, TextureWrap.Tiled, null);
 
 			ISpriteFrame coin = renderer.GetCoinFrame();
-			Vector2 pos = new Vector2(Core.VirtualWidth - 24, Core.VirtualHeight - 24);
+			Vector2 pos = new Vector2(Core.ScreenWidth - 24, Core.ScreenHeight - 24);
 			ISpriteFrameExtensions.Draw(batch, coin, pos, Color.White, 0);
 
 			batch.End();
@@ -1060,9 +1060,9 @@ namespace RalsaFen
 					// hints sit left-aligned at x = 4. The inventory hint sits 17 px above the
 					// menu hint.
 					string hint = Core.GameState.CanWarp ?  MenuHintText : NoWarpMenuHintText;
-					int hintY = Core.VirtualHeight - 27;
-					int hintX = hintY > Core.VirtualHeight / 2 ? 4 : Core.VirtualWidth - 4;
-					var hintAlign = hintY > Core.VirtualHeight / 2 ? HAlign.Left : HAlign.Right;
+					int hintY = Core.ScreenHeight - 27;
+					int hintX = hintY > Core.ScreenHeight / 2 ? 4 : Core.ScreenWidth - 4;
+					var hintAlign = hintY > Core.ScreenHeight / 2 ? HAlign.Left : HAlign.Right;
 
 					if (Core.GameState != null && Core.GameState.HasInventoryItems)
 					{
@@ -1125,9 +1125,9 @@ namespace RalsaFen
 
 					progressTop = pPos.Y > 48 + Core.MainFontLinespace;
 				}
-				savedY = Convert.ToBoolean(progressTop) ? 48 : Core.VirtualHeight - 48;
+				savedY = Convert.ToBoolean(progressTop) ? 48 : Core.ScreenHeight - 48;
 
-				MainFont.DrawAligned(SaveText, new Vector2(Core.VirtualWidth / 2, savedY), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, Core.Colors.LevelIndicatorStroke);
+				MainFont.DrawAligned(SaveText, new Vector2(Core.ScreenWidth / 2, savedY), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, Core.Colors.LevelIndicatorStroke);
 			}
 
 			// The looping season sound lasts only while a swapper shows text. Once the swap ends
@@ -1139,7 +1139,7 @@ namespace RalsaFen
 					tileSwapperSound = Audio.PlaySound(AssetType.SfxSeasonChange, 1, 1, true);
 				}
 
-				MainFont.DrawInto(tileSwapperText, new Rectangle(0, 0, Core.VirtualWidth, Core.VirtualHeight), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, true, true, Core.Colors.LevelIndicatorStroke);
+				MainFont.DrawInto(tileSwapperText, new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, true, true, Core.Colors.LevelIndicatorStroke);
 			}
 			else if (tileSwapperSound != null)
 			{

@@ -165,7 +165,7 @@ namespace RalsaFen
         /// Returns whether a step began. After 17 calls it always returns false. Unforced moves end
         /// the wandering after a failed step or the fourth step.
         /// </summary>
-        public bool MoveNpc(bool forceMove)
+        public bool MoveNpc(bool forceMove = false)
         {
             if (npcMoveOffPlayer)
             {

@@ -1,4 +1,5 @@
 using Franca;
+using System;
 using RalsaFen.Entities;
 using System.Collections.Generic;
 using System.Text;

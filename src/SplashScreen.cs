@@ -1,6 +1,5 @@
 using Franca;
 using Franca.Audio;
-using Franca.Json;
 using Franca.Tweening;
 using RalsaFen.Transitions;
 using System;

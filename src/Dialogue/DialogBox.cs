@@ -159,7 +159,7 @@ namespace RalsaFen.Dialogue
             batch.End();
         }
 
-        public static void Render(SpriteBatch batch, int y, DialogState state, ScreenString str, int length, int firstLineIndex, bool showScroll, bool showNext)
+        public static void Render(SpriteBatch batch, int y, DialogState state, ScreenString str = null, int length = -1, int firstLineIndex = 0, bool showScroll = false, bool showNext = false)
         {
             // When no string is given, the shared one is wrapped to this state's text. A string
             // passed in must already be wrapped.

@@ -11,7 +11,6 @@ using RalsaFen.Entities;
 using static RalsaFen.Assets;
 using static RalsaFen.Audio;
 using static RalsaFen.Core;
-using static RalsaFen.InputManager;
 using static Franca.Calc;
 using static Franca.Color;
 using static Franca.StringHelper;
@@ -43,7 +42,7 @@ public class DialogManager : DefaultSceneActionInput
             // Created lazily and shared by every instance; the font is reassigned on each access
             // so a font change takes effect on the next frame.
             _screenStr = _screenStr ?? MakeDefaultScreenString(true);
-            _screenStr.Font = MainFont;
+            _screenStr.Font = Core.MainFont;
             return _screenStr;
         }
     }
@@ -471,7 +470,7 @@ public class DialogManager : DefaultSceneActionInput
         // is left to that skip and does not advance the dialogue.
         if (Core.CurrentMode != null && Core.CurrentMode.CanSkipCutscenesWithBackButton)
         {
-            if (ControllerType == ControllerTypes.Keyboard)
+            if (Core.ControllerType == ControllerType.Keyboard)
             {
                 if (KbBindings.InputOverlapsWith(e, BindType.OpenMenu))
                 {

@@ -14,7 +14,7 @@ namespace RalsaFen.Entities
 	public class AIArcher : BaseAI, IChaseAI {
 		public double Inaccuracy = 1d;
 
-		public AIArcher(Entity parent, double spotDist, AssetType alertSound, double stealthEffectiveness, bool facingMatters) : base(parent) {
+		public AIArcher(Entity parent, double spotDist, AssetType alertSound, double stealthEffectiveness, bool facingMatters = true) : base(parent) {
 			this.stealthEffectiveness = stealthEffectiveness;
 			wanderAI = new AIWander(Parent);
 			chaseAI = new AIChase(Parent, spotDist, alertSound, stealthEffectiveness, facingMatters);

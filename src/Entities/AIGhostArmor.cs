@@ -78,7 +78,7 @@ namespace RalsaFen.Entities
             ResetXLeft = resetXLeft < 0 ? ResetXRight - resetRightToLeftDist : resetXLeft;
             // The seed comes from entity and save-file hashes, so the jump timing repeats for the
             // same entity and save.
-            random = new RNG(parent.FixedRngHash ^ GameState.GameFileHash);
+            random = new RNG(parent.FixedRngHash ^ Core.GameState.GameFileHash);
         }
 
         private TimeSpan RandomJumpTime()

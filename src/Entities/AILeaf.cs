@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Franca;
+using Easing = Franca.Easing;
 
 namespace RalsaFen.Entities
 {

@@ -21,7 +21,7 @@ namespace RalsaFen.Entities
         private bool wander;
         private bool forceChase;
 
-        public AISpearman(Entity parent, double spotDist, AssetType alertSound, double stealthEffectiveness, bool facingMatters, bool alwaysChase, bool wander, bool turnToChase, bool chaseJump)
+        public AISpearman(Entity parent, double spotDist, AssetType alertSound, double stealthEffectiveness, bool facingMatters, bool alwaysChase, bool wander, bool turnToChase = true, bool chaseJump = false)
             : base(parent)
         {
             this.stealthEffectiveness = stealthEffectiveness;

@@ -15,7 +15,7 @@ public class Archer : Entity, IArcher, IOverworldEnt
     private Direction shootDir;
 
     private bool stealthImmune = false;
-    private ZoneDestination destination = null;
+    private ZoneDestination destination;
 
     public override List<FieldInfo> GatherFields(List<FieldInfo> fields)
     {
@@ -125,5 +125,5 @@ public class Archer : Entity, IArcher, IOverworldEnt
         }
     }
 
-    public ZoneDestination? Level => destination;
+    public ZoneDestination Level => destination;
 }

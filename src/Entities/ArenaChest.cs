@@ -4,6 +4,7 @@ using System.IO;
 using RalsaFen.Sprites;
 using RalsaFen.GUI;
 using Franca;
+using Easing = Franca.Easing;
 using Coroutines;
 using System.Reflection;
 using Franca.Easing;

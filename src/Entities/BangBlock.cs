@@ -15,7 +15,7 @@ public class BangBlock : TileEntity
     public bool Spent { get; protected set; } = false;
     public string? SpawnType { get; set; } = null;
     public string? CompatibleWith { get; protected set; } = null;
-    public JVal? SpawnData { get; protected set; } = null;
+    public JVal SpawnData { get; protected set; }
     public string? SwitchType { get; protected set; }
 
     private bool active = false;

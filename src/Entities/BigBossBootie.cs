@@ -36,7 +36,7 @@ namespace RalsaFen.Entities
         double defaultAnimScalar;
 
         public BigBossBootieKey(int id, JVal data, Vector2 pos)
-            : base(id, Assets.Get<ISprite>(AssetType.BigBossBootieKeySprite), data, pos, rememberInitialPosition: true)
+            : base(id, Assets.Get<ISprite>(AssetType.BigBossBootieKeySprite), data, pos)
         {
             CanMirror = true;
             IsPlatform = true;
@@ -256,7 +256,7 @@ namespace RalsaFen.Entities
             // is lowered, do nothing.
             var res = eventInfo.Vehicle == VehicleType.Bootie ?
                 StompResult.Deflect
-                : ((eventInfo.JumpStyle == JumpStyle.Spin || isRiderDown) ? StompResult.NoEffect : StompResult.Damage);
+                : ((eventInfo.JumpStyle == JumpStyle.Spin || isRiderDown) ? StompResult.None : StompResult.Hit);
             return res.ApplyDefaultEffects(this);
         }
 

@@ -76,7 +76,7 @@ namespace RalsaFen.Entities
         {
             ((AIBoomBarrel)AI).Stomped();
             // The first stomp lights the fuse and bounces; later stomps redirect.
-            var result = fuseLit ? StompResult.Redirect : StompResult.Bounce;
+            var result = fuseLit ? StompResult.None : StompResult.Bounce;
             fuseLit = true;
             return result;
         }

@@ -26,7 +26,7 @@ namespace RalsaFen.Entities
         {
             CanCollide = false;
             GravityScalar = 0;
-            DrawOrder = drawOrder ?? SpriteDrawOrder.BeforeBackground;
+            DrawOrder = drawOrder ?? SpriteDrawOrder.UnderBlocks;
         }
 
         public override void Animate()

@@ -11,7 +11,7 @@ namespace RalsaFen.Entities {
 
         public ElementalOrb(int id, JVal data, RectangleF area, int element) : this(id, data, PositionFromArea(area), element) { }
         public ElementalOrb(int id, JVal data, Vector2 pos, int element)
-            : base(id, Assets.Get<ISprite>(AssetType.MoonPickupWind + element), data, pos) {
+            : base(id, Assets.Get<ISprite>(AssetType.ParticleOrbEarth + element), data, pos) {
             Element = element;
             CanMirror = false;
             HasPhysicsVolume = false;

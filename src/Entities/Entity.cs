@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Coroutines;
-using Coroutines.Routines;
 using Franca;
 using RalsaFen.Maps;
 using RalsaFen.Particles;
@@ -546,11 +545,11 @@ namespace RalsaFen.Entities
 			switch (Sprite.SizeX)
 			{
 				case 1:
-					spriteType = Mirror ? AssetType.Frozen1Mirror : AssetType.Frozen1;
+					spriteType = Mirror ? AssetType.IceL1x1 : AssetType.IceR1x1;
 					break;
 
 				case 2:
-					spriteType = Mirror ? AssetType.Frozen2Mirror : AssetType.Frozen2;
+					spriteType = Mirror ? AssetType.IceL2x1 : AssetType.IceR2x1;
 					break;
 			}
 
@@ -864,7 +863,7 @@ namespace RalsaFen.Entities
 		/// the holder, offset by 3/4 of the holder's width (1.5 tiles for a 2-wide sprite) and 1/8
 		/// tile up.
 		/// </summary>
-		public static void SetCarriedEntityPosition(Entity holdingEntity, Entity carriedEntity, bool kick)
+		public static void SetCarriedEntityPosition(Entity holdingEntity, Entity carriedEntity, bool kick = false)
 		{
 			if (holdingEntity == null || carriedEntity == null)
 				return;
@@ -899,7 +898,7 @@ namespace RalsaFen.Entities
 		/// Advances one tick. Every 16 ticks the offset steps to the next direction in
 		/// jiggleNumbers. Particles are spawned when the cycle reaches index 3.
 		/// </summary>
-		protected JiggleInfo Jiggle(JiggleInfo jiggle, ISprite jiggleSprite, bool spawnParticle, string particlePalette)
+		protected JiggleInfo Jiggle(JiggleInfo jiggle, ISprite jiggleSprite = null, bool spawnParticle = false, string particlePalette = null)
 		{
 			int ticks = jiggle.Ticks;
 			Vector2 offset = jiggle.Offset;
@@ -963,7 +962,7 @@ namespace RalsaFen.Entities
 			return Vector2.Zero;
 		}
 
-		protected JiggleInfo StopJiggle(ISprite jiggleSprite, bool spawnParticle, string particlePalette)
+		protected JiggleInfo StopJiggle(ISprite jiggleSprite = null, bool spawnParticle = false, string particlePalette = null)
 		{
 			if (spawnParticle && particlePalette != null)
 			{
@@ -1123,7 +1122,7 @@ namespace RalsaFen.Entities
 			frame += (SpeedScalar * Time.GameElapsed.TotalSeconds * 10 * animSpeed) * this.animSpeed;
 		}
 
-		public virtual void Jump(bool held, JumpStyle style = JumpStyle.Default)
+		public virtual void Jump(bool held = false, JumpStyle style = JumpStyle.Default)
 		{
 			jumpInputStyle = style;
 			jumpingThisFrame = held ? 2 : 1;
@@ -1186,7 +1185,7 @@ namespace RalsaFen.Entities
 				UpDownDir = 1;
 				return;
 			}
-			else if (dir == InputDirection.Neutral)
+			else if (dir == InputDirection.None)
 			{
 				MoveDir = 0;
 			}
@@ -2077,7 +2076,7 @@ namespace RalsaFen.Entities
 				(int)Calc.Floor(X - cW / 2), (int)Calc.Floor(Y - cH),
 				(int)Calc.Ceiling(X + cW / 2), (int)Calc.Ceiling(Y)
 			);
-			if (collisionStyle == CollisionBoxStyle.Box)
+			if (collisionStyle == CollisionBoxStyle.Default)
 			{
 				// For example, on the ground at 1x1: cH 0.875, cH2 0.375, minus the 0.1875 offset
 				// gives 0.1875.
@@ -2178,7 +2177,7 @@ namespace RalsaFen.Entities
 			return true;
 		}
 
-		public void Ground(bool onGround, bool slippery)
+		public void Ground(bool onGround, bool slippery = false)
 		{
 			this.onGround = onGround;
 
@@ -2651,10 +2650,10 @@ namespace RalsaFen.Entities
 		public ISprite Sprite { get => sprite; protected set => sprite = value; }
 
 		[Obsolete("Use DrawOrder")]
-		public bool DrawUnder { get => DrawOrder == SpriteDrawOrder.UnderBlocks; set => DrawOrder = value ? SpriteDrawOrder.UnderBlocks : SpriteDrawOrder.Normal; }
+		public bool DrawUnder { get => DrawOrder == SpriteDrawOrder.UnderBlocks; set => DrawOrder = value ? SpriteDrawOrder.UnderBlocks : SpriteDrawOrder.Default; }
 
 		[Obsolete("Use DrawOrder")]
-		public bool DrawOver { get => DrawOrder == SpriteDrawOrder.Foreground; set => DrawOrder = value ? SpriteDrawOrder.Foreground : SpriteDrawOrder.Normal; }
+		public bool DrawOver { get => DrawOrder == SpriteDrawOrder.Foreground; set => DrawOrder = value ? SpriteDrawOrder.Foreground : SpriteDrawOrder.Default; }
 
 		public SpriteDrawOrder DrawOrder { get => drawOrder ?? default(SpriteDrawOrder); set => drawOrder = value; }
 

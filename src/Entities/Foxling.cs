@@ -31,7 +31,7 @@ namespace RalsaFen.Entities
             HasDropShadow = false;
             CanBeKilled = false;
             CanCollide = true;
-            DrawOrder = drawOrder ?? SpriteDrawOrder.AfterShadow;
+            DrawOrder = drawOrder ?? SpriteDrawOrder.BeforePlayer;
         }
 
         public Entity ImitationTarget { get; set; }
@@ -102,7 +102,7 @@ namespace RalsaFen.Entities
             }
             // The imitator follows with a leash of 120 and ticks even when it would otherwise be
             // skipped.
-            return new AIEntityImitator(this, imitateLeash: 120)
+            return new AIEntityImitator(this, states: 120)
             {
                 Separate = true,
                 AlwaysTickAI = true,

@@ -21,6 +21,8 @@ namespace RalsaFen.Entities {
             Direction = direction;
             Timeout = timeout;
         }
+
+        public static implicit operator EnterPrompt((InputDirection Direction, TimeSpan Timeout) prompt) => new EnterPrompt(prompt.Direction, prompt.Timeout);
     }
     /// <summary>
     /// Hopping umbrella that, when stomped outside a boss fight, drops a Bootie and becomes a plain
@@ -51,7 +53,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("stealthImmune")) {
 
                 if (json["stealthImmune"].IsBool) {
-                    stealthImmune = (bool)((JBool)json["stealthImmune"]);
+                    stealthImmune = (bool)json["stealthImmune"];
                 }
 
             }

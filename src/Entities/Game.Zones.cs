@@ -58,7 +58,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("wrongWarp")) {
 
                 if (json["wrongWarp"].IsBool) {
-                    wrongWarp = (bool)((JBool)json["wrongWarp"]);
+                    wrongWarp = (bool)json["wrongWarp"];
                 }
 
             }
@@ -66,7 +66,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("exitToOverworld")) {
 
                 if (json["exitToOverworld"].IsBool) {
-                    exitToOverworld = (bool)((JBool)json["exitToOverworld"]);
+                    exitToOverworld = (bool)json["exitToOverworld"];
                 }
 
             }
@@ -74,14 +74,14 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("unhide")) {
 
                 if (json["unhide"].IsBool) {
-                    unhide = (bool)((JBool)json["unhide"]);
+                    unhide = (bool)json["unhide"];
                 }
 
             }
 
             if(json.ContainsKey("doorGameIndex")) {
                 if(json["doorGameIndex"].IsNumber) {
-                    this.DoorGameIndex = (int)((JNumber)json["doorGameIndex"]);
+                    this.DoorGameIndex = (int)json["doorGameIndex"];
                 }
             }
 

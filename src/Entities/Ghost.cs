@@ -93,7 +93,7 @@ namespace RalsaFen.Entities {
                 // Values of the wrong type are ignored, leaving the position-derived face in
                 // place.
                 if (json["face"].IsNumber) {
-                    face = (int)((JNumber)json["face"]);
+                    face = (int)json["face"];
                 }
 
             }
@@ -101,7 +101,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("stealthImmune")) {
 
                 if (json["stealthImmune"].IsBool) {
-                    stealthImmune = (bool)((JBool)json["stealthImmune"]);
+                    stealthImmune = (bool)json["stealthImmune"];
                 }
 
             }
@@ -109,7 +109,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("docile")) {
 
                 if (json["docile"].IsBool) {
-                    docile = (bool)((JBool)json["docile"]);
+                    docile = (bool)json["docile"];
                 }
 
             }

@@ -24,7 +24,7 @@ namespace RalsaFen.Entities
         }
 
         public GhostBlock(int id, JVal data, Vector2 pos) :
-            base(id, Assets.Get<ISprite>(AssetType.GhostBlockSprite), data, pos, isCollider: true)
+            base(id, Assets.Get<ISprite>(AssetType.GhostBlockSprite), data, pos)
         {
             IsLight = true;
             // Light size is √2 by √2.

@@ -8,7 +8,7 @@ namespace RalsaFen.Entities
         /// Decides projectile and target fate; any unlisted result kills the target if it is not
         /// already dead or dying.
         /// </summary>
-        public static void ApplyDefaultEffects(this ProjectileDamageResult result, Entity target, Entity projectile, bool destroyProjectileOnContact)
+        public static void ApplyDefaultEffects(this ProjectileDamageResult result, Entity target, Entity projectile, bool destroyProjectileOnContact = true)
         {
             if (result == ProjectileDamageResult.Invincible)
             {

@@ -34,7 +34,7 @@ namespace RalsaFen.Entities
         #endregion
 
         public IceProjectile(int id, JVal data, RectangleF area, Entity owner) : this(id, data, PositionFromArea(area), owner) { }
-        public IceProjectile(int id, JVal data, Vector2 pos, Entity owner) : base(id, Assets.Get<ISprite>(AssetType.YuzuIceProjectileSprite), data, pos)
+        public IceProjectile(int id, JVal data, Vector2 pos, Entity owner) : base(id, Assets.Get<Sprites.ISprite>(AssetType.YuzuIceProjectileSprite), data, pos)
         {
             CanBeKilled = false;
             collisionStyle = CollisionBoxStyle.Projectile;

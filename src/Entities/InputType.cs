@@ -11,6 +11,10 @@ namespace RalsaFen.Entities
         /// </summary>
         None,
         Down,
-        Held
+        Held,
+        /// <summary>
+        /// Given without the held flag, as on a fresh press.
+        /// </summary>
+        Up
     }
 }

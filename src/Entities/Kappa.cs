@@ -25,7 +25,7 @@ public class Kappa : Entity, IGrabber {
     /// <summary>
     /// The sprite asset is offset from KappaSpritesMinusOne by the type's numeric value.
     /// </summary>
-    public Kappa(int id, JVal data, Vector2 pos, KappaType type) : base(id, Assets.Get<ISprite>(AssetType.KappaSpritesMinusOne + (int)type), data, pos) {
+    public Kappa(int id, JVal data, Vector2 pos, KappaType type) : base(id, Assets.Get<ISprite>(AssetType.KappaFireSprite + (int)type), data, pos) {
         Type = type;
         GravityScalar = 0;
         CanCollide = false;

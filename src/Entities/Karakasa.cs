@@ -35,7 +35,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("stealthImmune")) {
 
                 if (json["stealthImmune"].IsBool) {
-                    stealthImmune = (bool)((JBool)json["stealthImmune"]);
+                    stealthImmune = (bool)json["stealthImmune"];
                 }
 
             }

@@ -635,7 +635,7 @@ namespace RalsaFen.Entities
         {
             if (Dead || Dying)
             {
-                if (minion != null && !minion.IsOnScreen(0, 0))
+                if (minion != null && !Entity.IsOnScreen(minion, 0, 0))
                     minion.UseDefaultSprite = true;
             }
             if (VehicleType != VehicleType.Cloud && minion != null)
@@ -805,7 +805,7 @@ namespace RalsaFen.Entities
 
         public override void ResetAnimation()
         {
-            if (specialAnim == CoreAnim.None)
+            if (specialAnim == SpecialAnim.None)
                 base.ResetAnimation();
         }
 

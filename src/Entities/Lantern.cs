@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using CoDelay = Coroutines.CoDelay;
 using Coroutine = Coroutines.Coroutine;
 using Franca;
 using Franca.Audio;
@@ -48,7 +47,7 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("stealthImmune")) {
 
                 if (json["stealthImmune"].IsBool) {
-                    stealthImmune = (bool)((JBool)json["stealthImmune"]);
+                    stealthImmune = (bool)json["stealthImmune"];
                 }
 
             }

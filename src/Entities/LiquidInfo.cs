@@ -7,7 +7,7 @@ namespace RalsaFen.Entities {
 		public readonly LiquidType Type;
 		public readonly TileInfo Tile;
 
-		public LiquidInfo(LiquidType type, TileInfo tile) {
+		public LiquidInfo(LiquidType type, TileInfo tile = null) {
 			Type = type;
 			Tile = tile;
 		}

@@ -13,5 +13,6 @@ namespace RalsaFen.Entities
         /// A new flag needs its own bit, starting at 0x02.
         /// </summary>
         Wallstick   = 0x01,
+        AirSpin     = 0x02,
     }
 }

@@ -51,6 +51,11 @@ public readonly struct MeleeAttackInst {
         return Rectangle.FromLTRB(left, bottom, right, top);
     }// End of GetHurtbox()
 
+    /// <summary>Gets the hurtbox in world pixels for an attacker standing at position (in tiles).</summary>
+    public Rectangle TranslateHurtbox(Vector2 position) {
+        return new Rectangle(Hurtbox.X + Calc.Round(position.X * 16), Hurtbox.Y + Calc.Round(position.Y * 16), Hurtbox.Width, Hurtbox.Height);
+    }// End of TranslateHurtbox()
+
     /// <summary>Gets the box used for always sticking to the wall for an attack.</summary>
     /// <param name="hurtbox">The hurtbox that should be used for this.</param>
     /// <returns>The wall stick box.</returns>

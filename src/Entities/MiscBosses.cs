@@ -1,7 +1,6 @@
 using Franca;
 using Franca.Audio;
 using KeraLua;
-using RalsaFen.Extra;
 using RalsaFen.Sprites;
 using System;
 using System.Collections.Generic;
@@ -1299,7 +1298,7 @@ namespace RalsaFen.Entities
         /// </summary>
         public override void ResetAnimation()
         {
-            if (specialAnim == SpecialAnimation.None)
+            if (specialAnim == SpecialAnim.None)
             {
                 base.ResetAnimation();
             }

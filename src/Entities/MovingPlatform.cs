@@ -33,7 +33,7 @@ namespace RalsaFen.Entities
         { }
 
         public MovingPlatform(int id, JVal data, Vector2 pos, string type)
-            : base(id, Assets.Get<ISprite>(SpriteFromType(type)), data, pos, rememberInitialPosition: true)
+            : base(id, Assets.Get<ISprite>(SpriteFromType(type)), data, pos)
         {
             CanMirror = false;
             typeName = type;

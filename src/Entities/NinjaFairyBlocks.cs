@@ -20,7 +20,7 @@ namespace RalsaFen.Entities
         {
         }
         
-        public TreasureChest(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.TreasureChestSprite), data, pos, drawOrder: null, setTileHitbox: true)
+        public TreasureChest(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.TreasureChestSprite), data, pos)
         {
             duration = TimeSpan.FromSeconds(3.0);
         }
@@ -92,7 +92,7 @@ namespace RalsaFen.Entities
         {
         }
         
-        public FallingBlock(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.FallingBlockSprite), data, pos, drawOrder: null, setTileHitbox: true)
+        public FallingBlock(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.FallingBlockSprite), data, pos)
         {
         }
         
@@ -139,7 +139,7 @@ namespace RalsaFen.Entities
                     this.Pal = Palette.DefaultPalette;
                     break;
                 case FallingBlockState.Falling:
-                case FallingBlockState.Flashing:
+                case FallingBlockState.Shaking:
                     this.Pal = Palette.GetPalette("fallblock-active");
                     break;
             }
@@ -154,7 +154,7 @@ namespace RalsaFen.Entities
     {
         private string? targetLayerName, scriptFuncName;
         private MapLayer? targetLayer;
-        private LayerScript.LSFunc? scriptFunc;
+        private Maps.LayerScript.LSFunc? scriptFunc;
         private bool? scriptPause;
         private double scriptPauseTime = 0.0;
 
@@ -169,7 +169,7 @@ namespace RalsaFen.Entities
         {
         }
         
-        public Button(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.ButtonSprite), data, pos, drawOrder: null, setTileHitbox: true)
+        public Button(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.ButtonSprite), data, pos)
         {
         }
         
@@ -364,7 +364,7 @@ namespace RalsaFen.Entities
                 }
                 if (scriptPause.HasValue)
                 {
-                    pauseRes = targetLayer.Runtime.State == (scriptPause.Value ? MapRuntime.RunState.Paused : MapRuntime.RunState.Running);
+                    pauseRes = targetLayer.Runtime.State == (scriptPause.Value ? Maps.LayerScript.LSRunState.Paused : Maps.LayerScript.LSRunState.Running);
                 }
                 return funcRes && pauseRes;
             }
@@ -389,7 +389,7 @@ namespace RalsaFen.Entities
         {
         }
         
-        public BounceShroom(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.BounceShroomSprite), data, pos, drawOrder: null, setTileHitbox: true)
+        public BounceShroom(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.BounceShroomSprite), data, pos)
         {
             // The spring height is always measured from the spawn position.
             originalPos = pos;

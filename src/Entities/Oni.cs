@@ -78,7 +78,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
             void KaminoIntro() {
                 var grandParent = Core.CurrentMode.Parent;
                 Core.GameState.SwapPlayer(PlayerType.Kiri, false);
-                grandParent.ChangeMode(new Game(grandParent, Assets.Get<Map>(AssetType.MapElementalPrison), default, Scenes.Scene.FromName("KaminosDefeat")));
+                grandParent.ChangeMode(new Game(grandParent, Assets.Get<Maps.Map>(AssetType.MapElementalPrison), default, Scenes.Scene.FromName("KaminosDefeat")));
             }
 
             // Lowers the sprite and stops the club frame from drawing after the stomp.
@@ -306,14 +306,8 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     {
     }
 
-    public MeleeAttackInst? MeleeAttack { get; set; }
+    public MeleeAttackInst MeleeAttack { get; set; }
     AnimState IMeleeAttacker.AnimState => animState;
     bool IMeleeAttacker.TryWallStick() => false;
     bool IMeleeAttacker.WallSticking => false;
-}
-
-public enum OniType
-{
-    Intro,
-    FinalBoss,
 }

@@ -1,6 +1,5 @@
 using Franca;
 using Franca.Easing;
-using RalsaFen.Input;
 using RalsaFen.Maps;
 using RalsaFen.Particles;
 using System;
@@ -1131,7 +1130,7 @@ namespace RalsaFen.Entities
 
 			if (player != null)
 			{
-				if (player.UpInput == InputButton.None)
+				if (player.UpInput == InputType.None)
 				{
 					player.CanFlyingBonk = false;
 				}
@@ -2175,7 +2174,7 @@ namespace RalsaFen.Entities
 			return source.IsDisabledBlockEntity(blockEntities[entityID]);
 		}
 
-		public static LiquidInfo GetLiquidEnv(Entity ent, double offset)
+		public static LiquidInfo GetLiquidEnv(Entity ent, double offset = 0)
 		{
 			if (ent.Map is null || ent is null)
 				return default;
@@ -2244,7 +2243,7 @@ namespace RalsaFen.Entities
 		/// <summary>
 		/// Determines if the Entity would intersect against a tile placed at the body position.
 		/// </summary>
-		public static bool HasCollisions(Entity ent, double margin) =>
+		public static bool HasCollisions(Entity ent, double margin = 0) =>
 			HasCollisions(ent, margin, margin);
 
 		/// <summary>

@@ -149,7 +149,7 @@ namespace RalsaFen.Entities
                 {
                     foreach (var block in getCollisionsResults)
                     {
-                        TileData tile = Physics.GetTileInfo(this.map, block.TileID, block.EntityID);
+                        TileInfo tile = Physics.GetTileInfo(this.map, block.TileID, block.EntityID);
 
                         if (!tile.PlayerPassable)
                         {
@@ -166,7 +166,7 @@ namespace RalsaFen.Entities
                 {
                     foreach (var block in getCollisionsResults)
                     {
-                        TileData tile = Physics.GetTileInfo(this.map, block.TileID, block.EntityID);
+                        TileInfo tile = Physics.GetTileInfo(this.map, block.TileID, block.EntityID);
 
                         if (!tile.ProjectilePassable)
                         {
@@ -249,6 +249,7 @@ namespace RalsaFen.Entities
 
             // The null item ends the walk without completing the underlying iterator.
             yield return default;
+            goto nothing;
         }
 
         public struct Enumerator : IEnumerator<PhysicsBlock>

@@ -7,6 +7,7 @@ using System.Reflection;
 using Coroutines;
 
 using Franca;
+using Easing = Franca.Easing;
 using Franca.Audio;
 using Franca.Easing;
 using Franca.Tweening;
@@ -481,7 +482,7 @@ namespace RalsaFen.Entities
         jumpSound.Stop();
       }
 
-      AssetType sfxType = InLiquid && Physics.GetLiquidEnv(this) != LiquidType.Dry ?
+      AssetType sfxType = InLiquid && Physics.GetLiquidEnv(this) != LiquidType.None ?
                           AssetType.SfxSwim : AssetType.SfxJump;
 
       double volume = 1.0;
@@ -809,13 +810,13 @@ namespace RalsaFen.Entities
           }
           break;
         case StompResult.Deflect:
-          Core.SpawnParticle(AssetType.ParticleSpinBounce, Position, keepPixelPerfect: false);
+          Core.SpawnParticle(AssetType.ParticleSpinBounce, Position);
           Audio.PlaySound(AssetType.SfxDeflect);
           break;
       }
 
       // Any result but Ignored counts as a stomp, so Deflect still bounces the player.
-      return result != StompResult.Ignored;
+      return result != StompResult.Hurt;
     }
 
     public virtual void DamageTarget(Entity entity, DamageType type) { }
@@ -838,7 +839,7 @@ namespace RalsaFen.Entities
 
       switch(result)
       {
-        case MeleeDamageResult.Kill:
+        case MeleeDamageResult.ApplyDefault:
           target.Die();
           break;
         case MeleeDamageResult.PlaySfx:
@@ -881,7 +882,7 @@ namespace RalsaFen.Entities
 
             switch(result)
             {
-              case SuperDamageResult.Kill:
+              case SuperDamageResult.ApplyDefault:
                 DamageTarget(ent, DamageType.Super);
 
                 ent.Die();
@@ -1285,7 +1286,7 @@ namespace RalsaFen.Entities
       }
     }
 
-    public static double GetRandomPitch(double basePitch, double scalar = 0.2)
+    public static double GetRandomPitch(double basePitch = 1, double scalar = 0.2)
     {
       // Maps the 6-bit LFSR output onto 0..1 of a 64-value period, so the pitch varies by
       // ±scalar/2 around the base, e.g. 1.0 ± 0.1 with the default scalar.
@@ -1293,7 +1294,7 @@ namespace RalsaFen.Entities
       return basePitch + ((pitch_lfsr_iters - 0.5) * scalar);
     }
 
-    public void StopSuperFox(bool doEffects)
+    public void StopSuperFox(bool doEffects = true)
     {
       if(!Type.HasValue || !Type.Value.CanSuper())
       {
@@ -1396,7 +1397,7 @@ namespace RalsaFen.Entities
         }
       }
 
-      upInput = held ? InputType.Held : InputType.Released;
+      upInput = held ? InputType.Held : InputType.Up;
       if(!held)
       {
         upInputPressedTime = Time.Game;
@@ -1567,7 +1568,7 @@ namespace RalsaFen.Entities
          !MeleeAttack.Flags.HasFlag(MeleeAttackFlags.Wallstick) ||
          !CanWallStick ||
          InLiquid ||
-         liquidType != LiquidType.Dry ||
+         liquidType != LiquidType.None ||
          OnGround ||
          Map == null ||
          (Map.Parent != null && Map.Parent.Topdown))
@@ -1663,6 +1664,21 @@ namespace RalsaFen.Entities
       WallStick(blockPos);
 
       return true;
+    }
+
+    /// <summary>
+    /// Sticks to the block at blockPos (its top-left, in tiles): the player stops against its
+    /// near side with collision off, and the stick lasts while the attack's emote plays.
+    /// </summary>
+    void WallStick(PointF blockPos)
+    {
+      var halfWidth = ((Sprite != null) ? Sprite.SizeX : 1) / 2.0;
+      X = Mirror ? blockPos.X + 1 + halfWidth : blockPos.X - halfWidth;
+      SpeedX = SpeedY = 0;
+      CanCollide = false;
+      WallSticking = true;
+      wallStickTime = Time.Game;
+      Emote(new EmoteAnim(Math.Max(1, MeleeAttack.AnimSlot), MeleeAttack.AnimSpeed));
     }
 
     public void FinishWallStick()
@@ -1917,7 +1933,7 @@ namespace RalsaFen.Entities
           {
             Audio.PlaySound(AssetType.SfxSlam, 2);
             Core.SpawnParticle(AssetType.ParticleSlam, Position,
-                              Palette.DefaultPalette, keepPixelPerfect: false);
+                              Palette.DefaultPalette);
             Core.Shake.Start(1.5f, Core.CamShakeFrequency, TimeSpan.FromSeconds(20.0 / 60.0));
           }
         }
@@ -2002,7 +2018,7 @@ namespace RalsaFen.Entities
                                                       SuperChargeSpeedScalar);
         // During a dash the player is held level with gravity off, moving horizontally at 1.5
         // times the maximum ki run speed in the facing direction.
-        Ground(force: false, alignBottom: false);
+        Ground(false, false);
         GravityScalar = 0.0;
         SpeedY = 0.0;
         SpeedX = Mirror ? -accel : accel;
@@ -2194,7 +2210,7 @@ namespace RalsaFen.Entities
                 vdelta = Anchor.AnchorMovement.Y;
               }
               SpeedY = -BootieWalkJumpForce + vdelta;
-              SetJumpAnchorSpeed(bootie: true);
+              SetJumpAnchorSpeed(force: true);
               bootieStartY = Y;
               bootieStartZ = Z;
               bootieGravity = true;
@@ -2579,7 +2595,7 @@ namespace RalsaFen.Entities
       SpeedScalar = new SpeedScalar(0.5, 1.0);
 
       SetSprite(Assets.Get<ISprite>((Assets.Has<ISprite>(OverworldSpriteAsset) ?
-                OverworldSpriteAsset : AssetType.SpriteOverworldFox)));
+                OverworldSpriteAsset : AssetType.YuzuOverworldSprite)));
     }
 
     public Vector2 OverworldOffset

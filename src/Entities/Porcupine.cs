@@ -46,8 +46,8 @@ namespace RalsaFen.Entities
         public override StompResult Stomped(StompEventInfo eventInfo)
         {
             var result = (eventInfo.Vehicle == VehicleType.Bootie) ?
-                (eventInfo.IsBootieSlam ? StompResult.KillEnemySlam : StompResult.KillEnemy)
-                : (eventInfo.JumpStyle == JumpStyle.Spin ? StompResult.KillEnemy : StompResult.SpinStopped);
+                (eventInfo.IsBootieSlam ? StompResult.Exploded : StompResult.Die)
+                : (eventInfo.JumpStyle == JumpStyle.Spin ? StompResult.Die : StompResult.Hurt);
             return result.ApplyDefaultEffects(this);
         }
 

@@ -111,7 +111,7 @@ public abstract class PowerUp : Entity
     /// Coroutine that slides an entity one unit out of a block over 0.30 s, then restores physics
     /// and draw order and activates it.
     /// </summary>
-    public static IEnumerable<int> PopOutOfBlock(Entity ent, bool down)
+    public static IEnumerable<int> PopOutOfBlock(Entity ent, bool down = false)
     {
         // Don't run gravity.
         var oldFall = ent.ApplyPhysics;

@@ -25,7 +25,7 @@ namespace RalsaFen.Entities
 
 			// The guard rejects anything at Auto or above, but the grant is only Default. A player
 			// already at Default picks it up again with true returned and the sound played.
-			if (Core.GameState.ActivePlayer != PlayerType.Kiri || Core.GameState.ActiveState.SecondChance >= SecondChanceType.Auto)
+			if (Core.GameState.ActivePlayer != PlayerType.Kiri || Core.GameState.ActiveState.SecondChance >= SecondChanceType.ArcadeRevive)
 				return false;
 
 			Core.GameState.ActiveState.SecondChance = SecondChanceType.Default;

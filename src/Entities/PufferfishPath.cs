@@ -44,7 +44,7 @@ namespace RalsaFen.Entities
 		public override StompResult Stomped(StompEventInfo eventInfo)
 		{
 			// Bootie riders are deflected, spin jumps kill, and any other stomp hurts the player.
-			return (eventInfo.Vehicle == VehicleType.Bootie ? StompResult.Deflect : eventInfo.JumpStyle == JumpStyle.Spin ? StompResult.Kill : StompResult.Pain).ApplyDefaultEffects(this);
+			return (eventInfo.Vehicle == VehicleType.Bootie ? StompResult.Deflect : eventInfo.JumpStyle == JumpStyle.Spin ? StompResult.Die : StompResult.Hurt).ApplyDefaultEffects(this);
 		}
 
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Franca;
 using RalsaFen.Sprites;
-using static RalsaFen.GameMode;
 
 namespace RalsaFen.Entities;
 

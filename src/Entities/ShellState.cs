@@ -37,7 +37,7 @@ namespace RalsaFen.Entities
             this.DieOnTouch = true;
             // Shared bounce routine; it flips on any wall contact rather than on touch or only on
             // the ground, sounding each flip.
-            bounceAI = new AIMeander(Parent, silent: true) { FlipOnTouch = false, OnFlip = PlayBounceSound, FlipOnGroundOnly = false };
+            bounceAI = new AIMeander(Parent, true, JVal.Null) { FlipOnTouch = false, OnFlip = PlayBounceSound, FlipOnGroundOnly = false };
             this.shellSprite = shellSprite;
         }
 

@@ -32,7 +32,7 @@ namespace RalsaFen.Entities {
             base.SetProperties(json);
             if (json.ContainsKey("flipOnTouch")) {
                 if (json["flipOnTouch"].IsBool) {
-                    flipOnTouch = (bool)((JBool)json["flipOnTouch"]);
+                    flipOnTouch = (bool)json["flipOnTouch"];
                 }
             }
         }

@@ -8,7 +8,7 @@ public readonly struct SpeedScalar
     public readonly float BaseScalar;
     public readonly float CustomScalar;
 
-    public SpeedScalar(double baseScalar, double customScalar) : this((float)baseScalar, (float)customScalar)
+    public SpeedScalar(double baseScalar, double customScalar = 1) : this((float)baseScalar, (float)customScalar)
     {
     }
 
@@ -69,7 +69,9 @@ public readonly struct SpeedScalar
     /// <summary>
     /// The effective speed is the product of both parts, e.g. (0.5, 2) gives 1.
     /// </summary>
-    public static explicit operator double(SpeedScalar scalar)
+    public static implicit operator SpeedScalar((double BaseScalar, double CustomScalar) scalar) => new SpeedScalar(scalar.BaseScalar, scalar.CustomScalar);
+
+    public static implicit operator double(SpeedScalar scalar)
     {
         return scalar.BaseScalar * scalar.CustomScalar;
     }

@@ -13,5 +13,13 @@ namespace RalsaFen.Entities
         /// The values are implicit, so a new outcome should go at the end.
         /// </summary>
         Hit,
+        /// <summary>
+        /// The stomp does not count: the stomper touches the entity and is hurt.
+        /// </summary>
+        Hurt,
+        /// <summary>
+        /// Kills like Bounce but without the stomp sound; WithBounceSound turns it into Bounce.
+        /// </summary>
+        Die,
     }
 }

@@ -8,7 +8,7 @@ public static class StompResultExtensions
     /// </summary>
     public static StompResult ApplyDefaultEffects(this StompResult result, Entity entity)
     {
-        if (result == StompResult.Bounce)
+        if (result == StompResult.Bounce || result == StompResult.Die)
         {
             entity.Die(false);
             entity.PreserveSpeed = false;
@@ -21,5 +21,10 @@ public static class StompResultExtensions
                 entity.Position, true, false, 15);
         }
         return result;
+    }
+
+    public static StompResult WithBounceSound(this StompResult result)
+    {
+        return result == StompResult.Die ? StompResult.Bounce : result;
     }
 }

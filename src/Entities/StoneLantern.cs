@@ -25,7 +25,7 @@ public class StoneLantern : TileEntity {
     /// The sprite is offset from BlueLanternSpriteMinusOne by the enum value, so the enum order has
     /// to match the asset order.
     /// </summary>
-    private static AssetType AssetFromType(LanternType type) => AssetType.BlueLanternSpriteMinusOne + (int)type;
+    private static AssetType AssetFromType(LanternType type) => AssetType.StoneLanternBlueSprite + (int)type;
 
     public override List<FieldInfo> GatherFields(List<FieldInfo> fields) => base.GatherFields(fields.Add(typeof(StoneLantern).GetFields(Entity.PubPrivInst)));
 

@@ -18,7 +18,7 @@ namespace RalsaFen.Entities
         /// sprites in the same order as VillagerType.
         /// </summary>
         public Villager(int id, JVal data, Vector2 pos, VillagerType type)
-            : base(id, Assets.Get<ISprite>(AssetType.VillagerHuman1 + (int)type), data, pos)
+            : base(id, Assets.Get<ISprite>(AssetType.Villager1Sprite + (int)type), data, pos)
         {
             VillagerType = type;
             animSpeed = 0.5;

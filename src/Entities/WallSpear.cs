@@ -22,7 +22,7 @@ namespace RalsaFen.Entities
         { }
 
         public WallSpear(int id, JVal data, Vector2 pos)
-            : base(id, Assets.Get<ISprite>(AssetType.YuzuSpearSprite), data, pos, rememberInitialPosition: true)
+            : base(id, Assets.Get<ISprite>(AssetType.YuzuSpearSprite), data, pos)
         {
             IsPlatform = true;
         }

@@ -23,7 +23,7 @@ namespace RalsaFen.Entities
         {
             // An explicit draw order from data wins; otherwise it draws over tiles so it appears
             // inside the well.
-            DrawOrder = drawOrder ?? SpriteDrawOrder.OverridingTile;
+            DrawOrder = drawOrder ?? SpriteDrawOrder.Foreground;
             RenderOffset = new Vector2(0.0, 6.0);
         }
 

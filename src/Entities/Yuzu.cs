@@ -122,7 +122,7 @@ namespace RalsaFen.Entities
 
         public override void SetDefaultCutsceneSprite()
         {
-            if (State == PlayerState.None)
+            if (State == PlayerState.YuzuFox)
                 State = PlayerState.YuzuDefault;
 
             base.SetDefaultCutsceneSprite();
@@ -307,7 +307,7 @@ namespace RalsaFen.Entities
             // is forced to default.
             switch (this.State)
             {
-                case PlayerState.None:
+                case PlayerState.YuzuFox:
                 case PlayerState.YuzuDefault:
                     break;
 
@@ -396,7 +396,7 @@ namespace RalsaFen.Entities
         public override int JumpCount => State == PlayerState.YuzuBird && Vehicle == null ? 2 : 1;
         public override bool AdvanceSwimPhysics => State == PlayerState.YuzuShark && Vehicle == null;
         public override bool SlipPhysics => base.SlipPhysics && State != PlayerState.YuzuSnow;
-        public override bool CanBreakBlocks => this.VehicleType == VehicleType.Bootie || (this.State != PlayerState.None && this.VehicleType != VehicleType.Cloud);
+        public override bool CanBreakBlocks => this.VehicleType == VehicleType.Bootie || (this.State != PlayerState.YuzuFox && this.VehicleType != VehicleType.Cloud);
         public override bool ImmuneToLava => State == PlayerState.YuzuDragon && this.VehicleType == VehicleType.None;
         public override PlayerType? Type => PlayerType.Yuzu;
         public override PlayerState? Super => PlayerState.YuzuSuperFox;
@@ -407,7 +407,7 @@ namespace RalsaFen.Entities
         {
             // Relies on enum order; anything outside None..YuzuShark is not a form of this
             // character.
-            return state < PlayerState.None || state > PlayerState.YuzuShark;
+            return state < PlayerState.YuzuFox || state > PlayerState.YuzuShark;
         }
 
         protected override void ApplyPowerDownEffects(PlayerState state)

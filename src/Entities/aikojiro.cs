@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Franca;
+using Easing = Franca.Easing;
 
 namespace RalsaFen.Entities
 {

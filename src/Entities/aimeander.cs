@@ -82,7 +82,7 @@ namespace RalsaFen.Entities
         /// Checks for solid ground just past the leading foot, 0.33 below last tick's bottom; with
         /// no parent or map there is no floor.
         /// </summary>
-        public static bool HasFloor(Entity parent, bool left)
+        public static bool HasFloor(Entity parent, bool left = false)
         {
 
             if (parent == null || parent.Map == null) return false;

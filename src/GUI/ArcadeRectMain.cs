@@ -109,7 +109,7 @@ namespace RalsaFen.GUI
         public void Move(InputDirection dir, GameInput e)
         {
             // With an empty list the cursor stays at 0 and no sound plays.
-            if (dir == InputDirection.Center || options.Count == 0)
+            if (dir == InputDirection.None || options.Count == 0)
                 return;
 
             if (dir == InputDirection.Up || dir == InputDirection.Down)

@@ -51,14 +51,14 @@ namespace RalsaFen.GUI {
             string processed = StringMacros.ProcessBinds(BonusRealmMsgText);
 
             // calculate content rectangle
-            Rectangle rect = new Rectangle(x, y, Rect.Width * CellPixels, Rect.Height * CellPixels).Deflate(CellPixels);
+            Rectangle rect = new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize).Deflate(Core.TileSize);
 
             // draw message text
             MainFont.DrawInto(processed, rect, Core.Colors.TextColor, HAlign.Left, VAlign.Center, true, true, Core.Colors.TextStroke);
 
             // draw help text
-            int helpX = x - Rect.Left * WindowRect.CellPixels;
-            int helpY = y - Rect.Top * WindowRect.CellPixels;
+            int helpX = x - Rect.Left * Core.TileSize;
+            int helpY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(Help, helpX, helpY);
 

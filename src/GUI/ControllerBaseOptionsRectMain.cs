@@ -123,7 +123,7 @@ namespace RalsaFen.GUI
             if (binding)
                 return;
 
-            if (dir == InputDirection.Center)
+            if (dir == InputDirection.None)
                 return;
 
             if (dir == InputDirection.Left || dir == InputDirection.Right)
@@ -238,7 +238,7 @@ namespace RalsaFen.GUI
 
             // The help text depends on whether the active controller type matches this window's
             // device; only the matching device gets the Rebind/Unbind hints.
-            if (IsCorrectInputDevice((Core.ControllerType == SonicController.KeyboardAndMouse) ? InputDevice.Keyboard : InputDevice.Gamepad))
+            if (IsCorrectInputDevice((Core.ControllerType == ControllerType.Keyboard) ? InputDevice.Keyboard : InputDevice.Gamepad))
             {
                 Window.DrawHelpText(binding ? BindingHelpText : HelpText, x, y);
             }

@@ -396,8 +396,8 @@ namespace RalsaFen.GUI
             // This centres the window on a 480x270 screen. For example, with rect.Right at 15 and
             // a tile size of 16, X = (480 - 240) / 2 = 120. Y is then pushed down by half the
             // help-text height so the help text fits.
-            warpWindow.X = (480 - (rect.Right * Window.TileSize)) / 2;
-            warpWindow.Y = (270 - (rect.Bottom * Window.TileSize)) / 2;
+            warpWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
+            warpWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
             warpWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -451,8 +451,8 @@ namespace RalsaFen.GUI
             unsuppressMenu.Reset();
 
             var rect = unsuppressMenuWindow.CalculateWindowRect();
-            unsuppressMenuWindow.X = (480 - (rect.Right * Window.TileSize)) / 2;
-            unsuppressMenuWindow.Y = (270 - (rect.Bottom * Window.TileSize)) / 2;
+            unsuppressMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
+            unsuppressMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
             unsuppressMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -494,8 +494,8 @@ namespace RalsaFen.GUI
             flagsMenu.Reset();
 
             var rect = flagsMenuWindow.CalculateWindowRect();
-            flagsMenuWindow.X = (480 - (rect.Right * Window.TileSize)) / 2;
-            flagsMenuWindow.Y = (270 - (rect.Bottom * Window.TileSize)) / 2;
+            flagsMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
+            flagsMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
             flagsMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -560,8 +560,8 @@ namespace RalsaFen.GUI
             sceneMenu.Reset();
 
             Rectangle rect = sceneWindow.CalculateWindowRect();
-            sceneWindow.X = (480 - (rect.Right * Window.TileSize)) / 2;
-            sceneWindow.Y = (270 - (rect.Bottom * Window.TileSize)) / 2;
+            sceneWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
+            sceneWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
             sceneWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -599,12 +599,12 @@ namespace RalsaFen.GUI
             base.Render(batch, x, y, pal);
             batch.End();
 
-            int lineHeight = Window.TileSize;
+            int lineHeight = Core.TileSize;
             // This centres a block of VisibleRows rows vertically inside the window. For example,
             // with a window height of 13 tiles and 12 rows, the block starts half a tile below the
             // window's top edge.
-            int topY = y + ((this.Rect.Height * Window.TileSize) - (VisibleRows * lineHeight)) / 2;
-            int centerX = Calc.Floor(x + (Rect.Width * Window.TileSize) / 2);
+            int topY = y + ((this.Rect.Height * Core.TileSize) - (VisibleRows * lineHeight)) / 2;
+            int centerX = Calc.Floor(x + (Rect.Width * Core.TileSize) / 2);
             int optionLeft = centerX - 112;
             int optionRight = centerX + 112;
 
@@ -695,8 +695,8 @@ namespace RalsaFen.GUI
             ScrollableWindow.DrawScrollIndicators(batch, this.scroll, this,
                 x, y, this.DebugCount, VisibleRows);
 
-            int helpLeft = x - (this.Rect.Left * Window.TileSize);
-            int helpTop = y - (this.Rect.Top * Window.TileSize);
+            int helpLeft = x - (this.Rect.Left * Core.TileSize);
+            int helpTop = y - (this.Rect.Top * Core.TileSize);
             // toggleOptions starts empty, so every entry listed in openOptions shows the rebind
             // help text.
             if (toggleOptions.Contains(this.cursor))

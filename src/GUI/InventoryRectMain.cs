@@ -227,7 +227,7 @@ namespace RalsaFen.GUI {
 		private void DrawItem(SpriteBatch batch, InventoryState inv, int index, Vector2 pos) {
 			if (inv == null) return;
 			InventoryItems item = inv.Contents[index];
-			if (item == InventoryItems.Nothing) return;
+			if (item == InventoryItems.None) return;
 			InventoryItemProps props = item.GetProps();
 			if (props == null) return;
 			ISprite itemSpr = Assets.Get<ISprite>(props.Sprite);

@@ -24,7 +24,7 @@ namespace RalsaFen.GUI {
             batch.End(); // flush
 
             // The text box is inset by one cell across and half a cell up and down.
-            MainFont.DrawInto(StringMacros.ProcessBinds(ExitHelp), new Rectangle(x, y, Rect.Width * WindowRect.CellPixels, Rect.Height * WindowRect.CellPixels).Deflate(WindowRect.CellPixels, WindowRect.CellPixels / 2), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
+            MainFont.DrawInto(StringMacros.ProcessBinds(ExitHelp), new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize).Deflate(Core.TileSize, Core.TileSize / 2), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
 
             batch.BeginPalette();
         }

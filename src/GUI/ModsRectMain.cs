@@ -136,8 +136,8 @@ namespace RalsaFen.GUI {
             ScrollableWindow.DrawScrollIndicators(batch, scroll, this, x, y, mods, VisibleRows);
 
             // draw help text
-            int helpX = x - Rect.Left * WindowRect.CellPixels;
-            int helpY = y - Rect.Top * WindowRect.CellPixels;
+            int helpX = x - Rect.Left * Core.TileSize;
+            int helpY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(HelpText, helpX, helpY);
 

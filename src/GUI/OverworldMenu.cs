@@ -23,24 +23,19 @@ namespace RalsaFen.GUI {
             rootMenu = new Menu(
                 new MenuOption(
                     () => WarpVillageText,
-                    action:     this.WarpVillage,
-                    fixedWidth: 240, allowWarpOnOpened : true),
+                    240, 0, HAlign.Center, this.WarpVillage),
                 new MenuOption(
                     () => WarpHubText,
-                    action:     this.WarpPortalRealm, 
-                    fixedWidth: 240),
+                    240, 0, HAlign.Center, this.WarpPortalRealm),
                 new MenuOption(
                     () => ChangeDifficultyText, 
-                    action:     this.OpenDifficulty,
-                    fixedWidth: 240, allowWarpOnOpened:true),
+                    240, 0, HAlign.Center, this.OpenDifficulty),
                 new MenuOption(
                     () => OptionsText,
-                    action:     this.OpenOptions,
-                    fixedWidth: 240, allowWarpOnOpened: true),
+                    240, 0, HAlign.Center, this.OpenOptions),
                 new MenuOption(
                     () => SaveExitText,
-                    action:     this.ExitToTitle,
-                    fixedWidth: 240, allowWarpOnOpened: true)
+                    240, 0, HAlign.Center, this.ExitToTitle)
 
             ) { OnRender = WindowRect.RenderRootWindow };
 
@@ -49,16 +44,13 @@ namespace RalsaFen.GUI {
             warplessRoot = new Menu(
                 new MenuOption(
                     () => ChangeDifficultyText,
-                    action:     this.OpenDifficulty,
-                    fixedWidth: 240, allowWarpOnOpened: true),
+                    240, 0, HAlign.Center, this.OpenDifficulty),
                 new MenuOption(
                     () => OptionsText,
-                    action:     this.OpenOptions,
-                    fixedWidth: 240, allowWarpOnOpened: true),
+                    240, 0, HAlign.Center, this.OpenOptions),
                 new MenuOption(
                     () => SaveExitText,
-                    action:     this.ExitToTitle,
-                    fixedWidth: 240, allowWarpOnOpened: true)
+                    240, 0, HAlign.Center, this.ExitToTitle)
 
             ) { OnRender = WindowRect.RenderRootWindow };
 
@@ -291,7 +283,7 @@ namespace RalsaFen.GUI {
         /// screen, the window goes below the middle; otherwise it goes above. This keeps the window
         /// from covering the player.
         /// </summary>
-        public void OpenInventory(Vector2? playerScreenPos) {
+        public void OpenInventory(Vector2? playerScreenPos = null) {
             Menu.PlayAcceptSound();
             // Unlike the other sub-windows, the inventory is not reset before it is measured.
             Rectangle r = inventory.CalculateWindowRect();

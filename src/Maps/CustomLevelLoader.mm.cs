@@ -588,7 +588,7 @@ namespace RalsaFen.Maps {
             return null;
         }
 
-        public Entity GetNearestPlayer(double x, double y, double maxDist = double.MaxValue) {
+        public Entity GetNearestPlayer(double x = 0, double y = 0, double maxDist = double.MaxValue) {
             return GetNearestPlayer<Entity>(x, y, maxDist);
         }
         public Entity GetNearestPlayer<T>(double x, double y, double maxDist = double.MaxValue) where T : Entity {
@@ -748,7 +748,7 @@ namespace RalsaFen.Maps {
                 System.Console.WriteLine("Warning! Could not deactivate layer '" + name + "' in map '" + Parent.MapName + "': layer not found or already inactive");
             }
         }
-        public MapLayer GetLayer(string name, bool active) {
+        public MapLayer GetLayer(string name, bool active = false) {
             var layers = active ? ActiveLayers : Layers;
             if (layers != null) {
                 foreach (var layer in layers) {

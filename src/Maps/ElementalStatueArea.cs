@@ -92,7 +92,7 @@ namespace RalsaFen.Maps {
             foreach (Point point in this.TileArea.Points) {
                 // The particle is placed at the horizontal centre and bottom of its tile.
                 ParticleRef pref = Core.SpawnParticle(AssetType.ParticleElePrisonGate, new Vector2(point.X + 0.5, point.Y + 1), false, true, 10);
-                pref.Value.Animation = this.IsTop ? AnimType.ElePrisonGateTopIdle : AnimType.ElePrisonGateIdle;
+                pref.Value.Animation = this.IsTop ? AnimType.Emote3 : AnimType.Idle;
                 pref.Value.Palette = Sprites.Palette.GetPalette("ep-gate" + i);
 
                 bool closed = true;

@@ -63,7 +63,7 @@ namespace RalsaFen.Maps
         /// <param name="id"></param>
         /// <param name="pos"></param>
         /// <param name="nextID"></param>
-        public PathNode(int id, Franca.Vector2 pos, int nextID, PathType type, float speed, bool? pauseOffscreen, bool? pauseOnPlayerDeath, float? unpauseRange)
+        public PathNode(int id, Franca.Vector2 pos, int nextID, PathType type, float speed, bool? pauseOffscreen = null, bool? pauseOnPlayerDeath = null, float? unpauseRange = null)
         {
             ID = id;
             Position = pos;

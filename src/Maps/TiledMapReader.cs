@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using File = System.IO.File;
 using System.Linq;
 using CenteredRectangle = Franca.Rectangle;
 using CenteredPoint = Franca.Point;

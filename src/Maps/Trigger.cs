@@ -280,7 +280,7 @@ namespace RalsaFen.Maps
         /// <param name="map"></param>
         /// <param name="player"></param>
         /// <returns></returns>
-        public bool Activate(OverworldMode overworld, MapInstance map, Entities.Player player, Maps.OverworldState state)
+        public bool Activate(OverworldMode overworld, MapInstance map, Entities.Player player, OverworldState state)
         {
             switch (this.Type)
             {

@@ -10,7 +10,7 @@ namespace RalsaFen.Maps
         public readonly bool Flip;
         public readonly string SceneName;
 
-        public ZoneDestination(string mapName, PointF position, bool flip, string sceneName)
+        public ZoneDestination(string mapName, PointF position = default, bool flip = false, string sceneName = null)
         {
             MapName = mapName;
             Position = position;

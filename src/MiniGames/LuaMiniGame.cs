@@ -4,17 +4,10 @@ using System.Runtime.CompilerServices;
 using Franca;
 using Franca.Audio;
 using KeraLua;
-using RalsaFen.Api;
-using RalsaFen.Input;
 using RalsaFen.Maps;
 using RalsaFen.Sprites;
-using RalsaFen.State;
-using RalsaFen.Resources;
-using RalsaFen.MapObjects;
 using RalsaFen.Localization;
 
-using SaveMode = RalsaFen.SavefileManager.SaveMode;
-using RalsaFen.Sprites.FOV3D;
 
 using Platform = Franca.Platform;
 using Time = RalsaFen.Time;

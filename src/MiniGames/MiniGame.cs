@@ -159,14 +159,6 @@ namespace RalsaFen.MiniGames {
         public SizeF Scale { get; set; }
     }
 
-    public enum SpriteBatchState {
-        Inactive,
-
-        ActiveStandard,
-
-        ActivePalette
-    }
-
     /// <summary>
     /// Base for arcade mini games. It tracks the shared SpriteBatch's begin/end state, snapshots
     /// input each frame for edge detection, and wraps asset loading and text drawing.
@@ -772,7 +764,7 @@ namespace RalsaFen.MiniGames {
         /// Text and binary files are loaded relative to the content root only when isBuiltin is
         /// set; otherwise the path is used as given. An unknown type throws.
         /// </summary>
-        public static MiniGameResource LoadResource(ContentManager content, MiniGameResourceType type, string file, bool isBuiltin) {
+        public static MiniGameResource LoadResource(ContentManager content, MiniGameResourceType type, string file, bool isBuiltin = false) {
             switch (type) {
                 case MiniGameResourceType.Image:
                     return new MiniGameResource(content.LoadTexture(file, isStatic: true, cacheByPath: false, premultiply: false));

@@ -2826,7 +2826,7 @@ end)(),
 
 			if (isBuiltin)
 			{
-				var root = Content.ContentRoot;
+				var root = Core.Content.ContentRoot;
 
 				// The path is resolved to a full path before the prefix check, so ".." segments
 				// that leave the root are rejected.
@@ -2875,9 +2875,9 @@ end)(),
 				{
 					file = Platform.CombinePaths(msRoot, file);
 				}
-				else if (!StringHelper.CaseInsensitiveComparer.Equals(msRoot, Content.ContentRoot))
+				else if (!StringHelper.CaseInsensitiveComparer.Equals(msRoot, Core.Content.ContentRoot))
 				{
-					file = Platform.CombinePaths(Content.ContentRoot, file);
+					file = Platform.CombinePaths(Core.Content.ContentRoot, file);
 				}
 			}
 

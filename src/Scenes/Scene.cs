@@ -118,7 +118,7 @@ namespace RalsaFen.Scenes
             }
         }
 
-        public void ChangeScene(Map map, Scene scene)
+        public void ChangeScene(Map map, Scene scene = null)
         {
             Core.Container.ChangeMode(new Game(Core.Container, map, new PointF(), scene, false));
         }
@@ -149,11 +149,11 @@ namespace RalsaFen.Scenes
                 return;
             }
 
-            Core.Container.EnterLevel(path, levelKey);
+            Core.Container.EnterLevel(path, levelKey, true);
         }
 
 
-        public void ExitToOverworld(bool clearCurrentLevel)
+        public void ExitToOverworld(bool clearCurrentLevel = false)
         {
             if (clearCurrentLevel)
             {
@@ -162,7 +162,7 @@ namespace RalsaFen.Scenes
             Core.Container.EnterOverworld(null, false);
         }
 
-        public PauseAction Pause(double seconds, bool realTime = false, Action<double> onTick = null)
+        public PauseAction Pause(double seconds = 1, bool realTime = false, Action<double> onTick = null)
         {
             return Pause(TimeSpan.FromTicks((long)(1e7 * seconds)), realTime, onTick);
         }
@@ -247,7 +247,7 @@ namespace RalsaFen.Scenes
             return new CameraMove(x * 16d, y * 16d, center, lerpTime);
         }
 
-        public CameraMove MoveCamera(Vector2 pos, bool center, double lerpSeconds)
+        public CameraMove MoveCamera(Vector2 pos, bool center = true, double lerpSeconds = 1)
         {
             return MoveCamera(pos.X, pos.Y, center, TimeSpan.FromSeconds(lerpSeconds));
         }
@@ -300,7 +300,7 @@ namespace RalsaFen.Scenes
             }
         }
 
-        public void PlayMusic(AssetType type, bool loop)
+        public void PlayMusic(AssetType type, bool loop = true)
         {
             Music music;
             try
@@ -356,7 +356,7 @@ namespace RalsaFen.Scenes
             }
         }
 
-        public static Map PrepScene(ref Scene scene, string sceneName, Map sceneMap)
+        public static Map PrepScene(ref Scene scene, string sceneName, Map sceneMap = null)
         {
             if (scene != null)
             {

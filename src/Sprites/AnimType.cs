@@ -78,6 +78,10 @@ namespace RalsaFen.Sprites
         /// <summary>
         /// Emote N is 128 + (N - 1); for example Emote10 is 137 and Emote32 is 159.
         /// </summary>
-        Emote32 = 128 + 31
+        Emote32 = 128 + 31,
+        /// <summary>
+        /// No animation, as when no override is set.
+        /// </summary>
+        None = -1
     }
 }

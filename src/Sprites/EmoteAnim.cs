@@ -5,7 +5,7 @@ namespace RalsaFen.Sprites
     /// <summary>
     /// Index 0 is invalid, so default(EmoteAnim) never passes IsValidEmote.
     /// </summary>
-    public readonly struct EmoteAnim
+    public readonly partial struct EmoteAnim
     {
         /// <summary>The anim index. Must be between 1-32. (NOTE: Different from the Anim type in PlayerSprite.) 0 is an invalid value.</summary>
         public readonly int Index;

@@ -15,13 +15,13 @@ namespace RalsaFen.Sprites
         /// <summary>
         /// Each getter has a second overload that also returns an int through the out parameter f.
         /// </summary>
-        ISpriteFrame GetStanding(AnimState state, bool carrying);
+        ISpriteFrame GetStanding(AnimState state, bool carrying = false);
         /// <summary>
         /// Same frame as the overload before it, plus the int f.
         /// </summary>
         ISpriteFrame GetStanding(AnimState state, bool carrying, out int f);
 
-        ISpriteFrame GetIdle(AnimState state, bool carrying);
+        ISpriteFrame GetIdle(AnimState state, bool carrying = false);
         ISpriteFrame GetIdle(AnimState state, bool carrying, out int f);
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace RalsaFen.Sprites
         /// <summary>
         /// Moving frame for the given state and carrying flag.
         /// </summary>
-        ISpriteFrame GetMoving(AnimState state, bool carrying);
+        ISpriteFrame GetMoving(AnimState state, bool carrying = false);
         ISpriteFrame GetMoving(AnimState state, bool carrying, out int f);
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace RalsaFen.Sprites
         /// <summary>
         /// Selects an emote by its int index instead of by AnimType.
         /// </summary>
-        ISpriteFrame GetEmote(AnimState state, bool carrying, int emoteIndex);
+        ISpriteFrame GetEmote(AnimState state, bool carrying, int emoteIndex = 1);
         /// <summary>
         /// Same emote lookup, also returning the int f.
         /// </summary>

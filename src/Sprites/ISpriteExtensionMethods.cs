@@ -4,6 +4,10 @@ namespace RalsaFen.Sprites
 {
     public static class ISpriteExtensionMethods
     {
+        /// <summary>
+        /// True when there is no sprite object at all, compared by reference.
+        /// </summary>
+        public static bool IsRefNull(this ISprite sprite) => ReferenceEquals(sprite, null);
 
         public static Palette GetBaseDefaultPalette(this ISprite sprite)
         {

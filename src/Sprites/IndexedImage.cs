@@ -1,3 +1,4 @@
+using System;
 using Franca;
 using Franca.Png;
 

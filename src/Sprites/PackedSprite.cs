@@ -202,7 +202,7 @@ namespace RalsaFen.Sprites
                 // Emotes may be named emote, emote2, emote3, etc.
                 string key = (index == 1) ? emoteKey : (emoteKey + (index.ToStringInvariant()));
 
-                AnimType type = (AnimType)((int)AnimType.Emote + i);
+                AnimType type = (AnimType)((int)AnimType.Emote1 + i);
 
                 var anim = GetAnimation(key, type.ToString(), false);
                 if (anim != null)

@@ -162,7 +162,7 @@ namespace RalsaFen.Maps.LayerScript {
                 case LSTokenType.Pi: return new LSExpValue(Math.PI);
                 case LSTokenType.Tau: return new LSExpValue(Math.PI * 2);
                 // TimeStep is read once here at parse time and stored as a constant.
-                case LSTokenType.TimeStep: return new LSExpValue(TimeStep.TotalSeconds);
+                case LSTokenType.TimeStep: return new LSExpValue(Core.Container.TimeStep.TotalSeconds);
                 case LSTokenType.ParenOpen: {
                         LSToken id = Consume(tokens, ref index, LSTokenType.Ident);
                         LSExp exp = Expression(tokens, ref index, name);

@@ -1,5 +1,4 @@
 using Franca;
-using Franca.Json;
 using Franca.Localization;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;

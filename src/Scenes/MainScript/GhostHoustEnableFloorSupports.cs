@@ -1,5 +1,4 @@
 using Franca;
-using Franca.Json;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
 using RalsaFen.Scenes;

@@ -6,7 +6,6 @@ using Franca.Localization;
 using RalsaFen.Entities;
 using RalsaFen.Dialogue;
 
-using static RalsaFen.Maps.MapInstanceExtensions;
 
 namespace RalsaFen.Scenes.MainScript
 {

@@ -53,14 +53,14 @@ namespace RalsaFen.Scenes.MainScript {
 			
 			// Akko emotes facing right, toward where Kiri stopped, between the dialogue sequences.
 			// This is why the conversation is split instead of being one sequence.
-			yield return Emote(Akko, Direction.Right, 1.33);
+			yield return Emote(Akko, 1, 1.33);
 
 			yield return 
 			Dialogue(new Sequence2("Kiri"));
 
 			// A second emote before the last sequence. Removing it would let Sequence2 and
 			// Sequence3 play back to back.
-			yield return Emote(Akko, Direction.Right, 1.33);
+			yield return Emote(Akko, 1, 1.33);
 
 			yield return 
 			Dialogue(new Sequence3("Kiri"));

@@ -1,5 +1,4 @@
 using Franca;
-using Franca.Json;
 using RalsaFen.Dialogue;
 using RalsaFen.Entities;
 using RalsaFen.Sprites;
@@ -85,7 +84,7 @@ namespace RalsaFen.Scenes.MainScript
         /// Walks Yuzu to x = 46 facing right. On a repeat visit she only waves and the ghost never
         /// appears, so callers must not run EndCutscene in that case.
         /// </summary>
-        public static IEnumerable<ISceneAction> StartCutscene(Scene scene, bool seenBefore, DialogSequence preDialogue)
+        public static IEnumerable<ISceneAction> StartCutscene(Scene scene, bool seenBefore, DialogSequence preDialogue = null)
         {
             var yuzu = scene.Yuzu.GetEntity();
             var ghost = scene.Ghost.GetEntity();

@@ -186,12 +186,12 @@ namespace RalsaFen.Scenes.MainScript
             // Yuzu's palette cycles with Akko's animation frame. Calc.Mod keeps the index inside
             // the array, so frame 7 with 3 palettes picks index 1.
             Action<double> setYuzuPalette = _ => yuzu.Pal = Palette.GetPalette(healPals[(int)Calc.Mod(akko.AnimFrame, healPals.Length)]);
-            yield return Pause(0.5, setYuzuPalette);
+            yield return Pause(0.5, false, setYuzuPalette);
             // There are five orbs, indexed 0 to 4. Each index is matched against
             // ElementalOrb.Element.
             for (int i = 0; i < 5; ++i)
             {
-                yield return Pause(0.5, setYuzuPalette);
+                yield return Pause(0.5, false, setYuzuPalette);
                 var orb = GetOrb(Map, i);
                 // If the palette lookup fails, palColors falls back to its default value.
                 if (!Palette.TryGetPaletteColors(Palette.GetPalette($"ep-orb{i}"), out var palColors))
@@ -260,9 +260,9 @@ namespace RalsaFen.Scenes.MainScript
                     {
                         yuzuParticle.Value.Palette = pal;
                     }
-                    yield return Pause(0.1, setYuzuPalette);
+                    yield return Pause(0.1, false, setYuzuPalette);
                 }
-                yield return Pause(0.4, setYuzuPalette);
+                yield return Pause(0.4, false, setYuzuPalette);
                 // The orb is powered, and the shield sound played, only when an orb was found. The
                 // visual effect still runs without one.
                 if (orb != null)
@@ -270,7 +270,7 @@ namespace RalsaFen.Scenes.MainScript
                     Audio.PlaySound(AssetType.SfxShield, 2, 0.75);
                     orb.Powered = true;
                 }
-                yield return Pause(0.5, setYuzuPalette);
+                yield return Pause(0.5, false, setYuzuPalette);
                 // Fade-out: slot 1 stays transparent and slots 2 to 4 empty from the left. j = 0
                 // keeps palColors[2] to palColors[4], j = 1 keeps slots 3 and 4, and j = 2 keeps
                 // only slot 4.
@@ -286,7 +286,7 @@ namespace RalsaFen.Scenes.MainScript
                     {
                         yuzuParticle.Value.Palette = pal;
                     }
-                    yield return Pause(0.1, setYuzuPalette);
+                    yield return Pause(0.1, false, setYuzuPalette);
                 }
                 // The particles are marked dead only after both fades, so they stay visible
                 // through the whole effect.
@@ -298,7 +298,7 @@ namespace RalsaFen.Scenes.MainScript
                 {
                     yuzuParticle.Value.Dead = true;
                 }
-                yield return Pause(0.5, setYuzuPalette);
+                yield return Pause(0.5, false, setYuzuPalette);
             }
             // Clears Akko's emote and restores Yuzu's normal palette once all five orbs are done.
             akko.Emote(default);

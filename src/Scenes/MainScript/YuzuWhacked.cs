@@ -1,5 +1,4 @@
 using Franca;
-using Franca.Json;
 using RalsaFen.Entities;
 using RalsaFen.Maps;
 using RalsaFen.Particles;
@@ -167,14 +166,14 @@ namespace RalsaFen.Scenes.MainScript
                 yuzu.StopSuperFox();
 
             var whacked = Assets.Get<ISprite>(AssetType.YuzuInjuredSprite);
-            if (yuzu.State > PlayerState.Normal || yuzu.Vehicle != null)
+            if (yuzu.State > PlayerState.YuzuDefault || yuzu.Vehicle != null)
             {
                 yuzu.ExitAndDespawnVehicle();
                 Player.PlayPoofSound();
                 Core.SpawnParticle(ParticlePool.Get(Assets.Get<ISprite>(AssetType.ParticlePowerDown), new Vector2(yuzu.X, yuzu.Y - 1), true, false, 8, false, false));
                 yuzu.ChangeStateDefault(true);
             }
-            else if (yuzu.State == PlayerState.Small)
+            else if (yuzu.State == PlayerState.YuzuFox)
                 yuzu.SetSprite(whacked);
 
             yuzu.CancelMeleeAttack();

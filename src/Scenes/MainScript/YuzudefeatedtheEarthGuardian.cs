@@ -18,7 +18,7 @@ namespace RalsaFen.Scenes.MainScript
         public override void Setup()
         {
             Entities.Entity yuzu = Yuzu.GetEntity();
-            Entities.Entity earthGuardian = this.Character.GetEntity("EarthGuardian");
+            Entities.Entity earthGuardian = Character.GetEntity("EarthGuardian");
             // Places the two characters at X 14 and 18, four units apart, so they stand facing
             // each other in the frame.
             yuzu.X = 14;
@@ -44,11 +44,11 @@ namespace RalsaFen.Scenes.MainScript
         public override IEnumerable<ISceneAction> Script()
         {
             yield return Dialogue(new Sequence1("Yuzu"));
-            yield return Emote(Yuzu, (int)PlayerAnimations.ThumbsUp, 1);
+            yield return Emote(Yuzu, (int)YuzuAnim.ThumbsUp, 1);
             yield return Dialogue(new Sequence2("Yuzu"));
-            yield return Emote(Yuzu, (int)PlayerAnimations.Offended, 1);
+            yield return Emote(Yuzu, (int)YuzuAnim.Offended, 1);
             yield return Dialogue(new Sequence3("Yuzu"));
-            yield return Emote(Yuzu, (int)PlayerAnimations.AngryPose, 1);
+            yield return Emote(Yuzu, (int)YuzuAnim.AngryPose, 1);
             yield return Dialogue(new Sequence4("Yuzu"));
         }
 

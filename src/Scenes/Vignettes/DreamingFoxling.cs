@@ -5,11 +5,8 @@ using System.Collections.Generic;
 using static Franca.Calc;
 using EntityShim = RalsaFen.Entities.Entity;
 using PlayerShim = RalsaFen.Entities.Player;
-using static RalsaFen.Scenes.Actions.SceneActions;
-using static RalsaFen.Dialogue.DialogueFactory;
 using RalsaFen.Entities;
 using static Franca.Easing.Interpolator;
-using AnimSpeed = RalsaFen.Physics.AnimationSpeed;
 using Vector2 = Franca.Vector2;
 
 namespace RalsaFen.Scenes.Vignettes;

@@ -1,0 +1,2 @@
+function render() drawtext("barkanoid", 8, 8) end
+function accept() exit() end

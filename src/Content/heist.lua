@@ -1,0 +1,2 @@
+function render() drawtext("heist", 8, 8) end
+function accept() exit() end

@@ -1,0 +1,14 @@
+// Stand-in for the Franca engine's RenderTarget (a plain device part: a texture that drawing would go to).
+namespace Franca
+{
+    public class RenderTarget : Texture
+    {
+        private readonly bool depthStencil;
+
+        public RenderTarget(int width, int height, bool depthStencil = false)
+            : base(width, height, false)
+        {
+            this.depthStencil = depthStencil;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the Franca engine's LocMetadataAttribute (written from its callers).
+using System;
+
+namespace Franca.Localization
+{
+    /// <summary>
+    /// A key/value note for translators on a localizable field, such as the character who speaks
+    /// the line.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class LocMetadataAttribute : Attribute
+    {
+        public LocMetadataAttribute(string key, string value, bool character = false)
+        {
+            this.Key = key;
+            this.Value = value;
+            this.Character = character;
+        }
+
+        public string Key { get; }
+
+        public string Value { get; }
+
+        public bool Character { get; }
+    }
+}
