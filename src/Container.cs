@@ -1102,6 +1102,8 @@ namespace RalsaFen
                             this.mode.Navigate(this.navHDir, this.navHEvent);
                         }
                     }
+                    else
+                        this.keyRepeatH.Stop();
                     if (this.navVEvent.HasInput())
                     {
                         if (this.keyRepeatV.TryInput(this.navVEvent))
@@ -1109,6 +1111,8 @@ namespace RalsaFen
                             this.mode.Navigate(this.navVDir, this.navVEvent);
                         }
                     }
+                    else
+                        this.keyRepeatV.Stop();
                 }
                 // Navigation events are cleared every frame, so a direction that is no longer
                 // pressed does not keep repeating.

@@ -8,17 +8,17 @@ public enum PlayerState
     YuzuFox,
     YuzuDefault,
     YuzuEarth,
-    YuzuShark,
     YuzuSnow,
     YuzuBird,
     YuzuDragon,
     YuzuArmor,
+    YuzuShark,
 
     YuzuSuperFox,
 
     KiriDefault,
     KiriStealth,
-    KiriSnorkel,
     KiriScarf,
+    KiriSnorkel,
     KiriSuperFox,
 }

@@ -229,11 +229,11 @@ namespace RalsaFen.GUI {
 			double amt = inc / 10.0;
 			switch (cursor) {
 				case CursorPos.Language:
-					// Language ids are assumed contiguous from LanguagePB to LanguageEN; stepping
+					// Language ids are assumed contiguous from MinLanguage to MaxLanguage; stepping
 					// past either end clamps rather than wraps.
 					AssetType langID = (AssetType)((int)Core.CurrentLanguage + inc);
-					if ((int)langID < (int)AssetType.LanguagePB) langID = AssetType.LanguagePB;
-					else if ((int)langID > (int)AssetType.LanguageEN) langID = AssetType.LanguageEN;
+					if ((int)langID < (int)AssetType.MinLanguage) langID = AssetType.MinLanguage;
+					else if ((int)langID > (int)AssetType.MaxLanguage) langID = AssetType.MaxLanguage;
 					Core.ChangeLanguage(langID);
 
 					// Updates the language name in device config

@@ -1,4 +1,5 @@
 // Stand-in for Steamworks.NET's SteamUserStats: the user's stats and achievements held in memory (written from its callers).
+using System;
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -23,12 +24,14 @@ namespace Steamworks
 
         /// <summary>
         /// Sends the stats and achievements set since the last store: each newly reached
-        /// achievement is reported, then the store itself.
+        /// achievement is reported (and logged where the client would show its overlay toast),
+        /// then the store itself.
         /// </summary>
         public static bool StoreStats()
         {
             foreach (string name in achievedSinceStore)
             {
+                Console.WriteLine("Steam: achievement unlocked: " + name);
                 UserAchievementStored_t stored = new UserAchievementStored_t();
                 stored.m_nGameID = GameID;
                 stored.m_rgchAchievementName = name;
