@@ -9,11 +9,7 @@ namespace Franca
     /// </summary>
     public interface IAsset
     {
-        string Name { get; }
-
         bool Loaded { get; }
-
-        bool Ready { get; }
 
         event AssetLoadedHandler OnLoad;
 

@@ -9,10 +9,6 @@ namespace Franca.Easing
     /// </summary>
     public class BackEase : EasingFormula
     {
-        private static readonly BackEase easeIn = new BackEase(0.5, EaseMode.In);
-        private static readonly BackEase easeOut = new BackEase(0.5, EaseMode.Out);
-        private static readonly BackEase easeInOut = new BackEase(0.5, EaseMode.InOut);
-
         private readonly double amplitude;
 
         public BackEase(double amplitude, EaseMode mode)
@@ -21,9 +17,9 @@ namespace Franca.Easing
             this.amplitude = amplitude;
         }
 
-        public static BackEase In => easeIn;
-        public static BackEase Out => easeOut;
-        public static BackEase InOut => easeInOut;
+        public static BackEase In { get; } = new BackEase(0.5, EaseMode.In);
+        public static BackEase Out { get; } = new BackEase(0.5, EaseMode.Out);
+        public static BackEase InOut { get; } = new BackEase(0.5, EaseMode.InOut);
 
         protected override double Formula(double t) => t * t * t - this.amplitude * t * Math.Sin(t * Math.PI);
     }

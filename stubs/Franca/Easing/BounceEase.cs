@@ -9,10 +9,6 @@ namespace Franca.Easing
     /// </summary>
     public class BounceEase : EasingFormula
     {
-        private static readonly BounceEase easeIn = new BounceEase(3, 2.0, EaseMode.In);
-        private static readonly BounceEase easeOut = new BounceEase(3, 2.0, EaseMode.Out);
-        private static readonly BounceEase easeInOut = new BounceEase(3, 2.0, EaseMode.InOut);
-
         private readonly int bounces;
         private readonly double bounciness;
 
@@ -23,9 +19,9 @@ namespace Franca.Easing
             this.bounciness = bounciness;
         }
 
-        public static BounceEase In => easeIn;
-        public static BounceEase Out => easeOut;
-        public static BounceEase InOut => easeInOut;
+        public static BounceEase In { get; } = new BounceEase(3, 2.0, EaseMode.In);
+        public static BounceEase Out { get; } = new BounceEase(3, 2.0, EaseMode.Out);
+        public static BounceEase InOut { get; } = new BounceEase(3, 2.0, EaseMode.InOut);
 
         protected override double Formula(double t)
         {

@@ -8,18 +8,14 @@ namespace Franca.Easing
     /// </summary>
     public class CircleEase : EasingFormula
     {
-        private static readonly CircleEase easeIn = new CircleEase(EaseMode.In);
-        private static readonly CircleEase easeOut = new CircleEase(EaseMode.Out);
-        private static readonly CircleEase easeInOut = new CircleEase(EaseMode.InOut);
-
         private CircleEase(EaseMode mode)
             : base(mode)
         {
         }
 
-        public static CircleEase In => easeIn;
-        public static CircleEase Out => easeOut;
-        public static CircleEase InOut => easeInOut;
+        public static CircleEase In { get; } = new CircleEase(EaseMode.In);
+        public static CircleEase Out { get; } = new CircleEase(EaseMode.Out);
+        public static CircleEase InOut { get; } = new CircleEase(EaseMode.InOut);
 
         protected override double Formula(double t) => 1.0 - Math.Sqrt(Math.Max(0.0, 1.0 - t * t));
     }

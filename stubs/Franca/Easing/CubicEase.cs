@@ -6,18 +6,14 @@ namespace Franca.Easing
     /// </summary>
     public class CubicEase : EasingFormula
     {
-        private static readonly CubicEase easeIn = new CubicEase(EaseMode.In);
-        private static readonly CubicEase easeOut = new CubicEase(EaseMode.Out);
-        private static readonly CubicEase easeInOut = new CubicEase(EaseMode.InOut);
-
         private CubicEase(EaseMode mode)
             : base(mode)
         {
         }
 
-        public static CubicEase In => easeIn;
-        public static CubicEase Out => easeOut;
-        public static CubicEase InOut => easeInOut;
+        public static CubicEase In { get; } = new CubicEase(EaseMode.In);
+        public static CubicEase Out { get; } = new CubicEase(EaseMode.Out);
+        public static CubicEase InOut { get; } = new CubicEase(EaseMode.InOut);
 
         protected override double Formula(double t) => t * t * t;
     }

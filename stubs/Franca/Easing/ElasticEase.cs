@@ -12,18 +12,14 @@ namespace Franca.Easing
         private const double Oscillations = 3;
         private const double Springiness = 3;
 
-        private static readonly ElasticEase easeIn = new ElasticEase(EaseMode.In);
-        private static readonly ElasticEase easeOut = new ElasticEase(EaseMode.Out);
-        private static readonly ElasticEase easeInOut = new ElasticEase(EaseMode.InOut);
-
         private ElasticEase(EaseMode mode)
             : base(mode)
         {
         }
 
-        public static ElasticEase In => easeIn;
-        public static ElasticEase Out => easeOut;
-        public static ElasticEase InOut => easeInOut;
+        public static ElasticEase In { get; } = new ElasticEase(EaseMode.In);
+        public static ElasticEase Out { get; } = new ElasticEase(EaseMode.Out);
+        public static ElasticEase InOut { get; } = new ElasticEase(EaseMode.InOut);
 
         protected override double Formula(double t)
         {

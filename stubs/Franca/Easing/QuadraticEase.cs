@@ -6,18 +6,14 @@ namespace Franca.Easing
     /// </summary>
     public class QuadraticEase : EasingFormula
     {
-        private static readonly QuadraticEase easeIn = new QuadraticEase(EaseMode.In);
-        private static readonly QuadraticEase easeOut = new QuadraticEase(EaseMode.Out);
-        private static readonly QuadraticEase easeInOut = new QuadraticEase(EaseMode.InOut);
-
         private QuadraticEase(EaseMode mode)
             : base(mode)
         {
         }
 
-        public static QuadraticEase In => easeIn;
-        public static QuadraticEase Out => easeOut;
-        public static QuadraticEase InOut => easeInOut;
+        public static QuadraticEase In { get; } = new QuadraticEase(EaseMode.In);
+        public static QuadraticEase Out { get; } = new QuadraticEase(EaseMode.Out);
+        public static QuadraticEase InOut { get; } = new QuadraticEase(EaseMode.InOut);
 
         protected override double Formula(double t) => t * t;
     }

@@ -8,18 +8,14 @@ namespace Franca.Easing
     /// </summary>
     public class SineEase : EasingFormula
     {
-        private static readonly SineEase easeIn = new SineEase(EaseMode.In);
-        private static readonly SineEase easeOut = new SineEase(EaseMode.Out);
-        private static readonly SineEase easeInOut = new SineEase(EaseMode.InOut);
-
         private SineEase(EaseMode mode)
             : base(mode)
         {
         }
 
-        public static SineEase In => easeIn;
-        public static SineEase Out => easeOut;
-        public static SineEase InOut => easeInOut;
+        public static SineEase In { get; } = new SineEase(EaseMode.In);
+        public static SineEase Out { get; } = new SineEase(EaseMode.Out);
+        public static SineEase InOut { get; } = new SineEase(EaseMode.InOut);
 
         protected override double Formula(double t) => 1.0 - Math.Cos(t * Math.PI * 0.5);
     }

@@ -27,11 +27,8 @@ namespace Franca
         public TextAlign(HAlign horizontal, VAlign vertical)
         {
             this.Horizontal = horizontal;
-            this.Vertical = vertical;
         }
 
         public HAlign Horizontal { get; }
-
-        public VAlign Vertical { get; }
     }
 }

@@ -33,15 +33,9 @@ namespace Franca
         private readonly Dictionary<string, EffectParameter> parameters = new Dictionary<string, EffectParameter>();
         private readonly Dictionary<int, Texture> samplers = new Dictionary<int, Texture>();
 
-        public string Name { get; private set; }
-
         public bool Loaded { get; private set; } = true;
 
-        public bool Ready => this.Loaded;
-
         public event AssetLoadedHandler OnLoad;
-
-        private bool announced;
 
         public EffectParameter this[string name]
         {
@@ -63,16 +57,13 @@ namespace Franca
         {
             // The description must exist; its shader source is not used.
             System.IO.File.ReadAllText(file);
-            this.Name = name;
             this.Loaded = true;
         }
 
         public void FinalizeContent()
         {
-            if (this.announced)
-                return;
-            this.announced = true;
             this.OnLoad?.Invoke(this);
+            this.OnLoad = null;
         }
     }
 }

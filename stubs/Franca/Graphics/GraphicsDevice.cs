@@ -49,7 +49,6 @@ namespace Franca
 
         /// <summary>The bound render target; null is the window.</summary>
         private RenderTarget renderTarget;
-        private Color clearColor;
 
         /// <summary>
         /// Binds a render target (null for the window) until the returned scope is disposed, which
@@ -71,8 +70,6 @@ namespace Franca
 
         public void Clear(Color color = default(Color), ClearOptions options = ClearOptions.All)
         {
-            if ((options & ClearOptions.Target) != 0)
-                this.clearColor = color;
         }
 
         public void Clear(ClearOptions options)

@@ -16,35 +16,16 @@ namespace Franca
     {
         private readonly Dictionary<char, Rectangle> glyphs = new Dictionary<char, Rectangle>();
         private readonly List<PixelFont> fallbacks = new List<PixelFont>();
-        private Texture texture;
         private int height;
         private int spacing = 1;
-        private bool announced;
-
-        /// <summary>An empty font that <see cref="Load"/> fills.</summary>
-        public PixelFont()
-        {
-        }
-
-        /// <summary>Reads file.json and the image file.imageExtension.</summary>
-        public PixelFont(string file, string imageExtension)
-        {
-            this.Load(null, file, file, imageExtension);
-        }
-
-        public string Name { get; private set; }
 
         public bool Loaded { get; private set; }
 
-        public bool Ready => this.Loaded;
-
         public event AssetLoadedHandler OnLoad;
 
-
-        /// <summary>Reads file.json and, when an image extension is given as args[0], the image file.ext.</summary>
+        /// <summary>Reads file.json.</summary>
         public void Load(ContentManager content, string file, string name, params object[] args)
         {
-            this.Name = name;
             using (var json = JsonDocument.Parse(System.IO.File.ReadAllText(file + ".json")))
             {
                 var root = json.RootElement;
@@ -63,19 +44,13 @@ namespace Franca
                         g.TryGetProperty("h", out var h) ? h.GetInt32() : this.height);
                 }
             }
-            if (args != null && args.Length > 0 && args[0] is string imageExtension)
-            {
-                this.texture = new Texture(file + "." + imageExtension);
-            }
             this.Loaded = true;
         }
 
         public void FinalizeContent()
         {
-            if (!this.Loaded || this.announced)
-                return;
-            this.announced = true;
             this.OnLoad?.Invoke(this);
+            this.OnLoad = null;
         }
 
         /// <summary>Characters this font lacks are taken from the fallback font.</summary>

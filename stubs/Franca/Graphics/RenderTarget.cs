@@ -3,12 +3,9 @@ namespace Franca
 {
     public class RenderTarget : Texture
     {
-        private readonly bool depthStencil;
-
         public RenderTarget(int width, int height, bool depthStencil = false)
             : base(width, height, false)
         {
-            this.depthStencil = depthStencil;
         }
     }
 }

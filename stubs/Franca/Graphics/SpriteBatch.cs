@@ -41,8 +41,7 @@ namespace Franca
     }
 
     /// <summary>
-    /// Batches sprites between Begin and End. The stand-in draws nothing: it keeps the modes and
-    /// effect of the last Begin and counts the sprites given to it.
+    /// Batches sprites between Begin and End. The stand-in draws nothing.
     /// </summary>
     public class SpriteBatch : IDisposable
     {
@@ -56,21 +55,8 @@ namespace Franca
         /// <summary>The shader program of the effect that the batch draws with.</summary>
         public string CurrentProgram { get; set; }
 
-        private BatchSortMode sortMode;
-        private TextureFilter filter;
-        private TextureWrap wrap;
-        private Effect effect;
-
-        /// <summary>Sprites given since Begin.</summary>
-        private int spriteCount;
-
         public void Begin(BatchSortMode sortMode = BatchSortMode.Default, TextureFilter filter = TextureFilter.Point, TextureWrap wrap = TextureWrap.Clamp, Effect effect = null)
         {
-            this.sortMode = sortMode;
-            this.filter = filter;
-            this.wrap = wrap;
-            this.effect = effect;
-            this.spriteCount = 0;
         }
 
         public void Begin(TextureFilter filter)
@@ -80,77 +66,58 @@ namespace Franca
 
         public void End()
         {
-            this.effect = null;
         }
 
         public void Draw(SubTexture texture, Vector2 position)
         {
-            this.Add();
         }
 
         public void Draw(SubTexture texture, Vector2 position, Color color, float angle = 0f, Vector2 origin = default(Vector2), SpriteEffects effects = SpriteEffects.None, float depth = 0f)
         {
-            this.Add();
         }
 
         public void Draw(SubTexture texture, Vector2 position, Color color, SpriteEffects effects, float depth = 0f)
         {
-            this.Add();
         }
 
         public void Draw(SubTexture texture, Vector2 position, Color color, float angle, Vector2 origin, SpriteEffects effects, float depthTop, float depthBottom)
         {
-            this.Add();
         }
 
         public void Draw(SubTexture texture, RectangleF destination, Color color)
         {
-            this.Add();
         }
 
         public void DrawSrc(Texture texture, RectangleF source, Vector2 position)
         {
-            this.Add();
         }
 
         public void DrawSrc(Texture texture, RectangleF source, Vector2 position, Color color, float angle = 0f, Vector2 origin = default(Vector2), SpriteEffects effects = SpriteEffects.None, float z = 0f)
         {
-            this.Add();
         }
 
         public void DrawSrc(SubTexture texture, RectangleF source, Vector2 position, Color color, SpriteEffects effects = SpriteEffects.None, float depth = 0f)
         {
-            this.Add();
         }
 
         public void DrawSrc(SubTexture texture, RectangleF source, Vector2 position, Color color, float angle, Vector2 origin, SpriteEffects effects, float depthTop, float depthBottom)
         {
-            this.Add();
         }
 
         public void DrawSrc(SubTexture texture, RectangleF source, RectangleF destination, HdrColors colors, SpriteEffects effects = SpriteEffects.None, float z = 0f)
         {
-            this.Add();
         }
 
         public void DrawSrc(SubTexture texture, RectangleF source, RectangleF destination, Color color, float angle, Vector2 origin, SpriteEffects effects, float z)
         {
-            this.Add();
         }
 
         public void DrawRectangle(RectangleF rectangle, HdrColors colors, float z = 0f)
         {
-            this.Add();
         }
 
         public void Dispose()
         {
-            this.effect = null;
-        }
-
-        private void Add()
-        {
-            this.spriteCount++;
         }
     }
 }

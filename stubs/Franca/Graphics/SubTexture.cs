@@ -39,11 +39,6 @@ namespace Franca
 
         public bool Loaded => this.BaseTexture.Loaded;
 
-        public CanvasPixelData GetPixelData()
-        {
-            return this.BaseTexture.GetPixelData(this.Source);
-        }
-
         /// <summary>The pixels of a rectangle given relative to this sub-texture.</summary>
         public CanvasPixelData GetPixelData(Rectangle area)
         {

@@ -13,17 +13,10 @@ namespace Franca
     {
         private byte[] pixels;
         private Canvas canvas;
-        private bool announced;
 
         /// <summary>An empty texture that <see cref="Load"/> fills.</summary>
         public Texture()
         {
-        }
-
-        /// <summary>Reads the image file.</summary>
-        public Texture(string file)
-        {
-            this.Load(null, file, file);
         }
 
         public Texture(int width, int height, bool mipmaps)
@@ -53,18 +46,13 @@ namespace Franca
         /// <summary>Whether the texture was made to have its pixels read back.</summary>
         public bool CanRead { get; private set; }
 
-        public string Name { get; private set; }
-
         public bool Loaded { get; private set; }
-
-        public bool Ready => this.Loaded;
 
         public event AssetLoadedHandler OnLoad;
 
         /// <summary>Decodes the image file.</summary>
         public void Load(ContentManager content, string file, string name, params object[] args)
         {
-            this.Name = name;
             var image = ImageResult.FromMemory(System.IO.File.ReadAllBytes(file), ColorComponents.RedGreenBlueAlpha);
             this.SetPixels(image.Width, image.Height, image.Data);
             this.CanRead = true;
@@ -72,10 +60,8 @@ namespace Franca
 
         public void FinalizeContent()
         {
-            if (!this.Loaded || this.announced)
-                return;
-            this.announced = true;
             this.OnLoad?.Invoke(this);
+            this.OnLoad = null;
         }
 
         /// <summary>A copy of all the pixels.</summary>

@@ -17,6 +17,7 @@ namespace Franca
         private readonly List<IAsset> pending = new List<IAsset>();
         private readonly List<IAsset> assets = new List<IAsset>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        private readonly Dictionary<string, IAsset> named = new Dictionary<string, IAsset>();
 
         public ContentManager(GraphicsDevice graphicsDevice, string contentRoot)
         {
@@ -53,7 +54,20 @@ namespace Franca
 
         public T Load<T>(string file, AssetLoadedHandler onLoad, params object[] args) where T : IAsset, new()
         {
-            return this.LoadNamed<T>(file, file, onLoad, args);
+            // A file loaded before, or still loading, gives the same asset, so maps that lead to
+            // each other load once.
+            if (this.named.TryGetValue(file, out var known) && known is T same)
+            {
+                if (onLoad != null)
+                {
+                    if (same.Loaded)
+                        onLoad(same);
+                    else
+                        same.OnLoad += onLoad;
+                }
+                return same;
+            }
+            return this.LoadNamed<T>(file, file, onLoad, args, true);
         }
 
         public Texture LoadTexture(string file, bool isStatic = false, bool cacheByPath = true, bool premultiply = true)
@@ -80,7 +94,7 @@ namespace Franca
                 return cached;
             }
             RequireFile(path);
-            var texture = this.Load<Texture>(file, onLoad, isStatic, premultiply);
+            var texture = this.LoadNamed<Texture>(file, file, onLoad, new object[] { isStatic, premultiply });
             if (cacheByPath)
                 this.textures[path] = texture;
             return texture;
@@ -142,6 +156,11 @@ namespace Franca
                 if (ReferenceEquals(pair.Value, asset))
                     this.textures.Remove(pair.Key);
             }
+            foreach (var pair in new List<KeyValuePair<string, IAsset>>(this.named))
+            {
+                if (ReferenceEquals(pair.Value, asset))
+                    this.named.Remove(pair.Key);
+            }
             this.pending.Remove(asset);
             this.assets.Remove(asset);
             (asset as IDisposable)?.Dispose();
@@ -157,11 +176,14 @@ namespace Franca
             this.assets.Clear();
             this.pending.Clear();
             this.textures.Clear();
+            this.named.Clear();
         }
 
-        private T LoadNamed<T>(string file, string name, AssetLoadedHandler onLoad, object[] args) where T : IAsset, new()
+        private T LoadNamed<T>(string file, string name, AssetLoadedHandler onLoad, object[] args, bool remember = false) where T : IAsset, new()
         {
             var asset = new T();
+            if (remember)
+                this.named[file] = asset;
             if (onLoad != null)
                 asset.OnLoad += onLoad;
             asset.Load(this, this.GetPath(file), name, args);

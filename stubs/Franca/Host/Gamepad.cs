@@ -53,12 +53,6 @@ namespace Franca
 
     public readonly struct GamepadAxisValue
     {
-        public GamepadAxisValue(GamepadAxis type, double value)
-        {
-            this.Type = type;
-            this.Value = value;
-        }
-
         public GamepadAxis Type { get; }
 
         public double Value { get; }

@@ -24,23 +24,18 @@ namespace Franca
 
     public enum DeadzoneProcessingStyle
     {
-        None,
-        Axial,
         SquarePyramid,
     }
 
     /// <summary>
-    /// The key a keyboard bind matched: the bound key, the key pressed and its state.
+    /// The key a keyboard bind matched: the key pressed and its state.
     /// </summary>
     public readonly struct KeyBind
     {
-        public KeyBind(Key key, KeyboardButton button)
+        public KeyBind(KeyboardButton button)
         {
-            this.Key = key;
             this.Button = button;
         }
-
-        public Key Key { get; }
 
         public KeyboardButton Button { get; }
 
@@ -52,12 +47,6 @@ namespace Franca
     /// </summary>
     public readonly struct GamepadBind
     {
-        public GamepadBind(GamepadButtons button, Gamepad gamepad)
-        {
-            this.Button = button;
-            this.Gamepad = gamepad;
-        }
-
         public GamepadButtons Button { get; }
 
         public Gamepad Gamepad { get; }
@@ -73,13 +62,6 @@ namespace Franca
         {
             this.Device = InputDevice.Keyboard;
             this.KeyBind = keyBind;
-            this.Info = info;
-        }
-
-        public InputEvent(GamepadBind gamepadBind, int info)
-        {
-            this.Device = InputDevice.Gamepad;
-            this.GamepadBind = gamepadBind;
             this.Info = info;
         }
 

@@ -9,24 +9,15 @@ namespace Franca
     /// </summary>
     public class InputBind
     {
-        public InputBind(Key? key, GamepadButtons? button, int gamepadIndex, InputType type, InputCallback callback, int info)
+        public InputBind(Key? key, InputType type, InputCallback callback, int info)
         {
             this.Key = key;
-            this.Button = button;
-            this.GamepadIndex = gamepadIndex;
             this.Type = type;
             this.Callback = callback;
             this.Info = info;
         }
 
         public Key? Key { get; }
-
-        public GamepadButtons? Button { get; }
-
-        /// <summary>
-        /// The pad the button is on; -1 for any pad.
-        /// </summary>
-        public int GamepadIndex { get; }
 
         public InputType Type { get; }
 
@@ -43,7 +34,6 @@ namespace Franca
     {
         private readonly HashSet<Key> held = new HashSet<Key>();
         private readonly KeyboardButton anyKey = new KeyboardButton(Key.Any);
-        private DeadzoneProcessingStyle deadzoneProcessing;
         private readonly Gamepad[] gamepads = { new Gamepad(), new Gamepad(), new Gamepad(), new Gamepad() };
 
         public InputHandler()
@@ -68,17 +58,16 @@ namespace Franca
 
         public void SetDeadzoneProcessing(DeadzoneProcessingStyle style)
         {
-            this.deadzoneProcessing = style;
         }
 
         public void Bind(Key key, InputType type, InputCallback callback, int info = 0)
         {
-            this.Binds.Add(new InputBind(key, null, -1, type, callback, info));
+            this.Binds.Add(new InputBind(key, type, callback, info));
         }
 
         public void Bind(GamepadButtons button, InputType type, InputCallback callback, int gamepadIndex = -1, int info = 0)
         {
-            this.Binds.Add(new InputBind(null, button, gamepadIndex, type, callback, info));
+            this.Binds.Add(new InputBind(null, type, callback, info));
         }
 
         /// <summary>
@@ -121,7 +110,7 @@ namespace Franca
                 button.LastState = button.State;
                 button.State = this.held.Contains(pair.Key) ? KeyState.Down : KeyState.Up;
                 if (button.State == KeyState.Down && button.LastState == KeyState.Up)
-                    this.TextBuffer.Enqueue(new KeyPress(pair.Key));
+                    this.TextBuffer.Enqueue(new KeyPress());
             }
             this.anyKey.LastState = this.anyKey.State;
             this.anyKey.State = this.held.Count > 0 ? KeyState.Down : KeyState.Up;
@@ -135,7 +124,7 @@ namespace Franca
                     ? button.State == KeyState.Down
                     : button.State == KeyState.Down && button.LastState == KeyState.Up;
                 if (fire)
-                    bind.Callback(new InputEvent(new KeyBind(bind.Key.Value, button), bind.Info));
+                    bind.Callback(new InputEvent(new KeyBind(button), bind.Info));
             }
         }
     }

@@ -38,11 +38,5 @@ namespace Franca
     /// </summary>
     public readonly struct KeyPress
     {
-        public KeyPress(Key key)
-        {
-            this.Key = key;
-        }
-
-        public Key Key { get; }
     }
 }

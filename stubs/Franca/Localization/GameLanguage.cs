@@ -19,8 +19,6 @@ namespace Franca.Localization
 
         public bool Loaded { get; private set; }
 
-        public bool Ready => this.Loaded;
-
         public event AssetLoadedHandler OnLoad;
 
         public void Load(ContentManager content, string file, string name, params object[] args)

@@ -12,15 +12,6 @@ namespace Franca.Localization
     {
         public LocMetadataAttribute(string key, string value, bool character = false)
         {
-            this.Key = key;
-            this.Value = value;
-            this.Character = character;
         }
-
-        public string Key { get; }
-
-        public string Value { get; }
-
-        public bool Character { get; }
     }
 }

@@ -12,12 +12,6 @@ namespace Franca.Localization
     {
         public LocalizableAttribute(bool isFormat = false, string description = null)
         {
-            this.IsFormat = isFormat;
-            this.Description = description;
         }
-
-        public bool IsFormat { get; }
-
-        public string Description { get; }
     }
 }

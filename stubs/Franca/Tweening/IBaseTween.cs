@@ -3,8 +3,6 @@ namespace Franca.Tweening
 {
     public interface IBaseTween
     {
-        TweenState State { get; }
-
         /// <summary>
         /// Starts (or restarts) the tween on its manager.
         /// </summary>

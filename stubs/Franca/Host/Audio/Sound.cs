@@ -10,11 +10,7 @@ namespace Franca.Audio
     {
         private AudioManager manager;
 
-        public string Name { get; private set; }
-
         public bool Loaded { get; private set; }
-
-        public bool Ready => this.Loaded;
 
         public TimeSpan Duration { get; private set; }
 
@@ -25,7 +21,6 @@ namespace Franca.Audio
         /// </summary>
         public void Load(ContentManager content, string file, string name, params object[] args)
         {
-            this.Name = name;
             this.manager = (AudioManager)args[0];
             this.Duration = OggFile.GetDuration(file);
             this.Loaded = true;
@@ -54,8 +49,6 @@ namespace Franca.Audio
         public string Name { get; private set; }
 
         public bool Loaded { get; private set; }
-
-        public bool Ready => this.Loaded;
 
         public event AssetLoadedHandler OnLoad;
 
