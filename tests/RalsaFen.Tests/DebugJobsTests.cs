@@ -6,23 +6,11 @@ namespace RalsaFen.Tests
 {
     public class DebugJobsTests
     {
-        /// <summary>
-        /// A config that has had its keyboard preset chosen, so the title menu comes at once.
-        /// </summary>
-        private static GameProcess WithConfig(string options)
-        {
-            var game = new GameProcess();
-            Directory.CreateDirectory(game.StoragePath);
-            File.WriteAllText(Path.Combine(game.StoragePath, "deviceconfig.json"),
-                "{\"Options\":{" + options + "},\"ChoseKbPreset\":true,\"ConfigVersion\":\"1.0.0.0\"}");
-            return game;
-        }
-
         [Fact]
         public void TurningOnTheCrtFilterUnlocksMaximumNostalgiaThroughSteam()
         {
             // Title: Options (third); options: CRT filter (ninth).
-            var game = WithConfig("").Run("wait 600\nEnter\nwait 60\nDown\nDown\nEnter\nwait 30\n"
+            var game = GameProcess.WithConfig("").Run("wait 600\nEnter\nwait 60\nDown\nDown\nEnter\nwait 30\n"
                 + "Down\nDown\nDown\nDown\nDown\nDown\nDown\nDown\nEnter\nwait 30\n");
 
             Assert.True(game.Showed("CRT filter | On"), game.Output);
@@ -33,7 +21,7 @@ namespace RalsaFen.Tests
         public void F3OpensTheDebugMenuWhoseDialogTesterStepsThroughScenesAndLeavesToTheOverworld()
         {
             // New game, playstyle, postcard; the opening cutscene is skipped by holding Escape.
-            var game = WithConfig("\"DebugMenu\":true").Run("wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 600\n"
+            var game = GameProcess.WithConfig("\"DebugMenu\":true").Run("wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 600\n"
                 + "Escape 60\nwait 200\nF3\nEnter\nwait 60\nRight\nwait 60\nEscape\nwait 100\n");
 
             Assert.True(game.Showed("Dialog tester", "Warp to location"), game.Output);
@@ -45,7 +33,7 @@ namespace RalsaFen.Tests
         [Fact]
         public void F3DoesNothingWhileTheDebugMenuOptionIsOff()
         {
-            var game = WithConfig("\"DebugMenu\":false").Run("wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 600\n"
+            var game = GameProcess.WithConfig("\"DebugMenu\":false").Run("wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 600\n"
                 + "Escape 60\nwait 200\nF3\nwait 30\n");
 
             Assert.True(game.Showed("Warp/Menu"), game.Output);
@@ -56,7 +44,7 @@ namespace RalsaFen.Tests
         public void EnableCheatsShowsTheCheatOptionsAndLevelSkipTurnsOn()
         {
             // Up twice from the top of the options wraps to the level skip cheat.
-            var game = WithConfig("").Run("wait 600\nEnter\nwait 60\nDown\nDown\nEnter\nwait 30\nUp\nUp\nEnter\nwait 30\n", "-EnableCheats");
+            var game = GameProcess.WithConfig("").Run("wait 600\nEnter\nwait 60\nDown\nDown\nEnter\nwait 30\nUp\nUp\nEnter\nwait 30\n", "-EnableCheats");
 
             Assert.True(game.Showed("Anti-grav cheat", "God mode cheat", "Level skip cheat | On", "Debug menu (F2)", "Level skip on"), game.Output);
         }

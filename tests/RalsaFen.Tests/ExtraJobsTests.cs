@@ -9,23 +9,11 @@ namespace RalsaFen.Tests
         // New game, playstyle, postcard, act screen; the opening scene is skipped by holding Escape.
         const string ToOverworld = "wait 600\nEnter\nwait 60\nX\nwait 30\nX\nwait 30\nX\nwait 800\nEscape 60\nwait 200\n";
 
-        /// <summary>
-        /// A config that has had its keyboard preset chosen, so the title menu comes at once.
-        /// </summary>
-        private static GameProcess WithConfig(string options)
-        {
-            var game = new GameProcess();
-            Directory.CreateDirectory(game.StoragePath);
-            File.WriteAllText(Path.Combine(game.StoragePath, "deviceconfig.json"),
-                "{\"Options\":{" + options + "},\"ChoseKbPreset\":true,\"ConfigVersion\":\"1.0.0.0\"}");
-            return game;
-        }
-
         [Fact]
         public void TheVillageCatHostsTheMemoryMicrogameWhoseCoinIsKeptBackOnTheOverworld()
         {
             // Overworld menu: Warp to village; Z talks to the cat; her two lines; X ends the game.
-            var game = WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nZ\nwait 60\n"
+            var game = GameProcess.WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nZ\nwait 60\n"
                 + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nX\nwait 100\n");
 
             Assert.True(game.Showed("Match two cards to win purrrizes! Choose wrong four times and the game ends."), game.Output);
@@ -40,7 +28,7 @@ namespace RalsaFen.Tests
             // F3, "Skip to scene" (tenth); Up twice wraps to [Yuzu] KaminosDefeat; Escape held skips
             // it; the epilogue scene ends on a press; the credits roll until a press is allowed;
             // Escape held skips the stinger.
-            var game = WithConfig("\"DebugMenu\":true").Run(ToOverworld + "F3\nwait 10\n"
+            var game = GameProcess.WithConfig("\"DebugMenu\":true").Run(ToOverworld + "F3\nwait 10\n"
                 + string.Concat(Enumerable.Repeat("Down\n", 9)) + "X\nwait 30\nUp\nUp\nX\nwait 300\n"
                 + "Escape 60\nwait 2400\nX\nwait 300\nwait 700\nX\nwait 600\nEscape 60\nwait 600\n");
 

@@ -23,6 +23,18 @@ namespace RalsaFen.Tests
 
         public IEnumerable<string> Screens => this.Output.Split('\n').Where(l => l.StartsWith("screen: ")).Select(l => l.Substring(8).TrimEnd('\r'));
 
+        /// <summary>
+        /// A config that has had its keyboard preset chosen, so the title menu comes at once.
+        /// </summary>
+        public static GameProcess WithConfig(string options)
+        {
+            var game = new GameProcess();
+            Directory.CreateDirectory(game.StoragePath);
+            File.WriteAllText(Path.Combine(game.StoragePath, "deviceconfig.json"),
+                "{\"Options\":{" + options + "},\"ChoseKbPreset\":true,\"ConfigVersion\":\"1.0.0.0\"}");
+            return game;
+        }
+
         public GameProcess Run(string keyboard, params string[] args)
         {
             var info = new ProcessStartInfo("dotnet")
