@@ -1,0 +1,71 @@
+using System.Linq;
+using Xunit;
+
+namespace RalsaFen.Tests
+{
+    /// <summary>
+    /// Job 5, the open items: a hit that costs a power-up form, Benkei beaten, and tickets and
+    /// score from an arcade game. The way in is the one LevelJobsTests takes to the first level.
+    /// </summary>
+    public class LevelBossJobsTests
+    {
+        private const string ToFirstLevel =
+            "wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nX\nwait 360\nX\nwait 300\n" +
+            "Escape 70\nwait 600\nRight 30\nwait 60\nX\nwait 300\n";
+
+        private const string ToExtraMap = ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
+
+        [Fact]
+        public void APangoHitCostsTheIceFormSoTheNextIcePowerUpChangesItBack()
+        {
+            // The zone drops Yuzu on the coin; an ice power-up changes her form, and running on,
+            // a pango walks into her. Back at the two ice power-ups behind the coin, the first
+            // changes her form again and only the second, taken in the same form, pays 10 coins
+            // (had the hit left the form, both would pay: 21).
+            var game = new GameProcess().Run(ToExtraMap +
+                "Right 60\nwait 60\nEscape 70\nwait 60\nRight 30\nwait 10\nRight 10\nC\nwait 30\nRight 60\nwait 120\n" +
+                "Right 200\nLeft 280\nwait 10\n");
+
+            Assert.Equal(0, game.ExitCode);
+            Assert.True(game.Showed("1-1 | 11"), game.Output);
+            Assert.False(game.Showed("1-1 | 21"), game.Output);
+        }
+
+        [Fact]
+        public void FiveStompsBeatBenkeiAndTheArenaSendsYuzuToTheOverworld()
+        {
+            // The door at the extra map's start leads to Benkei's arena, where an ice power-up
+            // waits at the entry. He is hit only while he attacks or winds up a stab, not while
+            // hurt; each stomp is a jump onto him from a few tiles away. The fifth ends the arena:
+            // it has no reward chest, so the game says so and goes to the overworld.
+            var game = new GameProcess().Run(ToExtraMap + "Right 18\nwait 20\nUp\nwait 120\n" +
+                "wait 105\nX 15\nRight 60\nwait 276\nLeft+X 30\nwait 20\nRight+X 40\nRight 40\n" +
+                "wait 230\nLeft+Z+X 30\nwait 20\nRight+X 40\nRight 40\nwait 246\nLeft+Z+X 30\nwait 20\n" +
+                "Right+X 40\nRight 40\nwait 230\nLeft+Z+X 30\nwait 300\n");
+
+            Assert.Equal(0, game.ExitCode);
+            string output = game.Output;
+            int beaten = output.IndexOf("Missing arena chest in map 'stage-boss'");
+            Assert.True(beaten > output.IndexOf("No music for map 'stage-boss'"), output);
+            Assert.Contains("No music for map 'ow-intro'", output.Substring(beaten));
+            Assert.Contains("Escape Warp/Menu", game.Screens.Last());
+        }
+
+        [Fact]
+        public void AnArcadeGamePaysTicketsAndScoreThatTheArcadeHudShows()
+        {
+            // A door past the first level's coin leads to the arcade: ten coins on the way pay
+            // for Haunted Heist at its cabinet; accepting ends the game with 3 tickets and a
+            // score of 300, which counts down on the HUD while the tickets are added.
+            var game = new GameProcess().Run(ToFirstLevel +
+                "Right 50\nwait 20\nUp\nwait 120\nRight 130\nwait 20\nZ\nwait 60\nX\nwait 60\nX\nwait 5\nwait 200\n");
+
+            Assert.Equal(0, game.ExitCode);
+            var screens = game.Screens.ToList();
+            int paid = screens.FindIndex(s => s.Contains("Haunted Heist") && s.Contains("1-1 | 11 | 0"));
+            int counting = screens.FindIndex(s => s.StartsWith("ZInteract | 1-1 | 1 | 0 | "));
+            Assert.True(paid >= 0 && counting > paid, game.Output);
+            Assert.Equal("ZInteract | 1-1 | 1 | 3", screens.Last());
+        }
+    }
+}
