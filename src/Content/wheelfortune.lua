@@ -1,2 +1,2 @@
 function render() drawtext("wheelfortune", 8, 8) end
-function accept() exit() end
+function accept() ItemsAwarded = {"CloudPowerUp"} exit() end

@@ -25,14 +25,16 @@ namespace RalsaFen.Tests
         [Fact]
         public void TheLastBossDefeatLeadsThroughTheEpilogueToTheCreditsAndTheStinger()
         {
-            // F3, "Skip to scene" (tenth); Up twice wraps to [Yuzu] KaminosDefeat; Escape held skips
-            // it; the epilogue scene ends on a press; the credits roll until a press is allowed;
-            // Escape held skips the stinger.
+            // F3, "Skip to scene" (tenth); Up twice wraps to [Yuzu] KaminosDefeat; X closes Kamino's
+            // line, he walks off, the emotes play, then X passes each of the six lines; the
+            // epilogue scene ends on a press; the credits roll until a press is allowed; Escape
+            // held skips the stinger.
             var game = GameProcess.WithConfig("\"DebugMenu\":true").Run(ToOverworld + "F3\nwait 10\n"
-                + string.Concat(Enumerable.Repeat("Down\n", 9)) + "X\nwait 30\nUp\nUp\nX\nwait 300\n"
-                + "Escape 60\nwait 2400\nX\nwait 300\nwait 700\nX\nwait 600\nEscape 60\nwait 600\n");
+                + string.Concat(Enumerable.Repeat("Down\n", 9)) + "X\nwait 30\nUp\nUp\nX\nwait 300\nX\nwait 900\n"
+                + string.Concat(Enumerable.Repeat("X\nwait 200\n", 6)) + "wait 2400\nX\nwait 300\nwait 700\nX\nwait 600\nEscape 60\nwait 600\n");
 
             Assert.True(game.Showed("This is but a minor setback. Nothing can stop my glorious destiny!"), game.Output);
+            Assert.True(game.Showed("Ramen!"), game.Output);
             Assert.Contains("A lovely evening", game.Output);
             Assert.True(game.Showed("RALSAFEN", "Made by", "The RalsaFen team"), game.Output);
             Assert.True(game.Showed("Press any button to continue"), game.Output);
@@ -40,6 +42,34 @@ namespace RalsaFen.Tests
             Assert.Contains("Creating 'ActScreen' mode with text '~Fin~'", game.Output);
             Assert.Contains("Steam: achievement unlocked: ACT2_CLEAR", game.Output);
             Assert.Contains("Warp/Menu", game.Screens.Last());
+        }
+
+        [Fact]
+        public void TheSecondVillageCatSpinsTheWheelWhoseItemIsInTheInventoryBackOnTheOverworld()
+        {
+            // Right past the memory cat to the wheel cat; Z; her two lines; X ends the game.
+            var game = GameProcess.WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nRight 50\nwait 30\nZ\nwait 60\n"
+                + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nX\nwait 100\n");
+
+            Assert.True(game.Showed("Spin the wheel and win great purrrizes!"), game.Output);
+            Assert.Contains("Loading resources for minigame 'wheelfortune.lua'", game.Output);
+            Assert.StartsWith("0 | I Items | Escape Warp/Menu", game.Screens.Last());
+        }
+
+        [Fact]
+        public void TheVillageDoorLeadsToTheDoorGameWhereStayingWinsThePrizeFromTheChest()
+        {
+            // Up at the village door; Z to the cat; Up at door 1, her line reveals another door;
+            // Up again stays with door 1 (the prize for this save); a jump under the chest pops it
+            // into the inventory and the arena ends on the overworld.
+            var game = GameProcess.WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nRight 96\nwait 20\nUp\nwait 200\n"
+                + "Z\nwait 60\nX\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nRight 50\nwait 20\nUp\nwait 60\nX\nwait 30\nX\nwait 60\n"
+                + "Up\nwait 120\nRight 80\nwait 10\nX 15\nwait 500\n");
+
+            Assert.True(game.Showed("Behind one door is a useful item. Behind the others, a single coin. Which door would you like to open?"), game.Output);
+            Assert.True(game.Showed("Allow me to reveal the prize behind one of the others, and you can switch or not, as you please!"), game.Output);
+            Assert.Contains("Steam: achievement unlocked: MONTY_HALL", game.Output);
+            Assert.StartsWith("0 | I Items | Escape Warp/Menu", game.Screens.Last());
         }
     }
 }
