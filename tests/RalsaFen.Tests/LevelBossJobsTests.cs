@@ -9,11 +9,7 @@ namespace RalsaFen.Tests
     /// </summary>
     public class LevelBossJobsTests
     {
-        private const string ToFirstLevel =
-            "wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nX\nwait 360\nX\nwait 300\n" +
-            "Escape 70\nwait 600\nRight 30\nwait 60\nX\nwait 300\n";
-
-        private const string ToExtraMap = ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
+        private const string ToExtraMap = LevelJobsTests.ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
 
         [Fact]
         public void APangoHitCostsTheIceFormSoTheNextIcePowerUpChangesItBack()
@@ -57,7 +53,7 @@ namespace RalsaFen.Tests
             // A door past the first level's coin leads to the arcade: ten coins on the way pay
             // for Haunted Heist at its cabinet; accepting ends the game with 3 tickets and a
             // score of 300, which counts down on the HUD while the tickets are added.
-            var game = new GameProcess().Run(ToFirstLevel +
+            var game = new GameProcess().Run(LevelJobsTests.ToFirstLevel +
                 "Right 50\nwait 20\nUp\nwait 120\nRight 130\nwait 20\nZ\nwait 60\nX\nwait 60\nX\nwait 5\nwait 200\n");
 
             Assert.Equal(0, game.ExitCode);

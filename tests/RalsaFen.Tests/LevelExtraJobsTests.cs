@@ -9,9 +9,7 @@ namespace RalsaFen.Tests
     /// </summary>
     public class LevelExtraJobsTests
     {
-        private const string ToExtraMap =
-            "wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nX\nwait 360\nX\nwait 300\n" +
-            "Escape 70\nwait 600\nRight 30\nwait 60\nX\nwait 300\nLeft 60\nwait 10\nUp\nwait 120\n";
+        private const string ToExtraMap = LevelJobsTests.ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
 
         [Fact]
         public void ACutsceneTriggerPlaysItsSceneThenYuzuRidesTheBootGetsOutWithCAndAZoneWarpsHer()

@@ -10,7 +10,11 @@ namespace RalsaFen.Tests
     /// </summary>
     public class LevelJobsTests
     {
-        private const string ToFirstLevel =
+        /// <summary>
+        /// From a first start: keyboard preset, new game, playstyle, postcard, the opening
+        /// skipped with a held Escape, then Right to the level tile and X into level 1-1.
+        /// </summary>
+        internal const string ToFirstLevel =
             "wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nX\nwait 360\nX\nwait 300\n" +
             "Escape 70\nwait 600\nRight 30\nwait 60\nX\nwait 300\n";
 
