@@ -249,10 +249,9 @@ namespace RalsaFen.Maps {
             };
             Franca.File.Load<Franca.Text.TextFile>(file, (f) => {
                 string str = ((FileResult<Franca.Text.TextFile>)f).Value.Contents;
-                jsonData = JVal.Parse(str);
                 // Errors are rethrown only when no custom level loader is set. With a loader, they
                 // are reported to it and TryLoad returns false.
-                TryLoad(tryBody, Core.CustomLevelLoader == null);
+                TryLoad(() => { jsonData = JVal.Parse(str); tryBody(); }, Core.CustomLevelLoader == null);
             });
         }
         private bool TryLoad(Action tryBody, bool rethrow) {

@@ -22,22 +22,25 @@ namespace RalsaFen.Tests
         {
             var game = new GameProcess();
             string levels = Path.Combine(game.StoragePath, "levels");
-            string scripts = Path.Combine(game.StoragePath, "scripts", "c-game");
+            string scripts = Path.Combine(game.StoragePath, "scripts", "d-game");
             Directory.CreateDirectory(Path.Combine(levels, "a-level"));
             Directory.CreateDirectory(Path.Combine(levels, "b-broken"));
+            Directory.CreateDirectory(Path.Combine(levels, "c-malformed"));
             Directory.CreateDirectory(scripts);
             File.WriteAllText(Path.Combine(levels, "a-level", "level.json"), Level);
+            File.WriteAllText(Path.Combine(levels, "c-malformed", "level.json"), "{\"version\":1.2,\"width\":");
             File.WriteAllText(Path.Combine(scripts, "script.lua"), Script);
             File.WriteAllText(Path.Combine(scripts, "note.txt"), "hits");
 
-            // Preset window (Z takes the default), title menu up to Mods; the broken level, back,
-            // the minigame (Z twice, X exits), then the level.
+            // Preset window (Z takes the default), title menu up to Mods; the two broken levels,
+            // back from each, the minigame (Z twice, X exits), then the level.
             game.Run("wait 600\nEnter\nwait 60\nZ\nwait 30\nUp\nUp\nX\nwait 30\nDown\nX\nwait 30\nZ\nwait 30\n" +
-                "Down\nX\nwait 30\nZ\nZ\nX\nwait 30\nUp\nUp\nX\nwait 60\n");
+                "Down\nX\nwait 30\nZ\nwait 30\nDown\nX\nwait 30\nZ\nZ\nX\nwait 30\nUp\nUp\nUp\nX\nwait 60\n");
 
             Assert.Equal(0, game.ExitCode);
-            Assert.True(game.Showed("a-level", "Level", "b-broken", "c-game", "Minigame"), game.Output);
+            Assert.True(game.Showed("a-level", "Level", "b-broken", "c-malformed", "d-game", "Minigame"), game.Output);
             Assert.True(game.Showed("Could not locate 'level.json' or 'level.tmj' file for custom user level 'b-broken'"), game.Output);
+            Assert.True(game.Showed("Unexpected end of file in json", "Press Z to exit"), game.Output);
             Assert.True(game.Showed("hits 2 px 5"), game.Output);
             Assert.Contains("achievement unlocked: CUSTOM_LEVEL", game.Output);
             Assert.Contains("Starting 'Game' mode", game.Output);
