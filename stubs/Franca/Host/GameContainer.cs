@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Franca.Audio;
 
 namespace Franca
@@ -32,9 +33,10 @@ namespace Franca
     /// The game's window and main loop. The stand-in window shows nothing and its keyboard is a
     /// text stream, one line at a time: a line names the keys held together and for how many
     /// frames (<c>Right+X 40</c>, <c>wait 120</c> for no key, an empty line for one frame). After
-    /// a line's frames its keys are released for one frame. After each line one line is printed,
-    /// <c>screen: </c> and the strings drawn in the last frame, joined by <c> | </c>. At the end
-    /// of the input the window closes as if the user closed it.
+    /// a line's frames its keys are released for one frame. <c>hold KEY</c> keeps a key down across
+    /// the lines that follow, until <c>release KEY</c>; each takes one frame. After each line one
+    /// line is printed, <c>screen: </c> and the strings drawn in the last frame, joined by
+    /// <c> | </c>. At the end of the input the window closes as if the user closed it.
     /// </summary>
     public class GameContainer
     {
@@ -178,14 +180,15 @@ namespace Franca
             this.BindKeys();
             TimeSpan gameTime = TimeSpan.Zero;
             string line;
+            var held = new List<Key>();
             while (!this.closing && (line = keyboard.ReadLine()) != null)
             {
-                if (!ParseLine(line, out var keys, out int frames))
+                if (!ParseLine(line, held, out var keys, out int frames))
                     Console.Error.WriteLine("Keyboard: cannot read line '" + line + "'");
                 for (int i = 0; i < frames && !this.closing; i++)
-                    this.Frame(keys, ref gameTime);
+                    this.Frame(keys.Union(held).ToList(), ref gameTime);
                 if (keys.Count > 0 && !this.closing)
-                    this.Frame(new List<Key>(), ref gameTime);
+                    this.Frame(new List<Key>(held), ref gameTime);
                 (screen ?? Console.Out).WriteLine("screen: " + string.Join(" | ", this.lastFrame));
             }
             if (!this.exited)
@@ -212,9 +215,9 @@ namespace Franca
 
         /// <summary>
         /// Reads "Key+Key count", "wait count" or an empty line (one frame, no key). Unknown key
-        /// names are left out.
+        /// names are left out. "hold KEY" and "release KEY" change the held keys for one frame.
         /// </summary>
-        private static bool ParseLine(string line, out List<Key> keys, out int frames)
+        private static bool ParseLine(string line, List<Key> held, out List<Key> keys, out int frames)
         {
             keys = new List<Key>();
             frames = 1;
@@ -222,6 +225,13 @@ namespace Franca
             string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0)
                 return true;
+            if (parts.Length == 2 && (parts[0] == "hold" || parts[0] == "release") && Enum.TryParse(parts[1], true, out Key heldKey))
+            {
+                held.Remove(heldKey);
+                if (parts[0] == "hold")
+                    held.Add(heldKey);
+                return true;
+            }
             if (parts.Length > 2 || (parts.Length == 2 && (!int.TryParse(parts[1], out frames) || frames < 0)))
             {
                 frames = 1;
