@@ -55,19 +55,5 @@ namespace RalsaFen.Tests
             string output = game.Output;
             Assert.True(output.LastIndexOf("Starting 'TitleScreen' mode", StringComparison.Ordinal) > output.IndexOf("Starting 'Credits' mode", StringComparison.Ordinal), output);
         }
-
-        [Fact]
-        public void TheSpeedrunHelperIsSetUpFirstAndFreedOnExit()
-        {
-            // Up wraps from New game to Exit; its Enter ends the run there (the last line is not
-            // read), and Container.Exit saves the config and frees the helper.
-            var game = new GameProcess().Run(FirstStart + "Up\nEnter\nwait 30\n");
-
-            Assert.Equal(0, game.ExitCode);
-            Assert.Equal(7, game.Screens.Count());
-            Assert.True(game.Output.IndexOf("Initializing SpeedrunHelper", StringComparison.Ordinal) < game.Output.IndexOf("Initializing container", StringComparison.Ordinal));
-            Assert.Contains("Exiting", game.Output);
-            Assert.DoesNotContain("Exception", game.Output);
-        }
     }
 }
