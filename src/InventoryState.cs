@@ -90,7 +90,7 @@ public class InventoryState : ISavable, ILoadable<InventoryState>
 		if (p.IsArray) {
 			foreach (var n in p.ArrayValues) {
 				var pr = new PendingReward().Load(n);
-				// Pending rewards whose item loads as Unknown are dropped.
+				// Pending rewards whose item loads as None are dropped.
 				if (pr.Item != InventoryItems.None) Pending.Add(pr);
 			}
 		}

@@ -75,7 +75,7 @@ namespace RalsaFen.Entities
         public override StompResult Stomped(StompEventInfo eventInfo)
         {
             ((AIBoomBarrel)AI).Stomped();
-            // The first stomp lights the fuse and bounces; later stomps redirect.
+            // The first stomp lights the fuse and bounces; later stomps bounce without damage or sound.
             var result = fuseLit ? StompResult.None : StompResult.Bounce;
             fuseLit = true;
             return result;

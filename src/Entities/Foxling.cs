@@ -100,8 +100,8 @@ namespace RalsaFen.Entities
             {
                 RenderOffset = new Vector2(0, -1);
             }
-            // The imitator follows with a leash of 120 and ticks even when it would otherwise be
-            // skipped.
+            // The imitator keeps 120 of its target's past states and ticks even when it would
+            // otherwise be skipped.
             return new AIEntityImitator(this, states: 120)
             {
                 Separate = true,

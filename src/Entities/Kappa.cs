@@ -23,7 +23,7 @@ public class Kappa : Entity, IGrabber {
     }
 
     /// <summary>
-    /// The sprite asset is offset from KappaSpritesMinusOne by the type's numeric value.
+    /// The sprite asset is offset from KappaFireSprite by the type's numeric value.
     /// </summary>
     public Kappa(int id, JVal data, Vector2 pos, KappaType type) : base(id, Assets.Get<ISprite>(AssetType.KappaFireSprite + (int)type), data, pos) {
         Type = type;

@@ -815,7 +815,7 @@ namespace RalsaFen.Entities
           break;
       }
 
-      // Any result but Ignored counts as a stomp, so Deflect still bounces the player.
+      // Any result but Hurt counts as a stomp, so Deflect still bounces the player.
       return result != StompResult.Hurt;
     }
 

@@ -23,7 +23,7 @@ namespace RalsaFen.Entities
 			// Marked dead first, so the item disappears even when the pickup is refused.
 			Dead = true;
 
-			// The guard rejects anything at Auto or above, but the grant is only Default. A player
+			// The guard rejects anything at ArcadeRevive or above, but the grant is only Default. A player
 			// already at Default picks it up again with true returned and the sound played.
 			if (Core.GameState.ActivePlayer != PlayerType.Kiri || Core.GameState.ActiveState.SecondChance >= SecondChanceType.ArcadeRevive)
 				return false;

@@ -22,7 +22,7 @@ public class StoneLantern : TileEntity {
     private LanternType type;
 
     /// <summary>
-    /// The sprite is offset from BlueLanternSpriteMinusOne by the enum value, so the enum order has
+    /// The sprite is offset from StoneLanternBlueSprite by the enum value, so the enum order has
     /// to match the asset order.
     /// </summary>
     private static AssetType AssetFromType(LanternType type) => AssetType.StoneLanternBlueSprite + (int)type;

@@ -405,7 +405,7 @@ namespace RalsaFen.Entities
 
         public override bool IsIncompatibleState(PlayerState state)
         {
-            // Relies on enum order; anything outside None..YuzuShark is not a form of this
+            // Relies on enum order; anything outside YuzuFox..YuzuShark is not a form of this
             // character.
             return state < PlayerState.YuzuFox || state > PlayerState.YuzuShark;
         }

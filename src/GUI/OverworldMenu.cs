@@ -18,8 +18,7 @@ namespace RalsaFen.GUI {
         public OverworldMenu() {
 
             // Full root menu, used when warping is allowed. Every option uses the same fixed width
-            // of 240 so the column lines up. The hub-realm option is the only one without
-            // allowWarpOnOpened.
+            // of 240 so the column lines up.
             rootMenu = new Menu(
                 new MenuOption(
                     () => WarpVillageText,

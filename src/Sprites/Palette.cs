@@ -10,7 +10,6 @@ namespace RalsaFen.Sprites
     /// </summary>
     public enum RegisterResult
     {
-        Registered,
         Exists,
         NotFound,
     }

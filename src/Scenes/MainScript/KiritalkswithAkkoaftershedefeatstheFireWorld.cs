@@ -53,6 +53,7 @@ namespace RalsaFen.Scenes.MainScript {
 			
 			// Akko emotes facing right, toward where Kiri stopped, between the dialogue sequences.
 			// This is why the conversation is split instead of being one sequence.
+			Akko.GetEntity().Face(Direction.Right);
 			yield return Emote(Akko, 1, 1.33);
 
 			yield return 

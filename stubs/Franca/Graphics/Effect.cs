@@ -35,6 +35,8 @@ namespace Franca
 
         public bool Loaded { get; private set; } = true;
 
+        public string CurrentPass { get; set; }
+
         public event AssetLoadedHandler OnLoad;
 
         public EffectParameter this[string name]

@@ -1,7 +1,6 @@
 // Stand-in for the Franca engine's GameContainer, its window and the keyboard (written from its callers).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Franca.Audio;
 
 namespace Franca
@@ -164,21 +163,12 @@ namespace Franca
         /// </summary>
         public void Run()
         {
-            this.Run(Console.In, null);
-        }
-
-        /// <summary>
-        /// Runs the game with the given keyboard lines; screen lines go to the writer, or to
-        /// standard output when it is null.
-        /// </summary>
-        public void Run(TextReader keyboard, TextWriter screen)
-        {
             this.Init();
             this.LoadContent();
             this.BindKeys();
             TimeSpan gameTime = TimeSpan.Zero;
             string line;
-            while (!this.closing && (line = keyboard.ReadLine()) != null)
+            while (!this.closing && (line = Console.In.ReadLine()) != null)
             {
                 if (!ParseLine(line, out var keys, out int frames))
                     Console.Error.WriteLine("Keyboard: cannot read line '" + line + "'");
@@ -186,7 +176,7 @@ namespace Franca
                     this.Frame(keys, ref gameTime);
                 if (keys.Count > 0 && !this.closing)
                     this.Frame(new List<Key>(), ref gameTime);
-                (screen ?? Console.Out).WriteLine("screen: " + string.Join(" | ", this.lastFrame));
+                Console.WriteLine("screen: " + string.Join(" | ", this.lastFrame));
             }
             if (!this.exited)
                 this.Exit();
