@@ -1,7 +1,6 @@
 // Stand-in for the Franca engine's GameContainer, its window and the keyboard (written from its callers).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Franca.Audio;
 
@@ -166,22 +165,13 @@ namespace Franca
         /// </summary>
         public void Run()
         {
-            this.Run(Console.In, null);
-        }
-
-        /// <summary>
-        /// Runs the game with the given keyboard lines; screen lines go to the writer, or to
-        /// standard output when it is null.
-        /// </summary>
-        public void Run(TextReader keyboard, TextWriter screen)
-        {
             this.Init();
             this.LoadContent();
             this.BindKeys();
             TimeSpan gameTime = TimeSpan.Zero;
             string line;
             var held = new List<Key>();
-            while (!this.closing && (line = keyboard.ReadLine()) != null)
+            while (!this.closing && (line = Console.In.ReadLine()) != null)
             {
                 if (!ParseLine(line, held, out var keys, out int frames))
                     Console.Error.WriteLine("Keyboard: cannot read line '" + line + "'");
@@ -189,7 +179,7 @@ namespace Franca
                     this.Frame(keys.Union(held).ToList(), ref gameTime);
                 if (keys.Count > 0 && !this.closing)
                     this.Frame(new List<Key>(held), ref gameTime);
-                (screen ?? Console.Out).WriteLine("screen: " + string.Join(" | ", this.lastFrame));
+                Console.WriteLine("screen: " + string.Join(" | ", this.lastFrame));
             }
             if (!this.exited)
                 this.Exit();
