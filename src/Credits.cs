@@ -360,7 +360,7 @@ namespace RalsaFen
 					if (!vignettes.TryGetValue(vignette.Name, out var game))
 						continue;
 
-					Parent.PushMode(game);
+					Parent.PushMode(game, false);
 					try
 					{
 						if (!game.Started)
@@ -369,7 +369,7 @@ namespace RalsaFen
 					}
 					finally
 					{
-						Parent.PopMode();
+						Parent.PopMode(false);
 					}
 				}
 			}
@@ -500,9 +500,9 @@ namespace RalsaFen
 						var vignetteEntry = new Vignette(curY + Calc.Floor(creditsScroll), credits[curIndex].Name);
 						activeVignettes.Add(vignetteEntry);
 					}
-					else
+					else if (!credits[curIndex].IsSpecial)
 					{
-						// Actual shown text
+						// Actual shown text; comment lines keep their row but show nothing
 						int prefixWidth = 8;
 
 						// Bi-aligned string

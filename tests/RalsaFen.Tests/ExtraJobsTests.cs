@@ -22,22 +22,34 @@ namespace RalsaFen.Tests
             Assert.StartsWith("1 | Escape Warp/Menu", game.Screens.Last());
         }
 
-        [Fact]
-        public void TheLastBossDefeatLeadsThroughTheEpilogueToTheCreditsAndTheStinger()
+        [Theory]
+        [InlineData(false, 5)]
+        [InlineData(true, 6)]
+        public void TheLastBossDefeatLeadsThroughTheEpilogueToTheCreditsWithTheirScenesAndTheStinger(bool deliveredKyosLetter, int vignettes)
         {
-            // F3, "Skip to scene" (tenth); Up twice wraps to [Yuzu] KaminosDefeat; X closes Kamino's
-            // line, he walks off, the emotes play, then X passes each of the six lines; the
-            // epilogue scene ends on a press; the credits roll until a press is allowed; Escape
-            // held skips the stinger.
-            var game = GameProcess.WithConfig("\"DebugMenu\":true").Run(ToOverworld + "F3\nwait 10\n"
-                + string.Concat(Enumerable.Repeat("Down\n", 9)) + "X\nwait 30\nUp\nUp\nX\nwait 300\nX\nwait 900\n"
-                + string.Concat(Enumerable.Repeat("X\nwait 200\n", 6)) + "wait 2400\nX\nwait 300\nwait 700\nX\nwait 600\nEscape 60\nwait 600\n");
+            // F3; with the letter, "Set/unset flags" (eleventh) sets "Delivered Kyo's letter"
+            // (seventh) and Z and Up go back to "Skip to scene" (tenth). Up twice wraps to [Yuzu]
+            // KaminosDefeat; X closes Kamino's line, he walks off, the emotes play, then X passes
+            // each of the six lines; the epilogue scene ends on a press; the credits roll until a
+            // press is allowed; Escape held skips the stinger.
+            string toScenes = deliveredKyosLetter
+                ? string.Concat(Enumerable.Repeat("Down\n", 10)) + "X\nwait 30\n" + string.Concat(Enumerable.Repeat("Down\n", 6)) + "X\nwait 10\nZ\nwait 10\nUp\n"
+                : string.Concat(Enumerable.Repeat("Down\n", 9));
+            var game = GameProcess.WithConfig("\"DebugMenu\":true").Run(ToOverworld + "F3\nwait 10\n" + toScenes
+                + "X\nwait 30\nUp\nUp\nX\nwait 300\nX\nwait 900\n" + string.Concat(Enumerable.Repeat("X\nwait 200\n", 6))
+                + "wait 2400\nX\n" + string.Concat(Enumerable.Repeat("wait 50\n", 20)) + "X\nwait 600\nEscape 60\nwait 600\n");
 
             Assert.True(game.Showed("This is but a minor setback. Nothing can stop my glorious destiny!"), game.Output);
             Assert.True(game.Showed("Ramen!"), game.Output);
             Assert.Contains("A lovely evening", game.Output);
             Assert.True(game.Showed("RALSAFEN", "Made by", "The RalsaFen team"), game.Output);
-            Assert.True(game.Showed("Press any button to continue"), game.Output);
+            Assert.True(game.Showed("Thanks for playing", "Press any button to continue"), game.Output);
+            Assert.DoesNotContain("scene clip", game.Output);
+            // Each vignette's game starts once as its line comes on screen; all are made before
+            // the credits start, and the stinger's game after them.
+            int credits = game.Output.IndexOf("Starting 'Credits' mode");
+            string rolling = game.Output.Substring(credits, game.Output.IndexOf("Creating 'Game' mode", credits) - credits);
+            Assert.Equal(vignettes, rolling.Split("Starting 'Game' mode").Length - 1);
             Assert.True(game.Showed("Erin, just the woman I needed in this challenging time."), game.Output);
             Assert.Contains("Creating 'ActScreen' mode with text '~Fin~'", game.Output);
             Assert.Contains("Steam: achievement unlocked: ACT2_CLEAR", game.Output);

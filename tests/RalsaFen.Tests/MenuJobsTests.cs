@@ -53,6 +53,8 @@ namespace RalsaFen.Tests
             Assert.True(game.Showed("RALSAFEN", "Made by", "The RalsaFen team"), game.Output);
             Assert.True(game.Showed("Press any button to continue"), game.Output);
             string output = game.Output;
+            // The title's credits leave out the scene clips.
+            Assert.DoesNotContain("Starting 'Game' mode", output);
             Assert.True(output.LastIndexOf("Starting 'TitleScreen' mode", StringComparison.Ordinal) > output.IndexOf("Starting 'Credits' mode", StringComparison.Ordinal), output);
         }
     }
