@@ -51,17 +51,22 @@ namespace RalsaFen.Tests
         public void AnArcadeGamePaysTicketsAndScoreThatTheArcadeHudShows()
         {
             // A door past the first level's coin leads to the arcade: ten coins on the way pay
-            // for Haunted Heist at its cabinet; accepting ends the game with 3 tickets and a
-            // score of 300, which counts down on the HUD while the tickets are added.
+            // for Haunted Heist at its cabinet. Yuzu takes the treasure three steps right of the
+            // door and, going round the wall by the middle row once its ghost has passed, the one
+            // at the top row's far end, and walks back out of the door: 2 x 100 points and 200
+            // for the escape make a score of 400 and 4 tickets, which the HUD counts.
             var game = new GameProcess().Run(LevelJobsTests.ToFirstLevel +
-                "Right 50\nwait 20\nUp\nwait 120\nRight 130\nwait 20\nZ\nwait 60\nX\nwait 60\nX\nwait 5\nwait 200\n");
+                "Right 50\nwait 20\nUp\nwait 120\nRight 130\nwait 20\nZ\nwait 60\nX\nwait 60\n" +
+                "Right\nRight\nRight\nRight\nRight\nRight\nDown\nwait 40\nDown\nRight\nRight\nUp\nUp\nRight\n" +
+                "Left\nDown\nDown\nLeft\nLeft\nUp\nUp\nLeft\nLeft\nLeft\nLeft\nLeft\nLeft\nwait 5\nwait 200\n");
 
             Assert.Equal(0, game.ExitCode);
             var screens = game.Screens.ToList();
             int paid = screens.FindIndex(s => s.Contains("Haunted Heist") && s.Contains("1-1 | 11 | 0"));
+            int played = screens.FindIndex(s => s.Contains("Treasure 2/4  Score 200"));
             int counting = screens.FindIndex(s => s.StartsWith("ZInteract | 1-1 | 1 | 0 | "));
-            Assert.True(paid >= 0 && counting > paid, game.Output);
-            Assert.Equal("ZInteract | 1-1 | 1 | 3", screens.Last());
+            Assert.True(paid >= 0 && played > paid && counting > played, game.Output);
+            Assert.Equal("ZInteract | 1-1 | 1 | 4", screens.Last());
         }
     }
 }
