@@ -10,16 +10,25 @@ namespace RalsaFen.Tests
         const string ToOverworld = "wait 600\nEnter\nwait 60\nX\nwait 30\nX\nwait 30\nX\nwait 800\nEscape 60\nwait 200\n";
 
         [Fact]
-        public void TheVillageCatHostsTheMemoryMicrogameWhoseCoinIsKeptBackOnTheOverworld()
+        public void TheVillageCatHostsTheMemoryMicrogameWhereAFullClearPaysACoinPerPairAndItsAchievement()
         {
-            // Overworld menu: Warp to village; Z talks to the cat; her two lines; X ends the game.
+            // Overworld menu: Warp to village; Z talks to the cat; her two lines. This save's board
+            // is B F F E C E D D A B A C; Right steps the cursor, X turns a card: the six pairs,
+            // then X leaves.
+            string picks = "";
+            int at = 1;
+            foreach (int card in new[] { 2, 3, 4, 6, 7, 8, 9, 11, 10, 1, 5, 12 })
+            {
+                picks += string.Concat(Enumerable.Repeat("Right\n", (card - at + 12) % 12)) + "X\n";
+                at = card;
+            }
             var game = GameProcess.WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nZ\nwait 60\n"
-                + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nX\nwait 100\n");
+                + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\n" + picks + "wait 30\nX\nwait 100\n");
 
             Assert.True(game.Showed("Match two cards to win purrrizes! Choose wrong four times and the game ends."), game.Output);
-            Assert.True(game.Showed("memory"), game.Output);
-            Assert.Contains("Loading resources for minigame 'memory.lua'", game.Output);
-            Assert.StartsWith("1 | Escape Warp/Menu", game.Screens.Last());
+            Assert.True(game.Showed("Coins 6   Wrong 0/4", "Full clear!"), game.Output);
+            Assert.Contains("Steam: achievement unlocked: MEMORY_FULL_CLEAR", game.Output);
+            Assert.StartsWith("6 | Escape Warp/Menu", game.Screens.Last());
         }
 
         [Fact]
@@ -47,11 +56,13 @@ namespace RalsaFen.Tests
         [Fact]
         public void TheSecondVillageCatSpinsTheWheelWhoseItemIsInTheInventoryBackOnTheOverworld()
         {
-            // Right past the memory cat to the wheel cat; Z; her two lines; X ends the game.
+            // Right past the memory cat to the wheel cat; Z; her two lines; X spins the wheel, and
+            // once it stops on a random item X takes it.
             var game = GameProcess.WithConfig("").Run(ToOverworld + "Escape\nwait 30\nX\nwait 200\nRight 50\nwait 30\nZ\nwait 60\n"
-                + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nX\nwait 100\n");
+                + "X\nwait 30\nX\nwait 30\nX\nwait 30\nX\nwait 60\nX\nwait 200\nX\nwait 100\n");
 
             Assert.True(game.Showed("Spin the wheel and win great purrrizes!"), game.Output);
+            Assert.True(game.Showed("You won "), game.Output);
             Assert.Contains("Loading resources for minigame 'wheelfortune.lua'", game.Output);
             Assert.StartsWith("0 | I Items | Escape Warp/Menu", game.Screens.Last());
         }
