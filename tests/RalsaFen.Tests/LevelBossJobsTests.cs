@@ -9,8 +9,6 @@ namespace RalsaFen.Tests
     /// </summary>
     public class LevelBossJobsTests
     {
-        private const string ToExtraMap = LevelJobsTests.ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
-
         [Fact]
         public void APangoHitCostsTheIceFormSoTheNextIcePowerUpChangesItBack()
         {
@@ -18,7 +16,7 @@ namespace RalsaFen.Tests
             // a pango walks into her. Back at the two ice power-ups behind the coin, the first
             // changes her form again and only the second, taken in the same form, pays 10 coins
             // (had the hit left the form, both would pay: 21).
-            var game = new GameProcess().Run(ToExtraMap +
+            var game = new GameProcess().Run(LevelJobsTests.ToExtraMap +
                 "Right 60\nwait 60\nEscape 70\nwait 60\nRight 30\nwait 10\nRight 10\nC\nwait 30\nRight 60\nwait 120\n" +
                 "Right 200\nLeft 280\nwait 10\n");
 
@@ -34,7 +32,7 @@ namespace RalsaFen.Tests
             // waits at the entry. He is hit only while he attacks or winds up a stab, not while
             // hurt; each stomp is a jump onto him from a few tiles away. The fifth ends the arena:
             // it has no reward chest, so the game says so and goes to the overworld.
-            var game = new GameProcess().Run(ToExtraMap + "Right 18\nwait 20\nUp\nwait 120\n" +
+            var game = new GameProcess().Run(LevelJobsTests.ToExtraMap + "Right 18\nwait 20\nUp\nwait 120\n" +
                 "wait 105\nX 15\nRight 60\nwait 276\nLeft+X 30\nwait 20\nRight+X 40\nRight 40\n" +
                 "wait 230\nLeft+Z+X 30\nwait 20\nRight+X 40\nRight 40\nwait 246\nLeft+Z+X 30\nwait 20\n" +
                 "Right+X 40\nRight 40\nwait 230\nLeft+Z+X 30\nwait 300\n");

@@ -9,15 +9,13 @@ namespace RalsaFen.Tests
     /// </summary>
     public class LevelExtraJobsTests
     {
-        private const string ToExtraMap = LevelJobsTests.ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
-
         [Fact]
         public void ACutsceneTriggerPlaysItsSceneThenYuzuRidesTheBootGetsOutWithCAndAZoneWarpsHer()
         {
             // The trigger plays Yuzu's first message; she walks into the boot (the exit prompt
             // shows), C puts her out (it goes), she walks back in and rides into the zone, which
             // drops her onto a coin that hangs in the air where no walk reaches it.
-            var game = new GameProcess().Run(ToExtraMap +
+            var game = new GameProcess().Run(LevelJobsTests.ToExtraMap +
                 "Right 60\nwait 300\nX\nwait 60\nX\nwait 60\nX\nwait 60\nX\nwait 60\nX\nwait 60\nX\nwait 60\n" +
                 "Right 30\nwait 10\nRight 10\nC\nwait 30\nRight 60\nwait 120\n");
 
@@ -38,7 +36,7 @@ namespace RalsaFen.Tests
             // The door at the left end of the extra map leads to Benkei's arena. Standing there,
             // Benkei's attack kills Yuzu; the map starts over from its start, where the
             // cutscene trigger plays again.
-            var game = new GameProcess().Run(ToExtraMap + "Left 20\nwait 10\nUp\nwait 120\nRight 30\nwait 600\nRight 60\nwait 300\n");
+            var game = new GameProcess().Run(LevelJobsTests.ToExtraMap + "Left 20\nwait 10\nUp\nwait 120\nRight 30\nwait 600\nRight 60\nwait 300\n");
 
             Assert.Equal(0, game.ExitCode);
             Assert.Equal(3, game.Output.Split("No music for map 'stage-extra'").Length - 1);

@@ -18,6 +18,11 @@ namespace RalsaFen.Tests
             "wait 600\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nEnter\nwait 60\nX\nwait 360\nX\nwait 300\n" +
             "Escape 70\nwait 600\nRight 30\nwait 60\nX\nwait 300\n";
 
+        /// <summary>
+        /// On into stage-extra.json by the door at the far left end of the first level.
+        /// </summary>
+        internal const string ToExtraMap = ToFirstLevel + "Left 60\nwait 10\nUp\nwait 120\n";
+
         [Fact]
         public void PlaysTheFirstLevelFromCoinAndPitDeathToLanternRespawnStompAndStageClear()
         {
