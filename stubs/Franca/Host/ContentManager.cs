@@ -57,17 +57,23 @@ namespace Franca
             // A file loaded before, or still loading, gives the same asset, so maps that lead to
             // each other load once.
             if (this.named.TryGetValue(file, out var known) && known is T same)
-            {
-                if (onLoad != null)
-                {
-                    if (same.Loaded)
-                        onLoad(same);
-                    else
-                        same.OnLoad += onLoad;
-                }
-                return same;
-            }
+                return Reuse(same, onLoad);
             return this.LoadNamed<T>(file, file, onLoad, args, true);
+        }
+
+        /// <summary>
+        /// Hands an asset loaded before to onLoad, now or once it finishes loading.
+        /// </summary>
+        private static T Reuse<T>(T asset, AssetLoadedHandler onLoad) where T : IAsset
+        {
+            if (onLoad != null)
+            {
+                if (asset.Loaded)
+                    onLoad(asset);
+                else
+                    asset.OnLoad += onLoad;
+            }
+            return asset;
         }
 
         public Texture LoadTexture(string file, bool isStatic = false, bool cacheByPath = true, bool premultiply = true)
@@ -83,16 +89,7 @@ namespace Franca
         {
             string path = this.GetPath(file);
             if (cacheByPath && this.textures.TryGetValue(path, out var cached))
-            {
-                if (onLoad != null)
-                {
-                    if (cached.Loaded)
-                        onLoad(cached);
-                    else
-                        cached.OnLoad += onLoad;
-                }
-                return cached;
-            }
+                return Reuse(cached, onLoad);
             RequireFile(path);
             var texture = this.LoadNamed<Texture>(file, file, onLoad, new object[] { isStatic, premultiply });
             if (cacheByPath)
