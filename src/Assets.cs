@@ -297,6 +297,7 @@ namespace RalsaFen {
 			Assets.Audio = audio;
 
 			assets = new Dictionary<AssetType, object>();
+			miniGameAssets = new Dictionary<string, object>();
 
 			// Basic stuff that's needed pretty much instantly
 			assets[AssetType.TexWipe] = Core.Content.LoadTexture("wipe.png");
