@@ -363,19 +363,20 @@ namespace RalsaFen
 
 		public static void PushMusic(Music music, bool loop, MusicTag tag)
 		{
+			if (music == null) return;
 			var m = currentMusic;
 			if (m.Music != null)
 			{
 				m.Music.Pause();
 			}
 			musicStack.Add(new MusInfo(music, loop, tag));
-			// music must not be null here, unlike in PlayMusic.
+			// music is not null here; a null track returns early above.
 			music.Play(DefaultMusicScalar, loop);
 		}
 
 		public static void PopMusic()
 		{
-			var m = currentMusic;
+			var m = PeekMusic();
 			if (m.Music != null)
 			{
 				m.Music.Stop();
