@@ -107,7 +107,7 @@ namespace RalsaFen
 					{
 						// If we're displaying a shrooms credit but there is still more after the end of the Kyo and Ren stuff,
 						// we need to delete all the remaining special instructions to avoid them becoming accessible after entering the credits a second time
-						while (credits[i].IsSpecial)
+						while (i < credits.Count && credits[i].IsSpecial)
 						{
 							credits.RemoveAt(i);
 						}
@@ -172,7 +172,7 @@ namespace RalsaFen
 			Console.WriteLine("Starting 'Credits' mode");
 
 			// Set up player
-			Core.GameState.SwapPlayer(PlayerType.Yuzu, false);
+			Core.GameState?.SwapPlayer(PlayerType.Yuzu, false);
 
 			// This is restored in Stop, so any volume change made while the credits run does not
 			// persist.
