@@ -38,6 +38,7 @@ namespace RalsaFen.Entities {
 
 		private RNG random;
 		private double turnTolerance;
+		private double baseTurnTolerance;
 
 		private TimeSpan jumpDelay = TimeSpan.FromSeconds(2);
 
@@ -61,6 +62,7 @@ namespace RalsaFen.Entities {
 			// Random value in [0, 1) read once, so each entity turns at a slightly different
 			// distance past the target.
 			turnTolerance = random.NextDouble();
+			baseTurnTolerance = turnTolerance;
 			jumpDelay = TimeSpan.FromSeconds(2d);
 
 			TurnToChase = true;
@@ -149,8 +151,11 @@ namespace RalsaFen.Entities {
 					if(plr != null && plr.FullStealth) {
 						if(stealthEffectiveness > 0) {
 							chasing = false;
+							spotted = false;
 						}
 						turnTolerance += 2;
+					} else {
+						turnTolerance = baseTurnTolerance;
 					}
 
 					if(chasing) {
