@@ -135,7 +135,7 @@ namespace RalsaFen.Entities
 					KaminoSoul kami = null;
 					foreach(var ent in Parent.Map.Entities) {
 						kami = ent as KaminoSoul;
-						if(kami != null)
+						if(kami != null && !kami.Dead)
 							break;
 					}
 					if(kami != null && kami.Dead)
