@@ -51,7 +51,7 @@ namespace RalsaFen.Entities
 		{
 			// Immune from every hit stun until the first swing of the next Swing stage lands.
 			if (isImmune)
-				return MeleeDamageResult.Invincible;
+				return MeleeDamageResult.HitStopOnly;
 
 			hp--;
 			// Exactly zero dies; later hits are not possible since immunity never clears after
