@@ -92,7 +92,12 @@ namespace RalsaFen.Entities
 					}
 					yield return 1;
 				} while(!reset);
-				if (reset) continue;
+				if (reset) {
+					Parent.CanCollide = canCollide;
+					Parent.GravityScalar = grav;
+					Parent.SpeedScalar = speed;
+					continue;
+				}
 
 				// Collision is restored before the fall so the entity can land.
 				Parent.CanCollide = canCollide;
@@ -107,7 +112,11 @@ namespace RalsaFen.Entities
 					yield return 1;
 					if (reset) break;
 				}
-				if (reset) continue;
+				if (reset) {
+					Parent.GravityScalar = grav;
+					Parent.SpeedScalar = speed;
+					continue;
+				}
 				
 				Parent.GravityScalar = grav;
 				Parent.SpeedScalar = speed;
