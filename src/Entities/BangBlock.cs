@@ -86,6 +86,10 @@ public class BangBlock : TileEntity
                 active = (Core.GameState is null) ? false : Core.GameState.IsSwitchBlockActive(this.SwitchType);
                 this.Pal = Palette.GetPalette($"switch-{this.SwitchType}");
             }
+            else
+            {
+                active = true;
+            }
         }
         else
         {
