@@ -2312,7 +2312,7 @@ namespace RalsaFen.Entities
 				return true;
 			}
 
-			Vector2 entPos = new Vector2(ent.X, ent.Y - ent.Sprite.SizeY / 2d);
+			Vector2 entPos = ent.Sprite != null ? new Vector2(ent.X, ent.Y - ent.Sprite.SizeY / 2d) : new Vector2(ent.X, ent.Y);
 			Vector2 lightPos = light.Sprite != null ? new Vector2(light.X, light.Y - light.Sprite.SizeY / 2d) : new Vector2(light.X, light.Y);
 
 			// A cheap box check runs before the ellipse test.
