@@ -948,7 +948,7 @@ namespace RalsaFen.Entities {
 				if (!player.IsEmoting || player.EmoteIndex != 17) {
 					return Parent.None;
 				}
-				player.SlowFall = player.OnGround;
+				player.SlowFall = !player.OnGround;
 				player.TimeSlow = InitialTimeSlow;
 				// Ki drains at 2 per real second so slowed game time does not lengthen it, e.g.
 				// 1.0 left runs out in half a second.
