@@ -507,12 +507,12 @@ namespace RalsaFen.Entities
         public override int Points => 5000;
 
         /// <summary>
-        /// Hostility here depends only on the emote and not on the "enemy" setting: the guardian
+        /// Hostility depends on the "enemy" setting and on the emote: an enabled guardian
         /// stops counting as an enemy only during emote 7.
         /// </summary>
         public override bool IsEnemy
         {
-            get => !IsEmoting || EmoteIndex != 7;
+            get => isEnemy && (!IsEmoting || EmoteIndex != 7);
         }
 
         /// <summary>
