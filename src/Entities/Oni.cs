@@ -83,10 +83,11 @@ public class Oni : Entity, IMeleeAttacker, IBoss
 
             // Lowers the sprite and stops the club frame from drawing after the stomp.
             RenderOffset = new(0, 80);
-            getBoopedScrub = true;
             // Uses real-time tweens so the 3 second delay still runs out if game time is paused.
-            Tween.Pause(3, Core.RealTimeTweens
-                ).OnFinish(KaminoIntro).Start();
+            if (!getBoopedScrub)
+                Tween.Pause(3, Core.RealTimeTweens
+                    ).OnFinish(KaminoIntro).Start();
+            getBoopedScrub = true;
 
             return StompResult.Bounce.ApplyDefaultEffects(this);
         }
