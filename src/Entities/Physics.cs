@@ -592,7 +592,7 @@ namespace RalsaFen.Entities
 									}
 
 									if (aiWander != null)
-										aiWander.OnTouchEnt(ent);
+										aiWander.OnTouchEnt(cmp);
 
 									var cmpMeander = cmp.AI as AIMeander;
 									if (cmpMeander != null && cmpMeander.FlipOnTouch)
