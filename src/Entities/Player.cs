@@ -1515,7 +1515,7 @@ namespace RalsaFen.Entities
       }
 
       // A new grab is refused while the current grabber still holds the player.
-      if((this.grabber != null) && !grabber.IsFinishedGrabbing(this))
+      if((this.grabber != null) && !this.grabber.IsFinishedGrabbing(this))
       {
         return;
       }
