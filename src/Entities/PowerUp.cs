@@ -49,15 +49,18 @@ public abstract class PowerUp : Entity
             if (json["isIcon"].IsBool)
             {
                 IsIcon = json["isIcon"];
-                // An icon only sits in a menu, so it must not start up when spawned or later by
-                // itself.
-                DoNotActivateWhenSpawned = true;
-                DoNotAutoActivate = true;
-
-                // Items with no props keep whatever sprite the base assigned.
-                if (ItemType.GetProps() is InventoryItemProps props)
+                if (IsIcon)
                 {
-                    Sprite = Assets.Get<ISprite>(props.Sprite);
+                    // An icon only sits in a menu, so it must not start up when spawned or later by
+                    // itself.
+                    DoNotActivateWhenSpawned = true;
+                    DoNotAutoActivate = true;
+
+                    // Items with no props keep whatever sprite the base assigned.
+                    if (ItemType.GetProps() is InventoryItemProps props)
+                    {
+                        Sprite = Assets.Get<ISprite>(props.Sprite);
+                    }
                 }
             }
         }
