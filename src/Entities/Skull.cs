@@ -46,7 +46,7 @@ public class Skull : Entity
             ai.Reset(this, direction, true, this.data);
         else
         {
-            this.CreateAI();
+            this.AI = this.CreateAI();
 
             if (this.AI is AISkull ai2)
                 ai2.Reset(this, direction, true, this.data);
