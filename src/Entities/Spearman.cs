@@ -29,6 +29,9 @@ namespace RalsaFen.Entities {
             if (json.ContainsKey("spearFormation") && json["spearFormation"].IsBool) {
                 inFormation = (bool)json["spearFormation"];
             }
+            if (json.ContainsKey("stealthImmune") && json["stealthImmune"].IsBool) {
+                stealthImmune = (bool)json["stealthImmune"];
+            }
         }
 
         public override void Update() {
