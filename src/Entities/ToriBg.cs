@@ -69,10 +69,11 @@ namespace RalsaFen.Entities
             new(Mirror ? X + 0.5 - 3 : X - 0.5, Y - 6 + 2.0 / 16, 3, 2);
 
         /// <summary>
-        /// X and Y already carry the flip offset, so a clone built from them is offset again by
-        /// OffsetPosition.
+        /// X and Y already carry the flip offset, so it is taken out before OffsetPosition applies
+        /// it again.
         /// </summary>
-        protected override Entity _Clone() => new ToriBg(ID, data, new Vector2(X, Y));
+        protected override Entity _Clone() => new ToriBg(ID, data,
+            new Vector2(X, Y) + OffsetPosition(new Vector2(0, 0), data) * new Vector2(-1, -1));
 
         protected override BaseAI CreateAI() => null;
 
