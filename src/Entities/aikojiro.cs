@@ -80,8 +80,8 @@ namespace RalsaFen.Entities
         }
         private void FaceCenter(Vector2 from)
         {
-            // The right half faces Up, not Right, as the code stands.
-            Parent.Face(from.X > Parent.Map.Width / 2 ? Direction.Up : Direction.Left);
+            // The right half faces Left and the left half faces Right, toward the centre.
+            Parent.Face(from.X > Parent.Map.Width / 2 ? Direction.Left : Direction.Right);
         }
 
         /// <summary>
