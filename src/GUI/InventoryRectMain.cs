@@ -124,7 +124,7 @@ namespace RalsaFen.GUI {
 		}
 		
 		int GetNumberOfRows() {
-			int maxMemeNum = Core.GameState.Inventory.Contents.LastIndex;
+			int maxMemeNum = (Core.GameState == null || Core.GameState.Inventory == null) ? 0 : Core.GameState.Inventory.Contents.LastIndex;
 			// Rows cover the last used index and at least three rows beyond the scroll view, so
 			// there is always a full page; for example LastIndex 40 gives 40 / 17 + 1 = 3 rows.
 			return Math.Max(Math.Max(0, maxMemeNum / IconsX + 1), selY.View + 3);
