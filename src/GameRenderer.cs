@@ -1080,7 +1080,7 @@ namespace RalsaFen
                     MainFont.Draw(instantText, position, Core.Colors.DangerTextColor, Core.Colors.DangerTextStroke);
                 }
 
-                string mapNumString = Map.Parent.CustomIndicator ?? Core.GameState.GetLevelIndicatorString();
+                string mapNumString = Map.Parent.CustomIndicator ?? Core.GameState?.GetLevelIndicatorString() ?? "?";
                 string coinNum = Core.GameState == null ? "?" : StringCache.ToStringCached(Core.GameState.Coins);
                 MainFont.Draw(mapNumString, new Vector2(30, 19), Core.Colors.LevelIndicatorText, Core.Colors.LevelIndicatorStroke);
                 MainFont.Draw(coinNum, coinTextPos + letterOff, Core.Colors.LevelIndicatorText, Core.Colors.LevelIndicatorStroke);
