@@ -383,11 +383,10 @@ namespace RalsaFen
             Filename = Filename ?? json.GetString("Filename", "");
             Coins = json.GetInt("Coins");
             Tickets = json.GetInt("Tickets");
-            // These sets are rebuilt with the default comparer, so after a load flag and cutscene
-            // lookups are case-sensitive, unlike the case-insensitive sets made by the
+            // These sets are rebuilt case-insensitively, matching the sets made by the
             // constructor.
-            Flags = new HashSet<string>(json.GetStrings("Flags"));
-            suppressedCutscenes = new HashSet<string>(json.GetStrings("SuppressedCutscenes"));
+            Flags = new HashSet<string>(json.GetStrings("Flags"), StringHelper.CaseInsensitiveComparer);
+            suppressedCutscenes = new HashSet<string>(json.GetStrings("SuppressedCutscenes"), StringHelper.CaseInsensitiveComparer);
             ActivePlayer = json.GetEnum<PlayerType>("ActivePlayer", PlayerType.Yuzu, true);
             // The RNG is seeded from the file hash when the save holds no RNG state, so two files
             // with the same postcard start with the same random sequence.
