@@ -1232,8 +1232,9 @@ namespace RalsaFen
             public JVal Parse()
             {
                 var val = ParseValue();
-                // ParseValue does not skip whitespace after a value, so any character left over
-                // fails here, including trailing whitespace or a newline.
+                // ParseValue does not skip whitespace after a value, so trailing whitespace is
+                // skipped here and any other character left over fails.
+                ConsumeWhitespace();
                 if (Index < Length)
                     throw new Franca.InvalidFormatException("Expected end of file in json after value");
 

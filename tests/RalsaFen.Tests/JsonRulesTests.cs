@@ -31,9 +31,9 @@ namespace RalsaFen.Tests
         }
 
         [Fact]
-        public void ParseRefusesAnythingAfterTheValueEvenWhitespace()
+        public void ParseSkipsTrailingWhitespaceAndRefusesAnythingElseAfterTheValue()
         {
-            Assert.Throws<InvalidFormatException>(() => JVal.Parse("{\"a\":1} "));
+            Assert.Equal(1.0, (double)JVal.Parse("{\"a\":1} \n")["a"]);
             Assert.Throws<InvalidFormatException>(() => JVal.Parse("[1]x"));
         }
 
