@@ -95,6 +95,7 @@ namespace RalsaFen.Maps {
             ret.MirrorFloor = MirrorFloor;
             ret.GodMode = GodMode;
             ret.DisableInventory = DisableInventory;
+            ret.NoMenuExit = NoMenuExit;
 
             ret.Init(activePlayer);
 
