@@ -48,7 +48,7 @@ namespace RalsaFen.Maps.LayerScript
 
 			// It's intensity. So you're allowed to go over 1.0 effectively for a louder sound
 			if (volume > 1)
-				volume = Calc.Lerp(1.0, 2.0, 1.0);
+				volume = Calc.Lerp(1.0, 2.0, volume - 1.0);
 
 			if (volume <= 0)
 				return true;
