@@ -9,9 +9,9 @@ namespace RalsaFen.Maps.LayerScript {
     public static class LSTokenizer {
         /// <summary>
         /// One match per token: "#", parens, operators, a "-" together with the non-space text
-        /// after it (so "-5" stays one number), a quote, or a run of other non-space characters.
+        /// after it up to any ")" (so "-5" stays one number), a quote, or a run of other non-space characters.
         /// </summary>
-        private static Regex regex = new Regex("(#|\\(|\\)|\\+|-[^\\s]*|\\*|\\/|\"|[^\\s#()+\\-*/\"]+)", RegexFlags.Ordinal);
+        private static Regex regex = new Regex("(#|\\(|\\)|\\+|-[^\\s)]*|\\*|\\/|\"|[^\\s#()+\\-*/\"]+)", RegexFlags.Ordinal);
         /// <summary>
         /// Shared builder created lazily, so Tokenize is not reentrant across threads.
         /// </summary>
