@@ -1098,8 +1098,8 @@ namespace RalsaFen.Maps
                     // block all later entities.
                     prevLayerIsFG = true;
 
-                    // Tile objects collected so far are replayed before every object group, so a
-                    // map with two object groups creates those entities twice.
+                    // Tile objects collected so far are replayed before the next object group and
+                    // then cleared, so each one is created once.
                     foreach (MapObject mapObject in CombineObjects(layer["objects"], tileObjects))
                     {
                         string name = mapObject.Name;
@@ -1430,6 +1430,8 @@ namespace RalsaFen.Maps
                                 e.Name = name;
                         }
                     }
+
+                    tileObjects.Clear();
                 }
             }
 
