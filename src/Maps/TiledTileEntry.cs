@@ -11,7 +11,7 @@ namespace RalsaFen.Maps
         public readonly string Type;
 
         /// <summary>
-        /// This constructor ignores type, so Type is always null here, and it leaves Image null and
+        /// This constructor stores type as given, and it leaves Image null and
         /// the sizes 0.
         /// </summary>
         public TiledTileEntry(int id, JVal props, JVal animation, string type = null)
@@ -19,7 +19,8 @@ namespace RalsaFen.Maps
             ID = id;
             Props = props;
             Animation = animation;
-            Image = Type = null;
+            Image = null;
+            Type = type;
             ImageWidth = ImageHeight = 0;
         }
 
