@@ -68,7 +68,7 @@ namespace RalsaFen.MiniGames
 			{
 				// A state created here gets only the base, string, table and math libraries plus
 				// the wrappers below, so scripts never see io, os or debug.
-				lua = new(true);
+				lua = new(false);
 				lua.Encoding = Encoding.UTF8;
 				foreach (KeyValuePair<string, LuaFunction> library in libraries)
 				{
@@ -109,6 +109,7 @@ errlevel = 0
 
 _error = error
 function error(msg, lvl)
+	if lvl == nil then lvl = 1 end
 	if type(lvl) == ""number"" then
 		lvl = lvl + 1
 		errlevel = lvl
