@@ -557,6 +557,10 @@ namespace RalsaFen.MiniGames
                 script.Dispose();
             }
             StopMusic();
+            if (Content != null)
+            {
+                Content.Dispose();
+            }
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)] public double Get3DFOV() => Core.HorizontalFOV;
