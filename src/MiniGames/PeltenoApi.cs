@@ -2834,7 +2834,7 @@ end)(),
 				var full = Platform.GetFullPath(path);
 				var rootFull = Platform.GetFullPath(root);
 
-				if (!full.StartsWith(rootFull))
+				if (!IsUnderRoot(full, rootFull))
 				{
 					return string.Format("first argument to {0} must be a file located within the game's Content folder, but '{1}' was outside that folder",
 						funcName, file);
@@ -2856,7 +2856,7 @@ end)(),
 				var full = Platform.GetFullPath(path);
 				var msRootFull = Platform.GetFullPath(msRoot);
 
-				if (!full.StartsWith(msRootFull))
+				if (!IsUnderRoot(full, msRootFull))
 				{
 					return string.Format("first argument to {0} must be a file located within the scripts folder, but '{1}' was outside that folder",
 						funcName, file);
@@ -2885,6 +2885,16 @@ end)(),
 				originalFile, (isBuiltin || !context.IsUserScript));
 
 			return null;
+		}
+
+		private static bool IsUnderRoot(string full, string rootFull)
+		{
+			if (!full.StartsWith(rootFull)) { return false; }
+			if (full.Length == rootFull.Length) { return true; }
+			char sep = System.IO.Path.DirectorySeparatorChar;
+			char alt = System.IO.Path.AltDirectorySeparatorChar;
+			if (rootFull.Length > 0 && (rootFull[rootFull.Length - 1] == sep || rootFull[rootFull.Length - 1] == alt)) { return true; }
+			return full[rootFull.Length] == sep || full[rootFull.Length] == alt;
 		}
 
 		private static bool IsSymbolic(string path)
