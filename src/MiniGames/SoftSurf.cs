@@ -124,6 +124,18 @@ namespace RalsaFen.MiniGames {
 			return new Rectangle(0, 0, Width, Height);
 		}
 
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private int ByteAt(int i, int end) {
+			return i < end ? data[i] : 0;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private void PutByte(int i, int end, byte b) {
+			if(i < end) {
+				data[i] = b;
+			}
+		}
+
 		public int Lock(IntPtr state, int argIndex) {
 			Lua lua = Lua.FromIntPtr(state);
 			int nargs = lua.GetTop();
@@ -158,14 +170,15 @@ namespace RalsaFen.MiniGames {
 				//populate the table ^-^
 				for(int y = src.Top; y < src.Bottom; y++) {
 					int si = y * Stride + src.Left;
+					int rowEnd = (y + 1) * Stride;
 					int ti = (y - src.Top) * newStride;
 					// The last entry of a row can read bytes past src.Right, up to the padded
 					// Stride, so it may pick up pixels to the right of the region.
 					for(int x = 0; x < newStride; x++) {
 						// Byte 0 is the leftmost pixel and lands in the lowest 8 bits.
-						long value = (long)(data[si++] | data[si++] << 8 | data[si++] << 16 | data[si++] << 24);
-						value |= (long)data[si++] << 32;
-						value |= (long)data[si++] << 40;
+						long value = (long)(ByteAt(si++, rowEnd) | ByteAt(si++, rowEnd) << 8 | ByteAt(si++, rowEnd) << 16 | ByteAt(si++, rowEnd) << 24);
+						value |= (long)ByteAt(si++, rowEnd) << 32;
+						value |= (long)ByteAt(si++, rowEnd) << 40;
 						lua.PushInteger(value);
 						lua.SetInteger(-2, ti++);
 					}
@@ -222,6 +235,7 @@ namespace RalsaFen.MiniGames {
 
 			for(int y2 = dest.Top; y2 < dest.Bottom; y2++) {
 				int di = y2 * Stride + dest.Left;
+				int rowEnd = (y2 + 1) * Stride;
 				int ti = (y2 - dest.Top) * stride;
 				// Every entry writes six bytes, so a partial final group overwrites padding or
 				// pixels beyond the clipped width.
@@ -229,12 +243,12 @@ namespace RalsaFen.MiniGames {
 					// Non-number entries, including nil, leave their six pixels unchanged.
 					if(lua.GetInteger(2, ti++) == LuaType.Number) {
 						var value = lua.ToInteger(-1);
-						data[di++] = (byte)(value & 0xff);
-						data[di++] = (byte)((value & 0xff00) >> 8);
-						data[di++] = (byte)((value & 0xff0000) >> 16);
-						data[di++] = (byte)((value & 0xff000000) >> 24);
-						data[di++] = (byte)((value & 0xff00000000) >> 32);
-						data[di++] = (byte)((value & 0xff0000000000) >> 40);
+						PutByte(di++, rowEnd, (byte)(value & 0xff));
+						PutByte(di++, rowEnd, (byte)((value & 0xff00) >> 8));
+						PutByte(di++, rowEnd, (byte)((value & 0xff0000) >> 16));
+						PutByte(di++, rowEnd, (byte)((value & 0xff000000) >> 24));
+						PutByte(di++, rowEnd, (byte)((value & 0xff00000000) >> 32));
+						PutByte(di++, rowEnd, (byte)((value & 0xff0000000000) >> 40));
 					} else {
 						di += 6;
 					}
