@@ -146,6 +146,9 @@ namespace RalsaFen.MiniGames {
 
             if(!rows.TryGetValue(rh, out Row row)) {
                 AddRow(rh);
+                if(!rows.ContainsKey(rh)) {
+                    AddRow(rh);
+                }
                 row = rows[rh];
             }
 
