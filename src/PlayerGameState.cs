@@ -83,7 +83,7 @@ namespace RalsaFen
 
             if(!skipSecondaryState)
             {
-                this.SwitchBlocks=new HashSet<string>(json.GetStrings(nameof(SwitchBlocks),false,false));
+                this.SwitchBlocks=new HashSet<string>(json.GetStrings(nameof(SwitchBlocks),false,false),StringHelper.CaseInsensitiveComparer);
                 this.Inventory=Inventory.Load(json[nameof(Inventory)]);
                 this.OverworldStates=OverworldStates.Load(json[nameof(OverworldStates)]);
 
