@@ -46,9 +46,8 @@ namespace RalsaFen.Scenes.Actions
         /// <param name="lerpTime">Duration of lerp.</param>
         public CameraMove(double x, double y, bool center, TimeSpan lerpTime)
         {
-            // The end time is taken at construction, not in OnStart, so time spent waiting before
-            // the action starts shortens or skips its wait. A step built 2s early with a 1.5s lerp
-            // is already inactive when it starts.
+            // Provisional end time; OnStart sets it again so time spent waiting before the action
+            // starts does not shorten or skip its wait.
             this.lerpEndTime = Time.Real + lerpTime;
             this.pos = new Vector2(x, y);
             this.center = center;
@@ -63,6 +62,7 @@ namespace RalsaFen.Scenes.Actions
 
         public virtual void OnStart()
         {
+            this.lerpEndTime = Time.Real + lerpTime;
             if (Core.CurrentMode is IRenderProvider scene)
             {
                 // Lock comes before the pan so ordinary camera follow does not fight the lerp.
