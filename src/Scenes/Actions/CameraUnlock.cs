@@ -29,7 +29,7 @@ namespace RalsaFen.Scenes.Actions
         {
             this.lerpEndTime = Time.Real + lerpTime;
 
-            if (Core.CurrentMode is IRenderProvider scene)
+            if (Core.CurrentMode is IRenderProvider scene && scene.Renderer != null)
                 scene.Renderer.Camera.Unlock(lerpTime);
         }
 
