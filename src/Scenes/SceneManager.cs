@@ -40,6 +40,7 @@ namespace RalsaFen.Scenes {
 		private IBaseTween transition;
 		private double transitionAlpha;
 		private ScenePropertiesAttribute propsAttr;
+		private Scene finishingScene;
 
 		private double skipperProgress;
 		private bool skipperIncreased;
@@ -55,6 +56,12 @@ namespace RalsaFen.Scenes {
 			}
 			if (CurrentScene != null) {
 				Console.WriteLine($"Warning! Starting scene of type {scene.GetType().FullName} aborted previous scene of type {CurrentScene.GetType().FullName}");
+			}
+			// A scene still fading out is finished now, before the new scene's properties are stored.
+			if (finishing && transition != null) {
+				transition.Cancel();
+				transitioning = false;
+				Finish(finishingScene);
 			}
 
 			// Stored for Finish, which restores the player state with the same attribute.
@@ -153,6 +160,7 @@ namespace RalsaFen.Scenes {
 			// runs when the fade-out ends.
 			if (finished) {
 				var scene = CurrentScene;
+				finishingScene = scene;
 				finished = false;
 				finishing = true;
 				CurrentScene = null;
