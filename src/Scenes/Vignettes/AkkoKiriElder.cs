@@ -60,7 +60,7 @@ public class AkkoKiriElder : Scene {
 			yield return Pause(0.75);
 			// Targets one unit past the stop point; the callback pins X at 7.5 so the move settles
 			// on the mark.
-			yield return MoveEntityTo(assistant, assistantToY + 1, Direction.Left, 0.8, e => {
+			yield return MoveEntityTo(assistant, assistantToY - 1, Direction.Left, 0.8, e => {
 				if (e.X <= assistantToY) {
 					e.SpeedX = 0;
 					e.X = assistantToY;
