@@ -345,13 +345,13 @@ namespace RalsaFen.Sprites
             // frame 1.
             if (reverse)
             {
-                // Measures time from the end of the cycle so the same subtraction walks the frames
-                // from last to first.
+                // Measures time from the end of the cycle, so walking the frames forward on that
+                // time picks them from last to first.
                 t = anim.TotalFrames - t; // relative index, starting at last
-                for (frame = anim.Count - 1; frame >= 0; --frame)
+                for (frame = 0; frame < anim.Count; ++frame)
                 {
                     t -= anim[frame].UnitFrameTime;
-                    if (t < 0)
+                    if (t <= 0)
                         break;
                 }
             }
