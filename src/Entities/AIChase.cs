@@ -230,19 +230,19 @@ namespace RalsaFen.Entities {
 			double y = Parent.Y;
 			double x = Parent.Mirror ? bounds.Left : bounds.Right;
 
-			bool hasFloorBelow = true;
+			bool shouldJump = true;
 			// Checks rows Y, Y+1 and Y+2 below the leading edge; any blocking tile means ground
 			// continues and no jump is needed.
 			for(double i = y, max = y + JumpUpDist;i < max;i++) {
 				if(Parent.Map.IsBlockingTile(x, i)) {
-					hasFloorBelow = false;
+					shouldJump = false;
 					break;
 				}
 			}
 
-			if(hasFloorBelow) { return true; }
+			if(shouldJump) { return true; }
 
-			hasFloorBelow = false;
+			shouldJump = false;
 			if(player != null) {
 				// Only a player on the side the entity is facing can make it jump over a wall.
 				if((Parent.Mirror && player.X < Parent.X) || (!Parent.Mirror && player.X > Parent.X)) {
@@ -253,11 +253,11 @@ namespace RalsaFen.Entities {
 					foreach(var coord in ray) {
 						// Tile centres are sampled by adding 0.5 to the integer ray coordinates.
 						if(Parent.Map.IsBlockingTile(coord.X + 0.5, coord.Y + 0.5)) {
-							hasFloorBelow = true;
+							shouldJump = true;
 							break;
 						}
 
-						if(hasFloorBelow) { break; }
+						if(shouldJump) { break; }
 
 						//Only need a couple tiles extra length to transition past box corners.
 						rayLen++;
@@ -266,7 +266,7 @@ namespace RalsaFen.Entities {
 				}
 			}
 
-			return hasFloorBelow;
+			return shouldJump;
 		}
 	}
 }

@@ -160,11 +160,11 @@ namespace RalsaFen.Entities
             if (this.Parent.OnGround)
             {
                 // Newest entry, as PostPhysicsTick appends each frame.
-                var lasState = this.parentStates[this.parentStates.Count - 1];
+                var newestState = this.parentStates[this.parentStates.Count - 1];
 
-                if (lasState.OnGround)
+                if (newestState.OnGround)
                 {
-                    var expectedY = lasState.Pos3D.Y;
+                    var expectedY = newestState.Pos3D.Y;
                     // A height gap of more than 3 tiles while both are grounded counts as the
                     // target having reached another ledge.
                     playerMadeJump = Math.Abs(this.Parent.Y - expectedY) > 3;

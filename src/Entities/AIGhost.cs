@@ -33,7 +33,7 @@ namespace RalsaFen.Entities
             }
         }
 
-        public delegate bool AggroDelegate(Entity self, Entity player, bool playerNear, double playerDistSq, double stealthEffectiveness);
+        public delegate bool AggroDelegate(Entity self, Entity player, bool playerNear, double playerDist, double stealthEffectiveness);
         public AIFollowPath FollowPath;
         public AIPatrol Patrol;
         public AggroDelegate AggroCondition;
@@ -146,15 +146,15 @@ namespace RalsaFen.Entities
                 // A path follower flies back to where it left the path before continuing along it.
                 if (patrolling && returning && FollowPath != null)
                 {
-                    var playerVec = (returnPoint - Parent.Position);
-                    var length = playerVec.Length();
+                    var returnVec = (returnPoint - Parent.Position);
+                    var length = returnVec.Length();
                     // Movement is capped at unit length, so speed slows only within one unit of
                     // the return point. Inside 0.01 it counts as arrived.
                     if (length < 0.01) returning = false;
-                    else if (length > 1) playerVec = playerVec.Normalize();
+                    else if (length > 1) returnVec = returnVec.Normalize();
                     // 0.115625 / 8 is about 0.01445 per tick, the same speed as chasing.
-                    Parent.SpeedX = playerVec.X * 0.115625 / 2.0 / 4.0;
-                    Parent.SpeedY = playerVec.Y * 0.115625 / 2.0 / 4.0;
+                    Parent.SpeedX = returnVec.X * 0.115625 / 2.0 / 4.0;
+                    Parent.SpeedY = returnVec.Y * 0.115625 / 2.0 / 4.0;
                     if (Parent.SpeedX < 0) Parent.Face(Direction.Left);
                     else if (Parent.SpeedX > 0) Parent.Face(Direction.Right);
                 }

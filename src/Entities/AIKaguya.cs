@@ -52,7 +52,7 @@ namespace RalsaFen.Entities
         // If current platform layer is destroyed
         bool platformHidden;
         // Audio
-        ISoundInstance beam;
+        ISoundInstance beamSound;
         /// <summary>
         /// Set nowhere in this class; only the looping beam sound instance is used to stop the beam
         /// audio.
@@ -153,7 +153,7 @@ namespace RalsaFen.Entities
             var rightEntity = Character.GetEntity("StalksRight", true);
             // Usable width in tiles, counted from lowLimit; the map fallback leaves room for the
             // last stalk's 3-tile width.
-            var highLimit = (rightEntity != null ? rightEntity.X.Floor() : (this.Parent.Map.Width - StalksWidthTiles)) - lowLimit + 1;
+            var availableWidth = (rightEntity != null ? rightEntity.X.Floor() : (this.Parent.Map.Width - StalksWidthTiles)) - lowLimit + 1;
 
             double totalOffset = 0;
             for (int i = 0; i < MaxStalks; i++)
@@ -162,8 +162,8 @@ namespace RalsaFen.Entities
                 var offset = StalkMinOffset + ((this.random.NextDouble() * (StalkMaxOffset - StalkMinOffset)));
 
                 // Stops before a stalk would pass the right limit, so the total of the offsets
-                // never exceeds highLimit.
-                if ((offset + totalOffset) > highLimit)
+                // never exceeds availableWidth.
+                if ((offset + totalOffset) > availableWidth)
                     break;
 
                 this.stalkOffsets.Add(offset);
@@ -175,8 +175,8 @@ namespace RalsaFen.Entities
             }
 
             // Random left shift uses the slack left over, keeping the whole row inside the range;
-            // for example highLimit 20 and total 15 gives a start of 0 to 5.
-            this.stalkLeftX = this.random.NextDouble() * ((highLimit - totalOffset));
+            // for example availableWidth 20 and total 15 gives a start of 0 to 5.
+            this.stalkLeftX = this.random.NextDouble() * ((availableWidth - totalOffset));
         }
 
         /// <summary>
@@ -357,8 +357,8 @@ namespace RalsaFen.Entities
         {
             // Starting stalk X to the left
             var stalkX = this.stalkLeftX;
-            // Starting anim index
-            int animIndex = 1;
+            // Starting beam group
+            int beamGroup = 1;
 
             var leftEntity = Character.GetEntity("StalksLeft", true);
             // The beam X uses the same left limit and fallback of 3 as SpawnParticle, plus half
@@ -376,12 +376,12 @@ namespace RalsaFen.Entities
 
             for (int i = 1; i <= this.stalkOffsets.Count; i++)
             {
-                SpawnBeam(animIndex++, stalkX + lowLimit);
+                SpawnBeam(beamGroup++, stalkX + lowLimit);
                 stalkX += this.stalkOffsets[i - 1];
             }
 
             // Looping sound, kept so StartDissipateBeams can stop it.
-            this.beam = Audio.PlaySound(AssetType.SfxBeam, 0.85, 1, true);
+            this.beamSound = Audio.PlaySound(AssetType.SfxBeam, 0.85, 1, true);
         }
 
         /// <summary>
@@ -390,8 +390,8 @@ namespace RalsaFen.Entities
         private void StartDissipateBeams()
         {
             // The loop is stopped only while it is playing.
-            if (this.beam != null && this.beam.State == AudioState.Playing)
-                this.beam.Stop();
+            if (this.beamSound != null && this.beamSound.State == AudioState.Playing)
+                this.beamSound.Stop();
 
             // Play the off sound if 1 is visible
             var firstBeam = this.beams.FirstOrDefault();

@@ -122,8 +122,8 @@ namespace RalsaFen.Entities
 				Parent.SpeedScalar = speed;
 
 				if (Parent.Map != null) {
-					var hittingThisWay = Parent.Map.GetNearestPlayer(Parent.X, Parent.Y, double.MaxValue);
-					if (hittingThisWay != null) Parent.Face(hittingThisWay);
+					var nearestPlayer = Parent.Map.GetNearestPlayer(Parent.X, Parent.Y, double.MaxValue);
+					if (nearestPlayer != null) Parent.Face(nearestPlayer);
 				}
 				
 				do {

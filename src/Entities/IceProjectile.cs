@@ -26,9 +26,9 @@ namespace RalsaFen.Entities
             {
                 if (entity is null)
                     return null;
-                var var = EntityPool.Get<IceProjectile>(JVal.Null, position);
-                var.Owner = entity;
-                return var;
+                var projectile = EntityPool.Get<IceProjectile>(JVal.Null, position);
+                projectile.Owner = entity;
+                return projectile;
             }
         }
         #endregion

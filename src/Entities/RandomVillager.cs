@@ -13,8 +13,8 @@ namespace RalsaFen.Entities
     [PooledEntityType(128)]
     public class RandomVillager : Entity
     {
-        private static readonly Color color1 = new Color(66, 33, 54);
-        private static readonly Color color4 = new Color(239, 239, 239);
+        private static readonly Color outlineColor = new Color(66, 33, 54);
+        private static readonly Color highlightColor = new Color(239, 239, 239);
         public static List<int>? KimonoColorsF;
         public static List<int>? KimonoColorsM;
         public static List<List<int>>? HeadColors;
@@ -96,53 +96,53 @@ namespace RalsaFen.Entities
             {
                 headCols = HeadColors[headIndex];
             }
-            Color color2;
+            Color skinColor;
             // An explicit skin index only applies when the head has a color list; otherwise it is
             // ignored and a random color is chosen.
             if (skinIndex.HasValue && headCols != null && headCols.Count > 0)
             {
-                color2 = Palette.GetColor(skinIndex.Value);
+                skinColor = Palette.GetColor(skinIndex.Value);
             }
             else
             {
-                color2 = GetRandomColor(villagerRandom, headCols);
+                skinColor = GetRandomColor(villagerRandom, headCols);
             }
-            bool flag;
+            bool useFemaleBody;
             if (this.bodyIndex.HasValue)
             {
                 // An odd body index selects the F body.
-                flag = (this.bodyIndex.Value & 1) == 1;
+                useFemaleBody = (this.bodyIndex.Value & 1) == 1;
             }
             else
             {
-                flag = villagerRandom.NextDouble() >= 0.5;
+                useFemaleBody = villagerRandom.NextDouble() >= 0.5;
                 // Heads 01 and 03 always get the M body and heads 02 and 04 always get the F body;
                 // other heads take the coin flip.
                 if (headType == AssetType.VillagerHead01Sprite || headType == AssetType.VillagerHead03Sprite)
                 {
-                    flag = false;
+                    useFemaleBody = false;
                 }
                 else if (headType == AssetType.VillagerHead02Sprite || headType == AssetType.VillagerHead04Sprite)
                 {
-                    flag = true;
+                    useFemaleBody = true;
                 }
             }
             // Falls back to the other kimono list when the preferred one is null.
-            List<int>? kimCols = !flag ? (KimonoColorsM ?? KimonoColorsF) : (KimonoColorsF ?? KimonoColorsM);
+            List<int>? kimCols = !useFemaleBody ? (KimonoColorsM ?? KimonoColorsF) : (KimonoColorsF ?? KimonoColorsM);
 
-            Color color3;
+            Color clothesColor;
             if (clothesIndex.HasValue && kimCols != null && kimCols.Count > 0)
             {
-                color3 = Palette.GetColor(clothesIndex.Value);
+                clothesColor = Palette.GetColor(clothesIndex.Value);
             }
             else
             {
                 // Passing the skin color keeps the clothes from matching it too closely.
-                color3 = GetRandomColor(villagerRandom, kimCols, color2);
+                clothesColor = GetRandomColor(villagerRandom, kimCols, skinColor);
             }
-            Sprite = Assets.Get<ISprite>(flag ? AssetType.VillagerBodyFSprite : AssetType.VillagerBodyMSprite);
+            Sprite = Assets.Get<ISprite>(useFemaleBody ? AssetType.VillagerBodyFSprite : AssetType.VillagerBodyMSprite);
             // Slot order matters: outline, clothes, skin, highlight, after a transparent slot.
-            Pal = Palette.RegisterPalette(new(Color.Transparent, color1, color3, color2, color4));
+            Pal = Palette.RegisterPalette(new(Color.Transparent, outlineColor, clothesColor, skinColor, highlightColor));
         }
 
         public override void SetProperties(JVal json)
@@ -209,10 +209,10 @@ namespace RalsaFen.Entities
             // Draws the body first, then temporarily swaps in the head sprite so the head is
             // layered on top with the same palette and frame.
             base.Render(batch, pos, order);
-            var sp1 = Sprite;
+            var bodySprite = Sprite;
             Sprite = head;
             base.Render(batch, pos, order);
-            Sprite = sp1;
+            Sprite = bodySprite;
         }
 
         protected override ISpriteFrame? GetTex()

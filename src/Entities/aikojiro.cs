@@ -420,7 +420,7 @@ namespace RalsaFen.Entities
 
                         Parent.Emote(new Sprites.EmoteAnim());
 
-                        GetMapExtent(out Vector2 l, out Vector2 right);
+                        GetMapExtent(out Vector2 left, out Vector2 right);
                         // Aims 2 units beyond the player in the direction of travel, then clamps
                         // to the map markers so the dive ends on the floor inside the arena.
                         double diveToX = player.X + (player.X > Parent.X ? 2 : -2);
@@ -440,16 +440,16 @@ namespace RalsaFen.Entities
                             }
                             diveToX += r;
                         }
-                        if (diveToX < l.X)
+                        if (diveToX < left.X)
                         {
-                            diveToX = l.X;
+                            diveToX = left.X;
                         }
                         if (diveToX > right.X)
                         {
                             diveToX = right.X;
                         }
                         Vector2 diveFrom = Parent.Position;
-                        Vector2 diveTo = new Vector2(diveToX, l.Y);
+                        Vector2 diveTo = new Vector2(diveToX, left.Y);
                         TimeSpan diveTime = TimeSpan.Zero;
                         // Dive time scales with distance: one twenty-seventh of the lunge duration
                         // per unit, e.g. 13.5 units take 0.375 s.
@@ -586,8 +586,8 @@ namespace RalsaFen.Entities
                         if (apples.Count == 0)
                         {
                             StartSpawnApples();
-                            int ac = random.Next(minApples, maxApples + 1);
-                            for (int i = 0; i < ac; i++)
+                            int freshAppleCount = random.Next(minApples, maxApples + 1);
+                            for (int i = 0; i < freshAppleCount; i++)
                             {
                                 SpawnApple(p);
                             }
@@ -607,14 +607,14 @@ namespace RalsaFen.Entities
                         // at the front, so the oldest throw explodes first: the first after 0.75
                         // s, then one every 0.25 s.
                         appleCount = apples.Count - 1;
-                        TimeSpan t = Time.Game + appleExploWait + appleExploDuration;
+                        TimeSpan nextExplodeTime = Time.Game + appleExploWait + appleExploDuration;
                         // The upper bound guards against the list shrinking while this waits,
                         // since OnParentUpdate runs CleanUpApples every frame.
                         while (appleCount >= 0 && appleCount < apples.Count)
                         {
-                            if (Time.Game >= t)
+                            if (Time.Game >= nextExplodeTime)
                             {
-                                t += appleExploDuration;
+                                nextExplodeTime += appleExploDuration;
                                 BadApple apple = apples[appleCount--];
                                 apple.Explode();
                                 // One frame passes after Explode before the hit check runs.
@@ -635,7 +635,7 @@ namespace RalsaFen.Entities
                             }
                             yield return 1;
                         }
-                        while (Time.Game < t)
+                        while (Time.Game < nextExplodeTime)
                         {
                             yield return 1;
                         }
@@ -646,13 +646,13 @@ namespace RalsaFen.Entities
                         // left marker. A fully stealthed player shifts it by ±0.25 to 1.5 units.
                         if (p is Kiri kir && kir.State == PlayerState.KiriStealth && kir.FullStealth)
                         {
-                            double sos = triangulationGravityScalar + random.NextDouble() * 1.25;
+                            double slamOffset = triangulationGravityScalar + random.NextDouble() * 1.25;
                             if (random.NextDouble() < 0.5)
                             {
-                                sos = -sos;
+                                slamOffset = -slamOffset;
                             }
 
-                            diveFrom += new Vector2(sos, 0);
+                            diveFrom += new Vector2(slamOffset, 0);
                         }
                         if (diveFrom.X < leftBound.X)
                         {
