@@ -420,16 +420,16 @@ namespace RalsaFen.Maps
 
                 // Swaps match the tileset filename without extension, case-insensitively, and the
                 // replacement is always loaded as .json from the same directory.
-                if (tilesetSwaps.TryGetValue(Platform.GetFileNameWithoutExtension(filename), out string oldFile))
+                if (tilesetSwaps.TryGetValue(Platform.GetFileNameWithoutExtension(filename), out string swapFile))
                 {
-                    oldFile = Platform.CombinePaths(Platform.GetDirectory(filename), oldFile + ".json");
-                    Console.WriteLine("Swapping tileset file '{0}' for '{1}' in map '{2}'", filename, oldFile, mapName);
-                    filename = oldFile;
+                    swapFile = Platform.CombinePaths(Platform.GetDirectory(filename), swapFile + ".json");
+                    Console.WriteLine("Swapping tileset file '{0}' for '{1}' in map '{2}'", filename, swapFile, mapName);
+                    filename = swapFile;
                 }
 
                 int globalID = (int)tileset["firstgid"];
                 // The last external tileset gets count -1, and no fallback is worked out for it.
-                int count2 = (
+                int externalCount = (
                     !nextTileset.IsObject ?
                         -1 :
                         (int)nextTileset["firstgid"]
@@ -439,7 +439,7 @@ namespace RalsaFen.Maps
                 {
                     map.Tilesets.Add(new TilesetInfo(
                         globalID,
-                        count2,
+                        externalCount,
                         map.Content.Load<Tileset>(filename, map)
                     ));
                 } catch (FileNotFoundException)
@@ -952,8 +952,8 @@ namespace RalsaFen.Maps
                 }
             }
 
-            bool prevLayerIsBlocks = false;
-            bool prevLayerIsFG = false;
+            bool seenBlockingLayer = false;
+            bool seenObjectLayer = false;
 
             foreach (JVal layer in AllLayers(data))
             {
@@ -1002,29 +1002,29 @@ namespace RalsaFen.Maps
                     {
                         for (int x = 0; x < newLayer.Area.Width; ++x)
                         {
-                            uint draw = (uint)layer["data"][data_i];
+                            uint rawGid = (uint)layer["data"][data_i];
 
                             // Tiled packs flip flags into the top three bits of a global tile ID;
                             // the low 29 bits are the tile ID. For example 0x80000005 gives tile 5
                             // with flip value 4.
-                            int actual = (int)draw & 0x1fffffff;
+                            int gid = (int)rawGid & 0x1fffffff;
                             // Shifting by 29 leaves the three flag bits as a value from 0 to 7 for
                             // MapTile.
-                            int flip = (int)((draw & 0xe0000000u) >> 29);
+                            int flip = (int)((rawGid & 0xe0000000u) >> 29);
 
-                            if (actual > 0)
+                            if (gid > 0)
                             {
                                 // Every tileset whose ID range holds the tile is checked, so with
                                 // overlapping ranges a later tileset overwrites an earlier one.
                                 for (int i = 0; i < map.Tilesets.Count; ++i)
                                 {
                                     TilesetInfo tilesetInfo = map.Tilesets[i];
-                                    if (tilesetInfo.ContainsID(actual))
+                                    if (tilesetInfo.ContainsID(gid))
                                     {
                                         if (tilesetInfo.Tileset.IsObjectTileset)
                                         {
                                             // Object tiles have been converted to objects
-                                            ObjectTile tile = GetObjectTile(map, actual);
+                                            ObjectTile tile = GetObjectTile(map, gid);
 
                                             // Coin object tiles stay in the layer as Core.CoinTile
                                             // and are not turned into entities, and each one is
@@ -1041,7 +1041,7 @@ namespace RalsaFen.Maps
                                                 // at the tile's pixel position. Y uses y+1 because
                                                 // object Y marks the bottom edge. Tile (2,3) in a
                                                 // layer at the origin gives (32, 64).
-                                                tileObjects.Add(new MapObject(actual,
+                                                tileObjects.Add(new MapObject(gid,
                                                     (x + newLayer.Area.Left) * 16,
                                                     (y + 1 + newLayer.Area.Top) * 16));
                                             }
@@ -1051,12 +1051,12 @@ namespace RalsaFen.Maps
                                             // by subtracting its first global ID, and the TileID
                                             // is built from that same offset.
                                             TileInfo tile = tilesetInfo.Tileset
-                                                [actual - tilesetInfo.FirstGlobalID];
+                                                [gid - tilesetInfo.FirstGlobalID];
 
                                             if (tile != null && !tile.IsBlank)
                                             {
                                                 usedTilesets.Add(tilesetInfo.Tileset);
-                                                newLayer.Tiles[x, y] = new MapTile(new TileID(i, actual - tilesetInfo.FirstGlobalID), flip);
+                                                newLayer.Tiles[x, y] = new MapTile(new TileID(i, gid - tilesetInfo.FirstGlobalID), flip);
                                             }
                                         }
                                     }
@@ -1071,13 +1071,13 @@ namespace RalsaFen.Maps
                     // Fringe is on by default only after a blocking layer with no object layer
                     // since. Foreground is on by default once any object layer has appeared.
                     // Layers that block turn both defaults off.
-                    SetLayerProperties(newLayer, layerProps, map, prevLayerIsBlocks && !prevLayerIsFG, prevLayerIsFG);
+                    SetLayerProperties(newLayer, layerProps, map, seenBlockingLayer && !seenObjectLayer, seenObjectLayer);
 
                     if (newLayer.Blocks)
                     {
                         // This flag is never reset to false, so once one layer blocks, every later
                         // layer keeps it.
-                        prevLayerIsBlocks = true;
+                        seenBlockingLayer = true;
                     }
 
                     // Removing "data" changes the JSON that was passed in; no later step reads
@@ -1096,7 +1096,7 @@ namespace RalsaFen.Maps
 
                     // Technically, all non-none foregrounds previously in the map will
                     // block all later entities.
-                    prevLayerIsFG = true;
+                    seenObjectLayer = true;
 
                     // Tile objects collected so far are replayed before the next object group and
                     // then cleared, so each one is created once.
@@ -1301,7 +1301,7 @@ namespace RalsaFen.Maps
                         {
                             // The object's Tiled id is the entity ID; objects made from tiles in
                             // layers have no JSON object and get -1.
-                            int objectTileID = mapObject.Json.IsObject ? (int)mapObject.Json.Get("id").NullCoalesce(-1.0) : -1;
+                            int objectID = mapObject.Json.IsObject ? (int)mapObject.Json.Get("id").NullCoalesce(-1.0) : -1;
 
                             if (props.IsObject)
                             {
@@ -1309,7 +1309,7 @@ namespace RalsaFen.Maps
                                 // value that isn't a number becomes -1.
                                 if (props.ContainsKey("path") || type == "pathnode")
                                 {
-                                    if (objectTileID >= 0)
+                                    if (objectID >= 0)
                                     {
                                         JVal path = props.Get("path").NullCoalesce(-1.0);
                                         if (!path.IsNumber)
@@ -1347,8 +1347,8 @@ namespace RalsaFen.Maps
                                                 unpauseRange = (float)props["unpauseRange"];
                                         }
 
-                                        map.Paths[objectTileID] = new PathNode(
-                                            objectTileID,
+                                        map.Paths[objectID] = new PathNode(
+                                            objectID,
                                             position,
                                             (int)path,
                                             pathType,
@@ -1363,7 +1363,7 @@ namespace RalsaFen.Maps
                             if (type == "tori")
                             {
                                 // Tori object tiles are two objects in one, split it up
-                                if (!TryCreateEntityFromType("tori-b", props, aligned, areaF, position, objectTileID, out e))
+                                if (!TryCreateEntityFromType("tori-b", props, aligned, areaF, position, objectID, out e))
                                 {
                                     throw new EntityLoadException("Unknown map entity of type '" + type + "' in map", name);
                                 }
@@ -1371,7 +1371,7 @@ namespace RalsaFen.Maps
                                 if (e != null)
                                     map.Entities.Add(e);
 
-                                if (!TryCreateEntityFromType("tori-f", props, aligned, areaF, position, objectTileID, out e))
+                                if (!TryCreateEntityFromType("tori-f", props, aligned, areaF, position, objectID, out e))
                                 {
                                     throw new EntityLoadException("Unknown map entity of type '" + type + "' in map", name);
                                 }
@@ -1402,7 +1402,7 @@ namespace RalsaFen.Maps
                             }
                             else if (
                                 type != "pathnode"
-                                && !TryCreateEntityFromType(type, props, aligned, areaF, position, objectTileID, out e)
+                                && !TryCreateEntityFromType(type, props, aligned, areaF, position, objectID, out e)
                                 )
                             {
                                 throw new EntityLoadException("Unknown map entity of type '" + type + "' in map", name);
@@ -1817,23 +1817,23 @@ namespace RalsaFen.Maps
             return false;
         }
 
-        public static RectangleF ObjectMapToArea(JVal map)
+        public static RectangleF ObjectMapToArea(JVal obj)
         {
             // Object coordinates are in pixels and are converted to tiles by dividing by 16.
             // Rotated objects go through CreateRotatedRectangle.
-            return map["rotation"] == 0.0
+            return obj["rotation"] == 0.0
                 ? new RectangleF(
-                        (double)map["x"] / 16.0, (double)map["y"] / 16.0,
-                        (double)map["width"] / 16.0, (double)map["height"] / 16.0)
-                : CreateRotatedRectangle(map);
+                        (double)obj["x"] / 16.0, (double)obj["y"] / 16.0,
+                        (double)obj["width"] / 16.0, (double)obj["height"] / 16.0)
+                : CreateRotatedRectangle(obj);
         }
 
-        private static RectangleF CreateRotatedRectangle(JVal map)
+        private static RectangleF CreateRotatedRectangle(JVal obj)
         {
             // Degrees are converted to radians, so 90 becomes π/2.
-            double angleInRadians = ((double)map["rotation"] / 360.0) * Math.PI * 2;
-            double width = (double)map["width"];
-            double height = (double)map["height"];
+            double angleInRadians = ((double)obj["rotation"] / 360.0) * Math.PI * 2;
+            double width = (double)obj["width"];
+            double height = (double)obj["height"];
 
             // Calculate rotation origin.
             // It's the offset from the top-left corner of the unrotated object to the
@@ -1846,7 +1846,7 @@ namespace RalsaFen.Maps
                 rotOrigin.Y * Math.Cos(angleInRadians) + rotOrigin.X * Math.Sin(angleInRadians));
 
             // The corner of the rotated rectangle relative to the center.
-            Vector2 rectCorner = new Vector2((double)map["x"], (double)map["y"]) - rotOrigin;
+            Vector2 rectCorner = new Vector2((double)obj["x"], (double)obj["y"]) - rotOrigin;
 
             // Width and height are truncated to whole tiles by integer division, so a 24-pixel
             // width becomes 1.
