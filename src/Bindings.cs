@@ -84,7 +84,7 @@ namespace RalsaFen
 			var binds = GetBinds(currentBinds, type);
 			EnsureCount(ref binds, index + 1);
 
-			BindType? oldIndex = null;
+			BindType? oldType = null;
 			var oldSlot = 0;
 			foreach (var pair in currentBinds)
 			{
@@ -108,7 +108,7 @@ namespace RalsaFen
 								return false;
 							}
 
-							oldIndex = key;
+							oldType = key;
 							oldSlot = i;
 						}
 					}
@@ -121,11 +121,11 @@ namespace RalsaFen
 				DeviceConfig.ConfigRoot[jkeyName],
 				type, button, index
 			);
-			if (oldIndex != null)
+			if (oldType != null)
 				Rebind(
 					currentBinds, namedValues, toInt,
 					DeviceConfig.ConfigRoot[jkeyName],
-					oldIndex.Value, oldBtn, oldSlot
+					oldType.Value, oldBtn, oldSlot
 				);
 			// failedBind has no meaning when the call returns true.
 			failedBind = BindType.Up;

@@ -95,20 +95,20 @@ public class InventoryState : ISavable, ILoadable<InventoryState>
 			}
 		}
 
-		var i = json["Indices"];
+		var indices = json["Indices"];
 		// If either array is missing, the inventory stays empty, but SelX, SelY and Pending are
 		// still loaded.
-		if (!i.IsArray) return this;
-		var v = json["Values"];
-		if (!v.IsArray) return this;
+		if (!indices.IsArray) return this;
+		var values = json["Values"];
+		if (!values.IsArray) return this;
 		// If the arrays differ in length, the extra entries in the longer one are ignored.
-		int size = Math.Min(i.Count, v.Count);
+		int size = Math.Min(indices.Count, values.Count);
 
 		for (int a=0; a<size; a++) {
 			// A non-numeric entry skips only its own pair, so later pairs stay aligned.
-			if (!i[a].IsNumber) continue;
-			if (!v[a].IsNumber) continue;
-			Contents[(int)i[a]] = (InventoryItems)(int)v[a];
+			if (!indices[a].IsNumber) continue;
+			if (!values[a].IsNumber) continue;
+			Contents[(int)indices[a]] = (InventoryItems)(int)values[a];
 		}
 		return this;
 	}
