@@ -53,8 +53,7 @@ namespace RalsaFen
         {
             // Real elapsed time is used, so item icons keep animating while game time is paused;
             // Frame keeps growing without wrapping.
-            var amt = Time.RealElapsed.TotalSeconds * fps;
-            animState.Frame += amt;
+            animState.Frame += Time.RealElapsed.TotalSeconds * fps;
         }
     }
 

@@ -28,7 +28,7 @@ namespace RalsaFen.Dialogue
             get
             {
                 _screenStr = _screenStr ?? Core.MakeDefaultScreenString(true);
-                _screenStr.Font = (IFont)Core.MainFont;
+                _screenStr.Font = Core.MainFont;
                 return _screenStr;
             }
         }

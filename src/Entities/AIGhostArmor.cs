@@ -84,7 +84,7 @@ namespace RalsaFen.Entities
         private TimeSpan RandomJumpTime()
         {
             // The next jump falls between 0.25 and 1.75 seconds from now.
-            return Time.Game + TimeSpan.FromSeconds(0.25 + ((System.Random)random).NextDouble() * 1.5);
+            return Time.Game + TimeSpan.FromSeconds(0.25 + random.NextDouble() * 1.5);
         }
 
         protected override IEnumerable<int> Routine()
@@ -205,7 +205,7 @@ namespace RalsaFen.Entities
                     if (lerp < 0.5) //jumping up
                     {
                         lerp *= 2;
-                        Parent.Y = jumpBaseY - ((EasingFormula)SineEase.Out).Ease(lerp) * jumpHeight;
+                        Parent.Y = jumpBaseY - SineEase.Out.Ease(lerp) * jumpHeight;
                         // A tiny speed signals rising or falling to other code without moving the
                         // entity, since the position is set directly.
                         Parent.SpeedY = -0.00001d;
@@ -214,14 +214,14 @@ namespace RalsaFen.Entities
                     else //falling down
                     {
                         lerp = (lerp - 0.5) * 2;
-                        Parent.Y = jumpBaseY - jumpHeight + ((EasingFormula)SineEase.In).Ease(lerp) * jumpHeight;
+                        Parent.Y = jumpBaseY - jumpHeight + SineEase.In.Ease(lerp) * jumpHeight;
                         Parent.SpeedY = 0.00001d;
                         Parent.Jumping = true;
                     }
                 }
                 else
                 {
-                    Parent.Y = jumpBaseY - ((EasingFormula)SineEase.Out).Ease(lerp) * jumpHeight;
+                    Parent.Y = jumpBaseY - SineEase.Out.Ease(lerp) * jumpHeight;
                     Parent.SpeedY = -0.00001d;
                     Parent.Jumping = true;
                 }

@@ -472,10 +472,8 @@ namespace RalsaFen.Entities
             var platformCoords = GetPlatformCoords(platform);
             var pos = new Vector2(platformCoords.X, platformCoords.Y);
 
-            var iPos = new Vector2(pos.X, pos.Y);
-
             // The cloud spawns half a tile below the platform coords.
-            Core.SpawnParticle(AssetType.ParticleCloudDissipate, iPos + new Vector2(0, 0.5), true, false, 15);
+            Core.SpawnParticle(AssetType.ParticleCloudDissipate, pos + new Vector2(0, 0.5), true, false, 15);
 
             this.platformHidden = true;
         }

@@ -292,7 +292,7 @@ namespace RalsaFen.GUI {
             } else if (playerScreenPos.Value.Y < Core.ScreenHeight / 2d) {
                 // Calc.Center here returns an offset from the screen's middle, so half the screen
                 // height is added to it. The AboveCenter branch uses the value as is.
-                inventory.Y = (int) (Core.ScreenHeight / 2) + (int) Calc.Center(
+                inventory.Y = Core.ScreenHeight / 2 + (int) Calc.Center(
                     z1:            Core.ScreenHeight / 2,
                     length:        r.Height * 16,
                     centerOptions: CenterOptions.BelowCenter);

@@ -39,8 +39,7 @@ namespace RalsaFen.GUI
             // rect before it renders.
             ShopOwner = ShopOwner ?? Scenes.Character.GetCharacter("merchant");
             main.ShopOwner = ShopOwner;
-            Palette nativePal = ShopOwner.DialogBoxPal;
-            base.Render(batch, nativePal, x, y);
+            base.Render(batch, ShopOwner.DialogBoxPal, x, y);
         }
         public override bool TryClose(GameInput e)
         {
