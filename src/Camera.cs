@@ -15,7 +15,7 @@ namespace RalsaFen
         /// <summary>
         /// Tiles are 16 pixels, so a camera at x 320 sits on tile column 20.
         /// </summary>
-        public Vector2 TilePos => new Vector2(x, y) / 16;
+        public Vector2 TilePos => new Vector2(x, y) / Core.TileSize;
 
         public RectangleF Bounds { get; set; }
 
@@ -113,8 +113,8 @@ namespace RalsaFen
                 // The largest scroll keeps the view inside the map. A 40x20-tile map gives 640-480
                 // = 160 by 320-270 = 50. Maps smaller than the screen give 0, which pins the
                 // camera to the origin.
-                int maxWidth = Math.Max(0, Renderer.Map.Width * 16 - 480);
-                int maxHeight = Math.Max(0, Renderer.Map.Height * 16 - 270);
+                int maxWidth = Math.Max(0, Renderer.Map.Width * Core.TileSize - Core.ScreenWidth);
+                int maxHeight = Math.Max(0, Renderer.Map.Height * Core.TileSize - Core.ScreenHeight);
                 x = Calc.Clamp(x, 0, maxWidth);
                 y = Calc.Clamp(y, 0, maxHeight);
             }
@@ -141,12 +141,12 @@ namespace RalsaFen
         {
             // Subtracts half the view, 240 by 135, so the given point lands in the middle of the
             // screen.
-            Set(x - 480 / 2, y - 270 / 2, lerpTime);
+            Set(x - Core.ScreenWidth / 2, y - Core.ScreenHeight / 2, lerpTime);
         }
 
         public void CenterOn(Vector2 pos, TimeSpan lerpTime)
         {
-            Set(pos.X - 480 / 2, pos.Y - 270 / 2, lerpTime);
+            Set(pos.X - Core.ScreenWidth / 2, pos.Y - Core.ScreenHeight / 2, lerpTime);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace RalsaFen
                 DefaultBounds.Right + (FlyBounds.Right - DefaultBounds.Right) * flyBoundsFactor,
                 DefaultBounds.Bottom + (FlyBounds.Bottom - DefaultBounds.Bottom) * flyBoundsFactor);
 
-            double px = target.X * 16, py = target.Y * 16;
+            double px = target.X * Core.TileSize, py = target.Y * Core.TileSize;
             double cx = x, cy = y;
             // The first update places the camera at once; after that it pans.
             ticks = placed ? ticks + elapsed / TickSeconds : 1;
@@ -205,8 +205,8 @@ namespace RalsaFen
         {
             if (Clamp && Renderer != null && Renderer.Map != null)
             {
-                x = Calc.Clamp(x, 0, Math.Max(0, Renderer.Map.Width * 16 - 480));
-                y = Calc.Clamp(y, 0, Math.Max(0, Renderer.Map.Height * 16 - 270));
+                x = Calc.Clamp(x, 0, Math.Max(0, Renderer.Map.Width * Core.TileSize - Core.ScreenWidth));
+                y = Calc.Clamp(y, 0, Math.Max(0, Renderer.Map.Height * Core.TileSize - Core.ScreenHeight));
             }
             this.x = x;
             this.y = y;
@@ -216,7 +216,7 @@ namespace RalsaFen
         public bool IsOnScreen(Vector2 position, double marginX, double marginY)
         {
             // Margins grow the view on every side; a margin of 16 tests a 512x302 area.
-            RectangleF r = new RectangleF(x - marginX, y - marginY, 480 + marginX * 2, 270 + marginY * 2);
+            RectangleF r = new RectangleF(x - marginX, y - marginY, Core.ScreenWidth + marginX * 2, Core.ScreenHeight + marginY * 2);
             return r.Contains(position);
         }
 
@@ -229,7 +229,7 @@ namespace RalsaFen
             double newX = position.X,
                    newY = position.Y;
 
-            RectangleF r = new RectangleF(x, y, 480, 270);
+            RectangleF r = new RectangleF(x, y, Core.ScreenWidth, Core.ScreenHeight);
 
             if (right) newX = r.Right + marginX;
             else newX = r.Left - marginX;

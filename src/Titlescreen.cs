@@ -260,13 +260,13 @@ namespace RalsaFen
 				// Flash this periodically
 				if (Calc.Wave(Time.Game, 5) <= 0.5)
 				{
-					MainFont.DrawInto(PressButtonText, new Rectangle(0, 231, 480, 0), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
+					MainFont.DrawInto(PressButtonText, new Rectangle(0, 231, Core.ScreenWidth, 0), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
 				}
 			}
 			else if (menu.IsMainMenu &&
 				!Core.Achievements.WasProperlyInitialized)
 			{
-				MainFont.DrawInto(AchievementBadInitText, new Rectangle(0, 0, 480, 48), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
+				MainFont.DrawInto(AchievementBadInitText, new Rectangle(0, 0, Core.ScreenWidth, 48), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
 			}
 		}
 

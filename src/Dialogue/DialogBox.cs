@@ -208,7 +208,7 @@ namespace RalsaFen.Dialogue
         {
             var bg = Background;
             // The box is centred across a screen assumed 480 px wide; y is its top.
-            return new((int)Calc.Center(480, bg.Width, CenterOptions.TowardsStart), y, bg.Width, bg.Height);
+            return new((int)Calc.Center(Core.ScreenWidth, bg.Width, CenterOptions.TowardsStart), y, bg.Width, bg.Height);
         }
 
         private static Rectangle GetTextRect(int y, DialogState state)

@@ -97,7 +97,7 @@ namespace RalsaFen.GUI
         {
             // Needs 10 coins. The coins are not taken here; Close reports that the player accepted
             // (canceled is false).
-            if (Core.GameState == null || Core.GameState.Coins < 10)
+            if (Core.GameState == null || Core.GameState.Coins < ArcadeWindow.RequiredCoins)
             {
                 Audio.PlaySound(AssetType.SfxWrong);
                 return;
@@ -134,7 +134,7 @@ namespace RalsaFen.GUI
 
             const int optHeight = 16;
             const int optTop = 16;
-            var optCenter = Calc.Floor(x + Rect.Width * 16 / 2);
+            var optCenter = Calc.Floor(x + Rect.Width * Core.TileSize / 2);
 
             var optY = y + optTop;
             var cursorX = optCenter;

@@ -48,8 +48,8 @@ namespace RalsaFen.GUI
 
             var usedBounds = window.CalculateWindowRect();
             // Centres the window on a 480 x 270 screen; sizes are counted in 16 px tiles.
-            window.X = (480 - usedBounds.Right * 16) / 2;
-            window.Y = (270 - usedBounds.Bottom * 16) / 2;
+            window.X = (Core.ScreenWidth - usedBounds.Right * Core.TileSize) / 2;
+            window.Y = (Core.ScreenHeight - usedBounds.Bottom * Core.TileSize) / 2;
             // Moves the window down by half the help bar height so the help text above it stays on
             // screen.
             window.Y += Window.HelpTextSize / 2;

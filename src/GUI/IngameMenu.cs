@@ -78,14 +78,14 @@ namespace RalsaFen.GUI {
 				// Centers the option block vertically; for example 5 options with a linespace of
 				// 16 give a start of (270 - 80) / 2 = 95. The 0 passed in the constructor is only
 				// a placeholder.
-				int optionY = (270 - rootMenu.Options.Count * Core.MainFontLinespace) / 2;
+				int optionY = (Core.ScreenHeight - rootMenu.Options.Count * Core.MainFontLinespace) / 2;
 				for (int i = 0; i < rootMenu.Options.Count; i++) {
 					rootMenu.Options[i].Location = new Point(rootMenu.Options[i].Location.X, optionY);
 					optionY += Core.MainFontLinespace;
 				}
 			}
 			{
-				int optionY = (270 - noExitMenu.Options.Count * Core.MainFontLinespace) / 2;
+				int optionY = (Core.ScreenHeight - noExitMenu.Options.Count * Core.MainFontLinespace) / 2;
 				for (int i = 0; i < noExitMenu.Options.Count; i++) {
 					noExitMenu.Options[i].Location = new Point(noExitMenu.Options[i].Location.X, optionY);
 					optionY += Core.MainFontLinespace;
@@ -174,8 +174,8 @@ namespace RalsaFen.GUI {
 			// default one.
 			difficultyWindow.SelectDifficultyFromGameState();
 			Rectangle rect = difficultyWindow.CalculateWindowRect();
-			difficultyWindow.X = (480 - rect.Right  * 16) / 2;
-			difficultyWindow.Y = (270 - rect.Bottom * 16) / 2;
+			difficultyWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			difficultyWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			difficultyWindow.Y += Window.HelpTextSize / 2;
 			Open(difficultyMenu);
 		}
@@ -188,8 +188,8 @@ namespace RalsaFen.GUI {
 			optionsWindow.Reset();
 			optionsMenu.Reset();
 			Rectangle rect = optionsWindow.CalculateWindowRect();
-			optionsWindow.X = (480 - rect.Right  * 16) / 2;
-			optionsWindow.Y = (270 - rect.Bottom * 16) / 2;
+			optionsWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			optionsWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			optionsWindow.Y += Window.HelpTextSize / 2;
 			Open(optionsMenu);
 		}
@@ -202,13 +202,13 @@ namespace RalsaFen.GUI {
 		public void OpenInventory(Vector2? playerScreenPos) {
 			Menu.PlayAcceptSound();
 			Rectangle rect = inventory.CalculateWindowRect();
-			inventory.X = (480 - rect.Right  * 16) / 2;
+			inventory.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
 			if (!playerScreenPos.HasValue) {
-				inventory.Y = (270 - rect.Bottom * 16) / 2;
+				inventory.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			} else if (playerScreenPos.Value.Y < 151) {
-				inventory.Y = 151 + (int)Calc.Center(135, rect.Height * 16, CenterOptions.Finish);
+				inventory.Y = 151 + (int)Calc.Center(135, rect.Height * Core.TileSize, CenterOptions.Finish);
 			} else {
-				inventory.Y = 16 + (int)Calc.Center(135, rect.Height * 16, CenterOptions.Start);
+				inventory.Y = 16 + (int)Calc.Center(135, rect.Height * Core.TileSize, CenterOptions.Start);
 			}
 			Open(inventoryMenu);
 		}
@@ -216,7 +216,7 @@ namespace RalsaFen.GUI {
 		public void OpenShop() {
 			// The shop sits horizontally centered, just below a dialog box drawn 24 pixels from
 			// the top.
-			shop.Position = new Point((480 - DialogBox.BackgroundSize.Width) / 2, 24 + DialogBox.BackgroundSize.Height);
+			shop.Position = new Point((Core.ScreenWidth - DialogBox.BackgroundSize.Width) / 2, 24 + DialogBox.BackgroundSize.Height);
 			// Only the window is reset, not shopMenu; music and voice-over start after the menu
 			// opens.
 			shopMenu.ChildWindow.Reset();
@@ -231,9 +231,9 @@ namespace RalsaFen.GUI {
 			arcade.Reset();
 			arcadeMenu.Reset();
 			Rectangle rect = arcade.CalculateWindowRect();
-			arcade.X = (480 - rect.Right  * 16) / 2;
+			arcade.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
 			// The extra 12 pixels leave room for the arcade title drawn above the window.
-			arcade.Y = (270 - rect.Bottom * 16) / 2 + 12; // account for arcade title
+			arcade.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2 + 12; // account for arcade title
 			arcade.Y += Window.HelpTextSize / 2;
 			Open(arcadeMenu);
 		}
@@ -242,8 +242,8 @@ namespace RalsaFen.GUI {
 			debugWindow.Reset();
 			debugMenu.Reset();
 			Rectangle rect = debugWindow.CalculateWindowRect();
-			debugWindow.X = (480 - rect.Right  * 16) / 2;
-			debugWindow.Y = (270 - rect.Bottom * 16) / 2;
+			debugWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			debugWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			debugWindow.Y += Window.HelpTextSize / 2;
 			Open(debugMenu);
 		}

@@ -58,7 +58,7 @@ namespace RalsaFen.GUI {
             // rows step down by 20.
             int y;
 
-            y = (270 - rootMenu.Options.Count * Core.MainFontLinespace) / 2;
+            y = (Core.ScreenHeight - rootMenu.Options.Count * Core.MainFontLinespace) / 2;
 
             for (int i = 0; i < rootMenu.Options.Count; i++) {
                 rootMenu.Options[i].Location = new Point(
@@ -68,7 +68,7 @@ namespace RalsaFen.GUI {
 
             // The warpless root has fewer rows, so it gets its own start row. With 3 rows and the
             // same spacing of 20, the first row is at (270 - 60) / 2 = 105.
-            y = (270 - warplessRoot.Options.Count * Core.MainFontLinespace) / 2;
+            y = (Core.ScreenHeight - warplessRoot.Options.Count * Core.MainFontLinespace) / 2;
 
             for (int i = 0; i < warplessRoot.Options.Count; i++) {
                 warplessRoot.Options[i].Location = new Point(
@@ -231,8 +231,8 @@ namespace RalsaFen.GUI {
             difficultyMenu.Reset();
             difficultyWindow.SelectDifficultyFromGameState();
             Rectangle r = difficultyWindow.CalculateWindowRect();
-            difficultyWindow.X = (Core.ScreenWidth - r.Right*16)/2;
-            difficultyWindow.Y = (Core.ScreenHeight - r.Bottom*16)/2;
+            difficultyWindow.X = (Core.ScreenWidth - r.Right*Core.TileSize)/2;
+            difficultyWindow.Y = (Core.ScreenHeight - r.Bottom*Core.TileSize)/2;
             difficultyWindow.Y += Window.HelpTextSize / 2;
             Open(difficultyMenu);
         }
@@ -267,8 +267,8 @@ namespace RalsaFen.GUI {
             optionsWindow.Reset();
             optionsMenu.Reset();
             Rectangle r = optionsWindow.CalculateWindowRect();
-            optionsWindow.X = (Core.ScreenWidth - r.Right * 16)/2;
-            optionsWindow.Y = (Core.ScreenHeight - r.Bottom * 16)/2;
+            optionsWindow.X = (Core.ScreenWidth - r.Right * Core.TileSize)/2;
+            optionsWindow.Y = (Core.ScreenHeight - r.Bottom * Core.TileSize)/2;
             optionsWindow.Y += Window.HelpTextSize / 2;
             Open(optionsMenu);
         }
@@ -286,20 +286,20 @@ namespace RalsaFen.GUI {
             Menu.PlayAcceptSound();
             // Unlike the other sub-windows, the inventory is not reset before it is measured.
             Rectangle r = inventory.CalculateWindowRect();
-            inventory.X = (Core.ScreenWidth / 2) - (r.Right*16)/2;
+            inventory.X = (Core.ScreenWidth / 2) - (r.Right*Core.TileSize)/2;
             if (!playerScreenPos.HasValue) {
-                inventory.Y = (Core.ScreenHeight - (r.Bottom*16))/2;
+                inventory.Y = (Core.ScreenHeight - (r.Bottom*Core.TileSize))/2;
             } else if (playerScreenPos.Value.Y < Core.ScreenHeight / 2d) {
                 // Calc.Center here returns an offset from the screen's middle, so half the screen
                 // height is added to it. The AboveCenter branch uses the value as is.
                 inventory.Y = Core.ScreenHeight / 2 + (int) Calc.Center(
                     z1:            Core.ScreenHeight / 2,
-                    length:        r.Height * 16,
+                    length:        r.Height * Core.TileSize,
                     centerOptions: CenterOptions.BelowCenter);
             } else {
                 inventory.Y = (int) Calc.Center(
                     z1:            Core.ScreenHeight / 2,
-                    length:        r.Height * 16,
+                    length:        r.Height * Core.TileSize,
                     centerOptions: CenterOptions.AboveCenter);
             }
             Open(inventoryMenu);
@@ -313,8 +313,8 @@ namespace RalsaFen.GUI {
             merchantTutorialWindow.Reset();
             merchantTutorialMenu.Reset();
             Rectangle r = merchantTutorialWindow.CalculateWindowRect();
-            merchantTutorialWindow.X = (Core.ScreenWidth / 2) - (r.Right*16)/2;
-            merchantTutorialWindow.Y = (Core.ScreenHeight - (r.Bottom*16))/2;
+            merchantTutorialWindow.X = (Core.ScreenWidth / 2) - (r.Right*Core.TileSize)/2;
+            merchantTutorialWindow.Y = (Core.ScreenHeight - (r.Bottom*Core.TileSize))/2;
             merchantTutorialWindow.Y += Window.HelpTextSize / 2;
             Open(merchantTutorialMenu);
         }
@@ -327,8 +327,8 @@ namespace RalsaFen.GUI {
             bonusRealmMsgWindow.Reset();
             bonusRealmMsgMenu.Reset();
             Rectangle r = bonusRealmMsgWindow.CalculateWindowRect();
-            bonusRealmMsgWindow.X = (Core.ScreenWidth / 2) - (r.Right*16)/2;
-            bonusRealmMsgWindow.Y = (Core.ScreenHeight - (r.Bottom*16))/2;
+            bonusRealmMsgWindow.X = (Core.ScreenWidth / 2) - (r.Right*Core.TileSize)/2;
+            bonusRealmMsgWindow.Y = (Core.ScreenHeight - (r.Bottom*Core.TileSize))/2;
             bonusRealmMsgWindow.Y += Window.HelpTextSize / 2;
             Open(bonusRealmMsgMenu);
         }
@@ -341,8 +341,8 @@ namespace RalsaFen.GUI {
             debugWindow.Reset();
             debugMenu.Reset();
             Rectangle r = debugWindow.CalculateWindowRect();
-            debugWindow.X = (Core.ScreenWidth / 2) - (r.Right*16)/2;
-            debugWindow.Y = (Core.ScreenHeight - (r.Bottom*16))/2;
+            debugWindow.X = (Core.ScreenWidth / 2) - (r.Right*Core.TileSize)/2;
+            debugWindow.Y = (Core.ScreenHeight - (r.Bottom*Core.TileSize))/2;
             debugWindow.Y += Window.HelpTextSize / 2;
             Open(debugMenu);
         }

@@ -52,8 +52,8 @@ namespace RalsaFen.GUI
                     bool isLeft = (j == 0);
                     bool isRight = (j == rect.Width - 1);
 
-                    int renX = (j * 16) + x;
-                    int renY = (i * 16) + y;
+                    int renX = (j * Core.TileSize) + x;
+                    int renY = (i * Core.TileSize) + y;
                     Vector2 ren = new(renX, renY);
 
                     if (isTop && isLeft)
@@ -103,10 +103,10 @@ namespace RalsaFen.GUI
         /// </summary>
         public static void RenderRootWindow(SpriteBatch batch, Rectangle rect, Palette pal, bool canClose)
         {
-            int realW = Calc.Ceiling((double)rect.Width / 16) + 3;
-            int realH = Calc.Ceiling((double)rect.Height / 16) + 1;
-            int drawW = (realW * 16);
-            int drawH = (realH * 16);
+            int realW = Calc.Ceiling((double)rect.Width / Core.TileSize) + 3;
+            int realH = Calc.Ceiling((double)rect.Height / Core.TileSize) + 1;
+            int drawW = (realW * Core.TileSize);
+            int drawH = (realH * Core.TileSize);
             int drawX = Calc.Floor(rect.Center.X - (drawW / 2));
             int drawY = Calc.Floor(rect.Center.Y - (drawH / 2));
 
