@@ -42,8 +42,8 @@ namespace RalsaFen.Entities
         {
             // 16 px box with its bottom centre at the entity position (16 px per tile).
             return new Rectangle(
-                (X * 16d - 8).Floor(),
-                (Y * 16d - 16).Floor(),
+                (X * Core.TileSize - 8).Floor(),
+                (Y * Core.TileSize - 16).Floor(),
                 16, 16
             );
         }

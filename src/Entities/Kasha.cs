@@ -70,7 +70,7 @@ public class Kasha : Entity, ISkullThrower {
         cloud.Mirror = Mirror;
         // The offset is divided by 16 to turn pixels into tiles, which lines the cloud's sprite up
         // with the Kasha.
-        cloud.Position -= cloud.RenderOffset / 16d;
+        cloud.Position -= cloud.RenderOffset / Core.TileSize;
         // The cloud lasts only as long as the Kasha would; it flickers at 8 seconds and despawns
         // at 10.
         cloud.IsTemporary = Respawns;

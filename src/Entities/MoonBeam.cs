@@ -41,9 +41,9 @@ namespace RalsaFen.Entities {
             double sizeY = Sprite != null ? Sprite.SizeY : 1;
             // Hitbox is three quarters of the sprite width and full height in pixels, anchored
             // bottom-centre; a 2x4 sprite gives 24x64.
-            int w = Calc.Round(sizeX * 16 * 0.75);
-            int h = Calc.Round(sizeY * 16);
-            return new Rectangle(Calc.Floor(X * 16 - w / 2), Calc.Floor(Y * 16 - h), w, h);
+            int w = Calc.Round(sizeX * Core.TileSize * 0.75);
+            int h = Calc.Round(sizeY * Core.TileSize);
+            return new Rectangle(Calc.Floor(X * Core.TileSize - w / 2), Calc.Floor(Y * Core.TileSize - h), w, h);
         }
 
         public override void Die(bool fade) {

@@ -625,7 +625,7 @@ namespace RalsaFen.Entities
                                     // The hitbox is in pixels and positions are in tiles, hence
                                     // the division by 16. A hit needs the player's centre within
                                     // 1.5 units.
-                                    Vector2 centerPos = p.GetHitbox().CenterV2 / 16;
+                                    Vector2 centerPos = p.GetHitbox().CenterV2 / Core.TileSize;
                                     Vector2 diff = apple.Position - centerPos;
                                     if (diff.Length() < appleExploRadius)
                                     {

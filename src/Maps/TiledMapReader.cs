@@ -1042,8 +1042,8 @@ namespace RalsaFen.Maps
                                                 // object Y marks the bottom edge. Tile (2,3) in a
                                                 // layer at the origin gives (32, 64).
                                                 tileObjects.Add(new MapObject(gid,
-                                                    (x + newLayer.Area.Left) * 16,
-                                                    (y + 1 + newLayer.Area.Top) * 16));
+                                                    (x + newLayer.Area.Left) * Core.TileSize,
+                                                    (y + 1 + newLayer.Area.Top) * Core.TileSize));
                                             }
                                         } else
                                         {
@@ -1149,7 +1149,7 @@ namespace RalsaFen.Maps
                             // Object tile coordinates are in pixels, with Y at the bottom edge.
                             // Adding half the tile width centres X, and dividing by 16 gives tile
                             // units. For example, X=32 with width 16 becomes (32+8)/16 = 2.5.
-                            position = new Vector2((double)(mapObject.X + objectTile.Width / 2), (double)mapObject.Y) / 16;
+                            position = new Vector2((double)(mapObject.X + objectTile.Width / 2), (double)mapObject.Y) / Core.TileSize;
                             if (aligned)
                             {
                                 position = position.Floor();
@@ -1823,8 +1823,8 @@ namespace RalsaFen.Maps
             // Rotated objects go through CreateRotatedRectangle.
             return obj["rotation"] == 0.0
                 ? new RectangleF(
-                        (double)obj["x"] / 16.0, (double)obj["y"] / 16.0,
-                        (double)obj["width"] / 16.0, (double)obj["height"] / 16.0)
+                        (double)obj["x"] / Core.TileSize, (double)obj["y"] / Core.TileSize,
+                        (double)obj["width"] / Core.TileSize, (double)obj["height"] / Core.TileSize)
                 : CreateRotatedRectangle(obj);
         }
 
@@ -1851,9 +1851,9 @@ namespace RalsaFen.Maps
             // Width and height are truncated to whole tiles by integer division, so a 24-pixel
             // width becomes 1.
             return new CenteredRectangle(
-                Calc.Round((rectCorner.X - width / 2) / 16.0),
-                Calc.Round((rectCorner.Y - height / 2) / 16.0),
-                (int)width / 16, (int)height / 16);
+                Calc.Round((rectCorner.X - width / 2) / Core.TileSize),
+                Calc.Round((rectCorner.Y - height / 2) / Core.TileSize),
+                (int)width / Core.TileSize, (int)height / Core.TileSize);
         }
         
         public static Entity CreateEntityFromType(string type, JVal objData, Vector2 position, int id)

@@ -222,7 +222,7 @@ namespace RalsaFen.Scenes
 
         public void CenterCameraOn(Vector2 pos)
         {
-            Camera?.CenterOn(pos * 16d);
+            Camera?.CenterOn(pos * Core.TileSize);
             LockCamera();
         }
 
@@ -244,7 +244,7 @@ namespace RalsaFen.Scenes
 
         public CameraMove MoveCamera(double x, double y, bool center, TimeSpan lerpTime)
         {
-            return new CameraMove(x * 16d, y * 16d, center, lerpTime);
+            return new CameraMove(x * Core.TileSize, y * Core.TileSize, center, lerpTime);
         }
 
         public CameraMove MoveCamera(Vector2 pos, bool center = true, double lerpSeconds = 1)
