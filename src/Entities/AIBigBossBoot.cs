@@ -40,8 +40,8 @@ namespace RalsaFen.Entities
 		public override void PostPhysicsTick(TimeSpan elapsed) {
 			if (Parent.OnGround && !wasOnGround) {
 				PlayDropSound();
-				if (Parent is BigBossBootie takoBoss) {
-					takoBoss.ShineKey();
+				if (Parent is BigBossBootie bootie) {
+					bootie.ShineKey();
 				}
 			}
 			wasOnGround = Parent.OnGround;

@@ -78,22 +78,22 @@ namespace RalsaFen.Entities
 				}
 
 				if (triggered) {
-					ExplodeAt -= Time.GameElapsed;
+					fuseTimeLeft -= Time.GameElapsed;
 
 					// Flashing speeds up as the fuse runs down, using the square of the elapsed
 					// fraction of a 2-second span.
-					double ease = 1 - ExplodeAt.TotalSeconds / 2;
+					double ease = 1 - fuseTimeLeft.TotalSeconds / 2;
 					bool on = Math.Abs(Math.Sin(16 * Calc.PI * Math.Max(ease * ease, 0))) < 0.5;
 
 					Parent.Pal = Palette.GetPalette(on ? BoomBarrel.FlashPalette : BoomBarrel.NormalPalette);
 
 
 					// The rider is ejected during the last second of the fuse.
-					if (ExplodeAt <= TimeSpan.FromSeconds(1)) {
+					if (fuseTimeLeft <= TimeSpan.FromSeconds(1)) {
 						((BoomBarrel) Parent).EjectRider();
 					}
 
-					if (ExplodeAt <= TimeSpan.Zero) {
+					if (fuseTimeLeft <= TimeSpan.Zero) {
 						Parent.Die();
 					}
 				} else {
@@ -130,7 +130,7 @@ namespace RalsaFen.Entities
 			}
 			Parent.ResetAnimation();
 			triggered = true;
-			ExplodeAt = TimeSpan.FromSeconds((double)3.0f);
+			fuseTimeLeft = TimeSpan.FromSeconds((double)3.0f);
 		}
 
 		private bool CanSee(Vector2 other) {
@@ -154,7 +154,7 @@ namespace RalsaFen.Entities
 		private bool noticedPlayer;
 		private TimeSpan ChaseWindup;
 
-		private TimeSpan ExplodeAt;
+		private TimeSpan fuseTimeLeft;
 
 		private SpeedScalar speedScalar;
 

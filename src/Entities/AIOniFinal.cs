@@ -48,13 +48,13 @@ namespace RalsaFen.Entities
 			int startX = Calc.Floor(Parent.X + 2);
 			// Number of columns between two tiles right of the boss and two tiles short of the map
 			// edge; candidate positions are every third column in that span.
-			int maxBoulders = Parent.Map.Width-2 - startX;
+			int columnSpan = Parent.Map.Width-2 - startX;
 
 			// Columns are built once on first use and reshuffled on every later call, so the map
 			// width is read only once.
 			if(boulderLocations == null) {
 				boulderLocations = new List<int>();
-				for(int i = 0; i < maxBoulders; i += 3) {
+				for(int i = 0; i < columnSpan; i += 3) {
 					boulderLocations.Add(startX + i);
 				}
 			}

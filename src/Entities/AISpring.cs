@@ -61,10 +61,10 @@ namespace RalsaFen.Entities
 			// Every rider still held is launched exactly once per cycle, and the dictionary is
 			// cleared so none launches twice.
 			if (SpringAlpha >= BottomAlpha) {
-				foreach (var divingEnt in entities.Keys) {
-					divingEnt.Anchor = null;
-					divingEnt.DoJump();
-					divingEnt.Bounce(SpringJumpScalar);
+				foreach (var rider in entities.Keys) {
+					rider.Anchor = null;
+					rider.DoJump();
+					rider.Bounce(SpringJumpScalar);
 				}
 				entities.Clear();
 			}

@@ -416,9 +416,9 @@ namespace RalsaFen.Entities
             }
             else
             {
-                var og = gm.Renderer.GetRenderPosition(this);
-                var p = gm.Renderer.GetRenderPosition(originalPos.X, originalPos.Y);
-                RenderOffset = p - og;
+                var currentRenderPos = gm.Renderer.GetRenderPosition(this);
+                var originalRenderPos = gm.Renderer.GetRenderPosition(originalPos.X, originalPos.Y);
+                RenderOffset = originalRenderPos - currentRenderPos;
             }
             // Maps the spring height onto frames 0..8, 18 frames per tile: a height of 0.25 gives
             // frame 4, and anything at or above 0.5 stays at 8.

@@ -31,10 +31,10 @@ namespace RalsaFen.Entities
         {
             const double width = 2.9375d;
             const double height = 0.6875d;
-            const double xoffset = 0.625d; // of sprite
+            const double yOffset = 0.625d; // of sprite
             // The wall end is held in place, so mirroring moves the box start by width - height.
             double x = Mirror ? X - (width - height) : X - height;
-            double y = Y - xoffset;
+            double y = Y - yOffset;
 
             return new RectangleF(x, y, width, 0.375d);
         }
@@ -53,21 +53,20 @@ namespace RalsaFen.Entities
         {
             if (Activated && !Dead && !Dying)
             {
-                // Elapsed time since activation, despite the name.
-                var remaining = Time.Game - activatedTime;
-                if (remaining >= TimeSpan.FromSeconds(AliveTime))
+                var elapsed = Time.Game - activatedTime;
+                if (elapsed >= TimeSpan.FromSeconds(AliveTime))
                 {
                     Despawn();
                 }
                 else
                 {
                     var flickerStart = TimeSpan.FromSeconds(AliveTime - FlickerTime);
-                    if (remaining >= flickerStart)
+                    if (elapsed >= flickerStart)
                     {
                         // Flicker gets the time since the flicker window opened, starting from
                         // zero.
-                        remaining -= flickerStart;
-                        Alpha = Flicker(remaining);
+                        elapsed -= flickerStart;
+                        Alpha = Flicker(elapsed);
                     }
                 }
             }
