@@ -272,11 +272,11 @@ namespace RalsaFen.GUI
                     this.OpenDialogTester();
                     break;
                 case CursorPos.SwapPlayerCharacter:
-                    PlayerType originalA = Core.GetActivePlayer();
+                    PlayerType activePlayer = Core.GetActivePlayer();
                     // This toggles between the two characters. Any active player other than Kiri
                     // switches to Kiri.
-                    PlayerType swapB = originalA == PlayerType.Kiri ? PlayerType.Yuzu : PlayerType.Kiri;
-                    Core.GameState.SwapPlayer(swapB);
+                    PlayerType otherPlayer = activePlayer == PlayerType.Kiri ? PlayerType.Yuzu : PlayerType.Kiri;
+                    Core.GameState.SwapPlayer(otherPlayer);
                     // The current mode stack is cleared first, so the rebuilt overworld for the
                     // new character does not sit on top of modes built for the old one.
                     Core.Container.ClearMode();
@@ -432,11 +432,11 @@ namespace RalsaFen.GUI
             var suppressedCutscenes = Core.GameState.GetSuppressedCutscenesCopy();
 
             var suppressedCutsceneActions = new List<Action>();
-            foreach (var closureIndex in suppressedCutscenes)
+            foreach (var cutsceneName in suppressedCutscenes)
             {
                 // Each action captures its own copy of the name, so every entry unsuppresses its
                 // own cutscene.
-                var closureName = closureIndex;
+                var closureName = cutsceneName;
                 suppressedCutsceneActions.Add(() => Core.GameState.UnsuppressCutscene(closureName));
             }
 

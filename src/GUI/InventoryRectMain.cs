@@ -124,10 +124,10 @@ namespace RalsaFen.GUI {
 		}
 		
 		int GetNumberOfRows() {
-			int maxMemeNum = (Core.GameState == null || Core.GameState.Inventory == null) ? 0 : Core.GameState.Inventory.Contents.LastIndex;
+			int lastIndex = (Core.GameState == null || Core.GameState.Inventory == null) ? 0 : Core.GameState.Inventory.Contents.LastIndex;
 			// Rows cover the last used index and at least three rows beyond the scroll view, so
 			// there is always a full page; for example LastIndex 40 gives 40 / 17 + 1 = 3 rows.
-			return Math.Max(Math.Max(0, maxMemeNum / IconsX + 1), selY.View + 3);
+			return Math.Max(Math.Max(0, lastIndex / IconsX + 1), selY.View + 3);
 		}
 
 		public void Move(InputDirection dir, GameInput e) {
@@ -198,8 +198,8 @@ namespace RalsaFen.GUI {
 					// Items are anchored at the bottom center of the slot; DrawItem shifts them by
 					// their own sprite size.
 					Vector2 pos = new Vector2(rx + 8, ry + 16);
-					int item = (iy+selY.View) * rectWidth + ix;
-					DrawItem(batch, inv, item, pos);
+					int index = (iy+selY.View) * rectWidth + ix;
+					DrawItem(batch, inv, index, pos);
 				}
 			}
 			// The batch is ended here so the cursor, indicators and help text can draw on their
