@@ -335,8 +335,8 @@ public class DialogManager : DefaultSceneActionInput
         // Clamps to the last wrapped line, so asking for a block past the end gives the final
         // line. With 5 lines, textLine 6 gives index 4 (the fifth line), not an out-of-range
         // index.
-        int lineIndex = Math.Min(str.Lines.Count, textLine) - 1;
-        return str.Lines[lineIndex];
+        int wrappedLine = Math.Min(str.Lines.Count, textLine) - 1;
+        return str.Lines[wrappedLine];
     }
 
     private StringLine GetFinalLineInCurrentBlock(int blockStart)
@@ -390,12 +390,12 @@ public class DialogManager : DefaultSceneActionInput
         else
         {
             elapsedTime += Time.RealElapsed;
-            var entireDialog = GetTimePerChar();
+            var timePerChar = GetTimePerChar();
             // Counts the whole character intervals that have passed, and the remainder carries
             // into the next frame. At 1/30 s per char, 0.1 s gives 3 letters and leaves roughly 0
             // s.
-            int letters = Floor(Alpha(elapsedTime, entireDialog, false));
-            elapsedTime -= entireDialog.Multiply(letters);
+            int letters = Floor(Alpha(elapsedTime, timePerChar, false));
+            elapsedTime -= timePerChar.Multiply(letters);
 
             int newLength = GetCurrentBlockLength(textCurLine);
             length = Math.Min(newLength, length + letters);
