@@ -155,33 +155,33 @@ namespace RalsaFen.Scenes.MainScript
 		{
 			Map.OverwriteTileset("village-tileset", "village-tileset-night");
 			Map.MakeActiveLayer("Lanterns lit");
-			Entity entity = Akko.GetEntity();
-			Entity entity2 = Yuzu.GetEntity();
-			Entity entity3 = Kiri.GetEntity();
+			Entity akko = Akko.GetEntity();
+			Entity yuzu = Yuzu.GetEntity();
+			Entity kiri = Kiri.GetEntity();
 			// Capture Kiri's Z before the Kiri branch repositions her. The walk-in callback in
 			// Script compares against this value.
-			this.initialKiriZ = entity3.Z;
+			this.initialKiriZ = kiri.Z;
 			// Keep the player's normal sprite. DanceOff only restores the default sprite, and Yuzu
 			// gets this one back after the fade in her ending.
-			this.playerSprite = entity2.Sprite;
+			this.playerSprite = yuzu.Sprite;
 			// Yuzu and Akko start side by side, two units apart, with Z equal to Y. Kiri later
 			// walks to Akko's X of 32.5 to take her place.
-			entity2.Pos3D = new Vector3(30.5, 17.0, 17.0);
-			entity.Pos3D = new Vector3(32.5, 17.0, 17.0);
-			entity.Visible = true;
-			entity3.HasDropShadow = false;
+			yuzu.Pos3D = new Vector3(30.5, 17.0, 17.0);
+			akko.Pos3D = new Vector3(32.5, 17.0, 17.0);
+			akko.Visible = true;
+			kiri.HasDropShadow = false;
 			if (Core.GetActivePlayer() == PlayerType.Yuzu)
 			{
 				CenterCameraOn(DanceClimaxtheAbductionofAkko.cameraLockPos);
 			}
 			if (Core.GetActivePlayer() == PlayerType.Kiri)
 			{
-				entity3.Pos3D = new Vector3(58.0, 15.875, 15.875);
-				entity3.Visible = true;
-				CenterCameraOn(entity3.Position + new Vector2(0.0, -2.25));
+				kiri.Pos3D = new Vector3(58.0, 15.875, 15.875);
+				kiri.Visible = true;
+				CenterCameraOn(kiri.Position + new Vector2(0.0, -2.25));
 				// From Kiri's view, Akko and Yuzu have their shadows turned off, and the camera
 				// sits slightly above Kiri at her hiding spot.
-				entity.HasDropShadow = (entity2.HasDropShadow = false);
+				akko.HasDropShadow = (yuzu.HasDropShadow = false);
 			}
 			// Every festival villager is activated, shown and put into its dance animation from
 			// the first frame, before any dialogue begins.
@@ -443,9 +443,9 @@ namespace RalsaFen.Scenes.MainScript
 			// Kiri turns right, toward where she leaves, and the villagers turn left before
 			// fleeing.
 			this.DanceOff(kiri, new Direction?(Direction.Right));
-			foreach (Villager templateResult in this.Dancers)
+			foreach (Villager villager in this.Dancers)
 			{
-				this.DanceOff(templateResult, new Direction?(Direction.Left));
+				this.DanceOff(villager, new Direction?(Direction.Left));
 			}
 			TimeSpan villagerPauseStart = Time.Game;
 			yield return MoveEntityTo(kiri, 48.0, Direction.Right, 1.35, delegate(Entity e)
