@@ -60,11 +60,11 @@ namespace RalsaFen {
 		public static bool Loaded() {
 			if (loadStage == 0) {
 				var mainFont = Get<PixelFont>(AssetType.MainFontKeyboard);
-				var mainFontAlt = Get<PixelFont>(AssetType.MainFontXInput);
-				var mainFontAlt1 = Get<PixelFont>(AssetType.MainFontXbox);
-				var mainFontAlt2 = Get<PixelFont>(AssetType.MainFontNintendo);
-				var mainFontAlt3 = Get<PixelFont>(AssetType.MainFontPlayStation);
-				Core.InitFonts(mainFont, mainFontAlt, mainFontAlt1, mainFontAlt2, mainFontAlt3);
+				var mainFontXInput = Get<PixelFont>(AssetType.MainFontXInput);
+				var mainFontXbox = Get<PixelFont>(AssetType.MainFontXbox);
+				var mainFontNintendo = Get<PixelFont>(AssetType.MainFontNintendo);
+				var mainFontPlayStation = Get<PixelFont>(AssetType.MainFontPlayStation);
+				Core.InitFonts(mainFont, mainFontXInput, mainFontXbox, mainFontNintendo, mainFontPlayStation);
 				var mainFontJA = Get<PixelFont>(AssetType.MainFontJA);
 				var mainFontKanji = Get<PixelFont>(AssetType.MainFontJAKanji);
 				var mainFontDiacritics = Get<PixelFont>(AssetType.MainFontDiacritics);
@@ -77,10 +77,10 @@ namespace RalsaFen {
 				// same order: Japanese, then kanji, then diacritics.
 				foreach (var fallbackFont in fallbackFonts) {
 					mainFont.AddFallbackFont(fallbackFont);
-					mainFontAlt.AddFallbackFont(fallbackFont);
-					mainFontAlt1.AddFallbackFont(fallbackFont);
-					mainFontAlt2.AddFallbackFont(fallbackFont);
-					mainFontAlt3.AddFallbackFont(fallbackFont);
+					mainFontXInput.AddFallbackFont(fallbackFont);
+					mainFontXbox.AddFallbackFont(fallbackFont);
+					mainFontNintendo.AddFallbackFont(fallbackFont);
+					mainFontPlayStation.AddFallbackFont(fallbackFont);
 				}
 
 				assets[AssetType.OverworldIntro] = content.LoadMap("ow-intro.json");
@@ -188,13 +188,13 @@ namespace RalsaFen {
 		/// </summary>
 		private static void TryFitTilesets() {
 			//dispose of any lingering memory from previous texture resize attempts
-			HashSet<Texture> ows = new HashSet<Texture>();
+			HashSet<Texture> sourceTextures = new HashSet<Texture>();
 			foreach (var ts in storedTilesetsForAtlassing) {
 				if (ts.Texture == null) {
 					continue;
 				}
 				ts.EnsureNonNullTilesetName();
-				ows.Add(ts.Texture.BaseTexture);
+				sourceTextures.Add(ts.Texture.BaseTexture);
 			}
 			// Largest area first packs tighter. Width+1 breaks ties so that a wider texture of
 			// equal area goes first, and the name gives a stable order among textures of identical
@@ -204,8 +204,8 @@ namespace RalsaFen {
 			}
 			// Unloading comes after all fits because the fits read pixels from these source
 			// textures.
-			foreach (var ow in ows) {
-				content.Unload(ow); // clear cache
+			foreach (var texture in sourceTextures) {
+				content.Unload(texture); // clear cache
 			}
 		}
 		/// <summary>

@@ -1491,7 +1491,7 @@ end)(),
 				return 1;
 			}
 
-			int id = -1;
+			int mapID = -1;
 			int spriteID = -1;
 			int surfID = -1;
 			ResourceIdentifier file = default(ResourceIdentifier);
@@ -1502,7 +1502,7 @@ end)(),
 			{
 				if (UDMap.IsType(lua, 1, args, checkIfUserData: false))
 				{
-					id = (int)UDMap.GetNumber(lua, "id", 1);
+					mapID = (int)UDMap.GetNumber(lua, "id", 1);
 				}
 				else if (UDSprite.IsType(lua, 1, args, checkIfUserData: false))
 				{
@@ -1532,7 +1532,7 @@ end)(),
 
 			// Only one of the ids is non-negative, and it decides which size source is used. When
 			// none is set, the resource identifier is used.
-			if (id >= 0) { lua.PushInteger((long)mg.GetMapWidth(id)); }
+			if (mapID >= 0) { lua.PushInteger((long)mg.GetMapWidth(mapID)); }
 			else if (spriteID >= 0) { lua.PushInteger((long)mg.GetSpriteWidth(spriteID)); }
 			else if (surfID >= 0) { lua.PushInteger((long)mg.GetSurfaceWidth(surfID)); }
 			else { lua.PushInteger((long)mg.GetWidth(file)); }
@@ -1560,7 +1560,7 @@ end)(),
 				return 1;
 			}
 
-			int id = -1;
+			int mapID = -1;
 			int spriteID = -1;
 			int surfID = -1;
 			ResourceIdentifier file = default(ResourceIdentifier);
@@ -1569,7 +1569,7 @@ end)(),
 			{
 				if (UDMap.IsType(lua, 1, args, checkIfUserData: false))
 				{
-					id = (int)UDMap.GetNumber(lua, "id", 1);
+					mapID = (int)UDMap.GetNumber(lua, "id", 1);
 				}
 				else if (UDSprite.IsType(lua, 1, args, checkIfUserData: false))
 				{
@@ -1597,7 +1597,7 @@ end)(),
 
 			lua.Pop(args);
 
-			if (id >= 0) { lua.PushInteger((long)mg.GetMapHeight(id)); }
+			if (mapID >= 0) { lua.PushInteger((long)mg.GetMapHeight(mapID)); }
 			else if (spriteID >= 0) { lua.PushInteger((long)mg.GetSpriteHeight(spriteID)); }
 			else if (surfID >= 0) { lua.PushInteger((long)mg.GetSurfaceHeight(surfID)); }
 			else { lua.PushInteger((long)mg.GetHeight(file)); }
@@ -1644,17 +1644,17 @@ end)(),
 
 			lua.Pop(args);
 
-			string n = null;
-			int s = 0;
+			string tilesetName = null;
+			int tileValue = 0;
 			try
 			{
 				if (id < 0)
 				{
-					mg.GetTile(file, x, y, layer, out n, out s);
+					mg.GetTile(file, x, y, layer, out tilesetName, out tileValue);
 				}
 				else
 				{
-					mg.GetTile(id, x, y, layer, out n, out s);
+					mg.GetTile(id, x, y, layer, out tilesetName, out tileValue);
 				}
 			}
 			catch (Exception ex)
@@ -1667,9 +1667,9 @@ end)(),
 			lua.PushBoolean(true);
 			// A nil name with value 0 stands for an empty cell. Scripts should test the name, not
 			// the value.
-			if (n == null) { lua.PushNil(); }
-			else { lua.PushString(n); }
-			lua.PushInteger(s);
+			if (tilesetName == null) { lua.PushNil(); }
+			else { lua.PushString(tilesetName); }
+			lua.PushInteger(tileValue);
 			return 3;
 		}
 
@@ -2797,11 +2797,11 @@ end)(),
 			if (mg == null) { return 2; }
 
 			int id;
-			var ex = loadresource(mg, file, type, funcName, isBuiltin, out id);
-			if (ex != null)
+			var error = loadresource(mg, file, type, funcName, isBuiltin, out id);
+			if (error != null)
 			{
 				lua.PushBoolean(false);
-				lua.PushString(ex);
+				lua.PushString(error);
 				return 2;
 			}
 
