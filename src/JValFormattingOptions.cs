@@ -55,7 +55,7 @@ namespace RalsaFen
             
             // The message tells a null value apart from another non-object type so failures are
             // easier to trace.
-            if (!safe) throw ((JVal)val is { IsNull: true } ? new JsonIndexException($"Could not look up key '{key}' in null JVal.") : new JsonIndexException($"Could not look up key '{key}' in JVal."));
+            if (!safe) throw (val is { IsNull: true } ? new JsonIndexException($"Could not look up key '{key}' in null JVal.") : new JsonIndexException($"Could not look up key '{key}' in JVal."));
             return JVal.Null;
         }
 
@@ -70,7 +70,7 @@ namespace RalsaFen
                 return JVal.Null;
             }
             
-            if (!safe) throw ((JVal)val is { IsNull: true } ? new JsonIndexException($"Could not look up index '{index.ToStringInvariant()}' in null JVal.") : new JsonIndexException($"Could not look up index '{index.ToStringInvariant()}' in JVal."));
+            if (!safe) throw (val is { IsNull: true } ? new JsonIndexException($"Could not look up index '{index.ToStringInvariant()}' in null JVal.") : new JsonIndexException($"Could not look up index '{index.ToStringInvariant()}' in JVal."));
             return JVal.Null;
         }
     }

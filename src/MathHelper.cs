@@ -12,11 +12,10 @@ namespace RalsaFen
 		public static double Flicker(TimeSpan time, double min = 0.0, double max = 1.0)
 		{
 			double t = (
-				(time.TotalSeconds * (long)127) +
-				(time.TotalSeconds * (long)53) +
-				(time.TotalSeconds * (long)7)) % 1.0;
-			double value = Calc.Lerp(min, max, t);
-			return value;
+				(time.TotalSeconds * 127) +
+				(time.TotalSeconds * 53) +
+				(time.TotalSeconds * 7)) % 1.0;
+			return Calc.Lerp(min, max, t);
 		}
 	}
 }

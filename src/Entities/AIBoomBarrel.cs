@@ -130,7 +130,7 @@ namespace RalsaFen.Entities
 			}
 			Parent.ResetAnimation();
 			triggered = true;
-			fuseTimeLeft = TimeSpan.FromSeconds((double)3.0f);
+			fuseTimeLeft = TimeSpan.FromSeconds(3.0);
 		}
 
 		private bool CanSee(Vector2 other) {

@@ -61,7 +61,6 @@ namespace RalsaFen.Entities {
             // The finishing move is only queued from the fourth encounter on (index 3 or above).
             doUlt = encounterIndex >= 3;
             stage = Stage.Pause;
-            IMeleeAttacker attacker = (IMeleeAttacker)Parent;
             RalsaFen.Entities.Erin friend = (RalsaFen.Entities.Erin)Parent;
             // The opening pause sends a hit during it to Counter, otherwise to Shoot after half a
             // second.
@@ -209,7 +208,7 @@ namespace RalsaFen.Entities {
                         if (!player.OnGround && encounterIndex >= 1) {
                             var srk = KiriAttacks.Instance.Shoryuken;
                             friend.ForceAttack(srk, true);
-                            while (((RalsaFen.Entities.Erin)attacker).SpecialState == srk) {
+                            while (friend.SpecialState == srk) {
                                 yield return 1;
                                 if (stage != Stage.Dash) {
                                     interruptDash();
@@ -223,7 +222,7 @@ namespace RalsaFen.Entities {
                                 friend.Face(player);
                                 var dive = KiriAttacks.Instance.DiveKick;
                                 friend.ForceAttack(dive, true);
-                                while (((RalsaFen.Entities.Erin)attacker).SpecialState == dive) {
+                                while (friend.SpecialState == dive) {
                                     yield return 1;
                                     if (stage != Stage.Dash) {
                                         interruptDash();
@@ -235,7 +234,7 @@ namespace RalsaFen.Entities {
                         } else {
                             var newAttack = KiriAttacks.Instance.FollowUp;
                             friend.ForceAttack(newAttack, true);
-                            while (((RalsaFen.Entities.Erin)attacker).SpecialState == newAttack) {
+                            while (friend.SpecialState == newAttack) {
                                 yield return 1;
                                 if (stage != Stage.Dash) {
                                     interruptDash();
@@ -293,7 +292,7 @@ namespace RalsaFen.Entities {
 
                         var followUp = KiriAttacks.Instance.FollowUp;
                         friend.ForceAttack(followUp, true);
-                        while (((RalsaFen.Entities.Erin)attacker).SpecialState == followUp) {
+                        while (friend.SpecialState == followUp) {
                             yield return 1;
                             if (stage != Stage.Ultimate) {
                                 interruptUlt();
@@ -363,7 +362,7 @@ namespace RalsaFen.Entities {
                         // Horizontal speed is capped at half the maximum acceleration after the
                         // move, keeping only its sign.
                         double outSpeed = Physics.GetMaxAccel(friend) / 2;
-                        while (((RalsaFen.Entities.Erin)attacker).SpecialState == ultAttack) {
+                        while (friend.SpecialState == ultAttack) {
                             yield return 1;
                             if (stage != Stage.Ultimate) {
                                 Parent.SpeedX = outSpeed * Math.Sign(Parent.SpeedX);
@@ -412,7 +411,7 @@ namespace RalsaFen.Entities {
                         Parent.Face(player);
                         var slash = KiriAttacks.Instance.Basic;
                         friend.ForceAttack(slash, true);
-                        while (((RalsaFen.Entities.Erin)attacker).SpecialState == slash) {
+                        while (friend.SpecialState == slash) {
                             yield return 1;
                         }
                         stage = Stage.Reset;
