@@ -341,7 +341,6 @@ public class DialogManager : DefaultSceneActionInput
 
     private StringLine GetFinalLineInCurrentBlock(int blockStart)
     {
-        var _ = screenStr;
         // A block is three lines, so blockStart + 3 is the 1-based number of its last line.
         return GetTextLine(blockStart + 3);
     }

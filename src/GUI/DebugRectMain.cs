@@ -265,8 +265,7 @@ namespace RalsaFen.GUI
 
         public void Accept(GameInput e)
         {
-            CursorPos cursor = this.cursor;
-            switch (cursor)
+            switch (this.cursor)
             {
                 case CursorPos.DialogTester:
                     this.OpenDialogTester();
@@ -352,7 +351,6 @@ namespace RalsaFen.GUI
 
         public void ChangeOption(int inc)
         {
-            CursorPos cursor = this.cursor;
         }
 
         public void Move(InputDirection dir, GameInput e)
@@ -436,8 +434,7 @@ namespace RalsaFen.GUI
             {
                 // Each action captures its own copy of the name, so every entry unsuppresses its
                 // own cutscene.
-                var closureName = cutsceneName;
-                suppressedCutsceneActions.Add(() => Core.GameState.UnsuppressCutscene(closureName));
+                suppressedCutsceneActions.Add(() => Core.GameState.UnsuppressCutscene(cutsceneName));
             }
 
             var unsuppressMenuWindow = new ScrollableListWindow(
@@ -469,9 +466,8 @@ namespace RalsaFen.GUI
             flags.Sort();
 
             var flagActions = new List<Action>();
-            foreach (var closureIndex in flags)
+            foreach (var flagName in flags)
             {
-                var flagName = closureIndex;
                 flagActions.Add(() =>
                 {
                     // Accepting a flag toggles it: a flag that is set gets removed and a flag that
