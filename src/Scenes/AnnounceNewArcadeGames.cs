@@ -93,8 +93,7 @@ namespace RalsaFen.Scenes
             {
                 yield return flag;
 
-                var seenFlag = GetSeenFlagName(flag);
-                yield return seenFlag;
+                yield return GetSeenFlagName(flag);
             }
         }
 

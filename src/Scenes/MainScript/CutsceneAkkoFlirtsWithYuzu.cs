@@ -16,7 +16,7 @@ namespace RalsaFen.Scenes.MainScript
   {
     public override string MapFile => "akko-shop-map";
 
-    public override PlayerType? RequiredPlayer => new PlayerType?(PlayerType.Yuzu);
+    public override PlayerType? RequiredPlayer => PlayerType.Yuzu;
 
     public override IEnumerable<ISceneAction> Script()
     {
@@ -108,10 +108,10 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence1(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID1 = "It wasn't easy, but I found your flowers, Akko.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID2 = "Thanks, Yuzu! It’s been a while since a cute girl brought me flowers.";
 
@@ -131,10 +131,10 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence2(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID1 = "You're so cute when you get all flustered, Yuzu!";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID2 = "I… um have to go. I’ll see you soon!";
 
@@ -150,7 +150,7 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence3(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Elder", true)]
       public static string LineID1 = "Well, hello there. You must be that pretty young Pelteno that Miss Akko is always talking about.";
 
@@ -162,10 +162,10 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence4(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID1 = "…?";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID2 = "You shouldn’t tease Yuzu like that, Elder.";
 
@@ -181,10 +181,10 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence5(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Elder", true)]
       public static string LineID1 = "Ha! I suppose that is your job, Miss Akko.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID2 = "Um, I was just going, but it’s great to meet you. Bye!";
 

@@ -220,8 +220,7 @@ namespace RalsaFen.Scenes.MainScript
 				}
 				// Count is the number of times the same emote is played back to back. A count of
 				// zero or less plays nothing.
-				int num = count;
-				count = num - 1;
+				count--;
 			}
 			yield break;
 		}
@@ -275,8 +274,8 @@ namespace RalsaFen.Scenes.MainScript
 				// Start the pair's dance on the villagers' current animation frame so everyone
 				// moves in step. With no dancers, the frame is 0.
 				double villagerFrame = (dancers != null && dancers.Count > 0) ? dancers[0].AnimFrame : 0.0;
-				DanceOn(akko, true, new double?(villagerFrame));
-				DanceOn(yuzu, true, new double?(villagerFrame));
+				DanceOn(akko, true, villagerFrame);
+				DanceOn(yuzu, true, villagerFrame);
 				yield return Pause(2.5, false, null);
 			}
 			if (Core.GetActivePlayer() == PlayerType.Kiri)
@@ -287,8 +286,7 @@ namespace RalsaFen.Scenes.MainScript
 			List<DanceClimaxtheAbductionofAkko.DanceMove> villagerDanceMoves = DanceClimaxtheAbductionofAkko.danceMovesVillager1;
 			if (player == PlayerType.Yuzu)
 			{
-				int num;
-				for (int repeatDance = 2; repeatDance > 0; repeatDance = num - 1)
+				for (int repeatDance = 2; repeatDance > 0; repeatDance--)
 				{
 					foreach (DanceClimaxtheAbductionofAkko.DanceMove danceMove in DanceClimaxtheAbductionofAkko.danceMovesAkko)
 					{
@@ -325,12 +323,11 @@ namespace RalsaFen.Scenes.MainScript
 					// Restart the crowd's routine so each repeat of the pair's dance lines up with
 					// a fresh villager cycle.
 					villagerDanceIndex = 0;
-					num = repeatDance;
 				}
 				// After the last repeat, the pair breaks apart and they face each other: Akko
 				// looks left and Yuzu looks right.
-				this.DanceOff(akko, new Direction?(Direction.Left));
-				this.DanceOff(yuzu, new Direction?(Direction.Right));
+				this.DanceOff(akko, Direction.Left);
+				this.DanceOff(yuzu, Direction.Right);
 			}
 			kiri.Visible = true;
 			if (player == PlayerType.Kiri)
@@ -391,8 +388,8 @@ namespace RalsaFen.Scenes.MainScript
 			// Kiri and Yuzu also start on the villagers' current frame, so the second dance stays
 			// in step with the crowd.
 			double villagerFrame2 = (dancers != null && dancers.Count > 0) ? dancers[0].AnimFrame : 0.0;
-			DanceOn(kiri, true, new double?(villagerFrame2));
-			DanceOn(yuzu, true, new double?(villagerFrame2));
+			DanceOn(kiri, true, villagerFrame2);
+			DanceOn(yuzu, true, villagerFrame2);
 			yield return Dialogue(new DanceClimaxtheAbductionofAkko.Sequence10("Yuzu", false));
 			villagerDanceIndex = 0;
 			// The crowd switches to the second routine, starting from its first move.
@@ -442,10 +439,10 @@ namespace RalsaFen.Scenes.MainScript
 			yuzu.X = kiri.X;
 			// Kiri turns right, toward where she leaves, and the villagers turn left before
 			// fleeing.
-			this.DanceOff(kiri, new Direction?(Direction.Right));
+			this.DanceOff(kiri, Direction.Right);
 			foreach (Villager villager in this.Dancers)
 			{
-				this.DanceOff(villager, new Direction?(Direction.Left));
+				this.DanceOff(villager, Direction.Left);
 			}
 			TimeSpan villagerPauseStart = Time.Game;
 			yield return MoveEntityTo(kiri, 48.0, Direction.Right, 1.35, delegate(Entity e)
@@ -462,7 +459,7 @@ namespace RalsaFen.Scenes.MainScript
 				{
 					foreach (Villager villager2 in this.Dancers)
 					{
-						villager2.SpeedScalar = new SpeedScalar((double)villager2.SpeedScalar.BaseScalar, 3.0);
+						villager2.SpeedScalar = new SpeedScalar(villager2.SpeedScalar.BaseScalar, 3.0);
 						villager2.AnimSpeed = 0.33;
 						villager2.Move(villager2.FleeDirection);
 					}
@@ -474,7 +471,7 @@ namespace RalsaFen.Scenes.MainScript
 			{
 				foreach (Villager villager2 in this.Dancers)
 				{
-					villager2.SpeedScalar = new SpeedScalar((double)villager2.SpeedScalar.BaseScalar, 3.0);
+					villager2.SpeedScalar = new SpeedScalar(villager2.SpeedScalar.BaseScalar, 3.0);
 					villager2.AnimSpeed = 0.33;
 					villager2.Move(villager2.FleeDirection);
 				}
@@ -485,7 +482,7 @@ namespace RalsaFen.Scenes.MainScript
 				{
 					foreach (Villager villager2 in this.Dancers)
 					{
-						villager2.SpeedScalar = new SpeedScalar((double)villager2.SpeedScalar.BaseScalar, 3.0);
+						villager2.SpeedScalar = new SpeedScalar(villager2.SpeedScalar.BaseScalar, 3.0);
 						villager2.AnimSpeed = 0.33;
 						villager2.Move(villager2.FleeDirection);
 					}
@@ -505,7 +502,7 @@ namespace RalsaFen.Scenes.MainScript
 						Map.Entities.RemoveAt(dancerIndex);
 					}
 				}
-				this.DanceOff(yuzu, new Direction?(Direction.Right));
+				this.DanceOff(yuzu, Direction.Right);
 				// Put back the sprite saved in Setup, which replaces the plain default that
 				// DanceOff just set.
 				yuzu.SetSprite(this.playerSprite);
