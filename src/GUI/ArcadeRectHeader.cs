@@ -33,13 +33,13 @@ namespace RalsaFen.GUI
             batch.End();
 
             var textY = y + 8;
-            // The 10 here must match the coin check in ArcadeRectMain.Accept.
-            MainFont.DrawAligned(StringCache.Format(HeaderText, StringCache.ToStringCached(10)),
-                new Vector2(x + Rect.Width * 16 / 2, textY),
+            // RequiredCoins here must match the coin check in ArcadeRectMain.Accept.
+            MainFont.DrawAligned(StringCache.Format(HeaderText, StringCache.ToStringCached(ArcadeWindow.RequiredCoins)),
+                new Vector2(x + Rect.Width * Core.TileSize / 2, textY),
                 Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 
-            var windowX = x - Rect.Left * 16;
-            var windowY = y - Rect.Top * 16;
+            var windowX = x - Rect.Left * Core.TileSize;
+            var windowY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(Help, windowX, windowY);
 

@@ -82,8 +82,8 @@ namespace RalsaFen.GUI
             var message = badBind is null || badKey is null ? StringCache.Format(UnbindErrorText, crucialBind) : StringCache.Format(RebindErrorText, badKey, badBind, crucialBind);
 
             var textBounds = new Rectangle(
-                x, y, Rect.Width * 16, Rect.Height * 16
-            ).Deflate(16);
+                x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize
+            ).Deflate(Core.TileSize);
 
             // Measures the wrapped text first so the block can be centred inside the padded area
             // while the lines stay left-aligned.
@@ -100,8 +100,8 @@ namespace RalsaFen.GUI
                 true, true, Core.Colors.TextStroke
             );
 
-            var windowX = x - Rect.Left * 16;
-            var windowY = y - Rect.Top * 16;
+            var windowX = x - Rect.Left * Core.TileSize;
+            var windowY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(HelpText, windowX, windowY);
 

@@ -120,7 +120,7 @@ namespace RalsaFen.GUI
         /// </summary>
         static List<Action> warpActions = new List<Action>
         {
-            () => Core.Container.EnterLevel("village", -32768, false),
+            () => Core.Container.EnterLevel("village", OverworldState.VillageLevelIndex, false),
             () =>
             {
                 // The advance step runs before the overworld mode is built, so the new
@@ -394,8 +394,8 @@ namespace RalsaFen.GUI
             // This centres the window on a 480x270 screen. For example, with rect.Right at 15 and
             // a tile size of 16, X = (480 - 240) / 2 = 120. Y is then pushed down by half the
             // help-text height so the help text fits.
-            warpWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            warpWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            warpWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            warpWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             warpWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -448,8 +448,8 @@ namespace RalsaFen.GUI
             unsuppressMenu.Reset();
 
             var rect = unsuppressMenuWindow.CalculateWindowRect();
-            unsuppressMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            unsuppressMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            unsuppressMenuWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            unsuppressMenuWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             unsuppressMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -490,8 +490,8 @@ namespace RalsaFen.GUI
             flagsMenu.Reset();
 
             var rect = flagsMenuWindow.CalculateWindowRect();
-            flagsMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            flagsMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            flagsMenuWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            flagsMenuWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             flagsMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -556,8 +556,8 @@ namespace RalsaFen.GUI
             sceneMenu.Reset();
 
             Rectangle rect = sceneWindow.CalculateWindowRect();
-            sceneWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            sceneWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            sceneWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            sceneWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             sceneWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {

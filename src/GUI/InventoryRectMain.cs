@@ -127,7 +127,7 @@ namespace RalsaFen.GUI {
 			int lastIndex = (Core.GameState == null || Core.GameState.Inventory == null) ? 0 : Core.GameState.Inventory.Contents.LastIndex;
 			// Rows cover the last used index and at least three rows beyond the scroll view, so
 			// there is always a full page; for example LastIndex 40 gives 40 / 17 + 1 = 3 rows.
-			return Math.Max(Math.Max(0, lastIndex / IconsX + 1), selY.View + 3);
+			return Math.Max(Math.Max(0, lastIndex / IconsX + 1), selY.View + IconsY);
 		}
 
 		public void Move(InputDirection dir, GameInput e) {
@@ -153,7 +153,7 @@ namespace RalsaFen.GUI {
 					// The local copy is needed because MoveCursor takes a ref argument and selY is
 					// a property. The sound is skipped when the cursor cannot move.
 					ScrollableWindowState selY = this.selY;
-					if (!ScrollableWindow.MoveCursor(ref selY, GetNumberOfRows(), 3, dir))
+					if (!ScrollableWindow.MoveCursor(ref selY, GetNumberOfRows(), IconsY, dir))
 						play = false;
 					this.selY = selY;
 					break;
@@ -171,8 +171,8 @@ namespace RalsaFen.GUI {
 			// Slots are 17 pixels apart, matching IconsX; a slot is 16 pixels wide, which leaves a
 			// 1-pixel gap.
 			const int iconSize = rectWidth;
-			int gridX = x + (Rect.Width * 16 - 16 * rectWidth - 16) / 2;
-			int gridY = y + (Rect.Height * 16 - 16 * rectHeight - 2) / 2;
+			int gridX = x + (Rect.Width * Core.TileSize - 16 * rectWidth - 16) / 2;
+			int gridY = y + (Rect.Height * Core.TileSize - 16 * rectHeight - 2) / 2;
 			
 			// Draw item slots
 			Color col = pal.ToColor();
@@ -217,7 +217,7 @@ namespace RalsaFen.GUI {
 			}
 			
 			// Draw scroll indicators
-			ScrollableWindow.DrawScrollIndicators(batch, selY, this, x, y, GetNumberOfRows(), 3);
+			ScrollableWindow.DrawScrollIndicators(batch, selY, this, x, y, GetNumberOfRows(), IconsY);
 			
 			// Draw help text
 			Window.DrawHelpText(!RecycleConfirm ? InventoryHelp : ConfirmHelp, x, y);

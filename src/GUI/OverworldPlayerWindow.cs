@@ -90,7 +90,7 @@ namespace RalsaFen.GUI
         }
         public Vector2 GetPlayerRenderPos(int x, int y, bool withOffset)
         {
-            int height = Border.Rect.Height * 16;
+            int height = Border.Rect.Height * Core.TileSize;
             // Sets the baseline 16 pixels below the vertical centre of the border, ((48-32)/2 = 8
             // up from the bottom for a 3-tile border).
             Vector2 pos = new Vector2(x, y + height - ((height - 32) / 2));

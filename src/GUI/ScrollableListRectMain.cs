@@ -82,9 +82,9 @@ namespace RalsaFen.GUI
             const int optHeight = 16;
             // Centres the rows vertically. For example, Height 6 gives 5 visible rows: (96 - 80) /
             // 2 = 8 px top margin.
-            var optTop = y + (Rect.Height * 16 - VisibleRows * optHeight) / 2;
+            var optTop = y + (Rect.Height * Core.TileSize - VisibleRows * optHeight) / 2;
             var optLeft = x + 32;
-            var optRight = x + Rect.Width * 16 - 32;
+            var optRight = x + Rect.Width * Core.TileSize - 32;
 
             // Starts one row above the top because the loop adds optHeight before drawing each
             // row.
@@ -109,8 +109,8 @@ namespace RalsaFen.GUI
 
             // The help text is placed relative to the window origin, so the rect's own tile offset
             // is removed here.
-            var windowX = x - Rect.Left * 16;
-            var windowY = y - Rect.Top * 16;
+            var windowX = x - Rect.Left * Core.TileSize;
+            var windowY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(HelpText, windowX, windowY);
 

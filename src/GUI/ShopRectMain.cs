@@ -105,7 +105,7 @@ namespace RalsaFen.GUI
             WindowGfx.IGfxType gfx = Opaque ? WindowGfx.Opaque : WindowGfx.Trans;
             int iconXBase = x + 8;
             // Centres the slot column vertically; each row is 18 pixels apart.
-            int iconYBase = y + (Rect.Height * 16 - IconsY * 16 - 14) / 2;
+            int iconYBase = y + (Rect.Height * Core.TileSize - IconsY * 16 - 14) / 2;
             Color color = pal.ToColor(1);
             ISpriteFrame slot = gfx.Slot;
             for (int i = 0; i < IconsY; ++i)
