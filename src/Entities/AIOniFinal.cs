@@ -323,7 +323,7 @@ namespace RalsaFen.Entities
 							if(isDefeated)
 								goto _start;
 						}
-						Parent.Emote(new EmoteAnim(10, 0.25));
+						Parent.Emote(new EmoteAnim((int)OniAnim.WindingUpRoar, 0.25));
 						while(Parent.IsEmoting) {
 							yield return 1;
 							if(isDefeated)
@@ -421,7 +421,7 @@ namespace RalsaFen.Entities
 								}
 							}
 						}
-						Parent.Emote(new EmoteAnim(5, 1));
+						Parent.Emote(new EmoteAnim((int)OniAnim.Ground, 1));
 						while(Parent.IsEmoting) {
 							yield return 1;
 							if(stage != Stage.GiantRockSwing) {
@@ -445,7 +445,7 @@ namespace RalsaFen.Entities
 								goto _start;
 							}
 						}
-						Parent.Emote(new EmoteAnim(7, TimeSpan.FromSeconds(0.5), 1));
+						Parent.Emote(new EmoteAnim((int)OniAnim.MinionMontage, TimeSpan.FromSeconds(0.5), 1));
 						while(Parent.IsEmoting && !Parent.IsEmotePermaFrozen) {
 							yield return 1;
 							if(stage != Stage.GiantRockSwing) {

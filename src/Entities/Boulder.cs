@@ -46,7 +46,7 @@ namespace RalsaFen.Entities {
 
 			// Hitbox is 12 by 12 pixels with 16 pixels per tile, centred on X with its bottom at
 			// Y.
-			return Rectangle.FromLTRB(Calc.Floor((X - width / 2) * 16), Calc.Floor((Y - height) * 16), Calc.Floor((X + width / 2) * 16), Calc.Floor(Y * 16));
+			return Rectangle.FromLTRB(Calc.Floor((X - width / 2) * Core.TileSize), Calc.Floor((Y - height) * Core.TileSize), Calc.Floor((X + width / 2) * Core.TileSize), Calc.Floor(Y * Core.TileSize));
 		}
 
 

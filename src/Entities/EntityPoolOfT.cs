@@ -42,7 +42,7 @@ namespace RalsaFen.Entities
 
             // For example, MinCount 16 reserves 128 slots, Return caps the pool at 256, and Clear
             // trims it back to 128.
-            freelist = new Stack<T>(MinCount * 8);
+            freelist = new Stack<T>(MinCount * SoftMaxEntityCountMultiplier);
         }
 
         public override void Populate()
@@ -150,7 +150,7 @@ namespace RalsaFen.Entities
 
             // Once the list holds 16x MinCount, further returns are dropped and left to the
             // garbage collector.
-            if (freelist.Count < MinCount * 8 * 2)
+            if (freelist.Count < MinCount * SoftMaxEntityCountMultiplier * 2)
             {
                 freelist.Push((T)entity);
             }
@@ -163,7 +163,7 @@ namespace RalsaFen.Entities
                 return;
             }
 
-            int limit = this.MinCount * 8;
+            int limit = this.MinCount * SoftMaxEntityCountMultiplier;
 
             while (this.freelist.Count > limit)
             {

@@ -31,7 +31,7 @@ namespace RalsaFen.Entities
             if (json.ContainsKey("coinTime") && json["coinTime"].IsNumber)
             {
                 // Seconds converted to 100-nanosecond ticks, so 2.5 becomes 25,000,000 ticks.
-                duration = TimeSpan.FromTicks((long)(((double)json["coinTime"]) * 10000000.0));
+                duration = TimeSpan.FromTicks((long)(((double)json["coinTime"]) * TimeSpan.TicksPerSecond));
             }
         }
 
@@ -412,7 +412,7 @@ namespace RalsaFen.Entities
             {
                 // Without a game renderer the offset falls back to 16 pixels per tile, keeping the
                 // sprite drawn at the original spot.
-                RenderOffset = new Vector2(0.0, springHeight * -16.0);
+                RenderOffset = new Vector2(0.0, springHeight * -Core.TileSize);
             }
             else
             {

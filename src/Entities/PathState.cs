@@ -12,7 +12,7 @@ namespace RalsaFen.Entities
             Cur = cur;
             Next = next;
             // Distance is in tiles; times 16 gives pixels.
-            DistPixels = CalcDistance(Cur.Position, Next.Position, Cur.Type) * 16d;
+            DistPixels = CalcDistance(Cur.Position, Next.Position, Cur.Type) * Core.TileSize;
         }
 
         public readonly PathNode Cur;

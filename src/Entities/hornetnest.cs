@@ -57,7 +57,7 @@ namespace RalsaFen.Entities
             // hornet appears.
             return new AISpawner(this, TimeSpan.FromSeconds(spawnSeconds ?? 4), CreateSpawnEntity)
             {
-                PreSpawnEventTime = TimeSpan.FromSeconds(0.5),
+                PreSpawnEventTime = TimeSpan.FromSeconds(wiggleTimeSeconds),
                 OnPreSpawn = onPreSpawn
             };
         }
