@@ -342,7 +342,7 @@ public class DialogManager : DefaultSceneActionInput
     private StringLine GetFinalLineInCurrentBlock(int blockStart)
     {
         // A block is three lines, so blockStart + 3 is the 1-based number of its last line.
-        return GetTextLine(blockStart + 3);
+        return GetTextLine(blockStart + LinesPerBox);
     }
 
     private int GetCurrentBlockLength(int blockStart)
@@ -449,7 +449,7 @@ public class DialogManager : DefaultSceneActionInput
             double height2 = height * Math.Max(1, animAlpha2);
 
             RectangleF source = new RectangleF(dialogTexture.Width * fadeFrame / 4, 0, dialogTexture.Width / 4, height),
-                       target = new RectangleF((480 - totalWidth) / 2, y - height2, source.Width, height2),
+                       target = new RectangleF((ScreenWidth - totalWidth) / 2, y - height2, source.Width, height2),
                        target2 = new RectangleF(target.Left + totalWidth - source.Width, target.Top, target.Width, target.Height);
 
             batch.DrawSrc(dialogTexture, source, target, HdrColors.White, SpriteEffects.None, 0);
@@ -531,7 +531,7 @@ public class DialogManager : DefaultSceneActionInput
                 var str = screenStr;
                 // The next press scrolls by up to three lines, but never past the last full block.
                 // If no lines remain, it moves to the next dialogue line.
-                scrollLines = Math.Min(3, str.Lines.Count - (textBlockLine + 3));
+                scrollLines = Math.Min(LinesPerBox, str.Lines.Count - (textBlockLine + LinesPerBox));
                 if (scrollLines > 0)
                 {
                     textBlockLine += scrollLines;

@@ -1478,7 +1478,7 @@ end)(),
 			{
 				lua.Pop(args);
 
-				lua.PushInteger(480);
+				lua.PushInteger(Core.ScreenWidth);
 				return 1;
 			}
 
@@ -1547,7 +1547,7 @@ end)(),
 			if (args == 0 || lua.IsNil(1))
 			{
 				lua.Pop(args);
-				lua.PushInteger(270);
+				lua.PushInteger(Core.ScreenHeight);
 				return 1;
 			}
 

@@ -103,7 +103,7 @@ namespace RalsaFen.Scenes.MainScript
             if (preDialogue != null)
                 yield return scene.Dialogue(preDialogue);
 
-            Core.SpawnParticle(AssetType.ParticleGhostLordPoof, ghost.Position, false, false, 6, false, false);
+            Core.SpawnParticle(AssetType.ParticleGhostLordPoof, ghost.Position, false, false, particleFPS, false, false);
             Audio.PlaySound(AssetType.SfxPoof, 2);
             // Waits one particle frame, 1/6 s, so the ghost sprite appears behind the poof instead
             // of before it.
@@ -119,7 +119,7 @@ namespace RalsaFen.Scenes.MainScript
         public static IEnumerable<ISceneAction> EndCutscene(Scene scene)
         {
             var ghost = scene.Ghost.GetEntity();
-            Core.SpawnParticle(AssetType.ParticleGhostLordPoof, ghost.Position, false, false, 6, false, false);
+            Core.SpawnParticle(AssetType.ParticleGhostLordPoof, ghost.Position, false, false, particleFPS, false, false);
             Audio.PlaySound(AssetType.SfxPoof, 2);
             yield return scene.Pause(1.0 / particleFPS);
 
