@@ -11,12 +11,9 @@ using RalsaFen.Sprites;
 
 namespace RalsaFen.Scenes.MainScript
 {
-	// Token: 0x02000A19 RID: 2585
 	[SceneProperties(ForceDefaultPlayerSprite = true)]
 	public class DanceClimaxtheAbductionofAkko : Scene
 	{
-		// Token: 0x17001102 RID: 4354
-		// (get) Token: 0x06004E67 RID: 20071 RVA: 0x000B1C11 File Offset: 0x000AFE11
 		public override string MapFile
 		{
 			get
@@ -25,8 +22,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x17001103 RID: 4355
-		// (get) Token: 0x06004E68 RID: 20072 RVA: 0x000B1C18 File Offset: 0x000AFE18
 		public override IEnumerable<PlayerType> PossiblePlayers
 		{
 			get
@@ -39,8 +34,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x17001104 RID: 4356
-		// (get) Token: 0x06004E69 RID: 20073 RVA: 0x000B1C28 File Offset: 0x000AFE28
 		private IEnumerable<Villager> Dancers
 		{
 			get
@@ -65,7 +58,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x06004E6A RID: 20074 RVA: 0x000B1C38 File Offset: 0x000AFE38
 		private void DanceOn(Entity entity, bool resetAnim, double? frame = null)
 		{
 			AssetType spriteType = AssetType.Villager1DanceSprite;
@@ -114,7 +106,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x06004E6B RID: 20075 RVA: 0x000B1D20 File Offset: 0x000AFF20
 		private void DanceOff(Entity entity, Direction? face)
 		{
 			AssetType spriteType = AssetType.Villager1Sprite;
@@ -150,7 +141,6 @@ namespace RalsaFen.Scenes.MainScript
 			entity.AnimSpeed = 1.0;
 		}
 
-		// Token: 0x06004E6C RID: 20076 RVA: 0x000B1DC0 File Offset: 0x000AFFC0
 		public override void Setup()
 		{
 			Map.OverwriteTileset("village-tileset", "village-tileset-night");
@@ -193,7 +183,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x06004E6D RID: 20077 RVA: 0x000B1F12 File Offset: 0x000B0112
 		private void Dance(Entity entity, int index, TimeSpan freeze, double animSpeed = 0.0)
 		{
 			// A speed of zero or less means "use the default" and becomes 1.0. This is why the
@@ -205,7 +194,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x06004E6E RID: 20078 RVA: 0x000B1F3C File Offset: 0x000B013C
 		private IEnumerable<ISceneAction> Dance(Entity yuzu, Entity partner, int index, int count, TimeSpan yuzuFreeze, TimeSpan partnerFreeze, double animSpeed = 0.0)
 		{
 			while (count > 0)
@@ -225,7 +213,6 @@ namespace RalsaFen.Scenes.MainScript
 			yield break;
 		}
 
-		// Token: 0x06004E6F RID: 20079 RVA: 0x000B1F60 File Offset: 0x000B0160
 		private void DanceVillagers(List<Villager> villagers, List<DanceClimaxtheAbductionofAkko.DanceMove> moves, ref int moveIndex)
 		{
 			// Once moveIndex passes the last move, the crowd stops receiving new emotes until the
@@ -247,7 +234,6 @@ namespace RalsaFen.Scenes.MainScript
 			}
 		}
 
-		// Token: 0x06004E70 RID: 20080 RVA: 0x000B1FF8 File Offset: 0x000B01F8
 		public override IEnumerable<ISceneAction> Script()
 		{
 			// Any player other than Yuzu or Kiri takes neither player-specific branch below and
@@ -555,7 +541,6 @@ namespace RalsaFen.Scenes.MainScript
 			yield break;
 		}
 
-		// Token: 0x06004E71 RID: 20081 RVA: 0x000B2008 File Offset: 0x000B0208
 		protected override void OnFinish()
 		{
 			// Only Yuzu's ending grants the achievement and continues in the current level. Every
@@ -569,7 +554,6 @@ namespace RalsaFen.Scenes.MainScript
 			ChangeScene(Assets.Get<RalsaFen.Maps.Map>(AssetType.MapKiriAftermath), Scene.FromName("KirisAftermathpart1"));
 		}
 
-		// Token: 0x04004311 RID: 17169
 		private static readonly List<DanceClimaxtheAbductionofAkko.DanceMove> danceMovesAkko = new List<DanceClimaxtheAbductionofAkko.DanceMove>
 		{
 			new DanceClimaxtheAbductionofAkko.DanceMove(1, 1, 0.0, TimeSpan.Zero),
@@ -580,7 +564,6 @@ namespace RalsaFen.Scenes.MainScript
 			new DanceClimaxtheAbductionofAkko.DanceMove(6, 1, 0.0, TimeSpan.Zero)
 		};
 
-		// Token: 0x04004312 RID: 17170
 		private static readonly List<DanceClimaxtheAbductionofAkko.DanceMove> danceMovesKiri = new List<DanceClimaxtheAbductionofAkko.DanceMove>
 		{
 			new DanceClimaxtheAbductionofAkko.DanceMove(1, 1, 0.0, TimeSpan.Zero),
@@ -591,7 +574,6 @@ namespace RalsaFen.Scenes.MainScript
 			new DanceClimaxtheAbductionofAkko.DanceMove(8, 1, 0.0, TimeSpan.FromSeconds(0.5))
 		};
 
-		// Token: 0x04004313 RID: 17171
 		private static readonly List<DanceClimaxtheAbductionofAkko.DanceMove> danceMovesVillager1 = new List<DanceClimaxtheAbductionofAkko.DanceMove>
 		{
 			new DanceClimaxtheAbductionofAkko.DanceMove(1, 1, 0.0, TimeSpan.Zero),
@@ -602,7 +584,6 @@ namespace RalsaFen.Scenes.MainScript
 			new DanceClimaxtheAbductionofAkko.DanceMove(6, 1, 0.0, TimeSpan.Zero)
 		};
 
-		// Token: 0x04004314 RID: 17172
 		private static readonly List<DanceClimaxtheAbductionofAkko.DanceMove> danceMovesVillager2 = new List<DanceClimaxtheAbductionofAkko.DanceMove>
 		{
 			new DanceClimaxtheAbductionofAkko.DanceMove(1, 1, 0.0, TimeSpan.Zero),
@@ -613,19 +594,14 @@ namespace RalsaFen.Scenes.MainScript
 			new DanceClimaxtheAbductionofAkko.DanceMove(6, 1, 0.0, TimeSpan.Zero)
 		};
 
-		// Token: 0x04004315 RID: 17173
 		private static readonly Vector2 cameraLockPos = new Vector2(31.5, 14.5);
 
-		// Token: 0x04004316 RID: 17174
 		private double initialKiriZ;
 
-		// Token: 0x04004317 RID: 17175
 		private ISprite playerSprite;
 
-		// Token: 0x02000A1A RID: 2586
 		private readonly struct DanceMove
 		{
-			// Token: 0x06004E79 RID: 20089 RVA: 0x000B224D File Offset: 0x000B044D
 			public DanceMove(int emote, int count, double speed, TimeSpan freeze)
 			{
 				this.Emote = emote;
@@ -634,188 +610,151 @@ namespace RalsaFen.Scenes.MainScript
 				this.Freeze = freeze;
 			}
 
-			// Token: 0x04004318 RID: 17176
 			public readonly int Emote;
 
-			// Token: 0x04004319 RID: 17177
 			public readonly int Count;
 
-			// Token: 0x0400431A RID: 17178
 			public readonly double Speed;
 
-			// Token: 0x0400431B RID: 17179
 			public readonly TimeSpan Freeze;
 		}
 
-		// Token: 0x02000A1B RID: 2587
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 01")]
 		public class Sequence1 : DialogSequence
 		{
-			// Token: 0x06004E7D RID: 20093 RVA: 0x000B2274 File Offset: 0x000B0474
 			public Sequence1(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E7E RID: 20094 RVA: 0x000B2298 File Offset: 0x000B0498
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence1.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence1.LineID1")));
 			}
 
-			// Token: 0x0400431C RID: 17180
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "Hey Yuzu! You look wonderful. Are you ready to dance?";
 		}
 
-		// Token: 0x02000A1C RID: 2588
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 02")]
 		public class Sequence2 : DialogSequence
 		{
-			// Token: 0x06004E80 RID: 20096 RVA: 0x000B22E1 File Offset: 0x000B04E1
 			public Sequence2(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E81 RID: 20097 RVA: 0x000B2304 File Offset: 0x000B0504
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence2.LineID1, "Yuzu", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence2.LineID1")));
 			}
 
-			// Token: 0x0400431D RID: 17181
 			[LocMetadata("Character", "Yuzu", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "I guess so. You look nice, too.";
 		}
 
-		// Token: 0x02000A1D RID: 2589
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 03")]
 		public class Sequence3 : DialogSequence
 		{
-			// Token: 0x06004E83 RID: 20099 RVA: 0x000B234D File Offset: 0x000B054D
 			public Sequence3(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E84 RID: 20100 RVA: 0x000B2370 File Offset: 0x000B0570
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence3.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence3.LineID1")));
 				lines.Add(new DialogSequence.DialogInfo(Sequence3.LineID2, "Yuzu", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence3.LineID2")));
 			}
 
-			// Token: 0x0400431E RID: 17182
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "Thank you. Oh look, the dance is starting.";
 
-			// Token: 0x0400431F RID: 17183
 			[LocMetadata("Character", "Yuzu", true)]
 			[Localizable(false, null)]
 			public static string LineID2 = "Magic paws don’t fail me now…";
 		}
 
-		// Token: 0x02000A1E RID: 2590
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 04")]
 		public class Sequence4 : DialogSequence
 		{
-			// Token: 0x06004E86 RID: 20102 RVA: 0x000B23CC File Offset: 0x000B05CC
 			public Sequence4(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E87 RID: 20103 RVA: 0x000B23F0 File Offset: 0x000B05F0
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence4.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence4.LineID1")));
 			}
 
-			// Token: 0x04004320 RID: 17184
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "Told you that I wouldn't step on your tail.";
 		}
 
-		// Token: 0x02000A1F RID: 2591
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 05")]
 		public class Sequence5 : DialogSequence
 		{
-			// Token: 0x06004E89 RID: 20105 RVA: 0x000B2439 File Offset: 0x000B0639
 			public Sequence5(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E8A RID: 20106 RVA: 0x000B245C File Offset: 0x000B065C
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence5.LineID1, "Kiri", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence5.LineID1")));
 				lines.Add(new DialogSequence.DialogInfo(Sequence5.LineID2, "Kiri", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence5.LineID2")));
 			}
 
-			// Token: 0x04004321 RID: 17185
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "You did it, Kiri!";
 
-			// Token: 0x04004322 RID: 17186
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID2 = "You made your plans and now you’re going to sweep Yuzu off her feet with your amazing dance moves!";
 		}
 
-		// Token: 0x02000A20 RID: 2592
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 06")]
 		public class Sequence6 : DialogSequence
 		{
-			// Token: 0x06004E8C RID: 20108 RVA: 0x000B24CF File Offset: 0x000B06CF
 			public Sequence6(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E8D RID: 20109 RVA: 0x000B24F4 File Offset: 0x000B06F4
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence6.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence6.LineID1")));
 			}
 
-			// Token: 0x04004323 RID: 17187
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "Yuzu, I…";
 		}
 
-		// Token: 0x02000A21 RID: 2593
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 07")]
 		public class Sequence7 : DialogSequence
 		{
-			// Token: 0x06004E8F RID: 20111 RVA: 0x000B253D File Offset: 0x000B073D
 			public Sequence7(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E90 RID: 20112 RVA: 0x000B2560 File Offset: 0x000B0760
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence7.LineID1, "Kiri", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence7.LineID1")));
 			}
 
-			// Token: 0x04004324 RID: 17188
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "The next dance belongs to me!";
 		}
 
-		// Token: 0x02000A22 RID: 2594
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 08")]
 		public class Sequence8 : DialogSequence
 		{
-			// Token: 0x06004E92 RID: 20114 RVA: 0x000B25A9 File Offset: 0x000B07A9
 			public Sequence8(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E93 RID: 20115 RVA: 0x000B25CC File Offset: 0x000B07CC
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence8.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence8.LineID1")));
@@ -824,58 +763,47 @@ namespace RalsaFen.Scenes.MainScript
 				lines.Add(new DialogSequence.DialogInfo(Sequence8.LineID4, "Kiri", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence8.LineID4")));
 			}
 
-			// Token: 0x04004325 RID: 17189
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "You can't just...";
 
-			// Token: 0x04004326 RID: 17190
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID2 = "Oh, but I can. Someone just outside the village needs a healer. That is you, right?";
 
-			// Token: 0x04004327 RID: 17191
 			[LocMetadata("Character", "Yuzu", true)]
 			[Localizable(false, null)]
 			public static string LineID3 = "Yeah, Akko's a great healer!";
 
-			// Token: 0x04004328 RID: 17192
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID4 = "Perfect! I'll keep Yuzu company while Akko does her little healer thing.";
 		}
 
-		// Token: 0x02000A23 RID: 2595
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 09")]
 		public class Sequence9 : DialogSequence
 		{
-			// Token: 0x06004E95 RID: 20117 RVA: 0x000B26D4 File Offset: 0x000B08D4
 			public Sequence9(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E96 RID: 20118 RVA: 0x000B26F8 File Offset: 0x000B08F8
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence9.LineID1, "Akko", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence9.LineID1")));
 			}
 
-			// Token: 0x04004329 RID: 17193
 			[LocMetadata("Character", "Akko", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "Don’t worry Yuzu, I’ll be back in two shakes of a tail.";
 		}
 
-		// Token: 0x02000A24 RID: 2596
 		[LocalizableClassOrder("RalsaFen.Scenes.MainScript Scene 023, Sequence 10")]
 		public class Sequence10 : DialogSequence
 		{
-			// Token: 0x06004E98 RID: 20120 RVA: 0x000B2741 File Offset: 0x000B0941
 			public Sequence10(string povChar, bool povMirrored = false) : base(povChar, povMirrored)
 			{
 			}
 
-			// Token: 0x06004E99 RID: 20121 RVA: 0x000B2764 File Offset: 0x000B0964
 			protected override void FillLines(List<DialogSequence.DialogInfo> lines)
 			{
 				lines.Add(new DialogSequence.DialogInfo(Sequence10.LineID1, "Yuzu", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence10.LineID1")));
@@ -884,22 +812,18 @@ namespace RalsaFen.Scenes.MainScript
 				lines.Add(new DialogSequence.DialogInfo(Sequence10.LineID4, "Kiri", Assets.VO.GetFile("RalsaFen.Scenes.MainScript.DanceClimaxtheAbductionofAkko+Sequence10.LineID4")));
 			}
 
-			// Token: 0x0400432A RID: 17194
 			[LocMetadata("Character", "Yuzu", true)]
 			[Localizable(false, null)]
 			public static string LineID1 = "I didn’t think you liked human festivals, Kiri. Are you here for the fish shaped pastries?";
 
-			// Token: 0x0400432B RID: 17195
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID2 = "No. I’m here to dance with you, Yuzu.";
 
-			// Token: 0x0400432C RID: 17196
 			[LocMetadata("Character", "Yuzu", true)]
 			[Localizable(false, null)]
 			public static string LineID3 = "Oh. I didn't know that you liked to dance.";
 
-			// Token: 0x0400432D RID: 17197
 			[LocMetadata("Character", "Kiri", true)]
 			[Localizable(false, null)]
 			public static string LineID4 = "It was never the right time, but now it is. Everything is perfect. I made sure of it.";
