@@ -1310,9 +1310,9 @@ namespace RalsaFen
 
 				// A dying player with no arcade revive skips entity updates; only player.Update
 				// runs until the death routine takes over.
-				bool fellOffMap = player.Dying && !CanArcadeRevive;
+				bool dyingWithoutRevive = player.Dying && !CanArcadeRevive;
 
-				if (!player.PoweringUpDown && !fellOffMap)
+				if (!player.PoweringUpDown && !dyingWithoutRevive)
 				{
 					player.ProcessAggregateInput();
 
@@ -1468,10 +1468,10 @@ namespace RalsaFen
 						if (ent.Respawns)
 						{
 							// time based respawn
-							var ms = ent.GetRespawnTime();
+							var respawnDelay = ent.GetRespawnTime();
 							// A null time means respawn when off-screen; a clone is queued because
 							// the original may go back to the pool.
-							respawnList.Add(new RespawnInfo(ms == null ? (TimeSpan?)null : Time.Game + ms.Value, ent.Clone()));
+							respawnList.Add(new RespawnInfo(respawnDelay == null ? (TimeSpan?)null : Time.Game + respawnDelay.Value, ent.Clone()));
 							Console.WriteLine($"Added entity '{ent}' to respawn list");
 						}
 					}
@@ -1937,10 +1937,10 @@ namespace RalsaFen
 				changingModesFromDeath = true;
 				if (!deathZone.MapName.IsNullOrEmpty())
 				{
-					var gp = Assets.GetMap(deathZone.MapName);
-					if (gp != null)
+					var deathMap = Assets.GetMap(deathZone.MapName);
+					if (deathMap != null)
 					{
-						Parent.ChangeMode(new Game(Parent, gp, deathZone.Position, null, deathZone.Flip));
+						Parent.ChangeMode(new Game(Parent, deathMap, deathZone.Position, null, deathZone.Flip));
 						yield break;
 					}
 				}

@@ -63,9 +63,9 @@ namespace RalsaFen
         /// </summary>
         static GpBindings()
         {
-            var x = Platform.OS.ToLowerInvariant();
-            if (x.Contains("sony") || x.Contains("playstation") || 
-                x.Contains("ps4") || x.Contains("ps5"))
+            var os = Platform.OS.ToLowerInvariant();
+            if (os.Contains("sony") || os.Contains("playstation") || 
+                os.Contains("ps4") || os.Contains("ps5"))
             {
                 IsNativePlayStation = true;
             }
@@ -268,9 +268,9 @@ namespace RalsaFen
         /// </summary>
         public static string GetGpButtonChar(GamepadButtons button)
         {
-            if (Glyphs.TryGetValue(button, out var glyphMap))
+            if (Glyphs.TryGetValue(button, out var glyph))
             {
-                return glyphMap;
+                return glyph;
             }
             else
             {
@@ -421,9 +421,9 @@ namespace RalsaFen
 
         public static bool Unbind(BindType type, int index)
         {
-            bool did_bind = Bindings.Unbind(CurrentBindings, ButtonValues, ButtonToInt, "GamepadBinds", type, index);
-            if (did_bind) HaveBindsChanged = true;
-            return did_bind;
+            bool didUnbind = Bindings.Unbind(CurrentBindings, ButtonValues, ButtonToInt, "GamepadBinds", type, index);
+            if (didUnbind) HaveBindsChanged = true;
+            return didUnbind;
         }
         
         public static bool HaveBindsChanged { get; set; } = false;

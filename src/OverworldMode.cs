@@ -468,10 +468,10 @@ namespace RalsaFen
 
 			// Second half: diagonals starting on the right column from row 1 down, covering the
 			// cells the first loop could not reach.
-			for (int x = 1; x < map.Height; ++x)
+			for (int y = 1; y < map.Height; ++y)
 			{
 				cx = map.Width - 1;
-				cy = x;
+				cy = y;
 				while (cx >= 0 && cy < map.Height)
 				{
 					yield return new Point(cx, cy);

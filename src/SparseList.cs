@@ -73,7 +73,7 @@ namespace RalsaFen
 
             int lower=0;
             int upper=indices.Count-1;
-            int smallestFound=-1;
+            int lastContiguous=-1;
 
             // Binary search for the last i where indices[i] == i. Example: [0,1,2,5,6] finds 2 and
             // returns 3.
@@ -83,7 +83,7 @@ namespace RalsaFen
                 if(indices[pivot]==pivot)
                 {
                     lower=pivot+1;
-                    smallestFound=pivot;
+                    lastContiguous=pivot;
                 }
                 else
                 {
@@ -94,9 +94,9 @@ namespace RalsaFen
             var mid=(lower+upper)/2;
 
             if(indices[mid]==mid)
-                smallestFound=mid;
+                lastContiguous=mid;
 
-            return smallestFound+1;
+            return lastContiguous+1;
         }
         /// <summary>
         /// Fills the lowest gap and returns the index used.
@@ -249,11 +249,11 @@ namespace RalsaFen
                 {
                     // A missing key gives the bitwise complement of the insertion point, which
                     // keeps indices sorted.
-                    int valuesPtr=indices.BinarySearch(index);
-                    if(valuesPtr>=0)
+                    int searchResult=indices.BinarySearch(index);
+                    if(searchResult>=0)
                         throw new InvalidOperationException($"Expected a negative number from indices.BinarySearch");
 
-                    indices.Insert(~valuesPtr,index);
+                    indices.Insert(~searchResult,index);
                 }
 
                 values[index]=value;

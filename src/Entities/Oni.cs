@@ -66,9 +66,9 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     }
     
     public override SuperDamageResult OnTakeSuperDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeSuperDamage(source) : SuperDamageResult.Invincible;
+        => AI is IOniAI oniAI ? oniAI.OnTakeSuperDamage(source) : SuperDamageResult.Invincible;
     public override ProjectileDamageResult OnTakeProjectileDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeProjectileDamage(source) : ProjectileDamageResult.Invincible;
+        => AI is IOniAI oniAI ? oniAI.OnTakeProjectileDamage(source) : ProjectileDamageResult.Invincible;
     public override StompResult Stomped(StompEventInfo eventInfo)
     {
         if (finalBoop)
@@ -95,7 +95,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
         return StompResult.None;
     }
     public override MeleeDamageResult OnTakeMeleeDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeMeleeDamage(source) : MeleeDamageResult.PlaySfx;
+        => AI is IOniAI oniAI ? oniAI.OnTakeMeleeDamage(source) : MeleeDamageResult.PlaySfx;
     /// <summary>
     /// Outside the final stomp, dying only stops the AI and plays the defeat emote; the entity
     /// stays alive, and IsArenaDefeated reports true from Dying.

@@ -112,14 +112,14 @@ namespace RalsaFen.Entities
                 // from its height downward.
                 for (int x = this.volume.Left; x < this.volume.Right; x++)
                 {
-                    float hit = map.GetHeight(x, y);
+                    float tileHeight = map.GetHeight(x, y);
 
-                    if (topdownHeight.HasValue && hit <= topdownHeight.Value)
+                    if (topdownHeight.HasValue && tileHeight <= topdownHeight.Value)
                     {
                         continue;
                     }
 
-                    yield return new PhysicsBlock(null, x, this.depth - hit, TileID.EntityID, 1, 65535);
+                    yield return new PhysicsBlock(null, x, this.depth - tileHeight, TileID.EntityID, 1, 65535);
 
                     if (reset)
                     {

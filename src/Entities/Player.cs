@@ -1290,8 +1290,8 @@ namespace RalsaFen.Entities
     {
       // Maps the 6-bit LFSR output onto 0..1 of a 64-value period, so the pitch varies by
       // ±scalar/2 around the base, e.g. 1.0 ± 0.1 with the default scalar.
-      var pitch_lfsr_iters = (double)PitchLfsr.Shift() / PitchLfsrPeriod;
-      return basePitch + ((pitch_lfsr_iters - 0.5) * scalar);
+      var lfsrFraction = (double)PitchLfsr.Shift() / PitchLfsrPeriod;
+      return basePitch + ((lfsrFraction - 0.5) * scalar);
     }
 
     public void StopSuperFox(bool doEffects = true)
@@ -1588,10 +1588,10 @@ namespace RalsaFen.Entities
       var maxY = melee.Top;
       // Probes the near edge of the wall-stick box and one tile further in, so an attack that
       // stops just short of a wall still sticks.
-      for(var y = 0; y < 2; y++)
+      for(var dx = 0; dx < 2; dx++)
       {
         var nearSide = Mirror ? melee.Right : melee.Left;
-        nearSide += Mirror ? -y : y;
+        nearSide += Mirror ? -dx : dx;
 
         for(var j = 0; j < Map.ActiveLayers.Count; j++)
         {

@@ -282,8 +282,7 @@ namespace RalsaFen.MiniGames {
         /// <param name="file">Asset name</param>
         /// <returns>Binary asset value</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public BinaryData GetResourceTexture(string file) {
-            // Despite its name, this returns raw BinaryData rather than a texture.
+        public BinaryData GetResourceBinary(string file) {
             return Assets.GetMiniGameResource<BinaryData>(file);
         }
 

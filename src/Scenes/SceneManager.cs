@@ -133,11 +133,11 @@ namespace RalsaFen.Scenes {
 			scene.Finish();
 			// A null NextMode means restore now; otherwise the restore is deferred through the
 			// Game flag until the mode switch.
-			var changesMap = Core.Container.NextMode == null;
+			var restoreNow = Core.Container.NextMode == null;
 			if (propsAttr != null) {
 				if (propsAttr.ForceDefaultPlayerSprite) {
 					if (Core.Container.NextMode == null) {
-						RestoreNonCutsceneState(scene.Map, changesMap);
+						RestoreNonCutsceneState(scene.Map, restoreNow);
 					} else if (Core.CurrentMode is Game g) {
 						g.RestoreNonCutscenePlayerState = true;
 					}

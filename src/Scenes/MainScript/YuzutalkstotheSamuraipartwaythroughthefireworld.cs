@@ -43,15 +43,15 @@ namespace RalsaFen.Scenes.MainScript
                 {
                     // The loop exits once this value reaches 1.0, so the flash lasts as long as
                     // Calc.Alpha takes to get there from elapsed and 3.0.
-                    double time = Calc.Alpha(elapsed, 3.0, true);
-                    if (time >= 1.0)
+                    double progress = Calc.Alpha(elapsed, 3.0, true);
+                    if (progress >= 1.0)
                         break;
 
-                    // The index is floor(time * count), which stays in 0..count-1 while time < 1.
-                    // With 4 palettes, time 0.6 gives floor(2.4) = 2, so "samurai-pass2". The name
+                    // The index is floor(progress * count), which stays in 0..count-1 while progress < 1.
+                    // With 4 palettes, progress 0.6 gives floor(2.4) = 2, so "samurai-pass2". The name
                     // is rebuilt from the index rather than read from the array, so the palettes
                     // must be numbered from 0 with no gaps.
-                    string palette = (Calc.Floor(time * palettes.Length).ToStringCached("samurai-pass{0}"));
+                    string palette = (Calc.Floor(progress * palettes.Length).ToStringCached("samurai-pass{0}"));
                     entity.Pal = Palette.GetPalette(palette);
                     // Yields one frame per palette update.
                     yield return null;

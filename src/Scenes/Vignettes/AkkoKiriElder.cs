@@ -55,20 +55,19 @@ public class AkkoKiriElder : Scene {
             yield return Pause(0.33);
             kiri.Visible = true;
 
-			// assistantToY is used as an X target despite its name.
-			double assistantFromY = assistant.Y, assistantFromX = assistant.X, assistantToY = 7.5;
+			double assistantFromY = assistant.Y, assistantFromX = assistant.X, assistantStopX = 7.5;
 			yield return Pause(0.75);
 			// Targets one unit past the stop point; the callback pins X at 7.5 so the move settles
 			// on the mark.
-			yield return MoveEntityTo(assistant, assistantToY - 1, Direction.Left, 0.8, e => {
-				if (e.X <= assistantToY) {
+			yield return MoveEntityTo(assistant, assistantStopX - 1, Direction.Left, 0.8, e => {
+				if (e.X <= assistantStopX) {
 					e.SpeedX = 0;
-					e.X = assistantToY;
+					e.X = assistantStopX;
 				}
-				var d = assistantFromX - assistantToY;
+				var d = assistantFromX - assistantStopX;
 				// f runs from 0 at the start X to 1 at the target. Example: start 10.5, now 9,
 				// target 7.5 gives 1 - 0.5 = 0.5.
-				var f = 1.0 - Clamp((assistant.X - assistantToY) / d, 0, 1);
+				var f = 1.0 - Clamp((assistant.X - assistantStopX) / d, 0, 1);
 				assistant.Y = assistant.Z = Lerp(assistantFromY, 11, Easing.SineEase.Out.Ease(f));
 			});
 			yield return Pause(1);
