@@ -391,9 +391,8 @@ namespace RalsaFen
             // released in one frame is picked up on the next call.
             foreach (var btn in bindCandidates)
             {
-                var gBtn = btn.Type;
                 if (!btn.IsPressed && btn.WasPressed)
-                    return gBtn;
+                    return btn.Type;
             }
             for (int i = 0; i < 4; i++)
             {

@@ -1125,7 +1125,7 @@ namespace RalsaFen
 
 					progressTop = pPos.Y > 48 + Core.MainFontLinespace;
 				}
-				savedY = Convert.ToBoolean(progressTop) ? 48 : Core.ScreenHeight - 48;
+				savedY = progressTop.Value ? 48 : Core.ScreenHeight - 48;
 
 				MainFont.DrawAligned(SaveText, new Vector2(Core.ScreenWidth / 2, savedY), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, Core.Colors.LevelIndicatorStroke);
 			}

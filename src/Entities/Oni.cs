@@ -41,7 +41,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     public Oni(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.OniSprite), data, pos)
     {
         animSpeed = 0.5;
-        RenderOffset = new Vector2(0, Calc.Round(11));
+        RenderOffset = new Vector2(0, 11);
         DoNotAutoActivate = true;
 
         animState.OnAnimEvent += AnimState_OnAnimEvent;
@@ -235,11 +235,9 @@ public class Oni : Entity, IMeleeAttacker, IBoss
                     // For example, at speed 4 and 0.25 s elapsed, superPal goes up by 1 and the
                     // next palette in the cycle is chosen.
                     superPal += Time.GameElapsed.TotalSeconds * paletteAnimSpeed;
-                    var palette = Palette.GetPalette(
+                    Pal = Palette.GetPalette(
                         superOniPals[Calc.Floor(superPal) % superOniPals.Length]
                     );
-
-                    Pal = palette;
                 }
 
                 base.Animate();

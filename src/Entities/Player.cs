@@ -2654,8 +2654,7 @@ namespace RalsaFen.Entities
         {
           // During a boot hop the camera follows the hop's starting Y shifted by Z movement, so it
           // does not bob with each hop.
-          var adj = Z - bootieStartZ;
-          return bootieStartY + adj;
+          return bootieStartY + (Z - bootieStartZ);
         }
 
         return base.CameraRecenterY;

@@ -11,9 +11,9 @@ namespace RalsaFen.GUI {
         private ScrollableListRectMain main;
 
         public ScrollableListWindow(int width, int height, List<string> options, List<Action> actions, Func<int, string, string> getValue = null) {
-            AddChild((WindowRect) (main = new ScrollableListRectMain(width, height, options, actions) {
+            AddChild(main = new ScrollableListRectMain(width, height, options, actions) {
                 GetValue = getValue
-            }));
+            });
         }
 
         public override void Reset() {

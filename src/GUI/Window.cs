@@ -141,7 +141,7 @@ namespace RalsaFen.GUI
             get
             {
                 _screenStr = _screenStr ?? Core.MakeDefaultScreenString(true);
-                _screenStr.Font = (IFont)Core.MainFont;
+                _screenStr.Font = Core.MainFont;
                 return _screenStr;
             }
         }
@@ -155,7 +155,7 @@ namespace RalsaFen.GUI
         {
             string render = StringMacros.ProcessBinds(text);
             ScreenString str = screenStr;
-            str.Font = (IFont)Core.MainFont;
+            str.Font = Core.MainFont;
             str.Value = render;
             str.Wrapped = false;
             str.WordWrap();

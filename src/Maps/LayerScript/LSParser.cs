@@ -232,8 +232,7 @@ namespace RalsaFen.Maps.LayerScript {
             // are then treated as the start of the next command.
             while (index < tokens.Count && tokens[index].Type != LSTokenType.EndCommand) {
                 try {
-                    LSExp exp = Expression(tokens, ref index, name);
-                    exps.Add(exp);
+                    exps.Add(Expression(tokens, ref index, name));
                 } catch (LSParseException e) {
                     Warning(name, e.Message, e.Token.Line);
                     break;

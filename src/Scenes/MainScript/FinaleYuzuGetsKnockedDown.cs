@@ -65,10 +65,7 @@ namespace RalsaFen.Scenes.MainScript
             yield return Dialogue(new Sequence1("Kiri", false));
 
             kiri.Face(oni);
-            // The null fallback is never reached, because the Face call just above already
-            // dereferences kiri.
-            double victory_anim_speed = kiri == null ? 1 : kiri.VictoryAnimSpeed;
-            kiri.Emote(new EmoteAnim(2, TimeSpan.FromSeconds(-1), victory_anim_speed, false, false));
+            kiri.Emote(new EmoteAnim(2, TimeSpan.FromSeconds(-1), kiri.VictoryAnimSpeed, false, false));
             // Leaves the loop once the emote ends or freezes on its held frame; the negative
             // duration means it is expected to freeze.
             while (kiri.IsEmoting && !kiri.IsEmotePermaFrozen)

@@ -51,8 +51,7 @@ namespace RalsaFen.Scenes.MainScript
                     // With 4 palettes, progress 0.6 gives floor(2.4) = 2, so "samurai-pass2". The name
                     // is rebuilt from the index rather than read from the array, so the palettes
                     // must be numbered from 0 with no gaps.
-                    string palette = (Calc.Floor(progress * palettes.Length).ToStringCached("samurai-pass{0}"));
-                    entity.Pal = Palette.GetPalette(palette);
+                    entity.Pal = Palette.GetPalette(Calc.Floor(progress * palettes.Length).ToStringCached("samurai-pass{0}"));
                     // Yields one frame per palette update.
                     yield return null;
                     // Elapsed advances after the yield, so the first frame always uses elapsed =
