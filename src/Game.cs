@@ -1593,7 +1593,7 @@ namespace RalsaFen
 			sceneManager.RenderSkip(batch);
 			if (paused)
 			{
-				MainFont.DrawInto("Paused", new Rectangle(0, 0, 480, 270), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
+				MainFont.DrawInto("Paused", new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight), Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
 			}
 
 			if (!Core.HideUI && !sceneManager.Active && PlayerControl)
@@ -1629,7 +1629,7 @@ namespace RalsaFen
 
 			if (ShowStageClearText)
 			{
-				MainFont.DrawAligned(StageClearText.ProcessBinds(), new Vector2(480 / 2, 64), Core.Colors.TextColor, HAlign.Center, VAlign.Center, Core.Colors.TextStroke);
+				MainFont.DrawAligned(StageClearText.ProcessBinds(), new Vector2(Core.ScreenWidth / 2, 64), Core.Colors.TextColor, HAlign.Center, VAlign.Center, Core.Colors.TextStroke);
 			}
 		}
 

@@ -1085,10 +1085,10 @@ namespace RalsaFen
 						// Node to pixel with 16 px tiles: centred on the node, 1.375 tiles above
 						// it. At node Y = 1 this is -6, so the text moves below the node to y =
 						// 32.
-						int x = Calc.Floor((playerTraversal.Current.X + 0.5) * 16);
-						int y = Calc.Floor((playerTraversal.Current.Y - 1.375) * 16);
+						int x = Calc.Floor((playerTraversal.Current.X + 0.5) * Core.TileSize);
+						int y = Calc.Floor((playerTraversal.Current.Y - 1.375) * Core.TileSize);
 						if (y <= 0)
-							y = Calc.Floor((playerTraversal.Current.Y + 1) * 16);
+							y = Calc.Floor((playerTraversal.Current.Y + 1) * Core.TileSize);
 						MainFont.DrawInto(StringMacros.ProcessBinds(entable ? EnterText : SwitchCharText), new Rectangle(x, y, 1, 1), Core.Colors.TextColor, HAlign.Center, VAlign.Top, false, true, Core.Colors.TextStroke);
 					}
 				}

@@ -97,7 +97,7 @@ namespace RalsaFen.Entities
                     double y;
 
                     if (Core.CurrentMode is Game g && g.Renderer != null && g.Renderer.Camera != null)
-                        y = (g.Renderer.Camera.Position.Y / 16) + 3.5;
+                        y = (g.Renderer.Camera.Position.Y / Core.TileSize) + 3.5;
                     else
                         y = Math.Max(3, closestPlayer.Y - 5);
 

@@ -53,7 +53,7 @@ public readonly struct MeleeAttackInst {
 
     /// <summary>Gets the hurtbox in world pixels for an attacker standing at position (in tiles).</summary>
     public Rectangle TranslateHurtbox(Vector2 position) {
-        return new Rectangle(Hurtbox.X + Calc.Round(position.X * 16), Hurtbox.Y + Calc.Round(position.Y * 16), Hurtbox.Width, Hurtbox.Height);
+        return new Rectangle(Hurtbox.X + Calc.Round(position.X * Core.TileSize), Hurtbox.Y + Calc.Round(position.Y * Core.TileSize), Hurtbox.Width, Hurtbox.Height);
     }// End of TranslateHurtbox()
 
     /// <summary>Gets the box used for always sticking to the wall for an attack.</summary>
@@ -63,7 +63,7 @@ public readonly struct MeleeAttackInst {
         // The box is shrunk by 20 pixels horizontally and cut to a strip 1/16 of a tile high at
         // its vertical centre, in tile units.
         hurtbox = hurtbox.Deflate(20, 0);
-        double yLevel = hurtbox.CenterV2.Y / 16;
+        double yLevel = hurtbox.CenterV2.Y / Core.TileSize;
         return RectangleF.FromLTRB(hurtbox.Left / 16d, yLevel, hurtbox.Right / 16d, yLevel + (1 / 16d));
     }// End of GetWallStickBox()
 

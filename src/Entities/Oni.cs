@@ -121,10 +121,10 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     public override Rectangle GetHitbox()
     {
         return Rectangle.FromLTRB(
-            Calc.Floor((Mirror ? X - 2 : X - 4) * 16),
-            Calc.Floor((Y - 7) * 16),
-            Calc.Floor((Mirror ? X + 4 : X + 2) * 16),
-            Calc.Floor(Y * 16));
+            Calc.Floor((Mirror ? X - 2 : X - 4) * Core.TileSize),
+            Calc.Floor((Y - 7) * Core.TileSize),
+            Calc.Floor((Mirror ? X + 4 : X + 2) * Core.TileSize),
+            Calc.Floor(Y * Core.TileSize));
     }
 
     /// <summary>

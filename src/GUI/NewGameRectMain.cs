@@ -318,8 +318,8 @@ namespace RalsaFen.GUI
             ISpriteFrame saveCard = ContinueWindow.SaveCardSprite;
             // Window sizes are in 16-pixel tiles; this centres the save card horizontally and
             // places it 16 pixels above the bottom edge.
-            int saveCardX = (((Rect.Width * 16) - saveCard.Width) / 2);
-            Vector2 saveCardPos = new Vector2(x + saveCardX, y + Rect.Height * 16 - 16 - saveCard.Height);
+            int saveCardX = (((Rect.Width * Core.TileSize) - saveCard.Width) / 2);
+            Vector2 saveCardPos = new Vector2(x + saveCardX, y + Rect.Height * Core.TileSize - 16 - saveCard.Height);
             // Copies the current picks into the preview state so the card shows unconfirmed
             // changes.
             gameState.Stamp = stampBorderIndex;
@@ -332,17 +332,17 @@ namespace RalsaFen.GUI
             int optionLeft = Calc.Floor(x + 64);
             MainFont.Draw(AcceptText, new Vector2(optionLeft, y + Pad - 1), Core.Colors.TextColor, Core.Colors.TextStroke);
             
-            int randomizeLeft = Calc.Floor(x + (Rect.Width * 16 - MainFont.Measure(RandomizeText).Width) / 2);
+            int randomizeLeft = Calc.Floor(x + (Rect.Width * Core.TileSize - MainFont.Measure(RandomizeText).Width) / 2);
             MainFont.Draw(RandomizeText, new Vector2(randomizeLeft, y + Pad - 1), Core.Colors.TextColor, Core.Colors.TextStroke);
 
             int cancelLeft = Calc.Floor(
-                Calc.Floor(x + Rect.Width * 16 - 64) - MainFont.Measure(CancelText).Width);
+                Calc.Floor(x + Rect.Width * Core.TileSize - 64) - MainFont.Measure(CancelText).Width);
             MainFont.Draw(CancelText, new Vector2(cancelLeft, y + Pad - 1), Core.Colors.TextColor, Core.Colors.TextStroke);
 
-            int optionCenter = Calc.Floor(x + Rect.Width * 16 / 2);
+            int optionCenter = Calc.Floor(x + Rect.Width * Core.TileSize / 2);
             // Option rows span 7 tiles on each side of the centre, 224 pixels wide.
-            int optionLeft1 = optionCenter - (7 * 16);
-            int optionRight1 = optionCenter + (7 * 16);
+            int optionLeft1 = optionCenter - (7 * Core.TileSize);
+            int optionRight1 = optionCenter + (7 * Core.TileSize);
             
             int adjacentOptY = optY + Pad;
             Point stampIconOptionPos = RenderTextOption(batch, StampIconText, optionLeft1, optionRight1, adjacentOptY

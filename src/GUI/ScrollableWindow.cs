@@ -152,7 +152,7 @@ namespace RalsaFen.GUI {
             // WindowRect sizes are in 16-pixel tiles and are converted to pixels here. The x and y
             // passed in replace the rect's own position.
             DrawScrollIndicators(batch, scroll, 
-                new Rectangle(x, y, rect.Rect.Width * 16, rect.Rect.Height * 16),
+                new Rectangle(x, y, rect.Rect.Width * Core.TileSize, rect.Rect.Height * Core.TileSize),
                 count, visibleRows);
         }
 

@@ -53,7 +53,7 @@ namespace RalsaFen.GUI
 
             foreach (WindowRect child in this.ChildAreas)
             {
-                child.Render(batch, x + child.Rect.Left * 16, y + child.Rect.Top * 16, pal);
+                child.Render(batch, x + child.Rect.Left * Core.TileSize, y + child.Rect.Top * Core.TileSize, pal);
             }
 
             batch.End();

@@ -647,7 +647,7 @@ namespace RalsaFen.MiniGames {
         public void DrawText(Color textColor, Color strokeColor, int x, int y, string text) {
             // The text box spans from (x, y) to the edge of a 480x270 screen. At x 40, y 20 it is
             // 440 wide and 250 high.
-            this.DrawText(textColor, strokeColor, x, y, 480 - x, 270 - y, TextAlign.TopLeft, true, text);
+            this.DrawText(textColor, strokeColor, x, y, Core.ScreenWidth - x, Core.ScreenHeight - y, TextAlign.TopLeft, true, text);
         }
 
         public void DrawTextCentered(Color textColor, Color strokeColor, int x, int y, string text) {

@@ -214,7 +214,7 @@ namespace RalsaFen.Scenes {
 				var ease = SineEase.Out;
 				// With alpha 0 the crowd sits below the 270-pixel screen and the curtains above
 				// it; with alpha 1 both are fully on screen.
-				var yCrowd = Lerp(270, 270 - kCrowd.Height, ease.Ease(transitionAlpha));
+				var yCrowd = Lerp(Core.ScreenHeight, Core.ScreenHeight - kCrowd.Height, ease.Ease(transitionAlpha));
 				var yCurt = Lerp(-kCurt.Height, 0, ease.Ease(transitionAlpha));
 				batch.Draw(kCrowd, new Vector2(0, yCrowd), Color.White);
 				batch.Draw(kCurt, new Vector2(0, yCurt), Color.White);
@@ -249,8 +249,8 @@ namespace RalsaFen.Scenes {
 				double alphaLeft = skipperProgress > 0 ? 1 : inactiveAlpha;
 
 				// Centres the text, a space and one square skipper frame on the 480-wide screen.
-				var xLeft = (480 - (int)(textSize.Width + glyph.Width + skipperHeight)) / 2;
-				var yLeft = 270 - kCrowd.Height + 14;
+				var xLeft = (Core.ScreenWidth - (int)(textSize.Width + glyph.Width + skipperHeight)) / 2;
+				var yLeft = Core.ScreenHeight - kCrowd.Height + 14;
 
 				MainFont.Draw(skipText,
 					new Vector2(xLeft, yLeft),
