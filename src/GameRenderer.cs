@@ -459,9 +459,9 @@ namespace RalsaFen
         private void DrawLight(SpriteBatch batch, Entity ent, Texture mask, int startX, int startY, int tileScrollX, int tileScrollY)
         {
             // This uses the same padding offset as the tile draw, so lights line up with tiles.
-            double relText = ent.X - startX - MovingTileLayerPadding;
-            double relTey = ent.Y - startY - MovingTileLayerPadding;
-            Vector2 posE = new Vector2(relText * 16 - tileScrollX, relTey * 16 - tileScrollY).Floor();
+            double relTileX = ent.X - startX - MovingTileLayerPadding;
+            double relTileY = ent.Y - startY - MovingTileLayerPadding;
+            Vector2 posE = new Vector2(relTileX * 16 - tileScrollX, relTileY * 16 - tileScrollY).Floor();
 
             const long FlickerTime = (long)(TimeSpan.TicksPerSecond / 12.0);
             // The time is quantized to steps of 1/12 second, so the flicker changes about 12 times
@@ -600,11 +600,11 @@ namespace RalsaFen
 
             // A player whose DrawOrder is exactly UnderBlocks is sorted like any other entity. Any
             // other player is skipped here and drawn on its own after the Player pass.
-            bool playerOnTop = player != null && player.DrawOrder == SpriteDrawOrder.UnderBlocks;
+            bool playerSortedWithEntities = player != null && player.DrawOrder == SpriteDrawOrder.UnderBlocks;
             foreach (Entity ent in map.Entities)
             {
                 if (IsEntHidden(ent)) continue;
-                if (ent == player && !playerOnTop) continue;
+                if (ent == player && !playerSortedWithEntities) continue;
                 SpriteDrawOrder order = ent.DrawOrder;
                 if (order == SpriteDrawOrder.Unspecified)
                 {
@@ -851,7 +851,7 @@ namespace RalsaFen
                 }
 
                 // Draw the player (in default order)
-                if (!hidePlayer && !playerOnTop && player != null)
+                if (!hidePlayer && !playerSortedWithEntities && player != null)
                 {
                     Entity ent = player;
                     if (map.Parent.Topdown)
@@ -893,7 +893,7 @@ namespace RalsaFen
             }
 
             // Draw player-attached cloud, if applicable
-            if (!playerOnTop)
+            if (!playerSortedWithEntities)
             {
                 Player p = player as Player;
                 if (p != null)
@@ -1054,12 +1054,12 @@ namespace RalsaFen
                 ISpriteFrame coinTile = GetCoinFrame();
                 coinTile.Draw(batch, coinTextPos, Color.White, 0);
                 // Tickets below zero hide the ticket icon and count. The constructor sets -1.
-                string coinCountString = Tickets >= 0 ? StringCache.ToStringCached(Tickets) : "";
-                double coinSize = MainFont.Measure(coinCountString).Width + letterOff.X;
+                string ticketCountString = Tickets >= 0 ? StringCache.ToStringCached(Tickets) : "";
+                double ticketRowWidth = MainFont.Measure(ticketCountString).Width + letterOff.X;
                 Vector2 centeredText;
                 // The ticket icon and count are centred across the 480-pixel HUD width, with the
                 // count's measured width and the icon's offset included.
-                centeredText = new Vector2(((480) - coinSize) / 2, coinTextPos.Y);
+                centeredText = new Vector2(((480) - ticketRowWidth) / 2, coinTextPos.Y);
                 if (Tickets >= 0)
                 {
                     if (ticketAnimState == null)
@@ -1087,7 +1087,7 @@ namespace RalsaFen
 
                 if (Tickets >= 0)
                 {
-                    MainFont.Draw(coinCountString, centeredText + letterOff, Core.Colors.LevelIndicatorText, Core.Colors.LevelIndicatorStroke);
+                    MainFont.Draw(ticketCountString, centeredText + letterOff, Core.Colors.LevelIndicatorText, Core.Colors.LevelIndicatorStroke);
                 }
 
                 if (TicketScore >= 0)

@@ -53,21 +53,21 @@ public class AIStationaryThrower : BaseAI
     void Throw()
     {
         // Spawns one tile in front of the way the parent faces.
-        var var = EntityPool.Get<Snowball>(JVal.Null, new(Parent.X - (Parent.Mirror ? 1 : -1), Parent.Y));
-        var.Mirror = Parent.Mirror;
-        var.IsTemporary = true;
+        var snowball = EntityPool.Get<Snowball>(JVal.Null, new(Parent.X - (Parent.Mirror ? 1 : -1), Parent.Y));
+        snowball.Mirror = Parent.Mirror;
+        snowball.IsTemporary = true;
         Parent.PlaySoundIfVisible(AssetType.SfxThrow);
 
         var ithrower = Parent as IThrower;
 
         if (ithrower is not null && ithrower.ThrowPalette.HasValue)
-            var.Pal = ithrower.ThrowPalette.Value;
+            snowball.Pal = ithrower.ThrowPalette.Value;
         else
-            var.Pal = Sprites.Palette.DefaultPalette;
+            snowball.Pal = Sprites.Palette.DefaultPalette;
 
         if (ithrower is not null && ithrower.ProjectileSprite != null)
-            var.SetSprite(ithrower.ProjectileSprite);
+            snowball.SetSprite(ithrower.ProjectileSprite);
 
-        Core.SpawnEntity(var);
+        Core.SpawnEntity(snowball);
     }
 }

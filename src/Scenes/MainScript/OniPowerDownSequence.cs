@@ -101,19 +101,19 @@ namespace RalsaFen.Scenes.MainScript
             yield return Pause(1.0);
 
             // The LFSR width is the smallest power of two, at least 16, that covers every sprite
-            // pixel. Example: a 24x32 sprite is 768 pixels, giving digits 1024 and bits 10.
+            // pixel. Example: a 24x32 sprite is 768 pixels, giving lfsrRange 1024 and bits 10.
             var sizeRequired = oni.Sprite.SizeX * oni.Sprite.SizeY;
-            int digits = 16;
+            int lfsrRange = 16;
             int bits = 4;
-            while(digits < sizeRequired)
+            while(lfsrRange < sizeRequired)
             {
-                digits *= 2;
+                lfsrRange *= 2;
                 bits++;
             }
 
             // The seed comes from the save file hash masked to the register size, so the explosion
             // order is the same for each save file.
-            var lfsr = new LFSR(bits, (uint)(Core.GameState.GameFileHash & (digits - 1)));
+            var lfsr = new LFSR(bits, (uint)(Core.GameState.GameFileHash & (lfsrRange - 1)));
 
             var exploDuration = TimeSpan.FromSeconds(6.0);
             var exploTime = TimeSpan.Zero;
@@ -137,7 +137,7 @@ namespace RalsaFen.Scenes.MainScript
                     int next;
                     do
                     {
-                        // Values past the pixel count are thrown away; since digits is below twice
+                        // Values past the pixel count are thrown away; since lfsrRange is below twice
                         // sizeRequired, at most about half are dropped.
                         next = (int)lfsr.Shift();
                     }
