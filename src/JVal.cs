@@ -1471,18 +1471,15 @@ namespace RalsaFen
                 try {
                     while (true)
                     {
-                        var i = GetChar();
-                        var c = NoEOF(i);
+                        var c = NoEOF(GetChar());
                         // Raw control characters below U+0020 are not allowed inside strings; they
                         // must be escaped.
                         if (c < ' ') throw new InvalidFormatException("Invalid character in string in json on line " + Line.ToStringInvariant() + " column " + Col.ToStringInvariant());
 
                         if (c == '\\')
                         {
-                            i = GetChar();
-                            c = NoEOF(i);
-                            var ec = GetEscape(c);
-                            str.Append(ec);
+                            c = NoEOF(GetChar());
+                            str.Append(GetEscape(c));
                             continue;
                         }
                         else if (c == '\"')
@@ -1527,8 +1524,7 @@ namespace RalsaFen
 
                 for (int hexDigitsRead = 0; hexDigitsRead < 4; hexDigitsRead++)
                 {
-                    var i = GetChar();
-                    var c = NoEOF(i);
+                    var c = NoEOF(GetChar());
                     var hex = GetHex(c);
                     // GetHex returns -1 for non-hex characters. Every valid result lies in 0..15.
                     if (hex < 0 || hex >= 16) throw new InvalidFormatException("Invalid character in string in json on line " + Line.ToStringInvariant() + " column " + Col.ToStringInvariant() + ", expected hex character");

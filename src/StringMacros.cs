@@ -199,8 +199,7 @@ namespace RalsaFen
 					if (keyTmp == null)
 						return "[unbound]";
 
-					var key = keyTmp.Value;
-					kbBindCache[type] = k = KbBindings.GetKeyChar(key, input);
+					kbBindCache[type] = k = KbBindings.GetKeyChar(keyTmp.Value, input);
 				}
 
 				return k;
@@ -215,8 +214,7 @@ namespace RalsaFen
 					if (keyTmp == null)
 						return "[unbound]";
 
-					var key = keyTmp.Value;
-					gpBindCache[type] = k = GpBindings.GetGpButtonChar(key);
+					gpBindCache[type] = k = GpBindings.GetGpButtonChar(keyTmp.Value);
 				}
 
 				return k;

@@ -68,7 +68,7 @@ namespace RalsaFen.Entities
 
 			// The probe point sits at the leading edge, 0.33 below the feet, so a walker stops
 			// before stepping off a drop.
-			var horiz = Parent.Mirror ? (double) box.Left : box.Right;
+			var horiz = Parent.Mirror ? box.Left : box.Right;
 			var vert = feet.Bottom + 0.33;
 
 			var hitCheck = false;

@@ -456,7 +456,6 @@ namespace RalsaFen.GUI {
 			// Starts one row above, because the draw loop adds optionHeight before each row.
 			int optY = yOptionsStart - optionHeight;
 
-			CursorPos[] curOptions = allOptions;
 			int numOptions = OptionsCount;
 			// Built once and reused each frame. The lambdas capture batch and the layout values
 			// from this first call, so later x, y or batch changes are not reflected.
@@ -488,17 +487,15 @@ namespace RalsaFen.GUI {
 				renderActions.Add(curY => RenderTextOption(batch, LevelSkipText, FormatOnOff(Core.SkipLevels), optionLeft, optionRight, curY));
 				renderActions.Add(curY => RenderTextOption(batch, DebugMenuText, FormatOnOff(Core.DebugMenuEnabled), optionLeft, optionRight, curY));
 			}
-			List<Action<int>> actions = renderActions;
 
 			for (int row = 0; row < VisibleRows; row++) {
 				// Stops at the trimmed count so hidden cheat rows are never drawn.
-				if (curOptions == null || scroll.View + row >= numOptions) break;
-				actions[scroll.View + row](optY += optionHeight);
+				if (allOptions == null || scroll.View + row >= numOptions) break;
+				renderActions[scroll.View + row](optY += optionHeight);
 			}
 
-			int cursorX = optionLeft;
 			int cursorY = yOptionsStart + scroll.Relative * optionHeight;
-			Menu.DrawCursor(batch, new Vector2(cursorX - 2, cursorY), true);
+			Menu.DrawCursor(batch, new Vector2(optionLeft - 2, cursorY), true);
 			
 			ScrollableWindow.DrawScrollIndicators(
 				batch, scroll, this, x, y, OptionsCount, VisibleRows);

@@ -80,7 +80,7 @@ namespace RalsaFen.GUI {
                 // ends, and the shown value is set to the true total so floor rounding cannot
                 // leave it one coin short.
                 double a = Calc.Alpha(coinsElapsed, coinDelay, true);
-                curCoins = (int) Calc.Floor(Calc.Lerp(fromCoins, toCoins, a));
+                curCoins = Calc.Floor(Calc.Lerp(fromCoins, toCoins, a));
                 if (a >= 1) {
                     curCoins = Core.GameState.Coins;
                     fromCoins = curCoins;

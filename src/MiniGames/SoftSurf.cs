@@ -41,7 +41,7 @@ namespace RalsaFen.MiniGames {
 			// Rows are padded so each holds whole 6-byte groups and the total is a multiple of 4.
 			// Width 10 gives ceil(10/6)=2 groups, 12 bytes, so Stride 12; width 7 also gives
 			// Stride 12.
-			Stride = (int)Calc.Ceiling(Calc.Ceiling(Width / 6.0) * 6/4.0)*4;
+			Stride = Calc.Ceiling(Calc.Ceiling(Width / 6.0) * 6/4.0)*4;
 			data = new byte[Stride * Height];
 			// Only colors above zero trigger a clear; the default -1 and 0 leave the zero-filled
 			// array as is.
@@ -145,7 +145,7 @@ namespace RalsaFen.MiniGames {
 
 			// Each table entry packs six pixels into the low 48 bits of a Lua integer. A width of
 			// 13 needs 3 entries per row.
-			int newStride = (int)Calc.Ceiling(src.Width / 6.0);
+			int newStride = Calc.Ceiling(src.Width / 6.0);
 
 			// Array slots are 0-based, so Lua sees index 0 in the hash part; the 6 preallocated
 			// fields cover the named keys.

@@ -36,8 +36,7 @@ namespace RalsaFen.Scenes.Actions
         {
             if (onTick != null)
             {
-                var lerpAmt = Calc.Alpha(Elapsed, Duration);
-                onTick(lerpAmt);
+                onTick(Calc.Alpha(Elapsed, Duration));
             }
         }
 
