@@ -81,7 +81,7 @@ namespace RalsaFen
                 // error message
                 string message = StringMacros.ProcessBinds(StringCache.Format("{0}\n\n{1}", error, ErrorExitText));
                 // Text is centred in the 480x270 screen, inset by 32 pixels.
-                Rectangle errorTextBounds = new Rectangle(0, 0, 480, 270).Deflate(32);
+                Rectangle errorTextBounds = new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight).Deflate(32);
                 MainFont.DrawInto(message, errorTextBounds, Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true, Core.Colors.TextStroke);
             }
         }

@@ -193,7 +193,7 @@ namespace RalsaFen
                     if (attr != null)
                     {
                         var text = attr.OrderKey;
-                        Core.MainFont.DrawInto(text, new Rectangle(0, 135, 480, 135),
+                        Core.MainFont.DrawInto(text, new Rectangle(0, 135, Core.ScreenWidth, 135),
                             Core.Colors.TextColor * 0.9f, HAlign.Center, VAlign.Center, 1, false, 0, -1, true, true, Core.Colors.TextStroke * 0.67f);
                     }
                 }
@@ -207,7 +207,7 @@ namespace RalsaFen
             ("[[LEFT]]Prev scene " +
             "[[RIGHT]]Next scene " +
             "[[SKIPSCENE]]Exit").ProcessBinds(),
-                new Rectangle(0, 202, 480, 67),
+                new Rectangle(0, 202, Core.ScreenWidth, 67),
                 Core.Colors.TextColor * 0.9f, HAlign.Center, VAlign.Center, 1, false, 0, -1, true, true, Core.Colors.TextStroke * 0.67f);
 
 

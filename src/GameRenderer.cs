@@ -181,10 +181,10 @@ namespace RalsaFen
             // lead must stay equal to MovingTileLayerPadding, because the draw code subtracts that
             // constant to put the scroll tile at screen x = -tileScroll.
             startX = Calc.Floor(scrollX / 16.0) - 2; // Starting X tile
-            endX = startX + 34; // Ending X tile
+            endX = startX + Core.DrawTilesX; // Ending X tile
 
             startY = Calc.Floor(scrollY / 16.0) - 2; // Starting Y tile
-            endY = startY + 20; // Ending Y tile
+            endY = startY + Core.DrawTilesY; // Ending Y tile
 
             startX -= paddingX;
             endX += paddingX;
@@ -226,12 +226,12 @@ namespace RalsaFen
                     // background's bottom edge aligned with the map's bottom edge. For example,
                     // with a map 20 tiles high, a background 30 tiles high, a scroll speed of 2
                     // and a camera at Y 0: deathOffset is 50, and scrollY is 480 - 270 - 25 = 185.
-                    int deathOffset = (map.Height * 16) - 270 - camera.Scroll.Y;
-                    scrollY = Calc.Floor((background.Height * 16) - 270 - (deathOffset / scroll));
+                    int deathOffset = (map.Height * Core.TileSize) - Core.ScreenHeight - camera.Scroll.Y;
+                    scrollY = Calc.Floor((background.Height * Core.TileSize) - Core.ScreenHeight - (deathOffset / scroll));
                 }
                 GetScreenTiles(scrollX, scrollY, out int startX, out int endX, out int startY, out int endY);
-                int tileScrollX = Calc.Mod(scrollX, 16);
-                int tileScrollY = Calc.Mod(scrollY, 16);
+                int tileScrollX = Calc.Mod(scrollX, Core.TileSize);
+                int tileScrollY = Calc.Mod(scrollY, Core.TileSize);
                 // One list is reused so that each background layer can go through DrawLayers alone
                 // without allocating every frame.
                 if (singleLayer == null)
@@ -301,8 +301,8 @@ namespace RalsaFen
                 int localStartY;
                 int localEndY;
 
-                int extraWorldX = Calc.Floor(layer.Offset.X * 16);
-                int extraWorldY = Calc.Floor(layer.Offset.Y * 16);
+                int extraWorldX = Calc.Floor(layer.Offset.X * Core.TileSize);
+                int extraWorldY = Calc.Floor(layer.Offset.Y * Core.TileSize);
 
                 // A layer with an offset widens the range by MovingTileLayerPadding on each side,
                 // then shifts it by the whole-tile part of the offset. For example, an offset of
@@ -345,12 +345,12 @@ namespace RalsaFen
                     // Take tileY = startY + 2, the tile under the scroll position. It lands at (2
                     // - 2) * 16 - tileScrollY, so it is drawn partly off the top edge by the
                     // sub-tile scroll. extraWorldY adds the pixel offset of a moving layer.
-                    int destY = (tileY - startY - MovingTileLayerPadding) * 16 - tileScrollY + extraWorldY;
+                    int destY = (tileY - startY - MovingTileLayerPadding) * Core.TileSize - tileScrollY + extraWorldY;
                     // destX is reset for every row and then advanced by 16 per column. It is
                     // advanced even when a column is skipped with continue, so skipped tiles leave
                     // a gap instead of shifting later tiles.
-                    int destX = (localStartX - startX - MovingTileLayerPadding) * 16 - tileScrollX + extraWorldX;
-                    for (int tileX = localStartX; tileX < localEndX; tileX++, destX += 16)
+                    int destX = (localStartX - startX - MovingTileLayerPadding) * Core.TileSize - tileScrollX + extraWorldX;
+                    for (int tileX = localStartX; tileX < localEndX; tileX++, destX += Core.TileSize)
                     {
                         // sampleTileX/Y might go out of bounds if the map is overflowing and set to clamping or repeating!
                         int sampleTileX;
@@ -461,7 +461,7 @@ namespace RalsaFen
             // This uses the same padding offset as the tile draw, so lights line up with tiles.
             double relTileX = ent.X - startX - MovingTileLayerPadding;
             double relTileY = ent.Y - startY - MovingTileLayerPadding;
-            Vector2 posE = new Vector2(relTileX * 16 - tileScrollX, relTileY * 16 - tileScrollY).Floor();
+            Vector2 posE = new Vector2(relTileX * Core.TileSize - tileScrollX, relTileY * Core.TileSize - tileScrollY).Floor();
 
             const long FlickerTime = (long)(TimeSpan.TicksPerSecond / 12.0);
             // The time is quantized to steps of 1/12 second, so the flicker changes about 12 times
@@ -587,8 +587,8 @@ namespace RalsaFen
 
             Color dropshadowColor = Palette.DefaultPalette.ToColor(0.5);
             GetScreenTiles(out int startX, out int endX, out int startY, out int endY);
-            int tileScrollX = Calc.Mod(camera.Scroll.X, 16);
-            int tileScrollY = Calc.Mod(camera.Scroll.Y, 16);
+            int tileScrollX = Calc.Mod(camera.Scroll.X, Core.TileSize);
+            int tileScrollY = Calc.Mod(camera.Scroll.Y, Core.TileSize);
 
             #region Sorting of entities
             entitiesUnderBlocks.Clear();
@@ -991,7 +991,7 @@ namespace RalsaFen
                     if (player.Sprite != null)
                     {
                         // The prompt sits 2 pixels above the top of the player's sprite.
-                        basePos -= new Vector2(0, (player.Sprite.SizeY * 16) + 2);
+                        basePos -= new Vector2(0, (player.Sprite.SizeY * Core.TileSize) + 2);
                     }
 
                     if (interactPrompt)
@@ -1059,7 +1059,7 @@ namespace RalsaFen
                 Vector2 centeredText;
                 // The ticket icon and count are centred across the 480-pixel HUD width, with the
                 // count's measured width and the icon's offset included.
-                centeredText = new Vector2(((480) - ticketRowWidth) / 2, coinTextPos.Y);
+                centeredText = new Vector2(((Core.ScreenWidth) - ticketRowWidth) / 2, coinTextPos.Y);
                 if (Tickets >= 0)
                 {
                     if (ticketAnimState == null)
@@ -1076,7 +1076,7 @@ namespace RalsaFen
                 {
                     string instantText = Game.InstantDeathText;
                     double instantSize = MainFont.Measure(instantText).Width;
-                    Vector2 position = new Vector2(((480) - instantSize) / 2, coinTextPos.Y);
+                    Vector2 position = new Vector2(((Core.ScreenWidth) - instantSize) / 2, coinTextPos.Y);
                     MainFont.Draw(instantText, position, Core.Colors.DangerTextColor, Core.Colors.DangerTextStroke);
                 }
 
@@ -1095,7 +1095,7 @@ namespace RalsaFen
                     string score = TicketScore >= 0 ? StringCache.ToStringCached(TicketScore) : "";
                     double size = MainFont.Measure(score).Width;
                     // The score is centred one line, 16 pixels, below the ticket row.
-                    Vector2 textPos = new Vector2(((480) - size) / 2, coinTextPos.Y + 16);
+                    Vector2 textPos = new Vector2(((Core.ScreenWidth) - size) / 2, coinTextPos.Y + 16);
                     MainFont.Draw(score, textPos, Core.Colors.LevelIndicatorText, Core.Colors.LevelIndicatorStroke);
                 }
             }
@@ -1186,7 +1186,7 @@ namespace RalsaFen
         {
             // Floored so sprites land on whole pixels. Coordinates are in tiles, and each tile is
             // 16 pixels.
-            return new Vector2((x * 16) - camera.Scroll.X, (y * 16) - camera.Scroll.Y).Floor();
+            return new Vector2((x * Core.TileSize) - camera.Scroll.X, (y * Core.TileSize) - camera.Scroll.Y).Floor();
         }
 
         /// <summary>
@@ -1204,7 +1204,7 @@ namespace RalsaFen
         {
             // The inverse of GetRenderPosition, without flooring, so fractional tile positions are
             // kept.
-            return new Vector2((screen.X + camera.Scroll.X) / 16, (screen.Y + camera.Scroll.Y) / 16);
+            return new Vector2((screen.X + camera.Scroll.X) / Core.TileSize, (screen.Y + camera.Scroll.Y) / Core.TileSize);
         }
         #endregion
         #endregion

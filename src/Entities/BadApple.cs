@@ -40,7 +40,7 @@ namespace RalsaFen.Entities {
 
 			if(Sprite != null) {
 				// Sprite size is in tiles; half its height in pixels is used as the draw offset.
-				RenderOffset = new Vector2(0, Sprite.SizeY * 16 / 2);
+				RenderOffset = new Vector2(0, Sprite.SizeY * Core.TileSize / 2);
 			}
 		}
 

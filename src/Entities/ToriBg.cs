@@ -66,7 +66,7 @@ namespace RalsaFen.Entities
         /// spans to X+2.5, mirrored to X+0.5.
         /// </summary>
         public override RectangleF GetPhysicsVolume(Entity physicsTarget) =>
-            new(Mirror ? X + 0.5 - 3 : X - 0.5, Y - 6 + 2.0 / 16, 3, 2);
+            new(Mirror ? X + 0.5 - 3 : X - 0.5, Y - 6 + 2.0 / Core.TileSize, 3, 2);
 
         /// <summary>
         /// X and Y already carry the flip offset, so it is taken out before OffsetPosition applies

@@ -384,8 +384,8 @@ namespace RalsaFen.GUI {
 			kbOptionsMenu.Reset();
 
 			Rectangle wndRect = kbOptionsWindow.CalculateWindowRect();
-			kbOptionsWindow.X = (480 - wndRect.Right * 16) / 2;
-			kbOptionsWindow.Y = (270 - wndRect.Bottom * 16) / 2;
+			kbOptionsWindow.X = (Core.ScreenWidth - wndRect.Right * Core.TileSize) / 2;
+			kbOptionsWindow.Y = (Core.ScreenHeight - wndRect.Bottom * Core.TileSize) / 2;
 			kbOptionsWindow.Y += Window.HelpTextSize / 2;
 
 			// Entering the bind menu counts as having chosen a keyboard preset; the flag is only
@@ -409,8 +409,8 @@ namespace RalsaFen.GUI {
 			gpOptionsMenu.Reset();
 
 			Rectangle wndRect = gpOptionsWindow.CalculateWindowRect();
-			gpOptionsWindow.X = (480 - wndRect.Right * 16) / 2;
-			gpOptionsWindow.Y = (270 - wndRect.Bottom * 16) / 2;
+			gpOptionsWindow.X = (Core.ScreenWidth - wndRect.Right * Core.TileSize) / 2;
+			gpOptionsWindow.Y = (Core.ScreenHeight - wndRect.Bottom * Core.TileSize) / 2;
 			gpOptionsWindow.Y += Window.HelpTextSize / 2;
 
 			if (Open != null) Open(gpOptionsMenu);
@@ -450,9 +450,9 @@ namespace RalsaFen.GUI {
 
 			int optionHeight = 16;
 			// Centres the block of rows vertically inside the window.
-			int yOptionsStart = y + (Rect.Height * 16 - VisibleRows * optionHeight) / 2;
+			int yOptionsStart = y + (Rect.Height * Core.TileSize - VisibleRows * optionHeight) / 2;
 			int optionLeft = x + 32;
-			int optionRight = x + Rect.Width * 16 - 32;
+			int optionRight = x + Rect.Width * Core.TileSize - 32;
 			// Starts one row above, because the draw loop adds optionHeight before each row.
 			int optY = yOptionsStart - optionHeight;
 
@@ -502,7 +502,7 @@ namespace RalsaFen.GUI {
 
 			// Converts back to the window's origin, since help text is placed relative to the
 			// whole window, not this rect.
-			int wndL = x - Rect.Left * 16, wndT = y - Rect.Top * 16;
+			int wndL = x - Rect.Left * Core.TileSize, wndT = y - Rect.Top * Core.TileSize;
 			if (toggleOptions.Contains(cursor)) {
 				Window.DrawHelpText(ToggleHelp, wndL, wndT);
 			} else if (rebindOptions.Contains(cursor)) {

@@ -267,7 +267,7 @@ namespace RalsaFen.Maps
             var y = (int)pos.Y;
             
             // Render the text inside the bounding box
-            MainFont.DrawInto(desiredText, new Franca.Rectangle(x, y, (int)(this.Area.Width * 16d), (int)(this.Area.Height * 16d)), this.textColor, this.halign, this.valign, this.wordwrap, true, this.strokeColor);
+            MainFont.DrawInto(desiredText, new Franca.Rectangle(x, y, (int)(this.Area.Width * Core.TileSize), (int)(this.Area.Height * Core.TileSize)), this.textColor, this.halign, this.valign, this.wordwrap, true, this.strokeColor);
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace RalsaFen.Particles
 
             // Culled at a 480x270 screen area; a particle that leaves it dies instead of
             // returning.
-            if (bounds.Left >= 480 || bounds.Top >= 270 || bounds.Right < 0 || bounds.Bottom < 0)
+            if (bounds.Left >= Core.ScreenWidth || bounds.Top >= Core.ScreenHeight || bounds.Right < 0 || bounds.Bottom < 0)
             {
                 Dead = true;
                 return;

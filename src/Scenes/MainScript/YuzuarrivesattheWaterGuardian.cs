@@ -30,7 +30,7 @@ namespace RalsaFen.Scenes.MainScript
             // pixels; with Yuzu at X 14 and the guardian at X 18, center X is 16, which becomes
             // 256.
             Vector2 center = (yuzu.Position + water.Position) / 2 - new Vector2(0, 3);
-            center *= 16;
+            center *= Core.TileSize;
             // The camera is locked before centering so the player cannot move it, and
             // TimeSpan.Zero snaps it with no pan.
             Camera.Lock();
