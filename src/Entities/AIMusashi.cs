@@ -213,7 +213,7 @@ namespace RalsaFen.Entities
 			Parent.Move(Parent.Mirror ? InputDirection.Left : InputDirection.Right);
 			// Fixed upward speed every frame with gravity off, so the punch rises at a constant
 			// rate until the melee ends.
-			Parent.SpeedY = -0.07687499999999999;
+			Parent.SpeedY = -Entity.JumpSpeed;
 
 			if (!musashi.MeleeAttack.Active)
 				return InitReposition(player, Parent.Mirror, true);
@@ -387,7 +387,7 @@ namespace RalsaFen.Entities
 				if (StringHelper.CaseInsensitiveComparer.Equals("Spout particle", entity.Name))
 				{
 					var spawned = Core.SpawnParticle(AssetType.ParticleElePrisonGate, entity.Position, false, false);
-					spawned.Value.Animation = big ? (AnimType)128 : (AnimType)129;
+					spawned.Value.Animation = big ? AnimType.Emote1 : AnimType.Emote2;
 					spawned.Value.Palette = Palette.GetPalette("spout-up");
 					spawned.Value.Loop = true;
 
@@ -403,7 +403,7 @@ namespace RalsaFen.Entities
 				else if (StringHelper.CaseInsensitiveComparer.Equals("Spout particle (down)", entity.Name))
 				{
 					var spawned = Core.SpawnParticle(AssetType.ParticleElePrisonGate, entity.Position, false, false);
-					spawned.Value.Animation = big ? (AnimType)128 : (AnimType)129;
+					spawned.Value.Animation = big ? AnimType.Emote1 : AnimType.Emote2;
 					spawned.Value.Flip = spawned.Value.Mirror = true;
 					spawned.Value.Palette = Palette.GetPalette("spout-down");
 					spawned.Value.Loop = true;

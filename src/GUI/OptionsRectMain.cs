@@ -131,7 +131,7 @@ namespace RalsaFen.GUI {
 		public int OptionsCount {
 			get {
 				if (allOptions == null) return 0;
-				return allOptions.Length - (cheatsEnabled ? 0 : 4);
+				return allOptions.Length - (cheatsEnabled ? 0 : NumCheats);
 			}
 		}
 
