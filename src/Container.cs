@@ -397,9 +397,9 @@ namespace RalsaFen
                 // The controller type is taken from the vendor name first, then from a list of
                 // GUIDs, and finally from the operating system; on an unknown OS it falls back to
                 // XInput.
-                var idx = gp.Vendor;
+                var deviceKey = gp.Vendor;
                 bool changed = false;
-                switch (idx)
+                switch (deviceKey)
                 {
                     case "Microsoft":
                         Core.SwitchControllerType(ControllerType.XboxGamepad);
@@ -416,8 +416,8 @@ namespace RalsaFen
                 }
                 if (!changed)
                 {
-                    idx = gp.Guid;
-                    switch (idx)
+                    deviceKey = gp.Guid;
+                    switch (deviceKey)
                     {
                         case "83056020":
                         case "8f0e1330":
@@ -430,8 +430,8 @@ namespace RalsaFen
                 }
                 if (!changed)
                 {
-                    idx = Platform.OS;
-                    switch (idx)
+                    deviceKey = Platform.OS;
+                    switch (deviceKey)
                     {
                         case "Switch":
                             Core.SwitchControllerType(ControllerType.NintendoSwitchGamepad); break;
@@ -873,7 +873,7 @@ namespace RalsaFen
                 // Captured before the sequence is built, because by the time the tweens run the
                 // stack has already been replaced and the current mode is the new one.
                 bool noPriorMode = this.mode == null;
-                Mode _cached = this.nextMode;
+                Mode incomingMode = this.nextMode;
                 // Cleared at once so the next frame does not build a second sequence for the same
                 // mode; a ChangeMode call made later replaces the target for a new sequence.
                 this.nextMode = null;
@@ -894,7 +894,7 @@ namespace RalsaFen
                         // transition's StopMusic flag decides when the fade ends.
                         if (this.mode == null || this.mode.Transition == null || !this.mode.Transition.Transitioning)
                         {
-                            Audio.StopAllMusic(_cached.Music);
+                            Audio.StopAllMusic(incomingMode.Music);
                             return true;
                         }
                         
@@ -903,7 +903,7 @@ namespace RalsaFen
                         if (ok)
                         {
                             if (this.mode.Transition.StopMusic)
-                                Audio.StopAllMusic(_cached.Music);
+                                Audio.StopAllMusic(incomingMode.Music);
                             if (this.mode.Transition.Sound != null)
                                 Audio.PlaySound(this.mode.Transition.Sound);
                         }
@@ -924,7 +924,7 @@ namespace RalsaFen
                         // Clearing the stack drops every pushed overlay with it, but only the top
                         // mode gets Stop, so modes underneath are left without a stop call.
                         this.modeStack.Clear();
-                        this.modeStack.Add(_cached);
+                        this.modeStack.Add(incomingMode);
                         FinishTransitionMode(transitionIn);
                     }),
                     Tween.WaitUntil(t =>

@@ -213,18 +213,18 @@ namespace RalsaFen
         {
             if (forceMove)
             {
-                InputDirection dir2 = NodeEnteredDirection == InputDirection.None ? lastNpcDir : NodeEnteredDirection;
-                bool flag = Move(dir2, CanSkipLevels, false);
+                InputDirection nodeEnteredDirection = NodeEnteredDirection == InputDirection.None ? lastNpcDir : NodeEnteredDirection;
+                bool flag = Move(nodeEnteredDirection, CanSkipLevels, false);
                 if (flag)
                 {
-                    lastNpcDir = dir2;
+                    lastNpcDir = nodeEnteredDirection;
                     return true;
                 }
-                InputDirection dir = dir2.MakeOpposite();
-                    flag = Move(dir, CanSkipLevels, false);
+                InputDirection backDirection = nodeEnteredDirection.MakeOpposite();
+                    flag = Move(backDirection, CanSkipLevels, false);
                 if (flag)
                 {
-                    lastNpcDir = dir;
+                    lastNpcDir = backDirection;
                     return true;
                 }
                 flag = Move(InputDirection.Left, CanSkipLevels, false);

@@ -36,11 +36,11 @@ public class AITanuki : BaseAI
     }
     protected void Throw()
     {
-        var var = EntityPool.Get<TanukiKunai>(JVal.Null, new(Parent.X - (Parent.Mirror ? 1 : -1), Parent.Y));
-        var.IsTemporary = true;
-        var.Init(Vector2.One, Parent.Mirror);
+        var kunai = EntityPool.Get<TanukiKunai>(JVal.Null, new(Parent.X - (Parent.Mirror ? 1 : -1), Parent.Y));
+        kunai.IsTemporary = true;
+        kunai.Init(Vector2.One, Parent.Mirror);
         Parent.PlaySoundIfVisible(AssetType.SfxThrow);
-        Core.SpawnEntity(var);
+        Core.SpawnEntity(kunai);
     }
 
     public override ISpriteFrame? GetTex(AnimState animState, bool carrying)

@@ -356,18 +356,17 @@ namespace RalsaFen.Entities
                     // bits give y, each 0..3.
                     double x = explStep & 0x3;
                     double y = explStep >> 2;
-                    double xscalar = 1.25d;
+                    double cellSpacing = 1.25d;
                     // Centres the grid by subtracting 1.5 (DeathFadeScalar doubles as the grid
                     // centre) and spaces cells 1.25 tiles apart; cell (0,3) lands 1.875 left and
                     // 1.875 below the sprite middle.
-                    var pos = new Vector2(X + ((x - DeathFadeScalar) * xscalar), Y + ((y - DeathFadeScalar) * xscalar) - Sprite.SizeY / 2d);
+                    var pos = new Vector2(X + ((x - DeathFadeScalar) * cellSpacing), Y + ((y - DeathFadeScalar) * cellSpacing) - Sprite.SizeY / 2d);
 
                     Core.SpawnParticle(AssetType.ParticleExplosion, pos, true, false, 20d, false, false);
 
-                    // Goes into the pitch argument: values 0..15 give 0.5 to 1.5, so each
-                    // explosion varies.
-                    var volume = explStep / (double)0xF;
-                    Audio.PlaySound(AssetType.SfxExplode, 1, 1 + volume - 0.5d, false);
+                    // Values 0..15 give a pitch of 0.5 to 1.5, so each explosion varies.
+                    var pitchOffset = explStep / (double)0xF;
+                    Audio.PlaySound(AssetType.SfxExplode, 1, 1 + pitchOffset - 0.5d, false);
 
                     explosions++;
                     // After 16 explosions the boss fades and the key dies with it.

@@ -336,8 +336,8 @@ namespace RalsaFen.Entities {
 				player.CancelMeleeAttack();
 				// Leaving the dash clamps horizontal speed to the normal run maximum, so the
 				// charge speed does not carry into regular movement.
-				var speedScalar = Physics.GetMaxAccel(player, player.KiSpeedRunScalar);
-				player.SpeedX = Calc.Clamp(player.SpeedX, -speedScalar, speedScalar);
+				var maxSpeed = Physics.GetMaxAccel(player, player.KiSpeedRunScalar);
+				player.SpeedX = Calc.Clamp(player.SpeedX, -maxSpeed, maxSpeed);
 			}
 			public override void OnDamageEntity(Entity source, Entity target, DamageType type) {
 				Kiri player = source as Kiri;
@@ -371,13 +371,13 @@ namespace RalsaFen.Entities {
 				if (!player.MeleeAttack.Active) {
 					return Parent.None;
 				}
-				var speedScalar = Physics.GetMaxAccel(player, player.KiSpeedRunScalar * ChargeSpeedScalar);
+				var maxSpeed = Physics.GetMaxAccel(player, player.KiSpeedRunScalar * ChargeSpeedScalar);
 				player.Ground(false);
 				player.GravityScalar = 0;
 				player.SpeedY = 0;
 				// Horizontal speed is set every frame from Mirror, so the dash cannot be steered
 				// or slowed by input.
-				player.SpeedX = player.Mirror ? -speedScalar : speedScalar;
+				player.SpeedX = player.Mirror ? -maxSpeed : maxSpeed;
 				player.SpeedZ = 0;
 				OrientAttack(player);
 				return null;
@@ -406,8 +406,8 @@ namespace RalsaFen.Entities {
 					Core.SpawnParticle(AssetType.ParticleSlam, player.Position, Palette.DefaultPalette, false, false);
 				}
 				player.AddAttackParticle(new TrackedParticle(true, Core.SpawnParticle(AssetType.ParticleKiriShoryuken, player.Position, true, false, 16.67, player.Mirror)));
-				var speedScalar = Physics.GetMaxAccel(player, player.KiSpeedRunScalar);
-				speedScalar *= HorizontalSpeedScalar;
+				var maxSpeed = Physics.GetMaxAccel(player, player.KiSpeedRunScalar);
+				maxSpeed *= HorizontalSpeedScalar;
 				// A fixed upward launch speed. Any faster existing rise keeps a quarter of the
 				// difference: with SpeedY -0.35 the result is -0.154 + (-0.196 * 0.25) = about
 				// -0.203.
@@ -422,17 +422,17 @@ namespace RalsaFen.Entities {
 				// Facing sets the sign. Horizontal speed already beyond a third of max run keeps
 				// half of the excess, and anything slower is raised to that third.
 				if (player.Mirror) {
-					speedScalar = -speedScalar;
-					if (player.SpeedX < speedScalar) {
-						player.SpeedX = speedScalar + (player.SpeedX - speedScalar) * ConservedHorizontalMomentum;
+					maxSpeed = -maxSpeed;
+					if (player.SpeedX < maxSpeed) {
+						player.SpeedX = maxSpeed + (player.SpeedX - maxSpeed) * ConservedHorizontalMomentum;
 					} else {
-						player.SpeedX = speedScalar;
+						player.SpeedX = maxSpeed;
 					}
 				} else {
-					if (player.SpeedX > speedScalar) {
-						player.SpeedX = speedScalar + (player.SpeedX - speedScalar) * ConservedHorizontalMomentum;
+					if (player.SpeedX > maxSpeed) {
+						player.SpeedX = maxSpeed + (player.SpeedX - maxSpeed) * ConservedHorizontalMomentum;
 					} else {
-						player.SpeedX = speedScalar;
+						player.SpeedX = maxSpeed;
 					}
 				}
 				OrientAttack(player);
@@ -510,8 +510,8 @@ namespace RalsaFen.Entities {
 				if (player == null) {
 					return;
 				}
-				var speedScalar = Physics.GetMaxAccel(player, player.GetRunScalar(false));
-				player.SpeedX = Calc.Clamp(player.SpeedX, -speedScalar, speedScalar);
+				var maxSpeed = Physics.GetMaxAccel(player, player.GetRunScalar(false));
+				player.SpeedX = Calc.Clamp(player.SpeedX, -maxSpeed, maxSpeed);
 			}
 			public override void OnMeleeAttackEnded(Entity entity, MeleeAttackInst attack) {
 				Player player = entity as Player;
@@ -560,12 +560,12 @@ namespace RalsaFen.Entities {
 				if (player.DiveKickTime >= TimeSpan.FromSeconds(ChargeSeconds)) {
 					return Parent.None;
 				}
-				var speedScalar = Physics.GetMaxAccel(player, player.KiSpeedRunScalar * ChargeSpeedScalar);
+				var maxSpeed = Physics.GetMaxAccel(player, player.KiSpeedRunScalar * ChargeSpeedScalar);
 				player.Ground(false);
 				// Vertical and horizontal speeds are equal, giving a 45-degree dive down in the
 				// facing direction.
-				player.SpeedY = speedScalar;
-				player.SpeedX = player.Mirror ? -speedScalar : speedScalar;
+				player.SpeedY = maxSpeed;
+				player.SpeedX = player.Mirror ? -maxSpeed : maxSpeed;
 				OrientAttack(player);
 				return null;
 			}
@@ -597,9 +597,9 @@ namespace RalsaFen.Entities {
 				}
 				// Uses a fixed run scalar instead of the ki speed, so the slide starts at the same
 				// speed however fast she was running.
-				var speedScalar = Physics.GetMaxAccel(player, 1.8559999999999999);
+				var maxSpeed = Physics.GetMaxAccel(player, 1.8559999999999999);
 				player.IsCrouched = true;
-				player.SpeedX = player.Mirror ? -speedScalar : speedScalar;
+				player.SpeedX = player.Mirror ? -maxSpeed : maxSpeed;
 				player.SlideTime = TimeSpan.Zero;
 				player.SlideMirrored = player.Mirror;
 				SlideEmote(player);
@@ -684,11 +684,11 @@ namespace RalsaFen.Entities {
 				// Once a direction is being picked (EightWayUpTime above zero) speed no longer
 				// matters. Otherwise ki speed plus 0.1 must reach the sprint threshold while not
 				// skidding.
-				var kiSpeed = player.EightWayUpTime > TimeSpan.Zero || ((player.KiSpeed + BufferTimeSeconds) >= player.SprintThreshold && !player.Skidding);
+				var fastEnough = player.EightWayUpTime > TimeSpan.Zero || ((player.KiSpeed + BufferTimeSeconds) >= player.SprintThreshold && !player.Skidding);
 				return player != null &&
 					player.SpecialHeldTime >= TimeSpan.FromSeconds(SpecialHeldSeconds) &&
 					player.EightWayUpTime < TimeSpan.FromSeconds(PickDirectionSeconds) &&
-					kiSpeed &&
+					fastEnough &&
 					CanDoSpecial(player, KiriSpecialType.EightWay) &&
 					(player.OnGround || (!player.IsCrouched && !player.WasForceCrouched));
 			}
@@ -805,12 +805,12 @@ namespace RalsaFen.Entities {
 				player.Jumping = player.SpeedY < 0;
 				// Exit clamps both axes to twice the base max speed, trimmed by 0.71 on diagonals
 				// so the combined speed stays near the same limit.
-				var speedScalar = Physics.GetMaxAccel(player) * 2;
+				var maxSpeed = Physics.GetMaxAccel(player) * 2;
 				if (player.EightWayMovement.LeftRight() && (player.EightWayMovement.Up() || player.EightWayMovement.Down())) {
-					speedScalar *= 0.71;
+					maxSpeed *= 0.71;
 				}
-				player.SpeedX = Calc.Clamp(player.SpeedX, -speedScalar, speedScalar);
-				player.SpeedY = Calc.Clamp(player.SpeedY, -speedScalar, speedScalar);
+				player.SpeedX = Calc.Clamp(player.SpeedX, -maxSpeed, maxSpeed);
+				player.SpeedY = Calc.Clamp(player.SpeedY, -maxSpeed, maxSpeed);
 			}
 			public override void OnMeleeAttackEnded(Entity entity, MeleeAttackInst attack) {
 				Kiri player = entity as Kiri;
@@ -840,17 +840,17 @@ namespace RalsaFen.Entities {
 				}
 				// Diagonals use 0.71 per axis (about 1/sqrt 2), so every direction moves at about
 				// the same overall speed.
-				var speedScalar = Physics.GetMaxAccel(player, player.KiSpeedRunScalar) * 2;
-				Vector2 newSpeed = Vector2.UnitX * speedScalar;
+				var maxSpeed = Physics.GetMaxAccel(player, player.KiSpeedRunScalar) * 2;
+				Vector2 newSpeed = Vector2.UnitX * maxSpeed;
 				switch (player.EightWayMovement) {
-					case AggregateMovement.Right: newSpeed = new Vector2(1, 0) * speedScalar; break;
-					case AggregateMovement.Left: newSpeed = new Vector2(-1, 0) * speedScalar; break;
-					case AggregateMovement.Up: newSpeed = new Vector2(0, -1) * speedScalar; break;
-					case AggregateMovement.Down: newSpeed = new Vector2(0, 1) * speedScalar; break;
-					case AggregateMovement.Left | AggregateMovement.Up: newSpeed = new Vector2(-0.71, -0.71) * speedScalar; break;
-					case AggregateMovement.Right | AggregateMovement.Up: newSpeed = new Vector2(0.71, -0.71) * speedScalar; break;
-					case AggregateMovement.Left | AggregateMovement.Down: newSpeed = new Vector2(-0.71, 0.71) * speedScalar; break;
-					case AggregateMovement.Right | AggregateMovement.Down: newSpeed = new Vector2(0.71, 0.71) * speedScalar; break;
+					case AggregateMovement.Right: newSpeed = new Vector2(1, 0) * maxSpeed; break;
+					case AggregateMovement.Left: newSpeed = new Vector2(-1, 0) * maxSpeed; break;
+					case AggregateMovement.Up: newSpeed = new Vector2(0, -1) * maxSpeed; break;
+					case AggregateMovement.Down: newSpeed = new Vector2(0, 1) * maxSpeed; break;
+					case AggregateMovement.Left | AggregateMovement.Up: newSpeed = new Vector2(-0.71, -0.71) * maxSpeed; break;
+					case AggregateMovement.Right | AggregateMovement.Up: newSpeed = new Vector2(0.71, -0.71) * maxSpeed; break;
+					case AggregateMovement.Left | AggregateMovement.Down: newSpeed = new Vector2(-0.71, 0.71) * maxSpeed; break;
+					case AggregateMovement.Right | AggregateMovement.Down: newSpeed = new Vector2(0.71, 0.71) * maxSpeed; break;
 				}
 				player.SpeedX = newSpeed.X;
 				player.SpeedY = newSpeed.Y;
@@ -922,8 +922,8 @@ namespace RalsaFen.Entities {
 				if (player == null) {
 					return;
 				}
-				var speedScalar = Physics.GetMaxAccel(player);
-				player.SpeedX = Calc.Clamp(player.SpeedX, -speedScalar, speedScalar);
+				var maxSpeed = Physics.GetMaxAccel(player);
+				player.SpeedX = Calc.Clamp(player.SpeedX, -maxSpeed, maxSpeed);
 				// Exit still leaves TimeSlow and SlowFall set for an airborne heroine; slow fall
 				// clears only if she is on, or was just on, the ground.
 				player.TimeSlow = InitialTimeSlow;

@@ -1267,22 +1267,22 @@ namespace RalsaFen.Entities
             }
             else if (Moving)
             {
-                int i;
+                int directionMult;
                 // The walk cycle runs backwards when the current speed points against the last
                 // movement direction, which reads as a skid. With no recorded direction it always
                 // runs forwards.
                 if (lastMoveDir == 0)
                 {
-                    i = 1;
+                    directionMult = 1;
                 }
                 else
                 {
-                    i = (Math.Sign(lastMoveDir) != Math.Sign(SpeedX)) ? -1 : 1;
+                    directionMult = (Math.Sign(lastMoveDir) != Math.Sign(SpeedX)) ? -1 : 1;
                 }
 
                 // The rate is scaled to 60 ticks per second. At speed 1 and 1/60 s elapsed, the
                 // frame advances by 5 per tick.
-                frame += i * GetSpeed() * 5 * Time.GameElapsed.TotalSeconds * 60;
+                frame += directionMult * GetSpeed() * 5 * Time.GameElapsed.TotalSeconds * 60;
             }
             else
             {

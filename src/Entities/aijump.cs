@@ -28,14 +28,14 @@ namespace RalsaFen.Entities
                 var elapsedSinceStart = Time.Game - initialTime;
                 // Phase in radians, wrapped to [0, 2π); at scalar 1.67 one cycle takes about
                 // 2π/2.5 ≈ 2.5 s.
-                var amountAboveStart = Franca.Calc.Mod(elapsedSinceStart.TotalSeconds * 1.5 * JumpSpeedScalar, Math.PI * 2);
+                var phase = Franca.Calc.Mod(elapsedSinceStart.TotalSeconds * 1.5 * JumpSpeedScalar, Math.PI * 2);
                 var heightAboveStart = 11;
                 const double pi = Math.PI;
                 if (!ease)
                 {
                     // Negative cosine is clamped to 0, so the entity rests at its start height for
                     // the middle half of the cycle.
-                    var offset = Franca.Calc.Clamp(Math.Cos(amountAboveStart), 0, 1);
+                    var offset = Franca.Calc.Clamp(Math.Cos(phase), 0, 1);
                     Parent.Y = initialY - (offset * heightAboveStart);
                     // Y grows downward, so a larger Y than last tick means it is falling.
                     if (lastY < Parent.Y)
@@ -55,25 +55,25 @@ namespace RalsaFen.Entities
                         Grabbing = Falling = Jumping = false;
                     }
                 }
-                else if (amountAboveStart < pi / 2.0)
+                else if (phase < pi / 2.0)
                 {
-                    var offset = Franca.Calc.Clamp(Math.Cos(amountAboveStart), 0, 1);
+                    var offset = Franca.Calc.Clamp(Math.Cos(phase), 0, 1);
                     Parent.Y = initialY - (offset * heightAboveStart);
                     Falling = true;
                     Jumping = false;
                     Grabbing = true;
                 }
-                else if (amountAboveStart >= 3 * pi / 2.0)
+                else if (phase >= 3 * pi / 2.0)
                 {
-                    var offset = Franca.Calc.Clamp(Math.Cos(amountAboveStart), 0, 1);
+                    var offset = Franca.Calc.Clamp(Math.Cos(phase), 0, 1);
                     Parent.Y = initialY - (offset * heightAboveStart);
                     Falling = false;
                     Jumping = true;
                     Grabbing = true;
                 }
-                else if (amountAboveStart >= pi / 2.0 && amountAboveStart < 3 * pi / 2.0)
+                else if (phase >= pi / 2.0 && phase < 3 * pi / 2.0)
                 {
-                    var intoCos = (amountAboveStart - pi / 2.0) / pi;
+                    var intoCos = (phase - pi / 2.0) / pi;
                     var offset = Math.Sin(intoCos * pi) * heightAboveStart * Math.Pow(1 - intoCos, 13);
                     Parent.Y = initialY + offset;
                     Falling = false;

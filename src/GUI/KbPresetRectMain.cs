@@ -84,8 +84,8 @@ namespace RalsaFen.GUI {
 			// Every line starts at the same x. That x is found by centring the width of
 			// defaultText, which is built in the constructor from the key glyphs without the input
 			// handler.
-			double indent = MainFont.Measure(defaultText).Width;
-			double indentX = center - (indent / 2);
+			double defaultTextWidth = MainFont.Measure(defaultText).Width;
+			double indentX = center - (defaultTextWidth / 2);
 
 			int curY = offset;
 			foreach (CursorPos pos in allOptions) {

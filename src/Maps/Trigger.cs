@@ -165,7 +165,7 @@ namespace RalsaFen.Maps
                     string targetLayer = null;
                     MapLayer target = null;
                     string scriptFunc = null;
-                    bool scriptPause = false;
+                    bool abort = false;
                     bool? pauseResume = null;
                     double scriptPauseTime = 0;
 
@@ -177,24 +177,22 @@ namespace RalsaFen.Maps
                     if (targetLayer == null)
                     {
                         Console.WriteLine("Warning! Missing 'targetLayer' property value for layerscript trigger in map '" + map.Parent.MapName + "' at (" + this.Area.Left + "," + this.Area.Top + ")-(" + this.Area.Right + "," + this.Area.Bottom + ")");
-                        // scriptPause here only means "abort"; it is separate from the JSON
-                        // scriptPause value kept in pauseResume.
-                        scriptPause = true;
+                        abort = true;
                     }
                     else if (target == null)
                     {
                         Console.WriteLine("Warning! Cannot find layer '" + targetLayer + "' in map for layerscript trigger in map '" + map.Parent.MapName + "' at (" + this.Area.Left + "," + this.Area.Top + ")-(" + this.Area.Right + "," + this.Area.Bottom + ")");
-                        scriptPause = true;
+                        abort = true;
                     }
                     else if (target.Script == null)
                     {
                         Console.WriteLine("Warning! Layer '" + targetLayer + "' had no attached script in map for layerscript trigger in map '" + map.Parent.MapName + "' at (" + this.Area.Left + "," + this.Area.Top + ")-(" + this.Area.Right + "," + this.Area.Bottom + ")");
-                        scriptPause = true;
+                        abort = true;
                     }
                     else if (target.Runtime == null)
                     {
                         Console.WriteLine("Warning! Layer '" + targetLayer + "' had no attached runtime in map for layerscript trigger in map '" + map.Parent.MapName + "' at (" + this.Area.Left + "," + this.Area.Top + ")-(" + this.Area.Right + "," + this.Area.Bottom + ")");
-                        scriptPause = true;
+                        abort = true;
                     }
                     if (this.Data.IsObject && this.Data.ContainsKey("scriptFunc") && this.Data["scriptFunc"].IsString)
                     {
@@ -214,13 +212,13 @@ namespace RalsaFen.Maps
                         // does not run.
                         if (!this.Data.IsObject)
                         {
-                            scriptPause = true;
+                            abort = true;
                             Console.WriteLine("Warning! Missing 'scriptFunc' or 'scriptPause' property values for layerscript trigger in map '" + map.Parent.MapName + "' at (" + this.Area.Left + "," + this.Area.Top + ")-(" + this.Area.Right + "," + this.Area.Bottom + ")");
                         }
                     }
                     
                     // Activate
-                    if (scriptPause)
+                    if (abort)
                     {
                         // Aborted activations return true, while successful ones return false.
                         return true;

@@ -205,8 +205,8 @@ namespace RalsaFen.Sprites
                     {
                         var rect = jsonFrame["rectangle"];
                         region = LoadRegion(Image, (int) rect["x"], (int) rect["y"], (int) rect["width"], (int) rect["height"], frameIndex);
-                        var offest = jsonFrame["offset"];
-                        var offset = new FrameOffset((int) offest["x"], (int) offest["y"]);
+                        var jsonOffset = jsonFrame["offset"];
+                        var offset = new FrameOffset((int) jsonOffset["x"], (int) jsonOffset["y"]);
                         var duration = TimeSpan.FromSeconds((double) jsonFrame["duration"]);
                         frame = new Frame<TRegion>(region, offset, duration, (int) jsonFrame["baseWidth"], (int) jsonFrame["baseHeight"]);
                     }

@@ -78,8 +78,8 @@ namespace RalsaFen.Scenes.MainScript
       var akkoToX = 49.5625;
       var akkoToY = 28.5;
 
-      var entity1_joinActions = new List<ParallelActionInfo>();
-      entity1_joinActions.Add(new ParallelActionInfo(
+      var joinActions = new List<ParallelActionInfo>();
+      joinActions.Add(new ParallelActionInfo(
         new MoveEntityTo(kiri, kiriToX, Direction.Left, 0.65,
         e =>
         {
@@ -97,7 +97,7 @@ namespace RalsaFen.Scenes.MainScript
           var alpha = Calc.Clamp((kiri.X - (double)kiriFromX) / distance, 0.0, 1.0);
           e.Z = e.Y = Calc.Lerp(kiriFromY, kiriToY, Easing.SineEase.Out.Ease(alpha));
         })));
-      entity1_joinActions.Add(new ParallelActionInfo(
+      joinActions.Add(new ParallelActionInfo(
         new MoveEntityTo(akko, akkoToX, Direction.Left, 0.6,
         e =>
         {
@@ -111,7 +111,7 @@ namespace RalsaFen.Scenes.MainScript
           e.Z = e.Y = Calc.Lerp(akkoFromY, akkoToY, Easing.SineEase.Out.Ease(alpha));
         })));
 
-      yield return new ParallelActions(entity1_joinActions);
+      yield return new ParallelActions(joinActions);
 
       // Final positions are set again after both moves, so the pair ends exactly on their marks
       // even if a callback stopped short.
@@ -198,8 +198,8 @@ namespace RalsaFen.Scenes.MainScript
       // game time.
       var musicStartTime = Time.Real;
 
-      if (yuzu is Yuzu yuzushark)
-        yuzu.Emote(new EmoteAnim(yuzushark.VictoryEmote, TimeSpan.FromSeconds(-1), yuzushark.VictoryAnimSpeed, false));
+      if (yuzu is Yuzu yuzuPlayer)
+        yuzu.Emote(new EmoteAnim(yuzuPlayer.VictoryEmote, TimeSpan.FromSeconds(-1), yuzuPlayer.VictoryAnimSpeed, false));
       
       // A frozen emote pose counts as done; without this check the loop would wait forever on it.
       while (yuzu.IsEmoting && !yuzu.IsEmotePermaFrozen)
@@ -209,16 +209,16 @@ namespace RalsaFen.Scenes.MainScript
       {
         var endedByUser = false;
         var fadeDur = 8.0;
-        var unstealthDur = TimeSpan.FromSeconds(21.5);
+        var fadeEndTime = TimeSpan.FromSeconds(21.5);
 
         while (true)
         {
           var progress = Time.Real - musicStartTime;
-          if (progress >= unstealthDur)
+          if (progress >= fadeEndTime)
             break;
           // The fade begins 8 s into the music and reaches zero at 21.5 s, giving a 13.5 s fade.
           // At 15 s the alpha is about 0.52.
-          var alpha = Calc.Alpha(progress - TimeSpan.FromSeconds(fadeDur), unstealthDur.TotalSeconds - fadeDur, true);
+          var alpha = Calc.Alpha(progress - TimeSpan.FromSeconds(fadeDur), fadeEndTime.TotalSeconds - fadeDur, true);
 
           game.Alpha = 1.0 - alpha;
           
