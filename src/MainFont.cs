@@ -90,7 +90,7 @@ namespace RalsaFen
             ss.WordWrap();
 
             // When no stroke colour is given, the text colour is used for the stroke.
-            ss.Draw(new Vector2(area.Left, area.Top), color, textAlign: new TextAlign(hAlign, vAlign), stroke: stroke, strokeColor: (Color)(strokeColor ?? color));
+            ss.Draw(new Vector2(area.Left, area.Top), color, textAlign: new TextAlign(hAlign, vAlign), stroke: stroke, strokeColor: strokeColor ?? color);
         }
         
         public static SizeF Measure(string text, bool wrapped = false, int maxWidth = 0, int maxHeight = 0)

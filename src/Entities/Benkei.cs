@@ -195,8 +195,7 @@ namespace RalsaFen.Entities
 
         protected override BaseAI CreateAI()
         {
-            var r = new AIBenkei(this, -1, -1);
-            return r;
+            return new AIBenkei(this, -1, -1);
         }
 
         protected override Entity _Clone()

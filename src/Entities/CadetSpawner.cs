@@ -50,8 +50,8 @@ namespace RalsaFen.Entities {
 			base.SetProperties(json);
 
 			if(json.ContainsKey("spawnSeconds")) {
-				if(((JVal)json["spawnSeconds"]).IsNumber) {
-					spawnSeconds = (double)((JVal)json["spawnSeconds"]);
+				if(json["spawnSeconds"].IsNumber) {
+					spawnSeconds = (double)json["spawnSeconds"];
 				}
 			}
 		}

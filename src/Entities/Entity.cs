@@ -978,8 +978,7 @@ namespace RalsaFen.Entities
 			}
 
 			// The default value has a zero offset and restarts the tick and index counters.
-			JiggleInfo jiggle = default(JiggleInfo);
-			return jiggle;
+			return default(JiggleInfo);
 		}
 
 		public virtual void OnPhysicsTick(TimeSpan elapsed)
@@ -1990,8 +1989,8 @@ namespace RalsaFen.Entities
 				Size projectileSize = projectile.HitboxSizePixels;
 				Vector2 graphicalCenter = projectile.GetGraphicalCenter(Position, true);
 				return new Rectangle(
-					(int)Calc.Floor(graphicalCenter.X - projectileSize.Width * .5),
-					(int)Calc.Floor(graphicalCenter.Y - projectileSize.Height * .5),
+					Calc.Floor(graphicalCenter.X - projectileSize.Width * .5),
+					Calc.Floor(graphicalCenter.Y - projectileSize.Height * .5),
 					projectileSize.Width,
 					projectileSize.Height);
 			}
@@ -2027,8 +2026,8 @@ namespace RalsaFen.Entities
 			double sprH2 = sprH - .25;
 
 			return Rectangle.FromLTRB(
-				(int)Calc.Floor((X - sprW2 / 2) * 16), (int)Calc.Floor((Y - sprH2) * 16),
-				(int)Calc.Floor((X + sprW2 / 2) * 16), (int)Calc.Floor((Y) * 16)
+				Calc.Floor((X - sprW2 / 2) * 16), Calc.Floor((Y - sprH2) * 16),
+				Calc.Floor((X + sprW2 / 2) * 16), Calc.Floor((Y) * 16)
 			);
 		}
 
@@ -2073,8 +2072,8 @@ namespace RalsaFen.Entities
 			}
 
 			volume = Rectangle.FromLTRB(
-				(int)Calc.Floor(X - cW / 2), (int)Calc.Floor(Y - cH),
-				(int)Calc.Ceiling(X + cW / 2), (int)Calc.Ceiling(Y)
+				Calc.Floor(X - cW / 2), Calc.Floor(Y - cH),
+				Calc.Ceiling(X + cW / 2), Calc.Ceiling(Y)
 			);
 			if (collisionStyle == CollisionBoxStyle.Default)
 			{
@@ -2211,7 +2210,7 @@ namespace RalsaFen.Entities
 		public static Vector2 SnapPositionToTile(Vector2 pos)
 		{
 			// Snaps to the horizontal centre of the tile and to the nearest whole row.
-			return new Vector2((int)Calc.Floor(pos.X) + .5, (int)Calc.Round(pos.Y));
+			return new Vector2(Calc.Floor(pos.X) + .5, Calc.Round(pos.Y));
 		}
 
 		public Entity Clone()

@@ -108,7 +108,7 @@ namespace RalsaFen.Entities
                 // bounce a little bbit
                 int bounceOffset = Parent.CarriedByEntity == null ? (Calc.Floor(animState.Frame / 0.5) % 2) : (Calc.Floor(Math.Sin(Time.Game.TotalSeconds * 42.0) * 3.0));
                 int shakeOffset = Parent.CarriedByEntity == null ? 0 : (Calc.Floor(animState.Frame * 2) % 2);
-                Vector2 jitterOffset = new Vector2((int)shakeOffset, (int)bounceOffset);
+                Vector2 jitterOffset = new Vector2(shakeOffset, bounceOffset);
                 // The offset is only applied in the final 1.5 seconds before uncurling, as a
                 // warning.
                 Parent.RenderOffset = animateShell ? baseRenderOffset - jitterOffset : baseRenderOffset;

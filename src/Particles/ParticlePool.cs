@@ -79,9 +79,7 @@ namespace RalsaFen.Particles
             // IDs run 1 to int.MaxValue and never 0, which is reserved for freed particles.
             nextID++;
 
-            var id = newParticle.LatestID;
-
-            return new ParticleRef(id, newParticle);
+            return new ParticleRef(newParticle.LatestID, newParticle);
         }
 
         public static void Free(ParticleRef particle)

@@ -146,9 +146,7 @@ namespace RalsaFen.Sprites
                 throw new AnimationDataException(
                     $"Error deserializing {GetType().Name} frames: {"image path was not a string value."}");
 
-            string path = (string)imagePath;
-
-            Image = LoadImage(path);
+            Image = LoadImage((string)imagePath);
         }
 
         protected virtual void NameFromJson(JVal json)
@@ -161,9 +159,7 @@ namespace RalsaFen.Sprites
                 throw new AnimationDataException(
                     $"Error deserializing {GetType().Name} frames: {"name was not a string value."}");
 
-            string nameStr = (string)name;
-
-            Name = nameStr; 
+            Name = (string)name; 
         }
 
         protected virtual void FramesFromJson(JVal json)

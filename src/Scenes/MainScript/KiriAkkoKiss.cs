@@ -91,10 +91,10 @@ namespace RalsaFen.Scenes.MainScript
             e.SpeedX = e.SpeedY = e.SpeedZ = 0.0;
             e.Face(Direction.Right);
           }
-          var distance = kiriToX - (double)kiriFromX;
+          var distance = kiriToX - kiriFromX;
           // Progress along X, clamped to 0..1, drives a sine ease-out on height. For example,
           // halfway across, alpha 0.5 eases to about 0.71 of the drop from the start Y to 28.5.
-          var alpha = Calc.Clamp((kiri.X - (double)kiriFromX) / distance, 0.0, 1.0);
+          var alpha = Calc.Clamp((kiri.X - kiriFromX) / distance, 0.0, 1.0);
           e.Z = e.Y = Calc.Lerp(kiriFromY, kiriToY, Easing.SineEase.Out.Ease(alpha));
         })));
       joinActions.Add(new ParallelActionInfo(
@@ -106,8 +106,8 @@ namespace RalsaFen.Scenes.MainScript
             e.X = akkoToX;
             e.SpeedX = e.SpeedY = e.SpeedZ = 0.0;
           }
-          var distance = akkoToX - (double)akkoFromX;
-          var alpha = Calc.Clamp((akko.X - (double)akkoFromX) / distance, 0.0, 1.0);
+          var distance = akkoToX - akkoFromX;
+          var alpha = Calc.Clamp((akko.X - akkoFromX) / distance, 0.0, 1.0);
           e.Z = e.Y = Calc.Lerp(akkoFromY, akkoToY, Easing.SineEase.Out.Ease(alpha));
         })));
 
