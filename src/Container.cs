@@ -104,7 +104,7 @@ namespace RalsaFen
             }
             ParticlePool.Init(1024);
             this.modeStack = new List<Mode>();
-            this.ntscify = new NTSCify(480, 270, SignalPreset.Composite, ScreenPreset.CurvedCRT);
+            this.ntscify = new NTSCify(Core.ScreenWidth, Core.ScreenHeight, SignalPreset.Composite, ScreenPreset.CurvedCRT);
             SignalGenerator.GetFPS = () => this.FPS;
             Core.CheatsEnabled = Program.EnableCheats;
             this.IsMouseVisible = false;
@@ -489,7 +489,7 @@ namespace RalsaFen
             Console.WriteLine("Initializing Core");
             Core.Init();
             Console.WriteLine("Creating render targets");
-            Core.CreateRenderTargets(480, 270);
+            Core.CreateRenderTargets(Core.ScreenWidth, Core.ScreenHeight);
             Console.WriteLine("Initializing assets");
             Assets.Init(base.Content, this.AudioContext);
             Console.WriteLine("Initializing device config values");
@@ -1152,7 +1152,7 @@ namespace RalsaFen
                     // draws at the final frame size.
                     if (Core.NTSC && this.ntscify != null)
                     {
-                        this.mode.RenderHD(this.batch, new Rectangle(0, 0, 480, 270), 1);
+                        this.mode.RenderHD(this.batch, new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight), 1);
                     }
                     this.mode.Render(this.batch);
                 }
@@ -1165,7 +1165,7 @@ namespace RalsaFen
                     this.loadingGif.Update();
                     var texture = this.loadingGif.Texture;
                     if (texture != null)
-                        this.batch.Draw(texture, new Vector2((480 - texture.Width) / 2, (270 - texture.Height) / 2));
+                        this.batch.Draw(texture, new Vector2((Core.ScreenWidth - texture.Width) / 2, (Core.ScreenHeight - texture.Height) / 2));
                     this.batch.End();
                 }
             }

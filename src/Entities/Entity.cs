@@ -2026,8 +2026,8 @@ namespace RalsaFen.Entities
 			double sprH2 = sprH - .25;
 
 			return Rectangle.FromLTRB(
-				Calc.Floor((X - sprW2 / 2) * 16), Calc.Floor((Y - sprH2) * 16),
-				Calc.Floor((X + sprW2 / 2) * 16), Calc.Floor((Y) * 16)
+				Calc.Floor((X - sprW2 / 2) * Core.TileSize), Calc.Floor((Y - sprH2) * Core.TileSize),
+				Calc.Floor((X + sprW2 / 2) * Core.TileSize), Calc.Floor((Y) * Core.TileSize)
 			);
 		}
 
@@ -2407,10 +2407,10 @@ namespace RalsaFen.Entities
 
 			// In pixels. The size is the sprite plus the margin on both sides, and 16 px more is
 			// added below. The centre is at the sprite's mid-height.
-			int sW = spriteWidth * 16 + Calc.Ceiling(marginTilesX * 2 * 16);
-			int sH = spriteHeight * 16 + Calc.Ceiling(marginTilesY * 2 * 16);
+			int sW = spriteWidth * Core.TileSize + Calc.Ceiling(marginTilesX * 2 * Core.TileSize);
+			int sH = spriteHeight * Core.TileSize + Calc.Ceiling(marginTilesY * 2 * Core.TileSize);
 
-			return g.Renderer.Camera.IsOnScreen(entity.Position * 16 - new Vector2(0, spriteHeight * 16 / 2d),
+			return g.Renderer.Camera.IsOnScreen(entity.Position * Core.TileSize - new Vector2(0, spriteHeight * Core.TileSize / 2d),
 				sW / 2d + 16,
 				sH / 2d + 16);
 		}
@@ -2422,10 +2422,10 @@ namespace RalsaFen.Entities
 				g.Renderer.Camera == null)
 				return false;
 
-			int sW = Calc.Ceiling(marginTilesX * 2 * 16);
-			int sH = Calc.Ceiling(marginTilesY * 2 * 16);
+			int sW = Calc.Ceiling(marginTilesX * 2 * Core.TileSize);
+			int sH = Calc.Ceiling(marginTilesY * 2 * Core.TileSize);
 
-			return g.Renderer.Camera.IsOnScreen(pos * 16,
+			return g.Renderer.Camera.IsOnScreen(pos * Core.TileSize,
 				sW / 2d + 16,
 				sH / 2d + 16);
 		}
@@ -2448,11 +2448,11 @@ namespace RalsaFen.Entities
 			int spriteWidth = entity.Sprite != null ? entity.Sprite.SizeX : 0;
 			int spriteHeight = entity.Sprite != null ? entity.Sprite.SizeY : 0;
 
-			int sW = Calc.Ceiling((spriteWidth + marginTilesX * 2) * 16);
+			int sW = Calc.Ceiling((spriteWidth + marginTilesX * 2) * Core.TileSize);
 
-			return g.Renderer.Camera.PositionOffSide(entity.Position * 16 - new Vector2(0, spriteHeight / 2d),
+			return g.Renderer.Camera.PositionOffSide(entity.Position * Core.TileSize - new Vector2(0, spriteHeight / 2d),
 				entity.Mirror,
-				sW / 2d + 16) / 16;
+				sW / 2d + 16) / Core.TileSize;
 		}
 
 		public static RelativeOctant GetPlayerOctant(Entity source)

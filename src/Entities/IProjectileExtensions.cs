@@ -48,15 +48,15 @@ namespace RalsaFen.Entities
             if (pixels)
             {
                 return new Vector2(
-                    position.X * 16,
-                    (position.Y * 16) - size.Height / 2d
+                    position.X * Core.TileSize,
+                    (position.Y * Core.TileSize) - size.Height / 2d
                 );
             }
             else
             {
                 return new Vector2(
                     position.X,
-                    position.Y - (size.Height / 2d) / 16
+                    position.Y - (size.Height / 2d) / Core.TileSize
                 );
             }
         }

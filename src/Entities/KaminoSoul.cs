@@ -189,8 +189,8 @@ namespace RalsaFen.Entities
 		public override Rectangle GetHitbox() {
 			// Hitbox in pixels at 16 per tile: 12 px wide and 12 px tall, ending at the entity's
 			// Y.
-			return Rectangle.FromLTRB(Calc.Floor((X-0.375)*16), Calc.Floor((Y-0.75)*16),
-			                          Calc.Floor((X+0.375)*16), Calc.Floor((Y    )*16));
+			return Rectangle.FromLTRB(Calc.Floor((X-0.375)*Core.TileSize), Calc.Floor((Y-0.75)*Core.TileSize),
+			                          Calc.Floor((X+0.375)*Core.TileSize), Calc.Floor((Y    )*Core.TileSize));
 		}
 		protected override BaseAI CreateAI() { return null; }
 		protected override Entity _Clone() { return new KaminoSoul(ID, data, new Vector2(X, Y)); }

@@ -59,7 +59,7 @@ namespace RalsaFen.GUI {
 
 			// Draw message instead of savefiles if none exist
 			if (saves == null || saves.Count == 0) {
-				MainFont.DrawInto(NoSavesFoundText, new Rectangle(x, y, Rect.Width * 16, Rect.Height * 16),
+				MainFont.DrawInto(NoSavesFoundText, new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize),
 								  Core.Colors.TextColor, HAlign.Centre, VAlign.Centre, true,
 								  strokeColor: Core.Colors.TextStroke);
 				batch.BeginPalette();
@@ -69,7 +69,7 @@ namespace RalsaFen.GUI {
 			ISpriteFrame frame  = ContinueWindow.SaveCardSprite;
 			// This centres the card horizontally inside the window. The selected card is then
 			// pushed right by Margin.
-			int cardX   = x + (Rect.Width * 16 - frame.Width) / 2;
+			int cardX   = x + (Rect.Width * Core.TileSize - frame.Width) / 2;
 
 			// Draws up to visibleRows rows starting from rectangle top
 			// Adds offset to already drawn/selected element
@@ -94,8 +94,8 @@ namespace RalsaFen.GUI {
 			ScrollableWindow.DrawScrollIndicators(batch, scroll, this, x, y, saves, VisibleRows);
 			// The help text is positioned from the window origin, found by removing this rect's
 			// offset in tiles.
-			int wX = x - Rect.Left * 16;
-			int wY = y - Rect.Top * 16;
+			int wX = x - Rect.Left * Core.TileSize;
+			int wY = y - Rect.Top * Core.TileSize;
 			Window.DrawHelpText(Help, wX, wY);
 			batch.BeginPalette();
 		}
@@ -107,7 +107,7 @@ namespace RalsaFen.GUI {
 			// Distribute remaining space between bottom-most cursor
 			// and top with equal distance.
 			return winY + Calc.Floor(Calc.Lerp(Margin,
-											   Rect.Height * 16 - Margin - frame.Height,
+											   Rect.Height * Core.TileSize - Margin - frame.Height,
 											   index / (double) (VisibleRows - 1)));
 		}
 
@@ -117,7 +117,7 @@ namespace RalsaFen.GUI {
 			get {
 				ISpriteFrame frame = ContinueWindow.SaveCardSprite;
 				// Usable space excluding padding.
-				int  rectH    = Rect.Height * 16 - Margin * 2;
+				int  rectH    = Rect.Height * Core.TileSize - Margin * 2;
 				// Theoretical number of rows with only border-padding.
 				int  borderRows = Calc.Floor((double) (rectH / frame.Height));
 				// Clamp if there's only one row to draw

@@ -80,7 +80,7 @@ namespace RalsaFen.GUI {
 			batch.End();
 			const int lineHeight = 16, firstMargin = 8;
 			int offset = y + firstMargin;
-			int center = Calc.Floor(x + (Rect.Width * 16) / 2);
+			int center = Calc.Floor(x + (Rect.Width * Core.TileSize) / 2);
 			// Every line starts at the same x. That x is found by centring the width of
 			// defaultText, which is built in the constructor from the key glyphs without the input
 			// handler.

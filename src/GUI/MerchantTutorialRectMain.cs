@@ -63,8 +63,8 @@ namespace RalsaFen.GUI
             var message = StringMacros.ProcessBinds(ShopTutorialText);
 
             var textBounds = new Rectangle(
-                x, y, Rect.Width * 16, Rect.Height * 16
-            ).Deflate(16);
+                x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize
+            ).Deflate(Core.TileSize);
 
             MainFont.DrawInto(
                 message, textBounds,
@@ -72,8 +72,8 @@ namespace RalsaFen.GUI
                 true, true, Core.Colors.TextStroke
             );
 
-            var windowX = x - Rect.Left * 16;
-            var windowY = y - Rect.Top * 16;
+            var windowX = x - Rect.Left * Core.TileSize;
+            var windowY = y - Rect.Top * Core.TileSize;
 
             Window.DrawHelpText(Help, windowX, windowY);
 

@@ -96,9 +96,9 @@ namespace RalsaFen.GUI {
 
             // Centers the list vertically: height 12 gives 11 rows, so (192 - 176) / 2 = 8 pixels
             // of top margin.
-            int contentTop = y + (Rect.Height * 16 - optionsWindowHeight) / 2;
+            int contentTop = y + (Rect.Height * Core.TileSize - optionsWindowHeight) / 2;
             int contentLeft = x + 32;
-            int contentRight = x + Rect.Width * 16 - 32;
+            int contentRight = x + Rect.Width * Core.TileSize - 32;
 
             // Starts one row up because each pass adds cellH before drawing.
             int nextY = contentTop - cellH;

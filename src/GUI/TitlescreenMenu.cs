@@ -154,8 +154,8 @@ namespace RalsaFen.GUI {
 			Rectangle rect = newGameWindow.CalculateWindowRect();
 			// Centers the window on the 480x270 screen, with the rect measured in 16-pixel tiles;
 			// for example a rect ending at 20 tiles gives X = (480 - 320) / 2 = 80.
-			newGameWindow.X = (480 - rect.Right * 16) / 2;
-			newGameWindow.Y = (270 - rect.Bottom * 16) / 2;
+			newGameWindow.X = (Core.ScreenWidth - rect.Right * Core.TileSize) / 2;
+			newGameWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			Open(newGameMenu);
 		}
 
@@ -163,8 +163,8 @@ namespace RalsaFen.GUI {
 			difficultyWindow.Reset();
 			difficultyMenu.Reset();
 			Rectangle rect = difficultyWindow.CalculateWindowRect();
-			difficultyWindow.X = (480 - rect.Right  * 16) / 2;
-			difficultyWindow.Y = (270 - rect.Bottom * 16) / 2;
+			difficultyWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			difficultyWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			// Moves the window down by half the help text height so the help text drawn above it
 			// stays on screen.
 			difficultyWindow.Y += Window.HelpTextSize / 2;
@@ -187,8 +187,8 @@ namespace RalsaFen.GUI {
 				// size reflects the entries that were read.
 				continueWindow.ReadSaves();
 				Rectangle rect = continueWindow.CalculateWindowRect();
-				continueWindow.X = (480 - rect.Right  * 16) / 2;
-				continueWindow.Y = (270 - rect.Bottom * 16) / 2;
+				continueWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+				continueWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 				continueWindow.Y += Window.HelpTextSize / 2;
 				continueOption.TextColor  = continueOption.StrokeColor = null;
 				Open(continueMenu);
@@ -209,8 +209,8 @@ namespace RalsaFen.GUI {
 				// Files are read before measuring so the window height matches the mod list.
 				modsWindow.ReadFiles();
 				Rectangle rect = modsWindow.CalculateWindowRect();
-				modsWindow.X = (480 - rect.Right  * 16) / 2;
-				modsWindow.Y = (270 - rect.Bottom * 16) / 2;
+				modsWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+				modsWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 				modsWindow.Y += Window.HelpTextSize / 2;
 				modsOption.TextColor  = modsOption.StrokeColor = null;
 				Open(modsMenu);
@@ -221,8 +221,8 @@ namespace RalsaFen.GUI {
 			optionsWindow.Reset();
 			optionsMenu.Reset();
 			Rectangle rect = optionsWindow.CalculateWindowRect();
-			optionsWindow.X = (480 - rect.Right  * 16) / 2;
-			optionsWindow.Y = (270 - rect.Bottom * 16) / 2;
+			optionsWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			optionsWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			optionsWindow.Y += Window.HelpTextSize / 2;
 			Open(optionsMenu);
 		}
@@ -236,8 +236,8 @@ namespace RalsaFen.GUI {
 			kbPresetWindow.Reset();
 			kbPresetMenu.Reset();
 			Rectangle rect = kbPresetWindow.CalculateWindowRect();
-			kbPresetWindow.X = (480 - rect.Right  * 16) / 2;
-			kbPresetWindow.Y = (270 - rect.Bottom * 16) / 2;
+			kbPresetWindow.X = (Core.ScreenWidth - rect.Right  * Core.TileSize) / 2;
+			kbPresetWindow.Y = (Core.ScreenHeight - rect.Bottom * Core.TileSize) / 2;
 			kbPresetWindow.Y += Window.HelpTextSize / 2;
 			Open(kbPresetMenu);
 		}

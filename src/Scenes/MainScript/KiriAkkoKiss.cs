@@ -42,7 +42,7 @@ namespace RalsaFen.Scenes.MainScript
       yuzu.Pal = Palette.GetPalette("yuzu-stealth");
 
       Camera.Lock();
-      Camera.CenterOn(new Vector2(47.0, 28.0) * 16.0);
+      Camera.CenterOn(new Vector2(47.0, 28.0) * Core.TileSize);
 
       // Hides everything but players, so any entity that should appear later has to be made
       // visible again explicitly.
