@@ -509,7 +509,7 @@ namespace RalsaFen
         {
             // The village is entered with index -32768, and the overworld's EnterLevel receives it
             // unchanged.
-            return this.EnterLevel("village", -32768, false);
+            return this.EnterLevel("village", OverworldState.VillageLevelIndex, false);
         }
 
         public bool EnterLevel(string level, int levelIndex, bool fromCutscene)
@@ -1008,7 +1008,7 @@ namespace RalsaFen
                             continue;
                         // 0.33 is the deflection needed before a stick counts as a menu direction
                         // or a move.
-                        if (Math.Abs(val) >= 0.33) {
+                        if (Math.Abs(val) >= GameInput.AxisThreshold) {
                             if (type == GamepadAxis.LeftX || type == GamepadAxis.RightX) {
                                 this.ChangeInputDevice(InputDevice.Gamepad, gp);
                                 this.SetNav(val < 0 ? InputDirection.Left : InputDirection.Right, inputEvent);
@@ -1018,7 +1018,7 @@ namespace RalsaFen
                                 this.SetNav(val > 0 ? InputDirection.Down : InputDirection.Up, inputEvent);
                             }
                         }
-                        if (Math.Abs(val) >= 0.33)
+                        if (Math.Abs(val) >= GameInput.AxisThreshold)
                         {
                             if (type == GamepadAxis.LeftY || type == GamepadAxis.RightY)
                             {

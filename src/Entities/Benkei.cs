@@ -209,7 +209,7 @@ namespace RalsaFen.Entities
             {
                 // Dead or dying shows the first frame of emote 16.
                 animState.Frame = animState.LastFrame = 0;
-                return Sprite.GetEmote(animState, false, 16);
+                return Sprite.GetEmote(animState, false, AIBenkei.HurtEmoteIndex);
             }
             else
                 return base.GetTex();

@@ -48,7 +48,7 @@ namespace RalsaFen.Entities
         /// <summary>
         /// Same fade scalar as BigBossBootie.DeathFadeScalar, so key and boss fade out together.
         /// </summary>
-        protected override double GetDeathFadeScalar() => 1.5;
+        protected override double GetDeathFadeScalar() => BigBossBootie.DeathFadeScalar;
 
         private bool spinningDown;
         /// <summary>

@@ -677,7 +677,7 @@ namespace RalsaFen.Entities
 
 			// A swim stroke only counts when liquid is also found half a tile above. Otherwise it
 			// is an ordinary jump out of the surface.
-			if (InLiquid && Physics.GetLiquidEnv(this, -0.5).Type != LiquidType.None)
+			if (InLiquid && Physics.GetLiquidEnv(this, Physics.JumpOutOfWaterOffset).Type != LiquidType.None)
 			{
 				// With JumpScalar 1 this is 0.015375. Each stroke adds between this and 70% of it
 				// to the upward speed. The stroke is weaker the faster the entity is already

@@ -155,7 +155,7 @@ namespace RalsaFen.Entities {
 				if (player == null) {
 					return;
 				}
-				var speed = 0.2645 * player.GravityScalar / 4.0;
+				var speed = Physics.MaxGrav * player.GravityScalar / Physics.TicksPerFrame;
 				player.SpeedY = Math.Max(player.SpeedY, speed);
 				player.StartGetaStomp();
 			}
@@ -597,7 +597,7 @@ namespace RalsaFen.Entities {
 				}
 				// Uses a fixed run scalar instead of the ki speed, so the slide starts at the same
 				// speed however fast she was running.
-				var maxSpeed = Physics.GetMaxAccel(player, 1.8559999999999999);
+				var maxSpeed = Physics.GetMaxAccel(player, Player.DefaultKiSpeedRunScalar);
 				player.IsCrouched = true;
 				player.SpeedX = player.Mirror ? -maxSpeed : maxSpeed;
 				player.SlideTime = TimeSpan.Zero;

@@ -44,7 +44,7 @@ namespace RalsaFen.Entities
         static void PlayBounceSound(Entity ent)
         {
             // Plays only when the entity is near the visible area, so distant shells stay silent.
-            if (Entity.IsOnScreen(ent, 4, 4))
+            if (Entity.IsOnScreen(ent, MarginX, MarginY))
             {
                 Audio.PlaySound(AssetType.SfxBounce, 1, 1);
             }

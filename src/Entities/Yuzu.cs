@@ -62,7 +62,7 @@ namespace RalsaFen.Entities
             {
                 // Low-flash variants derive from the normal lists with the flashing palette index
                 // reduced; results are cached in the ref field.
-                return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.YuzuFoxSprite, superPalFlashingIndices, 0.7);
+                return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.YuzuFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength);
             }
         }
 
@@ -84,7 +84,7 @@ namespace RalsaFen.Entities
         {
             get
             {
-                return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.YuzuFoxSprite, superPalFlashingIndices, 0.7);
+                return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.YuzuFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength);
             }
         }
 
@@ -194,7 +194,7 @@ namespace RalsaFen.Entities
                 ResetDoubleJump();
         }
 
-        public override void Bounce(double scalar = 1.2)
+        public override void Bounce(double scalar = BounceJumpHeightScalar)
         {
             if (this.State == PlayerState.YuzuBird && this.VehicleType == VehicleType.None)
                 ResetDoubleJump();

@@ -78,7 +78,7 @@ namespace RalsaFen.Maps
         /// <summary>
         /// Uses the top value in both halves, which the constructor accepts as in range.
         /// </summary>
-        private static readonly TileID entityID = new TileID(65535, 65535);
+        private static readonly TileID entityID = new TileID(ushort.MaxValue, ushort.MaxValue);
 
         /// <summary>
         /// Represents an entity marker within a map file; this is followed by the object ID.

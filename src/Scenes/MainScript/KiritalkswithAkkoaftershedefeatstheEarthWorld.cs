@@ -76,7 +76,7 @@ namespace RalsaFen.Scenes.MainScript {
 		protected override void OnFinish() {
 			// Only after the dialogue is done does the player leave for portal realm 100. The Ice
 			// scene sends to 102, so each scene picks its own realm by this number.
-			new AdvanceToPortalRealm(100).Finish();
+			new AdvanceToPortalRealm(AdvanceToPortalRealm.EarthIndex).Finish();
 		}
 
 		/// <summary>

@@ -92,7 +92,7 @@ namespace RalsaFen.Scenes.MainScript
 		{
 			// The talk with Dad leads into portal realm 102; the air-world talk uses 103, so the
 			// numbers must stay in story order.
-			new AdvanceToPortalRealm(102).Finish();
+			new AdvanceToPortalRealm(AdvanceToPortalRealm.IceIndex).Finish();
 		}
 	}
 }
