@@ -305,7 +305,7 @@ namespace RalsaFen.Entities
 						if (player.Dead || player.Dying)
 							continue;
 
-						var colHeight = ent.GetHitbox();
+						var playerHitbox = ent.GetHitbox();
 
 						// Lenient hitbox for Stomping
 						bool assistantHitbox = !player.OnGround && !player.InLiquid;
@@ -343,16 +343,16 @@ namespace RalsaFen.Entities
 							{
 								MeleeBase.ApplyDefaultMeleeAttack(player, cmp);
 							}
-							else if (colHeight.Intersects(cmpRect) && thisGrabber != null && !player.IsSuper && !player.Dead && !player.Dying && !player.Invulnerable)
+							else if (playerHitbox.Intersects(cmpRect) && thisGrabber != null && !player.IsSuper && !player.Dead && !player.Dying && !player.Invulnerable)
 							{
 								if (thisGrabber.CanGrab)
 									player.GrabbedBy(thisGrabber);
 							}
-							else if (colHeight.Intersects(stompHitbox) && cmp.CanBeStomped)
+							else if (playerHitbox.Intersects(stompHitbox) && cmp.CanBeStomped)
 							{
 								// True when the player only touches the widened box, not the real
 								// one.
-								bool isFacing = !colHeight.Intersects(cmpRect);
+								bool isExtendedStomp = !playerHitbox.Intersects(cmpRect);
 								// Half a tile above the player's feet position, in tile units;
 								// cmpRect is in pixels, hence the division by 16.
 								double entBottom = player.Y - 1f / 2;
@@ -362,7 +362,7 @@ namespace RalsaFen.Entities
 								// frame or now being above the enemy top.
 								bool fullStompable = assistantHitbox && (player.LastPos.Y <= entTop || entBottom <= entTop);
 
-								player.Touch(cmp, fullStompable, isFacing);
+								player.Touch(cmp, fullStompable, isExtendedStomp);
 							}
 						}
 
@@ -371,13 +371,11 @@ namespace RalsaFen.Entities
 
 						area = area.Inflate(1);
 
-						// This local shadows the shared collisions field; it comes from
-						// Map.GetBlocksInVolume, not GetCollisions.
-						var collisions = Map.GetBlocksInVolume(map, area, map.ActiveLayers);
+						var blocks = Map.GetBlocksInVolume(map, area, map.ActiveLayers);
 
-						while (collisions.MoveNext())
+						while (blocks.MoveNext())
 						{
-							var block = collisions.Current;
+							var block = blocks.Current;
 
 							var tile = GetTileInfo(map, block.TileID, block.EntityID);
 
@@ -395,20 +393,18 @@ namespace RalsaFen.Entities
 								// Conveyor belts are blocks, but with a shorter damaging area.
 								if (block.Layer != null && block.Layer.Blocks)
 								{
-									// Despite the names, sizeX holds the sprite height and sizeY
-									// the bottom inflation.
-									int sizeX = (player.Sprite == null ? 1 : player.Sprite.SizeY);
+									int spriteHeight = (player.Sprite == null ? 1 : player.Sprite.SizeY);
 									// Crouched or one-tile-tall players get 8 px below the block,
 									// others 2 px, so short hitboxes still reach the damaging
 									// surface.
-									int sizeY = (player.IsCrouched || sizeX < 2) ? 8 : 2;
+									int bottomInflate = (player.IsCrouched || spriteHeight < 2) ? 8 : 2;
 
-									rectPx = rectPx.Inflate(2, 2, 2, sizeY);
+									rectPx = rectPx.Inflate(2, 2, 2, bottomInflate);
 								}
 								else
 									rectPx = rectPx.Deflate(DamagingBlockDeflatePixels);
 
-								if (colHeight.Intersects(rectPx))
+								if (playerHitbox.Intersects(rectPx))
 								{
 									player.Touch(tile.InstantDeath ? TileInfo.InstantDeathDamage : TileInfo.GenericTileDamage, assistantHitbox, false);
 								}
@@ -429,7 +425,7 @@ namespace RalsaFen.Entities
 					}
 					else if (proj != null)
 					{
-						var projHeight = ent.GetHitbox();
+						var projHitbox = ent.GetHitbox();
 
 						for (int j = 0; j < map.Entities.Count; j++)
 						{
@@ -453,7 +449,7 @@ namespace RalsaFen.Entities
 
 								var cmpRect = cmp.GetHitbox();
 
-								if (projHeight.Intersects(cmpRect))
+								if (projHitbox.Intersects(cmpRect))
 								{
 									if (!cmp.IsImmuneTo(ent))
 									{
@@ -469,7 +465,7 @@ namespace RalsaFen.Entities
 						// skips all other checks for this entity.
 						if (shell != null && shell.ShellState.InShell && (shell.ShellState.Bouncing || shell.ShellState.Parent.CarriedByEntity != null))
 						{
-							var colHeight = ent.GetHitbox();
+							var shellHitbox = ent.GetHitbox();
 
 							for (int j = 0; j < map.Entities.Count; j++)
 							{
@@ -493,7 +489,7 @@ namespace RalsaFen.Entities
 
 								var cmpRect = cmp.GetHitbox();
 
-								if (colHeight.Intersects(cmpRect))
+								if (shellHitbox.Intersects(cmpRect))
 								{
 									var cmpShell = cmp as IShellEntity;
 									if (cmpShell != null && cmpShell.ShellState.InShell && cmpShell.ShellState.Bouncing)
@@ -522,7 +518,7 @@ namespace RalsaFen.Entities
 							continue;
 						}
 
-						var entHeight = ent.GetHitbox();
+						var entHitbox = ent.GetHitbox();
 
 						var aiMeander = ent.AI as AIMeander;
 						var aiWander = ent.AI as AIWander;
@@ -580,7 +576,7 @@ namespace RalsaFen.Entities
 
 								var cmpRect = cmp.GetHitbox();
 
-								if (entHeight.Intersects(cmpRect))
+								if (entHitbox.Intersects(cmpRect))
 								{
 									if (aiMeander != null && aiMeander.FlipOnTouch)
 									{
@@ -832,23 +828,23 @@ namespace RalsaFen.Entities
 
 			var waterWalkPos = PointF.Zero;
 
-			if (ent is Yuzu testYuzu)
+			if (ent is Yuzu yuzu)
 			{
-				testYuzu.IsWaterWalking = false;
+				yuzu.IsWaterWalking = false;
 
-				if (testYuzu.CanWaterWalk)
+				if (yuzu.CanWaterWalk)
 				{
-					var liquidChkPos = new PointF(testYuzu.X, testYuzu.Y + 0.05);
-					var standChkPos = new PointF(testYuzu.X, testYuzu.Y - 0.50);
+					var liquidChkPos = new PointF(yuzu.X, yuzu.Y + 0.05);
+					var standChkPos = new PointF(yuzu.X, yuzu.Y - 0.50);
 
-					if ((LiquidType)GetLiquidEnv(testYuzu, map, liquidChkPos, out var liquidTilePos) != LiquidType.None && (LiquidType)GetLiquidEnv(testYuzu, map, standChkPos) == LiquidType.None)
+					if ((LiquidType)GetLiquidEnv(yuzu, map, liquidChkPos, out var liquidTilePos) != LiquidType.None && (LiquidType)GetLiquidEnv(yuzu, map, standChkPos) == LiquidType.None)
 					{
 						// Standing on a liquid surface: liquid just below the feet and none half a
 						// tile above clears the liquid state and remembers that tile for
 						// collision.
 						ent.LiquidEnvironment = new LiquidInfo(); // invalidate the liquid layer
 						waterWalkPos = liquidTilePos;
-						testYuzu.IsWaterWalking = true;
+						yuzu.IsWaterWalking = true;
 					}
 				}
 			}
@@ -899,11 +895,11 @@ namespace RalsaFen.Entities
 			int moveDir = ent.MoveDir;
 			int upDownDir = ent.UpDownDir;
 
-			var input = 1.0;
+			var timeSlowFactor = 1.0;
 			// An enemy player slowed by TimeSlow has its final speeds scaled by 1 - TimeSlow,
 			// clamped to 0..1.
 			if (player != null && player.IsEnemy && player.AI != null)
-				input = (Calc.Clamp(1.0 - player.TimeSlow, 0, 1));
+				timeSlowFactor = (Calc.Clamp(1.0 - player.TimeSlow, 0, 1));
 
 			if (player != null && player.OnGround)
 			{
@@ -913,19 +909,19 @@ namespace RalsaFen.Entities
 				ent.GetCollisionInfo(out var volumeStand, out var colHStand, out var colVStand);
 				ent.IsCrouched = lastCrouched;
 
-				bool roomToStand = false;
+				bool standingBlocked = false;
 
 				if (ent.Sprite != null && ent.Sprite.SizeY > 1)
 				{
 					colVStand = RectangleF.FromLTRB((colVStand.Left + colHStand.Left) / 2, colVStand.Top, (colVStand.Right + colHStand.Right) / 2, colVStand.Bottom);
-					roomToStand = HasCollisions(ent, volumeStand, RectangleF.Empty, colVStand);
+					standingBlocked = HasCollisions(ent, volumeStand, RectangleF.Empty, colVStand);
 				}
 
-				// Note that roomToStand is true when the standing box does hit something;
-				// crouching then only slows movement to a quarter, otherwise input is zeroed.
+				// Crouching only slows movement to a quarter when the standing box is blocked;
+				// otherwise input is zeroed.
 				if (player.IsCrouched || player.WasForceCrouched)
 				{
-					if (!roomToStand)
+					if (!standingBlocked)
 					{
 						moveDir = 0;
 						upDownDir = 0;
@@ -955,27 +951,27 @@ namespace RalsaFen.Entities
 			{
 				double slideSpeed = 0.0;
 				// Slope steepness, capped at 2 tiles over one tile.
-				var abs = Math.Min(2, Math.Abs(player.LastSlope.Right - player.LastSlope.Left));
+				var gradient = Math.Min(2, Math.Abs(player.LastSlope.Right - player.LastSlope.Left));
 
-				bool canSlide = (player.ButtSliding || (player.IsCrouched && !player.WasForceCrouched && (player.LastSlope.IsSlope && abs >= MinSlopeGradient)));
+				bool canSlide = (player.ButtSliding || (player.IsCrouched && !player.WasForceCrouched && (player.LastSlope.IsSlope && gradient >= MinSlopeGradient)));
 				bool canSlideSlope = (player.OnGround && !player.InLiquid && !player.Flying && player.LastSlope.IsSlope);
 
 				if (player.CanButtSlide && canSlideSlope && canSlide)
 				{
-					var abs2 = abs / 2;
+					var halfGradient = gradient / 2;
 
 					if (player.LastSlope.UpDirection == SlopeDir.Right)
-						abs2 = -abs2;
+						halfGradient = -halfGradient;
 
 					// Half the gradient times GetMaxAccel(0.1); e.g. gradient 1 gives 0.5 *
 					// 0.0028906 = 0.0014453 per tick, signed downhill.
-					slideSpeed = abs2 * GetMaxAccel(player, ButtSlideSpeedScalar);
+					slideSpeed = halfGradient * GetMaxAccel(player, ButtSlideSpeedScalar);
 				}
 
 				speedX += slideSpeed;
 
 				/// Calculate maximum gradient for which you can butt slide
-				double butBrk = (Physics.MinSlopeGradient * GetMaxAccel(player, Physics.ButtSlideSpeedScalar));
+				double buttSlideStopSpeed = (Physics.MinSlopeGradient * GetMaxAccel(player, Physics.ButtSlideSpeedScalar));
 
 				if (player.CanButtSlide && player.OnGround && !player.InLiquid && !player.Flying)
 				{
@@ -987,7 +983,7 @@ namespace RalsaFen.Entities
 				}
 
 				// stop if slow enough and on a flat surface
-				if (Math.Abs(speedX) < butBrk && (!canSlideSlope && player.OnGround))
+				if (Math.Abs(speedX) < buttSlideStopSpeed && (!canSlideSlope && player.OnGround))
 				{
 					player.ButtSliding = false;
 				}
@@ -1107,12 +1103,12 @@ namespace RalsaFen.Entities
 
 			// Dying entities without movement physics keep their last horizontal speeds.
 			if (!ent.Dying || phys)
-				ent.SpeedX = speedX * input;
+				ent.SpeedX = speedX * timeSlowFactor;
 
 			if (!ent.Dying || phys)
-				ent.SpeedZ = speedZ * input;
+				ent.SpeedZ = speedZ * timeSlowFactor;
 
-			ent.SpeedY = speedY * input;
+			ent.SpeedY = speedY * timeSlowFactor;
 
 			if (!ent.OnGround || ent.Flying)
 				ent.Anchor = null;
@@ -1145,18 +1141,18 @@ namespace RalsaFen.Entities
 
 				if (ent.Sprite != null && ent.Sprite.SizeY > 1)
 				{
-					ent.GetCollisionInfo(out var colH, out var ptL, out var ptR);
-					colH = colH.Inflate(0, 1);
+					ent.GetCollisionInfo(out var volume, out var boxH, out var boxV);
+					volume = volume.Inflate(0, 1);
 
 					double botPos = ent.Y - MinSlopeGradient;
-					var colLeft = RectangleF.FromLTRB((ptL.Left + ptR.Left) / 2, Math.Floor(botPos - 1) + .875, (ptL.Right + ptR.Right) / 2, Math.Floor(botPos - 1) + 1);
+					var colLeft = RectangleF.FromLTRB((boxH.Left + boxV.Left) / 2, Math.Floor(botPos - 1) + .875, (boxH.Right + boxV.Right) / 2, Math.Floor(botPos - 1) + 1);
 					var colRight = RectangleF.FromLTRB(colLeft.Left, Math.Floor(botPos + 1), colLeft.Right, Math.Floor(botPos + 1) + MinSlopeGradient);
 
 					bool collideLeft = false;
 					bool collideRight = false;
 
 					// For each real block in the area that's relevant to us
-					foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z))
+					foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z))
 					{
 						var tile = GetTileInfo(map, block.TileID, block.EntityID);
 						var slopeTile = tile.Slope;
@@ -1213,22 +1209,22 @@ namespace RalsaFen.Entities
 
 					if (!ent.Dying && ent.CanCollide)
 					{
-						ent.GetCollisionInfo(out var colH, out var ptL, out var ptR);
-						bool hitclbck = false;
+						ent.GetCollisionInfo(out var volume, out var boxH, out var boxV);
+						bool snappedToGround = false;
 
-						var ptRBot = ptR.Top - 0.13125f;
+						var ptRBot = boxV.Top - 0.13125f;
 
 						float entZ = (float)ent.Z - 0.125f;
 
 						// Colide parallax backdrops for platforming
-						foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), entZ, false, 0, 0, checkHeight))
+						foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), entZ, false, 0, 0, checkHeight))
 						{
 							if (entIndex == block.EntityID)
 								continue;
 
 							var blockH = block.Rect;
 
-							if (ent.X >= blockH.Left && ent.X <= blockH.Right && ptRBot < blockH.Bottom && ptRBot + ptR.Height > blockH.Top)
+							if (ent.X >= blockH.Left && ent.X <= blockH.Right && ptRBot < blockH.Bottom && ptRBot + boxV.Height > blockH.Top)
 							{
 								if (IsDisabledBlockEntity(block.EntityID, ent))
 								{
@@ -1238,16 +1234,16 @@ namespace RalsaFen.Entities
 								else
 								{
 									// Fell into ground
-									hitclbck = true;
+									snappedToGround = true;
 
 									// Snaps Z to 0.125 before or after the nearest whole row,
 									// moving Y by the same amount so the entity keeps its screen
 									// height.
-									var zIint = Calc.Round(zOld);
+									var nearestRow = Calc.Round(zOld);
 									double goal;
 
-									if (zIint <= entZ) goal = zIint - 0.125;
-									else goal = zIint + 0.125;
+									if (nearestRow <= entZ) goal = nearestRow - 0.125;
+									else goal = nearestRow + 0.125;
 
 									double amt = goal - ent.Z;
 
@@ -1255,7 +1251,7 @@ namespace RalsaFen.Entities
 									ent.Y += amt;
 
 									// Update hitboxes after movement
-									ent.GetCollisionInfo(out colH, out ptL, out ptR, out _, out _);
+									ent.GetCollisionInfo(out volume, out boxH, out boxV, out _, out _);
 
 									// Moving down keeps SpeedZ; moving up into a block stops it.
 									if (moveVert >= 0)
@@ -1269,21 +1265,21 @@ namespace RalsaFen.Entities
 							}
 						}
 
-						if (!hitclbck)
+						if (!snappedToGround)
 						{
-							var ptLTop = ptR.Top + 0.11875f;
+							var ptLTop = boxV.Top + 0.11875f;
 
 							float entZValue = (float)ent.Z + 0.125f;
 
 							// Check the other way
-							foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), entZValue, false, 0, 0, checkHeight))
+							foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), entZValue, false, 0, 0, checkHeight))
 							{
 								if (entIndex == block.EntityID)
 									continue;
 
 								var blockH = block.Rect;
 
-								if (ent.X >= blockH.Left && ent.X <= blockH.Right && ptLTop < blockH.Bottom && ptLTop + ptR.Height > blockH.Top)
+								if (ent.X >= blockH.Left && ent.X <= blockH.Right && ptLTop < blockH.Bottom && ptLTop + boxV.Height > blockH.Top)
 								{
 									if (IsDisabledBlockEntity(block.EntityID, ent))
 									{
@@ -1293,11 +1289,11 @@ namespace RalsaFen.Entities
 									else
 									{
 										// Buried into ground
-										var zIint = Calc.Round(zOld);
+										var nearestRow = Calc.Round(zOld);
 										double goal;
 
-										if (zIint <= entZValue) goal = zIint - 0.125;
-										else goal = zIint + 0.125;
+										if (nearestRow <= entZValue) goal = nearestRow - 0.125;
+										else goal = nearestRow + 0.125;
 
 										var amt = goal - ent.Z;
 
@@ -1305,7 +1301,7 @@ namespace RalsaFen.Entities
 										ent.Y += amt;
 
 										// Update hitboxes after movement
-										ent.GetCollisionInfo(out colH, out ptL, out ptR, out _, out _);
+										ent.GetCollisionInfo(out volume, out boxH, out boxV, out _, out _);
 
 										if (moveVert <= 0)
 											break;
@@ -1351,16 +1347,16 @@ namespace RalsaFen.Entities
 				if (!ent.Dying && ent.CanCollide)
 				{
 					// Get new collider after movement
-					ent.GetCollisionInfo(out var colH, out var ptL, out var ptR, out var colT, out var colTR);
+					ent.GetCollisionInfo(out var volume, out var boxH, out var boxV, out var boxVTop, out var boxVBottom);
 
 					// Finds anchor entities under the feet before snapping, so AnchorTouched runs
 					// for them even if another block ends up under the feet.
 					if (player != null && ent.SpeedY >= 0)
 					{
 						// For each real block in the area that's relevant to us
-						foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z, false, (float)waterWalkPos.X, (float)waterWalkPos.Y))
+						foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z, false, (float)waterWalkPos.X, (float)waterWalkPos.Y))
 						{
-							if (colTR.Intersects(block.Rect))
+							if (boxVBottom.Intersects(block.Rect))
 							{
 								var tile = GetTileInfo(map, block.TileID, block.EntityID);
 								var slopeTile = tile.Slope;
@@ -1377,7 +1373,7 @@ namespace RalsaFen.Entities
 						}
 
 						// Refresh truncated physics rect for re-use
-						ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR);
+						ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom);
 					}
 
 					if (player != null)
@@ -1387,23 +1383,23 @@ namespace RalsaFen.Entities
 					}
 
 					// Collision and Snapping
-					var bosthCol = new Rectangle(colH.Left, colH.Top, colH.Width, colH.Height + 1);
+					var slopeVolume = new Rectangle(volume.Left, volume.Top, volume.Width, volume.Height + 1);
 					{
 						// The slope probe reaches below the feet by a margin that grows with
 						// horizontal speed, keeping fast runners attached when going downhill.
-						var Center = !ent.Flying ? RectangleF.FromLTRB((ptL.Left + colTR.Left) / 2, ptL.Top, (ptL.Right + colTR.Right) / 2, colTR.Bottom + MinSlopeGradient + Math.Abs(ent.SpeedX) * 1.1 * SlopeInfo.MaxGradient * 2) : colTR;
+						var slopeProbe = !ent.Flying ? RectangleF.FromLTRB((boxH.Left + boxVBottom.Left) / 2, boxH.Top, (boxH.Right + boxVBottom.Right) / 2, boxVBottom.Bottom + MinSlopeGradient + Math.Abs(ent.SpeedX) * 1.1 * SlopeInfo.MaxGradient * 2) : boxVBottom;
 
-						foreach (var block in GetCollisions(map, bosthCol, ent, ent.IsPlayer(), (float)ent.Z, true))
+						foreach (var block in GetCollisions(map, slopeVolume, ent, ent.IsPlayer(), (float)ent.Z, true))
 						{
 							var tile = GetTileInfo(map, block.TileID, block.EntityID);
 							var slopeTile = tile.Slope;
-							double deltaTop = ent.X - block.X;
+							double xInTile = ent.X - block.X;
 
-							if (slopeTile.IsSlope && deltaTop >= 0 && deltaTop <= 1 && (ent.SpeedY >= 0))
+							if (slopeTile.IsSlope && xInTile >= 0 && xInTile <= 1 && (ent.SpeedY >= 0))
 							{
 								// Surface height at the entity's X within the tile, from 0 at the
 								// bottom to 1 at the top; values below 0 mean no surface here.
-								double surface = Calc.Lerp(slopeTile.Left, slopeTile.Right, deltaTop);
+								double surface = Calc.Lerp(slopeTile.Left, slopeTile.Right, xInTile);
 
 								if (!(surface < 0))
 								{
@@ -1413,7 +1409,7 @@ namespace RalsaFen.Entities
 									// replaces it, so overlapping slopes resolve to the topmost.
 									bool check = !highestSlopeY.HasValue || highestSlopeY.Value > topY;
 
-									if (Center.Contains(ent.X, topY) && check)
+									if (slopeProbe.Contains(ent.X, topY) && check)
 									{
 										// touching a slope, so put me on this
 										if (ent.AI != null)
@@ -1425,9 +1421,9 @@ namespace RalsaFen.Entities
 										collisionPushResults[2] = ent.Position;
 										ent.JumpAnchorXSpeed = 0f; // lose saved anchor velocity
 
-										ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh
+										ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh
 
-										Center = RectangleF.FromLTRB(colTR.Left, ptL.Top, colTR.Right, colTR.Bottom);
+										slopeProbe = RectangleF.FromLTRB(boxVBottom.Left, boxH.Top, boxVBottom.Right, boxVBottom.Bottom);
 
 										groundInfo.OnGround = true;
 										groundInfo.Slippery = tile.Slippery;
@@ -1458,7 +1454,7 @@ namespace RalsaFen.Entities
 								ent.AI.OnCollideSlope(highestSlopeY.GetValueOrDefault());
 						}
 
-						ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR);
+						ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom);
 
 						// Wall sliding
 						int wallStickAllowed = 0;
@@ -1468,10 +1464,10 @@ namespace RalsaFen.Entities
 
 						if (ent.CanWallSlide && !ent.OnGround && (player != null || ent.WallSliding) && ent.SpeedY > wallSlideMaxSpeed)
 						{
-							var rectRes = RectangleF.FromLTRB(ptL.Left, ptL.Center.Y, ptL.Right, ptR.Bottom);
+							var rectRes = RectangleF.FromLTRB(boxH.Left, boxH.Center.Y, boxH.Right, boxV.Bottom);
 
 							/// Find wall
-							foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z))
+							foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z))
 							{
 								var tile = GetTileInfo(map, block.TileID, block.EntityID);
 								var slopeTile = tile.Slope;
@@ -1516,16 +1512,16 @@ namespace RalsaFen.Entities
 						}
 
 						// Horizontal objects
-						foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z))
+						foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z))
 						{
 							var tile = GetTileInfo(map, block.TileID, block.EntityID);
 							var slopeTile = tile.Slope;
 
 							if (!slopeTile.IsSlope && !tile.IsPlatform && entIndex != block.EntityID)
 							{
-								var blkHeight = block.Rect;
+								var blockRect = block.Rect;
 
-								if (ptL.Intersects(blkHeight))
+								if (boxH.Intersects(blockRect))
 								{
 									if (IsDisabledBlockEntity(block.EntityID, ent))
 									{
@@ -1535,7 +1531,7 @@ namespace RalsaFen.Entities
 									else
 									{
 										if (ent.AI != null)
-											ent.AI.OnIntersectH(blkHeight);
+											ent.AI.OnIntersectH(blockRect);
 
 										if (player != null)
 										{
@@ -1570,11 +1566,11 @@ namespace RalsaFen.Entities
 											if (block.Layer != null && block.Layer.Anchor != null)
 												thisCrusher = block.Layer.Anchor;
 
-											var entLast = GetBlockEntity(block.EntityID);
-											var libAnchor = entLast as IAnchor;
+											var blockEntity = GetBlockEntity(block.EntityID);
+											var blockAnchor = blockEntity as IAnchor;
 
-											if (libAnchor != null)
-												thisCrusher = libAnchor;
+											if (blockAnchor != null)
+												thisCrusher = blockAnchor;
 
 											double anchorVelocity = 0;
 
@@ -1589,8 +1585,8 @@ namespace RalsaFen.Entities
 												// landing by its vertical speed; a crusher moving
 												// down counts as a head hit that crushes, moving up
 												// as a landing that crushes.
-												bool hitTop = colT.Intersects(blkHeight) && !tile.IsPlatform;
-												bool hitSide = colTR.Intersects(blkHeight) && (ent.SpeedY >= 0 || anchorVelocity < 0);
+												bool hitTop = boxVTop.Intersects(blockRect) && !tile.IsPlatform;
+												bool hitSide = boxVBottom.Intersects(blockRect) && (ent.SpeedY >= 0 || anchorVelocity < 0);
 												bool hitBot = hitTop && (ent.SpeedY <= 0 || anchorVelocity > 0);
 
 												if (hitSide && hitBot)
@@ -1619,16 +1615,16 @@ namespace RalsaFen.Entities
 											{
 												// H movement
 												// Determine which side of the object we're hitting
-												if (ent.X > blkHeight.Left + blkHeight.Width / 2f)
+												if (ent.X > blockRect.Left + blockRect.Width / 2f)
 												{
 													// Right
-													ent.X = blkHeight.Right + ptL.Width / 2;
+													ent.X = blockRect.Right + boxH.Width / 2;
 													collisionPushResults[3] = ent.Position;
 
-													ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh
+													ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh
 
-													if (libAnchor != null)
-														AddCrusher(libAnchor, libAnchor.AnchorMovement.X > 0, false);
+													if (blockAnchor != null)
+														AddCrusher(blockAnchor, blockAnchor.AnchorMovement.X > 0, false);
 
 													if (block.Layer != null && block.Layer.Anchor != null)
 														AddCrusher(block.Layer.Anchor, block.Layer.Anchor.AnchorMovement.X > 0, false);
@@ -1638,7 +1634,7 @@ namespace RalsaFen.Entities
 													// When the player handles the push itself, its
 													// horizontal speed is not zeroed.
 													if (player != null)
-														autoAnchorVel = player.OnCollideH(blkHeight, Direction.Left);
+														autoAnchorVel = player.OnCollideH(blockRect, Direction.Left);
 
 													if (ent.SpeedX < 0 && !autoAnchorVel)
 													{
@@ -1647,18 +1643,18 @@ namespace RalsaFen.Entities
 													}
 
 													if (ent.AI != null)
-														ent.AI.OnCollideH(blkHeight);
+														ent.AI.OnCollideH(blockRect);
 												}
 												else
 												{
 													// Left
-													ent.X = blkHeight.Left - ptL.Width / 2;
+													ent.X = blockRect.Left - boxH.Width / 2;
 													collisionPushResults[1] = ent.Position;
 
-													ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh
+													ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh
 
-													if (libAnchor != null)
-														AddCrusher(libAnchor, libAnchor.AnchorMovement.X < 0, false);
+													if (blockAnchor != null)
+														AddCrusher(blockAnchor, blockAnchor.AnchorMovement.X < 0, false);
 
 													if (block.Layer != null && block.Layer.Anchor != null)
 														AddCrusher(block.Layer.Anchor, block.Layer.Anchor.AnchorMovement.X < 0, false);
@@ -1666,7 +1662,7 @@ namespace RalsaFen.Entities
 													bool autoAnchorVel = false;
 
 													if (player != null)
-														autoAnchorVel = player.OnCollideH(blkHeight, Direction.Right);
+														autoAnchorVel = player.OnCollideH(blockRect, Direction.Right);
 
 													if (ent.SpeedX > 0 && !autoAnchorVel)
 													{
@@ -1675,7 +1671,7 @@ namespace RalsaFen.Entities
 													}
 
 													if (ent.AI != null)
-														ent.AI.OnCollideH(blkHeight);
+														ent.AI.OnCollideH(blockRect);
 												}
 											}
 										}
@@ -1704,20 +1700,20 @@ namespace RalsaFen.Entities
 						}
 
 						// Vertical objects
-						ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh colT
+						ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh boxVTop
 
 						// When on a slope the floor probes reach 0.03125 and one tile further
 						// down, so flat tiles next to the slope are still found.
 						if (highestSlopeY.HasValue)
 						{
-							ptR = RectangleF.FromLTRB(ptR.Left, ptR.Top, ptR.Right, ptR.Bottom + 0.03125);
-							colTR = RectangleF.FromLTRB(colTR.Left, colTR.Top, colTR.Right, colTR.Bottom + 0.03125);
-							colH = Rectangle.FromLTRB(colH.Left, colH.Top, colH.Right, colH.Bottom + 1);
+							boxV = RectangleF.FromLTRB(boxV.Left, boxV.Top, boxV.Right, boxV.Bottom + 0.03125);
+							boxVBottom = RectangleF.FromLTRB(boxVBottom.Left, boxVBottom.Top, boxVBottom.Right, boxVBottom.Bottom + 0.03125);
+							volume = Rectangle.FromLTRB(volume.Left, volume.Top, volume.Right, volume.Bottom + 1);
 						}
 
 						bool breakJumpPowerup = false;
 
-						foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z, false, (float)waterWalkPos.X, (float)waterWalkPos.Y))
+						foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z, false, (float)waterWalkPos.X, (float)waterWalkPos.Y))
 						{
 							var tile = GetTileInfo(map, block.TileID, block.EntityID);
 							var slopeTile = tile.Slope;
@@ -1726,7 +1722,7 @@ namespace RalsaFen.Entities
 							{
 								var tileH = block.Rect;
 
-								if (ptR.Intersects(tileH))
+								if (boxV.Intersects(tileH))
 								{
 									if (IsDisabledBlockEntity(block.EntityID, ent))
 									{
@@ -1758,20 +1754,20 @@ namespace RalsaFen.Entities
 										if (block.Layer != null && block.Layer.Anchor != null)
 											thisCrusher = block.Layer.Anchor;
 
-										var entLast = GetBlockEntity(block.EntityID);
-										var tileEntity = entLast as TileEntity;
-										var libAnchor = entLast as IAnchor;
+										var blockEntity = GetBlockEntity(block.EntityID);
+										var tileEntity = blockEntity as TileEntity;
+										var blockAnchor = blockEntity as IAnchor;
 
-										if (libAnchor != null)
-											thisCrusher = libAnchor;
+										if (blockAnchor != null)
+											thisCrusher = blockAnchor;
 
 										double anchorVelocity = 0;
 
 										if (thisCrusher != null)
 											anchorVelocity = thisCrusher.AnchorMovement.Y;
 
-										bool hitTop = colT.Intersects(tileH) && !tile.IsPlatform;
-										bool hitSide = colTR.Intersects(tileH) && (ent.SpeedY >= 0 || anchorVelocity < 0);
+										bool hitTop = boxVTop.Intersects(tileH) && !tile.IsPlatform;
+										bool hitSide = boxVBottom.Intersects(tileH) && (ent.SpeedY >= 0 || anchorVelocity < 0);
 										bool hitBot = hitTop && (ent.SpeedY <= 0 || anchorVelocity > 0);
 
 										// Same head-or-landing choice as for horizontal blocks;
@@ -1801,13 +1797,13 @@ namespace RalsaFen.Entities
 											// A head hit stops rising; under a platform moving
 											// down the entity is carried down at its speed.
 											ent.SpeedY = Math.Max(0, anchorVelocity);
-											ent.Y = tileH.Bottom + ptR.Height + CollisionSolverTolerance;
+											ent.Y = tileH.Bottom + boxV.Height + CollisionSolverTolerance;
 											collisionPushResults[4] = ent.Position;
 
-											ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh
+											ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh
 
-											if (libAnchor != null)
-												AddCrusher(libAnchor, false, libAnchor.AnchorMovement.Y > 0);
+											if (blockAnchor != null)
+												AddCrusher(blockAnchor, false, blockAnchor.AnchorMovement.Y > 0);
 
 											if (block.Layer != null && block.Layer.Anchor != null)
 												AddCrusher(block.Layer.Anchor, false, block.Layer.Anchor.AnchorMovement.Y > 0);
@@ -1874,7 +1870,7 @@ namespace RalsaFen.Entities
 										else if (hitSide)
 										{
 											// Top of the head - downward motion
-											if (!tile.IsPlatform || ent.IsOnPlatform(tile, tileH, ptR))
+											if (!tile.IsPlatform || ent.IsOnPlatform(tile, tileH, boxV))
 											{
 												ent.SpeedY = 0;
 												// Feet are placed exactly on the block top; the
@@ -1885,10 +1881,10 @@ namespace RalsaFen.Entities
 
 												ent.JumpAnchorXSpeed = 0f;
 
-												ent.GetCollisionInfo(out colH, out ptL, out ptR, out colT, out colTR); // refresh
+												ent.GetCollisionInfo(out volume, out boxH, out boxV, out boxVTop, out boxVBottom); // refresh
 
-												if (libAnchor != null)
-													AddCrusher(libAnchor, false, libAnchor.AnchorMovement.Y < 0);
+												if (blockAnchor != null)
+													AddCrusher(blockAnchor, false, blockAnchor.AnchorMovement.Y < 0);
 
 												if (block.Layer != null && block.Layer.Anchor != null)
 													AddCrusher(block.Layer.Anchor, false, block.Layer.Anchor.AnchorMovement.Y < 0);
@@ -1903,9 +1899,9 @@ namespace RalsaFen.Entities
 												}
 												else
 												{
-													if (libAnchor != null && !ent.Flying)
+													if (blockAnchor != null && !ent.Flying)
 													{
-														ent.Anchor = libAnchor;
+														ent.Anchor = blockAnchor;
 
 														if (ent.Anchor != null)
 															anchors.Add(ent.Anchor);
@@ -1923,9 +1919,9 @@ namespace RalsaFen.Entities
 
 													// Standing on a frozen entity or a slippery tile
 													// entity is slippery too.
-													if (entLast != null && !groundInfo.Slippery)
+													if (blockEntity != null && !groundInfo.Slippery)
 													{
-														groundInfo.Slippery = entLast.IsFrozen;
+														groundInfo.Slippery = blockEntity.IsFrozen;
 													}
 
 													if (tileEntity != null && !groundInfo.Slippery)
@@ -1952,16 +1948,16 @@ namespace RalsaFen.Entities
 						// Without edge tiles, the map's left and right edges act as walls.
 						if (!map.Parent.EdgeTiles && !ent.WalkOffSideOfWorld)
 						{
-							if (ent.X < ptL.Width / 2)
+							if (ent.X < boxH.Width / 2)
 							{
-								ent.X = ptL.Width / 2;
+								ent.X = boxH.Width / 2;
 								ent.SpeedX = 0;
 								ent.JumpAnchorXSpeed = 0;
 								collisionPushResults[3] = ent.Position;
 							}
-							else if (ent.X > map.Width - ptL.Width / 2)
+							else if (ent.X > map.Width - boxH.Width / 2)
 							{
-								ent.X = map.Width - ptL.Width / 2;
+								ent.X = map.Width - boxH.Width / 2;
 								ent.SpeedX = 0;
 								ent.JumpAnchorXSpeed = 0;
 								collisionPushResults[1] = ent.Position;
@@ -2075,22 +2071,22 @@ namespace RalsaFen.Entities
 		/// </summary>
 		private static bool IsSquished(bool checkForCrushing, Entity ent, MapInstance map, int entityBlockID)
 		{
-			ent.GetCollisionInfo(out var colH, out var ptL, out var ptR, out var colT, out var colTR);
+			ent.GetCollisionInfo(out var volume, out var boxH, out var boxV, out var boxVTop, out var boxVBottom);
 
 			RectangleF testL, testR;
 
 			if (!checkForCrushing)
 			{
-				testL = ptL;
-				testR = ptR;
+				testL = boxH;
+				testR = boxV;
 			}
 			else
 			{
-				testL = DeflateRect(colTR, 1.1 / 16);
+				testL = DeflateRect(boxVBottom, 1.1 / 16);
 				testR = RectangleF.Empty;
 			}
 
-			foreach (var block in GetCollisions(map, colH, ent, ent.IsPlayer(), (float)ent.Z))
+			foreach (var block in GetCollisions(map, volume, ent, ent.IsPlayer(), (float)ent.Z))
 			{
 				var blockH = block.Rect;
 				var tile = GetTileInfo(map, block.TileID, block.EntityID);
@@ -2111,7 +2107,7 @@ namespace RalsaFen.Entities
 						return true;
 					}
 				}
-				else if (!tile.IsPlatform || ent.IsOnPlatform(tile, blockH, ptR))
+				else if (!tile.IsPlatform || ent.IsOnPlatform(tile, blockH, boxV))
 				{
 					// Normal block
 					if (entityBlockID != block.EntityID && !IsDisabledBlockEntity(block.EntityID, ent))
