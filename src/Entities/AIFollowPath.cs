@@ -120,11 +120,11 @@ namespace RalsaFen.Entities {
 							RectangleF bounds = GetWorldRect();
 
 							int width = Calc.Round(bounds.Width);
-							int len = Calc.Round(bounds.Height);
+							int rows = Calc.Round(bounds.Height);
 
 							double distSq = double.MaxValue;
 
-							for(int y = 0;y < len;y++) {
+							for(int y = 0;y < rows;y++) {
 								for(int x = 0;x < width;x++) {
 									double distSqNew = (source - new Vector2(bounds.Left + x, bounds.Top + y)).LengthSquared();
 									if(distSqNew < distSq) {
@@ -143,13 +143,13 @@ namespace RalsaFen.Entities {
 				// Offscreen pausing happens only when ArcadeRevive is set, and only when all four
 				// corners are off screen.
 				if(PauseIfOffscreen && Core.GameState.ArcadeRevive) {
-					RectangleF ret = GetWorldRect();
+					RectangleF rect = GetWorldRect();
 
 					if(
-						!Entity.IsOnScreen(new Vector2(ret.Left, ret.Top), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
-						!Entity.IsOnScreen(new Vector2(ret.Right, ret.Top), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
-						!Entity.IsOnScreen(new Vector2(ret.Left, ret.Bottom), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
-						!Entity.IsOnScreen(new Vector2(ret.Right, ret.Bottom), OffscreenPauseMarginX, OffscreenPauseMarginY)
+						!Entity.IsOnScreen(new Vector2(rect.Left, rect.Top), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
+						!Entity.IsOnScreen(new Vector2(rect.Right, rect.Top), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
+						!Entity.IsOnScreen(new Vector2(rect.Left, rect.Bottom), OffscreenPauseMarginX, OffscreenPauseMarginY) &&
+						!Entity.IsOnScreen(new Vector2(rect.Right, rect.Bottom), OffscreenPauseMarginX, OffscreenPauseMarginY)
 					)
 					{
 						paused = true;

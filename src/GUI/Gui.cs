@@ -44,14 +44,14 @@ namespace RalsaFen.GUI
 			batch.End();
 
 			// Header text
-			int tx = y + 8;
+			int textY = y + 8;
 			MainFont.DrawAligned(HeaderText, new Vector2(
 				x + (Rect.Width * 16) / 2,
-				tx), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
-			tx += 16;
+				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
+			textY += 16;
 			MainFont.DrawAligned(HeaderSubtext, new Vector2(
 				x + (Rect.Width * 16) / 2,
-				tx), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
+				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 
 			// Help text
 			int helpX = x - (Rect.Left * 16);
@@ -87,14 +87,14 @@ namespace RalsaFen.GUI
 			batch.End();
 
 			// Header text
-			int tx = y + 8;
+			int textY = y + 8;
 			MainFont.DrawAligned(HeaderText, new Vector2(
 				x + (Rect.Width * 16) / 2,
-				tx), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
-			tx += 16;
+				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
+			textY += 16;
 			MainFont.DrawAligned(HeaderSubtext, new Vector2(
 				x + (Rect.Width * 16) / 2,
-				tx), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
+				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 
 			// Help text
 			int helpX = x - (Rect.Left * 16);
@@ -229,13 +229,13 @@ namespace RalsaFen.GUI
 
 			// Calculate dims
 			const int DeltaY = 16;
-			int tx = y + DeltaY;
+			int textY = y + DeltaY;
 			int fx = Calc.Floor(x + (Rect.Width * 16) / 2f);
 			// The selected row's y comes from the enum value times the row height. This matches
 			// the drawn rows only while the enum values are 0, 1, 2 in the same order as
 			// allOptions. The x is a placeholder until the selected row's width is measured in the
 			// loop.
-			int selfx = fx, sely = tx + ((int)this.cursor * FontHeight);
+			int selfx = fx, sely = textY + ((int)this.cursor * FontHeight);
 
 			foreach (CursorPos pos in allOptions)
 			{
@@ -259,12 +259,12 @@ namespace RalsaFen.GUI
 				// Draw text
 				MainFont.Draw(text, new Vector2(
 					(int)(fx - (size.Width / 2)),
-					tx), Core.Colors.TextColor, Core.Colors.TextStroke);
+					textY), Core.Colors.TextColor, Core.Colors.TextStroke);
 
 				// Next row
 				if (pos == this.cursor)
 					selfx = (int)(fx - (size.Width / 2));
-				tx += 16;
+				textY += 16;
 			}
 
 			// Cursor
@@ -654,24 +654,24 @@ namespace RalsaFen.GUI
 		public static Vector2 GetStampPos(double saveCardX, double saveCardY,
 			int backgroundWidth, int backgroundHeight, int stampWidth, int stampHeight)
 		{
-			// For example, a 64-pixel-high card and a 32-pixel stamp give y = 16. The stamp then
+			// For example, a 64-pixel-high card and a 32-pixel stamp give inset = 16. The stamp then
 			// goes 16 pixels in from the right edge and 15 pixels down, because of the -1.
-			int y = (backgroundHeight - stampHeight) / 2;
+			int inset = (backgroundHeight - stampHeight) / 2;
 			return new Vector2(
-				saveCardX + backgroundWidth - y - stampWidth,
-				saveCardY + y - 1).Floor();
+				saveCardX + backgroundWidth - inset - stampWidth,
+				saveCardY + inset - 1).Floor();
 		}
 		public static void DrawSaveCard(SpriteBatch batch, Vector2 pos, GameState state, bool animate)
 		{
 			// A still card shows the fixed coin frame 2 instead of the live spin.
 			coinAnimState.Frame = (animate ? Coin.GetCoinFrame() : 2.0);
 
-			ISprite ySprite = Assets.Get<ISprite>(AssetType.YuzuDefaultSprite);
+			ISprite characterSprite = Assets.Get<ISprite>(AssetType.YuzuDefaultSprite);
 			// Any player type other than Kiri falls back to the Yuzu sprite.
 			switch (state.ActivePlayer)
 			{
 				case PlayerType.Kiri:
-					ySprite = Assets.Get<ISprite>(AssetType.KiriSprite);
+					characterSprite = Assets.Get<ISprite>(AssetType.KiriSprite);
 					break;
 			}
 			AnimState playerAnimState;
@@ -684,7 +684,7 @@ namespace RalsaFen.GUI
 			}
 			else
 				playerAnimState = defaultAnimState;
-			ISpriteFrame playerSprite = ySprite.GetIdle(playerAnimState, false);
+			ISpriteFrame playerSprite = characterSprite.GetIdle(playerAnimState, false);
 			ISpriteFrame saveCard = SaveCardSprite;
 			// Emote indices are one-based, so the stored zero-based stamp choices are shifted by
 			// one.

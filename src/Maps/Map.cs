@@ -618,11 +618,11 @@ namespace RalsaFen.Maps {
                     var relativeX = ix - layer.Area.Left;
                     var relativeY = iy - layer.Area.Top;
                     ushort tile = layer.Tiles[relativeX, relativeY].ID.Tile;
-                    ushort tileset = layer.Tiles[relativeX, relativeY].ID.Tileset;
-                    if (tileset >= 0 && tileset < Tilesets.Count) {
-                        var tileSet = Tilesets[tileset];
-                        if (tileSet.Tileset != null && tile < tileSet.Tileset.Count) {
-                            var tileObj = tileSet.Tileset[tile];
+                    ushort tilesetIndex = layer.Tiles[relativeX, relativeY].ID.Tileset;
+                    if (tilesetIndex >= 0 && tilesetIndex < Tilesets.Count) {
+                        var tilesetInfo = Tilesets[tilesetIndex];
+                        if (tilesetInfo.Tileset != null && tile < tilesetInfo.Tileset.Count) {
+                            var tileObj = tilesetInfo.Tileset[tile];
                             if (tileObj != null && !tileObj.IsBlank) {
                                 return true;
                             }
@@ -650,9 +650,9 @@ namespace RalsaFen.Maps {
                     var relativeX = x - layer.Area.Left;
                     var relativeY = y - layer.Area.Top;
                     tileID = layer.Tiles[relativeX, relativeY].ID.Tile;
-                    ushort tileset = layer.Tiles[relativeX, relativeY].ID.Tileset;
-                    if (tileset >= 0 && tileset < Tilesets.Count && Tilesets[tileset].Tileset != null) {
-                        tilesetName = Tilesets[tileset].Tileset.TilesetName;
+                    ushort tilesetIndex = layer.Tiles[relativeX, relativeY].ID.Tileset;
+                    if (tilesetIndex >= 0 && tilesetIndex < Tilesets.Count && Tilesets[tilesetIndex].Tileset != null) {
+                        tilesetName = Tilesets[tilesetIndex].Tileset.TilesetName;
                     }
                     break;
                 }

@@ -134,32 +134,32 @@ namespace RalsaFen.Maps
                 {
                     // Level tile indices
                     int? level = null;
-                    var hasLevel = entry.Props.Get("level", true);
-                    if (hasLevel.IsNumber)
+                    var levelProp = entry.Props.Get("level", true);
+                    if (levelProp.IsNumber)
                     {
                         // Any number counts, including 0; only a numeric "level" marks the tile as
                         // a level.
-                        level = (int)hasLevel;
+                        level = (int)levelProp;
                     }
                     
                     // Behavior flags
                     bool doNotClear = false;
-                    var hasDoNotClear = entry.Props.Get("doNotClear", true);
-                    if (hasDoNotClear.IsBool)
+                    var doNotClearProp = entry.Props.Get("doNotClear", true);
+                    if (doNotClearProp.IsBool)
                     {
-                        doNotClear = (bool)hasDoNotClear;
+                        doNotClear = (bool)doNotClearProp;
                     }
                     bool removeOnClear = false;
-                    var hasRemoveClear = entry.Props.Get("clearRemove", true);
-                    if (hasRemoveClear.IsBool)
+                    var clearRemoveProp = entry.Props.Get("clearRemove", true);
+                    if (clearRemoveProp.IsBool)
                     {
-                        removeOnClear = (bool)hasRemoveClear;
+                        removeOnClear = (bool)clearRemoveProp;
                     }
                     bool skippable = false;
-                    var hasSkippable = entry.Props.Get("skippable", true);
-                    if (hasSkippable.IsBool)
+                    var skippableProp = entry.Props.Get("skippable", true);
+                    if (skippableProp.IsBool)
                     {
-                        skippable = (bool)hasSkippable;
+                        skippable = (bool)skippableProp;
                     }
                     
                     // Resolve flags

@@ -89,7 +89,7 @@ namespace RalsaFen.Maps
 			// this flag.
 			IsObjectTileset = this.texture == null;
 
-			var questEntries = tsJson.GetTilesetTiles(Filename).ToList();
+			var tileEntries = tsJson.GetTilesetTiles(Filename).ToList();
 
 			if (this.texture != null)
 			{
@@ -114,20 +114,20 @@ namespace RalsaFen.Maps
 						// In the interest of making effective use of display space, we should
 						// attempt to remove blank tiles from tilesets when loaded.
 						var data = texture.GetPixelData(tiles[t].Source);
-						bool isBlank = false;
+						bool hasOpaquePixel = false;
 						if (t == tiles.Length - 1)
-							isBlank = true;
+							hasOpaquePixel = true;
 						else
 						{
 							for (int y = 0; y < data.Height; y++)
 								for (int x = 0; x < data.Width; x++)
 								{
 									if (data[x, y, 3] > 0)
-										isBlank = true;
+										hasOpaquePixel = true;
 								}
 						}
 
-						if (!isBlank)
+						if (!hasOpaquePixel)
 							tiles[t].IsBlank = true;
 
 						// Finagling!
@@ -165,15 +165,15 @@ namespace RalsaFen.Maps
 			{
 				ObjectTiles = new Dictionary<int, ObjectTile>();
 
-				foreach (var entry in questEntries)
+				foreach (var entry in tileEntries)
 				{
 					// The count is the highest ID plus one, so gaps in the IDs still count toward
 					// Count.
 					objectTileCount = Math.Max(entry.ID + 1, objectTileCount);
-					var got = new ObjectTile(entry.Image, entry.ImageWidth, entry.ImageHeight, entry.Type);
-					got.IsAligned = entry.Props.Get("aligned", true).NullCoalesce(false);
-					got.DefaultData = entry.Props;
-					ObjectTiles[entry.ID] = got;
+					var objectTile = new ObjectTile(entry.Image, entry.ImageWidth, entry.ImageHeight, entry.Type);
+					objectTile.IsAligned = entry.Props.Get("aligned", true).NullCoalesce(false);
+					objectTile.DefaultData = entry.Props;
+					ObjectTiles[entry.ID] = objectTile;
 				}
 			}
 			
@@ -181,7 +181,7 @@ namespace RalsaFen.Maps
 			initialized = true;
 
 			// Fires only after initialized is set, so handlers see a fully built tileset.
-			OnTilesetLoaded?.Invoke(this, tsJson, questEntries);
+			OnTilesetLoaded?.Invoke(this, tsJson, tileEntries);
 		}
 		
 		public bool HasTile(int id)
@@ -228,10 +228,10 @@ namespace RalsaFen.Maps
 
 		public static Tileset FromEmbedded(ContentManager content, JVal json, Map parent)
 		{
-			var _default = new Tileset();
-			_default.tilesetJson = json;
-			_default.Load(content, parent);
-			return _default;
+			var tileset = new Tileset();
+			tileset.tilesetJson = json;
+			tileset.Load(content, parent);
+			return tileset;
 		}
 
 		void Load(ContentManager content, Map parent)
@@ -428,7 +428,7 @@ namespace RalsaFen.Maps
 	public static class TilesetInfoExtensions
 	{
 		public static void SetOffset(this List<TilesetInfo> tilesets,
-		                             Func<Tileset, Point> predicate
+		                             Func<Tileset, Point> getOffset
 		)
 		{
 			if (tilesets == null)
@@ -438,7 +438,7 @@ namespace RalsaFen.Maps
 			{
 				var info = tilesets[i];
 				if (info.Tileset != null)
-					info.Tileset.SetOffset(predicate(info.Tileset));
+					info.Tileset.SetOffset(getOffset(info.Tileset));
 			}
 		}
 

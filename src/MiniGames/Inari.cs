@@ -239,10 +239,10 @@ scriptIndex = 0
 		private static string LoadScriptSource(Lua lua, string code, string name, List<Api> apis)
 		{
 			int top = lua.GetTop();
-			string name2;
+			string internalName;
 			try
 			{
-				name2 = _LoadScriptSource(lua, code, name, apis);
+				internalName = _LoadScriptSource(lua, code, name, apis);
 			}
 			catch (Exception e)
 			{
@@ -259,7 +259,7 @@ scriptIndex = 0
 			{
 				throw new Exception($"Error initializing lua script{(name.IsNullOrEmpty() ? "" : " '" + name + "'")}: garbage was left on the stack");
 			}
-			return name2;
+			return internalName;
 		}
 
 		/// <summary>
@@ -448,9 +448,9 @@ sort = table.sort,
 
 			// get a unique global name
 			lua.DoString("scriptIndex = scriptIndex + 1 return scriptIndex");
-			string rand = lua.ToString(-1);
+			string scriptIndex = lua.ToString(-1);
 			lua.Pop(1);
-			string global = $"_script{rand}";
+			string global = $"_script{scriptIndex}";
 			// This pops the environment table left below the chunk. The table stays reachable
 			// under the new global, and Call and GetGlobal look script functions up in it.
 			lua.SetGlobal(global);

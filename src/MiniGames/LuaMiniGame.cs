@@ -1016,26 +1016,26 @@ namespace RalsaFen.MiniGames
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public int Input()
         {
-            int dirs = 0;
+            int buttons = 0;
             if (Input(Controls.Left))
-                dirs |= 0b000000001;
+                buttons |= 0b000000001;
             if (Input(Controls.Right))
-                dirs |= 0b000000010;
+                buttons |= 0b000000010;
             if (Input(Controls.Up))
-                dirs |= 0b000000100;
+                buttons |= 0b000000100;
             if (Input(Controls.Down))
-                dirs |= 0b000001000;
+                buttons |= 0b000001000;
             if (Input(Controls.Main))
-                dirs |= 0b000010000;
+                buttons |= 0b000010000;
             if (Input(Controls.Alt))
-                dirs |= 0b000100000;
+                buttons |= 0b000100000;
             if (Input(Controls.Special))
-                dirs |= 0b001000000;
+                buttons |= 0b001000000;
             if (Input(Controls.Back))
-                dirs |= 0b010000000;
+                buttons |= 0b010000000;
             if (Input(Controls.Start))
-                dirs |= 0b100000000;
-            return dirs;
+                buttons |= 0b100000000;
+            return buttons;
         }
         /// <summary>
         /// Same bit layout as Input, but taken from the previous frame's state.
@@ -1043,26 +1043,26 @@ namespace RalsaFen.MiniGames
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public int LastInput()
         {
-            int dirs = 0;
+            int buttons = 0;
             if (LastInput(Controls.Left))
-                dirs |= 0b000000001;
+                buttons |= 0b000000001;
             if (LastInput(Controls.Right))
-                dirs |= 0b000000010;
+                buttons |= 0b000000010;
             if (LastInput(Controls.Up))
-                dirs |= 0b000000100;
+                buttons |= 0b000000100;
             if (LastInput(Controls.Down))
-                dirs |= 0b000001000;
+                buttons |= 0b000001000;
             if (LastInput(Controls.Main))
-                dirs |= 0b000010000;
+                buttons |= 0b000010000;
             if (LastInput(Controls.Alt))
-                dirs |= 0b000100000;
+                buttons |= 0b000100000;
             if (LastInput(Controls.Special))
-                dirs |= 0b001000000;
+                buttons |= 0b001000000;
             if (LastInput(Controls.Back))
-                dirs |= 0b010000000;
+                buttons |= 0b010000000;
             if (LastInput(Controls.Start))
-                dirs |= 0b100000000;
-            return dirs;
+                buttons |= 0b100000000;
+            return buttons;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -1355,20 +1355,20 @@ namespace RalsaFen.MiniGames
             // The alias is recorded even when the file is already loaded. Loading another file
             // under the same alias moves the alias to the new file.
             game.resourceAliases[alias] = file;
-            var resources = game.inst_resourcesById ?? static_resourcesById;
-            var inst_resources = game.inst_resources ?? static_resources;
-            var inst_loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
-            var inst_loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
-            if (inst_resources.ContainsKey(file))
+            var resourcesById = game.inst_resourcesById ?? static_resourcesById;
+            var resourcesByName = game.inst_resources ?? static_resources;
+            var loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
+            var loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
+            if (resourcesByName.ContainsKey(file))
             {
-                if (inst_resources[file].Type != type)
+                if (resourcesByName[file].Type != type)
                 {
-                    Console.WriteLine(FormattableString.Invariant($"Yeeting lua minigame file '{file}' into the void due to type mismatch (was '{inst_resources[file].Type}' expected '{type}')"));
-                    inst_resources.Remove(file);
+                    Console.WriteLine(FormattableString.Invariant($"Yeeting lua minigame file '{file}' into the void due to type mismatch (was '{resourcesByName[file].Type}' expected '{type}')"));
+                    resourcesByName.Remove(file);
                 }
                 else
                 {
-                    return inst_resources[file].ID;
+                    return resourcesByName[file].ID;
                 }
             }
             Console.WriteLine($"Loading lua minigame file '{file}' as {type.GetName()}");
@@ -1376,12 +1376,12 @@ namespace RalsaFen.MiniGames
             // The loader returns either a content asset or a raw file, and each kind is tracked in
             // its own pending table.
             if (data.Asset is not null)
-                inst_loadingAssets[file] = data.Asset;
+                loadingAssets[file] = data.Asset;
             else
-                inst_loadingFiles[file] = data.File;
+                loadingFiles[file] = data.File;
             var resource = new LuaResource(file, lastID++, null, isBuiltin, type);
-            inst_resources[resource.Name] = resource;
-            resources[resource.ID] = resource;
+            resourcesByName[resource.Name] = resource;
+            resourcesById[resource.ID] = resource;
             return resource.ID;
         }
 
@@ -1391,35 +1391,35 @@ namespace RalsaFen.MiniGames
         /// </summary>
         public static void FinishLoadingLuaResources(LuaMiniGame game)
         {
-            var resources = game.inst_resourcesById ?? static_resourcesById;
-            var inst_resources = game.inst_resources ?? static_resources;
-            var inst_loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
-            var inst_loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
+            var resourcesById = game.inst_resourcesById ?? static_resourcesById;
+            var resourcesByName = game.inst_resources ?? static_resources;
+            var loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
+            var loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
             try
             {
-                foreach (var pair in inst_loadingAssets)
+                foreach (var pair in loadingAssets)
                 {
                     if (!pair.Value.Loaded)
                         continue;
                     // Loaded maps are wrapped as TileMaps, so scripts always see the TileMap type.
                     if (pair.Value is Maps.Map map)
-                        inst_resources[pair.Key].Value = new TileMap(map);
+                        resourcesByName[pair.Key].Value = new TileMap(map);
                     else
-                        inst_resources[pair.Key].Value = pair.Value;
+                        resourcesByName[pair.Key].Value = pair.Value;
                     deleteList.Add(pair.Key);
                 }
                 foreach (var x in deleteList)
-                    inst_loadingAssets.Remove(x);
+                    loadingAssets.Remove(x);
                 deleteList.Clear();
-                foreach (var pair in inst_loadingFiles)
+                foreach (var pair in loadingFiles)
                 {
                     if (!pair.Value.Loaded)
                         continue;
-                    inst_resources[pair.Key].Value = FileToAsset(pair.Value);
+                    resourcesByName[pair.Key].Value = FileToAsset(pair.Value);
                     deleteList.Add(pair.Key);
                 }
                 foreach (var x in deleteList)
-                    inst_loadingFiles.Remove(x);
+                    loadingFiles.Remove(x);
             }
             finally
             {
@@ -1431,9 +1431,9 @@ namespace RalsaFen.MiniGames
         /// </summary>
         public static bool IsLoadingResources(LuaMiniGame game)
         {
-            var inst_loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
-            var inst_loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
-            return inst_loadingAssets.Count > 0 || inst_loadingFiles.Count > 0;
+            var loadingAssets = game.inst_loadingAssets ?? static_loadingAssets;
+            var loadingFiles = game.inst_loadingFiles ?? static_loadingFiles;
+            return loadingAssets.Count > 0 || loadingFiles.Count > 0;
         }
     }
 }

@@ -254,11 +254,11 @@ namespace RalsaFen.Scenes.MainScript
 		{
 			if (state.YuzuHit)
 			{
-				bool checkSlow = Calc.Alpha(Time.Real - state.SlowStart, state.SlowDuration) >= 1.0d;
+				bool slowDone = Calc.Alpha(Time.Real - state.SlowStart, state.SlowDuration) >= 1.0d;
 				Time.GameScale = Calc.Lerp(1.0d, 0.67d, Calc.Alpha(Time.Real - state.SlowStart, state.SlowDuration));
 				
 				double alpha = Calc.Alpha(Time.Game - state.HitStart, state.HitDuration);
-				bool checkAlpha = alpha >= 1.0d;
+				bool hitDone = alpha >= 1.0d;
 				
 				yuzu.X = Calc.Lerp(state.FromX, state.TargetX, alpha);
 				
@@ -301,10 +301,10 @@ namespace RalsaFen.Scenes.MainScript
 					}
 				}
 				
-				if (checkAlpha)
+				if (hitDone)
 					yuzu.AnimOverride = AnimType.Emote7; //Landing on the ground
 				
-				if (checkAlpha && checkSlow)
+				if (hitDone && slowDone)
 				{
 					state.Done = true;
 				}

@@ -130,7 +130,7 @@ namespace RalsaFen.Scenes.MainScript
             kiri.StopEmoting();
             // Keeps Kiri's existing custom scalar and changes only the first component.
             kiri.SpeedScalar = new SpeedScalar(0.85, (double)kiri.SpeedScalar.CustomScalar);
-            DialogManager someDialog = Dialogue(new Sequence2("Akko", true));
+            DialogManager akkoDialog = Dialogue(new Sequence2("Akko", true));
             MoveEntityTo kiriMove = MoveEntityTo(kiri, oni.X + 5, Direction.Left, delegate (Entity e)
             {
                 kiri.Run();
@@ -141,7 +141,7 @@ namespace RalsaFen.Scenes.MainScript
             kiriMove.DoNotWaitForZeroSpeed = true;
             List<ParallelActionInfo> parallelActions = new List<ParallelActionInfo>()
             {
-                { new ParallelActionInfo(someDialog, true) },
+                { new ParallelActionInfo(akkoDialog, true) },
                 { new ParallelActionInfo(kiriMove, false) },
             };
             // Faster text, a shorter in-animation and a hidden cursor last only for this parallel
