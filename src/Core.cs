@@ -334,7 +334,7 @@ namespace RalsaFen
 				return Palette.DefaultPalette;
 			}
 
-			Palette npcPalette = Palette.RegisterPalette(
+			return Palette.RegisterPalette(
 				new Palette.PaletteColors(
 					colors.C0,
 					colors.C1,
@@ -343,7 +343,6 @@ namespace RalsaFen
 				),
 				-1,
 				paletteName);
-			return npcPalette;
 		}
 		
 		public static void SpawnEntity(Entity entity)

@@ -497,8 +497,7 @@ namespace RalsaFen
 					if (credits[curIndex].IsVignette)
 					{
 						// Vignettes are queued for later so we can render overlay graphics on top
-						var vignetteEntry = new Vignette(curY + Calc.Floor(creditsScroll), credits[curIndex].Name);
-						activeVignettes.Add(vignetteEntry);
+						activeVignettes.Add(new Vignette(curY + Calc.Floor(creditsScroll), credits[curIndex].Name));
 					}
 					else if (!credits[curIndex].IsSpecial)
 					{

@@ -712,7 +712,7 @@ namespace RalsaFen.Entities
                     // Dividing by 0.5 makes the rise finish at alpha 0.5, so the snack sits at
                     // hoverPos from 0.5 until 0.75.
                     double riseAlpha = Calc.Clamp(onigiriAlpha / 0.5, 0, 1);
-                    onigiriParticle.Position = Vector2.Lerp(onigiriInitialPos, hoverPos, ((EasingFormula)SineEase.Out).Ease(riseAlpha));
+                    onigiriParticle.Position = Vector2.Lerp(onigiriInitialPos, hoverPos, SineEase.Out.Ease(riseAlpha));
                 }
                 else if (onigiriAlpha < 1)
                 {

@@ -1378,8 +1378,7 @@ namespace RalsaFen.Entities
 
 					if (player != null)
 					{
-						var lastSlope = player;
-						lastSlope.LastSlope = new SlopeInfo();
+						player.LastSlope = new SlopeInfo();
 					}
 
 					// Collision and Snapping

@@ -34,12 +34,12 @@ namespace RalsaFen.Entities
 			if (json.ContainsKey("spawnSeconds"))
 			{
 				if (json["spawnSeconds"].IsNumber)
-					spawnSeconds = (double)(double)json["spawnSeconds"];
+					spawnSeconds = (double)json["spawnSeconds"];
 			}
 			if (json.ContainsKey("vertSpawnRange"))
 			{
 				if (json["vertSpawnRange"].IsNumber)
-					vertSpawnRange = (double)(double)json["vertSpawnRange"];
+					vertSpawnRange = (double)json["vertSpawnRange"];
 			}
 		}
 

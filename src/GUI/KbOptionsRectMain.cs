@@ -31,8 +31,7 @@ namespace RalsaFen.GUI {
 		protected override bool Unbind(BindType type, int index) {
 			// Any index is clamped into 0..4 before unbinding. An out-of-range slot therefore
 			// unbinds the nearest end slot instead of being ignored.
-			int clamped = Calc.Clamp(index, 0, 4);
-			return KbBindings.Unbind(type, clamped);
+			return KbBindings.Unbind(type, Calc.Clamp(index, 0, 4));
 		}
 
 		protected override bool TryGetBind(BindType type, out System.Collections.Generic.List<Key?> binds) {

@@ -742,7 +742,7 @@ namespace RalsaFen.MiniGames
                 sprite.Pal = new Palette(palIndex);
             else
                 sprite.Pal = Palette.DefaultPalette;
-            return (int)sprite.Pal.Index;
+            return sprite.Pal.Index;
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SwapSprite(int spriteID, string name)

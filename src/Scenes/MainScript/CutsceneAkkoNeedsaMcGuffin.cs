@@ -14,7 +14,7 @@ namespace RalsaFen.Scenes.MainScript
   {
     public override string MapFile => "akko-shop-map";
 
-    public override PlayerType? RequiredPlayer => new PlayerType?(PlayerType.Yuzu);
+    public override PlayerType? RequiredPlayer => PlayerType.Yuzu;
 
     public override IEnumerable<ISceneAction> Script()
     {
@@ -54,19 +54,19 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence1(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID1 = "Hey Akko! I have another message for you.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID2 = "Hey Yuzu! It's been a while. It’s great to see you again.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID3 = "I was just here.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID4 = "It's been months, Yuzu.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID5 = "Really? It seems like just yesterday to me... anyhow, here's your message.";
 
@@ -88,19 +88,19 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence2(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID1 = "Huh. It says that you’re supposed to bring me a snake gourd plant for my garden.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID2 = "Aren’t those really rare?";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID3 = "They are, but they’re used in lots of alchemy recipes, especially healing potions.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID4 = "If I could grow some, it would help a lot of people.";
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Yuzu", true)]
       public static string LineID5 = "Oh. Well I guess I do owe you flowers after the first time we met, so I'll be back in two shakes of a tail!";
 
@@ -122,7 +122,7 @@ namespace RalsaFen.Scenes.MainScript
     {
       public Sequence3(string povChar, bool povMirrored = false) : base(povChar, povMirrored) { }
 
-      [Localizable(false, (string)null)]
+      [Localizable(false, null)]
       [LocMetadata("Character", "Akko", true)]
       public static string LineID1 = "I hope she gets the whole gourd so that I can make more potions, though flowers would be nice…";
 
