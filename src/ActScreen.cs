@@ -186,7 +186,7 @@ namespace RalsaFen
                 // Anchors the crowd to the bottom of a 270-pixel-tall screen; a 100-pixel texture
                 // is drawn at y = 170.
                 batch.Draw(crowd,
-                    new Vector2(0, 270 - crowd.Height), Color.White);
+                    new Vector2(0, Core.ScreenHeight - crowd.Height), Color.White);
 
                 batch.Draw(curtain,
                     new Vector2(0, 0), Color.White);
@@ -196,7 +196,7 @@ namespace RalsaFen
 
             // Text is drawn even when the backdrop textures are missing, centred in the 480x270
             // screen.
-            MainFont.DrawInto(text, new Rectangle(0, 0, 480, 270),
+            MainFont.DrawInto(text, new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight),
                 Core.Colors.TextColor, HAlign.Center, VAlign.Center, strokeColor: Core.Colors.TextStroke);
         }
 

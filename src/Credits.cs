@@ -134,12 +134,12 @@ namespace RalsaFen
 			}
 
 			// Determine speed and stopping point of the credits
-			int totalLength = (credits.Count * lineHeight) + (270);
+			int totalLength = (credits.Count * lineHeight) + (Core.ScreenHeight);
 			// Example: 100 entries give 100*16 + 270 = 1870 pixels. Over the 215 second fallback
 			// that is about 8.7 pixels per second.
 			scrollSpeed = totalLength / requiredTime.TotalSeconds;
 
-			vignetteTarget = new RenderTarget(480, 270);
+			vignetteTarget = new RenderTarget(Core.ScreenWidth, Core.ScreenHeight);
 			activeVignettes = new HashSet<Vignette>();
 
 			// Make vignettes
@@ -439,7 +439,7 @@ namespace RalsaFen
 							int playerHeight = (game.Player.Sprite != null) ? game.Player.Sprite.SizeY : 2;
 							// The window is centered on the player's middle. For example, a player
 							// at Y 150 with a 2-tile sprite gives inY = 150 - 16 - 56 = 78.
-							double inY = playerPosition.Y - ((playerHeight * 16) / 2) - (height / 2);
+							double inY = playerPosition.Y - ((playerHeight * Core.TileSize) / 2) - (height / 2);
 							const int margin = 48;
 							// vignette.Y is stored as an absolute scroll position, so subtracting
 							// the current scroll places the vignette on screen.
@@ -447,7 +447,7 @@ namespace RalsaFen
 
 							// Draw parts of the source image with adjusted scroll offset
 							batch.Begin(TextureFilter.Nearest);
-							batch.DrawSrc(vignetteTarget, new RectangleF(margin, inY, 480 - (margin * 2), height), new Vector2(margin, outY), Color.White * game.Alpha);
+							batch.DrawSrc(vignetteTarget, new RectangleF(margin, inY, Core.ScreenWidth - (margin * 2), height), new Vector2(margin, outY), Color.White * game.Alpha);
 							batch.End();
 						}
 					}
@@ -467,7 +467,7 @@ namespace RalsaFen
 			{
 				// Limit viewport so we don't need to worry about any bounds checking
 				// (also it looks a bit nicer when entries fly by beyond the edges of the screen, I'll admit)
-				var viewport = new Rectangle(0, 0, 480, 270);
+				var viewport = new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight);
 				var oldViewport = device.Viewport;
 				device.Viewport = viewport;
 				int curIndex = 0;
@@ -536,8 +536,8 @@ namespace RalsaFen
 			int letterSize = 16;
 			
 			batch.Begin(TextureFilter.Nearest);
-			batch.DrawRectangle(new RectangleF(0, 0, 480, letterSize), new HdrColors(Color.Black, Color.Black, Color.Transparent, Color.Transparent));
-			batch.DrawRectangle(new RectangleF(0, 270 - letterSize, 480, letterSize), new HdrColors(Color.Transparent, Color.Transparent, Color.Black, Color.Black));
+			batch.DrawRectangle(new RectangleF(0, 0, Core.ScreenWidth, letterSize), new HdrColors(Color.Black, Color.Black, Color.Transparent, Color.Transparent));
+			batch.DrawRectangle(new RectangleF(0, Core.ScreenHeight - letterSize, Core.ScreenWidth, letterSize), new HdrColors(Color.Transparent, Color.Transparent, Color.Black, Color.Black));
 			batch.End();
 
 			// Render "Continue" text

@@ -47,7 +47,7 @@ namespace RalsaFen
             achievements.InitAchievements();
 
             DeviceConfig.Load();
-            new Container("RalsaFen", 480, 270, new List<string>(args)).Run();
+            new Container("RalsaFen", Core.ScreenWidth, Core.ScreenHeight, new List<string>(args)).Run();
             achievements.Shutdown();
         }
     }

@@ -92,7 +92,7 @@ namespace RalsaFen.Entities
 			// Dead is cleared only during the draw so the occupied cloud still renders, then
 			// restored.
 			Dead = false;
-			base.Render(batch, pos + ExitOffset * 16, order);
+			base.Render(batch, pos + ExitOffset * Core.TileSize, order);
 			Dead = wasDead;
 		}
 		

@@ -305,7 +305,7 @@ namespace RalsaFen.Entities
                 // of direction, scaled by SuperChargeSpeedScalar. Diagonals use 0.75 on each axis,
                 // about 1.06 in length, so they land near the straight distance. The texture is a
                 // strip of 16x16 cells indexed by lookAt.
-                var at = pos + new Vector2(0, Sprite.SizeY / -2.0 * 16) + arrowOffset * SuperChargeSpeedScalar * 16;
+                var at = pos + new Vector2(0, Sprite.SizeY / -2.0 * Core.TileSize) + arrowOffset * SuperChargeSpeedScalar * Core.TileSize;
                 // This centres the cell on the target point using the texture height, which
                 // assumes square cells as tall as the strip.
                 at -= new Vector2(arrow.Height / 2, arrow.Height / 2);

@@ -384,10 +384,10 @@ namespace RalsaFen.Entities
 							{
 								var rect = block.Rect;
 								var rectPx = Rectangle.FromLTRB(
-									Calc.Floor(rect.Left * 16),
-									Calc.Floor(rect.Top * 16),
-									Calc.Floor(rect.Right * 16),
-									Calc.Floor(rect.Bottom * 16)
+									Calc.Floor(rect.Left * Core.TileSize),
+									Calc.Floor(rect.Top * Core.TileSize),
+									Calc.Floor(rect.Right * Core.TileSize),
+									Calc.Floor(rect.Bottom * Core.TileSize)
 								);
 
 								// Conveyor belts are blocks, but with a shorter damaging area.
@@ -2081,7 +2081,7 @@ namespace RalsaFen.Entities
 			}
 			else
 			{
-				testL = DeflateRect(boxVBottom, 1.1 / 16);
+				testL = DeflateRect(boxVBottom, 1.1 / Core.TileSize);
 				testR = RectangleF.Empty;
 			}
 

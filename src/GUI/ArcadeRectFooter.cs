@@ -66,7 +66,7 @@ namespace RalsaFen.GUI
                 };
 
                 MainFont.DrawInto(text,
-                    new Rectangle(x, y, Rect.Width * 16, Rect.Height * 16).Deflate(16, 8),
+                    new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize).Deflate(16, 8),
                     Core.Colors.TextColor, HAlign.Center, VAlign.Center, true, true,
                     Core.Colors.TextStroke);
             }

@@ -207,9 +207,9 @@ namespace RalsaFen.GUI
             const int optHeight = 17;
             // Rows are 17 px tall, so 13 rows span 221 of the 240 px window, leaving 9 px above
             // the list.
-            var optTop = y + (Rect.Height * 16 - VisibleRows * optHeight) / 2;
+            var optTop = y + (Rect.Height * Core.TileSize - VisibleRows * optHeight) / 2;
 
-            var optCenter = Calc.Floor(x + Rect.Width * 16 / 2);
+            var optCenter = Calc.Floor(x + Rect.Width * Core.TileSize / 2);
             var optLeft = optCenter - 24 * 8;
             var optRight = optCenter + 24 * 8;
 

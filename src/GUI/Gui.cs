@@ -46,16 +46,16 @@ namespace RalsaFen.GUI
 			// Header text
 			int textY = y + 8;
 			MainFont.DrawAligned(HeaderText, new Vector2(
-				x + (Rect.Width * 16) / 2,
+				x + (Rect.Width * Core.TileSize) / 2,
 				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 			textY += 16;
 			MainFont.DrawAligned(HeaderSubtext, new Vector2(
-				x + (Rect.Width * 16) / 2,
+				x + (Rect.Width * Core.TileSize) / 2,
 				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 
 			// Help text
-			int helpX = x - (Rect.Left * 16);
-			int helpY = y - (Rect.Top * 16);
+			int helpX = x - (Rect.Left * Core.TileSize);
+			int helpY = y - (Rect.Top * Core.TileSize);
 			Window.DrawHelpText(Help, helpX, helpY);
 
 			batch.BeginPalette();
@@ -89,16 +89,16 @@ namespace RalsaFen.GUI
 			// Header text
 			int textY = y + 8;
 			MainFont.DrawAligned(HeaderText, new Vector2(
-				x + (Rect.Width * 16) / 2,
+				x + (Rect.Width * Core.TileSize) / 2,
 				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 			textY += 16;
 			MainFont.DrawAligned(HeaderSubtext, new Vector2(
-				x + (Rect.Width * 16) / 2,
+				x + (Rect.Width * Core.TileSize) / 2,
 				textY), Core.Colors.TextColor, HAlign.Center, VAlign.Top, Core.Colors.TextStroke);
 
 			// Help text
-			int helpX = x - (Rect.Left * 16);
-			int helpY = y - (Rect.Top * 16);
+			int helpX = x - (Rect.Left * Core.TileSize);
+			int helpY = y - (Rect.Top * Core.TileSize);
 			Window.DrawHelpText(Help, helpX, helpY);
 
 			batch.BeginPalette();
@@ -230,7 +230,7 @@ namespace RalsaFen.GUI
 			// Calculate dims
 			const int DeltaY = 16;
 			int textY = y + DeltaY;
-			int fx = Calc.Floor(x + (Rect.Width * 16) / 2f);
+			int fx = Calc.Floor(x + (Rect.Width * Core.TileSize) / 2f);
 			// The selected row's y comes from the enum value times the row height. This matches
 			// the drawn rows only while the enum values are 0, 1, 2 in the same order as
 			// allOptions. The x is a placeholder until the selected row's width is measured in the
@@ -264,7 +264,7 @@ namespace RalsaFen.GUI
 				// Next row
 				if (pos == this.cursor)
 					selfx = (int)(fx - (size.Width / 2));
-				textY += 16;
+				textY += FontHeight;
 			}
 
 			// Cursor
@@ -305,8 +305,8 @@ namespace RalsaFen.GUI
 
 			// Draw preset images
 			batch.End();
-			int width = (this.Rect.Width * 16);
-			int height = (this.Rect.Height * 16);
+			int width = (this.Rect.Width * Core.TileSize);
+			int height = (this.Rect.Height * Core.TileSize);
 			batch.Begin(BatchSortMode.Deferred, TextureFilter.Point, TextureWrap.ClampToEdge);
 			Texture texture;
 			switch (this.main.CurrentCursor)
@@ -554,7 +554,7 @@ namespace RalsaFen.GUI
 		{
 			base.Render(batch, x, y, pal);
 			batch.End();
-			MainFont.DrawInto(HeaderText, new Rectangle(x, y, Rect.Width * 16, Rect.Height * 16), Core.Colors.TextColor,
+			MainFont.DrawInto(HeaderText, new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize), Core.Colors.TextColor,
 				HAlign.Center, VAlign.Center, false, true, Core.Colors.TextStroke);
 			batch.BeginPalette();
 		}
@@ -590,7 +590,7 @@ namespace RalsaFen.GUI
 		{
 			base.Render(batch, x, y, pal);
 			batch.End();
-			MainFont.DrawInto(HeaderText, new Rectangle(x, y, Rect.Width * 16, Rect.Height * 16), Core.Colors.TextColor,
+			MainFont.DrawInto(HeaderText, new Rectangle(x, y, Rect.Width * Core.TileSize, Rect.Height * Core.TileSize), Core.Colors.TextColor,
 				HAlign.Center, VAlign.Center, false, true, Core.Colors.TextStroke);
 			batch.BeginPalette();
 		}

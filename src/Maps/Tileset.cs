@@ -84,7 +84,7 @@ namespace RalsaFen.Maps
 			TileSizeOffsetX = 0;
 			// Measured against a 16-pixel base. For example, a tile height of 32 gives an offset
 			// of -16.
-			TileSizeOffsetY = 16 - th;
+			TileSizeOffsetY = Core.TileSize - th;
 			// A missing texture is what marks an object tileset; both branches below depend on
 			// this flag.
 			IsObjectTileset = this.texture == null;

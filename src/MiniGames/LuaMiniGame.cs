@@ -1252,7 +1252,7 @@ namespace RalsaFen.MiniGames
         private void RenderError()
         {
             // The text box is the 480x270 screen with 32 pixels of margin on each side.
-            Rectangle textBox = new Rectangle(0, 0, 480, 270).Deflate(32);
+            Rectangle textBox = new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight).Deflate(32);
             string traceback = Inari.GetLastTraceback(script.Lua);
             string text;
             // Without a traceback, the error message itself is logged in its place.

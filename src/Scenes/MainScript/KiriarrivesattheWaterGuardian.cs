@@ -54,7 +54,7 @@ namespace RalsaFen.Scenes.MainScript
             // Raising the centre by three tiles frames both characters lower on screen.
             camPos = new Vector2(camPos.X, camPos.Y - 3);
             // At 16 pixels per tile, the camera X of 16 tiles becomes 256 pixels.
-            camPos *= 16; // tiles to pixels
+            camPos *= Core.TileSize; // tiles to pixels
             // Locking first stops the camera following the player, and TimeSpan.Zero snaps it at
             // once instead of panning.
             Camera.Lock();
