@@ -36,7 +36,7 @@ namespace RalsaFen
         /// argument. When the sprite has only the default palette, or normalPals is null, the
         /// normal set is returned and nothing is cached, so the check runs again on the next call.
         /// </summary>
-        public static string[] GetLowFlashingPalettes(ref string[] lowFlashingPals, string[] normalPals, AssetType spriteAsset, int[] flashingPalIndices, double strength = 0.7)
+        public static string[] GetLowFlashingPalettes(ref string[] lowFlashingPals, string[] normalPals, AssetType spriteAsset, int[] flashingPalIndices, double strength = Core.ReducedFlashingStrength)
         {
             if (lowFlashingPals == null)
             {

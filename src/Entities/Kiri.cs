@@ -48,9 +48,9 @@ namespace RalsaFen.Entities
         /// The low-flashing sets are built once into their backing fields. Palette index 2 is the
         /// flashing channel that gets toned down by the given factor.
         /// </summary>
-        private static string[] superFoxPalettesLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.7); } }
+        private static string[] superFoxPalettesLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.KiriFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength); } }
         private static string[] superFoxPalettesSlow { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlow, superFoxPalettesSlowUnmodified, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.6); } }
-        private static string[] superFoxPalettesSlowLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.7); } }
+        private static string[] superFoxPalettesSlowLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.KiriFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength); } }
         private static readonly int[] superPalFlashingIndices = { 2 };
 
         public Kiri(int id, JVal data, RectangleF area)

@@ -397,9 +397,9 @@ namespace RalsaFen.Entities
 									// Crouched or one-tile-tall players get 8 px below the block,
 									// others 2 px, so short hitboxes still reach the damaging
 									// surface.
-									int bottomInflate = (player.IsCrouched || spriteHeight < 2) ? 8 : 2;
+									int bottomInflate = (player.IsCrouched || spriteHeight < 2) ? DamagingBlockInflateBottomPixels : DamagingBlockInflatePixels;
 
-									rectPx = rectPx.Inflate(2, 2, 2, bottomInflate);
+									rectPx = rectPx.Inflate(DamagingBlockInflatePixels, DamagingBlockInflatePixels, DamagingBlockInflatePixels, bottomInflate);
 								}
 								else
 									rectPx = rectPx.Deflate(DamagingBlockDeflatePixels);
@@ -637,7 +637,7 @@ namespace RalsaFen.Entities
 					{
 						if (onGround)
 						{
-							double kiMaxAccelOfLevel1 = GetMaxAccel(ent, player is null ? 1.8559999999999999 : player.KiSpeedRunScalar);
+							double kiMaxAccelOfLevel1 = GetMaxAccel(ent, player is null ? Player.DefaultKiSpeedRunScalar : player.KiSpeedRunScalar);
 							// Fraction of the level-1 ki top speed; it goes through the ease so
 							// braking strength depends on how fast the entity was going.
 							double decelPercent = decelerationEase.Ease(Math.Abs(speed) * (1.0 / (kiMaxAccelOfLevel1)));
@@ -1459,7 +1459,7 @@ namespace RalsaFen.Entities
 						int wallStickAllowed = 0;
 						// -0.076875 * 0.2 = -0.015375 at JumpScalar 1; a wall slide can begin only
 						// when rising slower than this or falling.
-						var wallSlideMaxSpeed = (-0.07687499999999999 * ent.JumpScalar) * 0.2;
+						var wallSlideMaxSpeed = (-Entity.JumpSpeed * ent.JumpScalar) * 0.2;
 
 						if (ent.CanWallSlide && !ent.OnGround && (player != null || ent.WallSliding) && ent.SpeedY > wallSlideMaxSpeed)
 						{

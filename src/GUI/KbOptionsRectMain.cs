@@ -31,7 +31,7 @@ namespace RalsaFen.GUI {
 		protected override bool Unbind(BindType type, int index) {
 			// Any index is clamped into 0..4 before unbinding. An out-of-range slot therefore
 			// unbinds the nearest end slot instead of being ignored.
-			return KbBindings.Unbind(type, Calc.Clamp(index, 0, 4));
+			return KbBindings.Unbind(type, Calc.Clamp(index, 0, MaxBinds));
 		}
 
 		protected override bool TryGetBind(BindType type, out System.Collections.Generic.List<Key?> binds) {

@@ -570,7 +570,7 @@ namespace RalsaFen.MiniGames
             var last = Core.HorizontalFOV;
             // The field of view is clamped to 70..120 degrees. The requested value, not the
             // clamped one, is compared with the old one to decide whether the config needs saving.
-            Core.HorizontalFOV = Calc.Clamp(value, 70.0, 120.0);
+            Core.HorizontalFOV = Calc.Clamp(value, Core.HorizontalFOVMin, Core.HorizontalFOVMax);
             if (value != last)
                 saveConfig = true;
         }

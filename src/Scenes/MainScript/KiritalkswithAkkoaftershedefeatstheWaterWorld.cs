@@ -132,7 +132,7 @@ namespace RalsaFen.Scenes.MainScript
         {
             // This runs only after Script has yielded its last action, so the advance waits for
             // the dialogue to finish.
-            new AdvanceToPortalRealm(101).Finish();
+            new AdvanceToPortalRealm(AdvanceToPortalRealm.WaterIndex).Finish();
         }
     }
 }
