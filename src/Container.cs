@@ -104,7 +104,7 @@ namespace RalsaFen
             }
             ParticlePool.Init(1024);
             this.modeStack = new List<Mode>();
-            this.ntscify = new NTSCify(480, 270, SignalPreset.Composite, ScreenPreset.CurvedCRT);
+            this.ntscify = new NTSCify(Core.ScreenWidth, Core.ScreenHeight, SignalPreset.Composite, ScreenPreset.CurvedCRT);
             SignalGenerator.GetFPS = () => this.FPS;
             Core.CheatsEnabled = Program.EnableCheats;
             this.IsMouseVisible = false;
@@ -397,9 +397,9 @@ namespace RalsaFen
                 // The controller type is taken from the vendor name first, then from a list of
                 // GUIDs, and finally from the operating system; on an unknown OS it falls back to
                 // XInput.
-                var idx = gp.Vendor;
+                var deviceKey = gp.Vendor;
                 bool changed = false;
-                switch (idx)
+                switch (deviceKey)
                 {
                     case "Microsoft":
                         Core.SwitchControllerType(ControllerType.XboxGamepad);
@@ -416,8 +416,8 @@ namespace RalsaFen
                 }
                 if (!changed)
                 {
-                    idx = gp.Guid;
-                    switch (idx)
+                    deviceKey = gp.Guid;
+                    switch (deviceKey)
                     {
                         case "83056020":
                         case "8f0e1330":
@@ -430,8 +430,8 @@ namespace RalsaFen
                 }
                 if (!changed)
                 {
-                    idx = Platform.OS;
-                    switch (idx)
+                    deviceKey = Platform.OS;
+                    switch (deviceKey)
                     {
                         case "Switch":
                             Core.SwitchControllerType(ControllerType.NintendoSwitchGamepad); break;
@@ -489,7 +489,7 @@ namespace RalsaFen
             Console.WriteLine("Initializing Core");
             Core.Init();
             Console.WriteLine("Creating render targets");
-            Core.CreateRenderTargets(480, 270);
+            Core.CreateRenderTargets(Core.ScreenWidth, Core.ScreenHeight);
             Console.WriteLine("Initializing assets");
             Assets.Init(base.Content, this.AudioContext);
             Console.WriteLine("Initializing device config values");
@@ -509,7 +509,7 @@ namespace RalsaFen
         {
             // The village is entered with index -32768, and the overworld's EnterLevel receives it
             // unchanged.
-            return this.EnterLevel("village", -32768, false);
+            return this.EnterLevel("village", OverworldState.VillageLevelIndex, false);
         }
 
         public bool EnterLevel(string level, int levelIndex, bool fromCutscene)
@@ -873,7 +873,7 @@ namespace RalsaFen
                 // Captured before the sequence is built, because by the time the tweens run the
                 // stack has already been replaced and the current mode is the new one.
                 bool noPriorMode = this.mode == null;
-                Mode _cached = this.nextMode;
+                Mode incomingMode = this.nextMode;
                 // Cleared at once so the next frame does not build a second sequence for the same
                 // mode; a ChangeMode call made later replaces the target for a new sequence.
                 this.nextMode = null;
@@ -894,7 +894,7 @@ namespace RalsaFen
                         // transition's StopMusic flag decides when the fade ends.
                         if (this.mode == null || this.mode.Transition == null || !this.mode.Transition.Transitioning)
                         {
-                            Audio.StopAllMusic(_cached.Music);
+                            Audio.StopAllMusic(incomingMode.Music);
                             return true;
                         }
                         
@@ -903,7 +903,7 @@ namespace RalsaFen
                         if (ok)
                         {
                             if (this.mode.Transition.StopMusic)
-                                Audio.StopAllMusic(_cached.Music);
+                                Audio.StopAllMusic(incomingMode.Music);
                             if (this.mode.Transition.Sound != null)
                                 Audio.PlaySound(this.mode.Transition.Sound);
                         }
@@ -924,7 +924,7 @@ namespace RalsaFen
                         // Clearing the stack drops every pushed overlay with it, but only the top
                         // mode gets Stop, so modes underneath are left without a stop call.
                         this.modeStack.Clear();
-                        this.modeStack.Add(_cached);
+                        this.modeStack.Add(incomingMode);
                         FinishTransitionMode(transitionIn);
                     }),
                     Tween.WaitUntil(t =>
@@ -1008,7 +1008,7 @@ namespace RalsaFen
                             continue;
                         // 0.33 is the deflection needed before a stick counts as a menu direction
                         // or a move.
-                        if (Math.Abs(val) >= 0.33) {
+                        if (Math.Abs(val) >= GameInput.AxisThreshold) {
                             if (type == GamepadAxis.LeftX || type == GamepadAxis.RightX) {
                                 this.ChangeInputDevice(InputDevice.Gamepad, gp);
                                 this.SetNav(val < 0 ? InputDirection.Left : InputDirection.Right, inputEvent);
@@ -1018,7 +1018,7 @@ namespace RalsaFen
                                 this.SetNav(val > 0 ? InputDirection.Down : InputDirection.Up, inputEvent);
                             }
                         }
-                        if (Math.Abs(val) >= 0.33)
+                        if (Math.Abs(val) >= GameInput.AxisThreshold)
                         {
                             if (type == GamepadAxis.LeftY || type == GamepadAxis.RightY)
                             {
@@ -1152,7 +1152,7 @@ namespace RalsaFen
                     // draws at the final frame size.
                     if (Core.NTSC && this.ntscify != null)
                     {
-                        this.mode.RenderHD(this.batch, new Rectangle(0, 0, 480, 270), 1);
+                        this.mode.RenderHD(this.batch, new Rectangle(0, 0, Core.ScreenWidth, Core.ScreenHeight), 1);
                     }
                     this.mode.Render(this.batch);
                 }
@@ -1165,7 +1165,7 @@ namespace RalsaFen
                     this.loadingGif.Update();
                     var texture = this.loadingGif.Texture;
                     if (texture != null)
-                        this.batch.Draw(texture, new Vector2((480 - texture.Width) / 2, (270 - texture.Height) / 2));
+                        this.batch.Draw(texture, new Vector2((Core.ScreenWidth - texture.Width) / 2, (Core.ScreenHeight - texture.Height) / 2));
                     this.batch.End();
                 }
             }

@@ -63,9 +63,9 @@ namespace RalsaFen
         /// </summary>
         static GpBindings()
         {
-            var x = Platform.OS.ToLowerInvariant();
-            if (x.Contains("sony") || x.Contains("playstation") || 
-                x.Contains("ps4") || x.Contains("ps5"))
+            var os = Platform.OS.ToLowerInvariant();
+            if (os.Contains("sony") || os.Contains("playstation") || 
+                os.Contains("ps4") || os.Contains("ps5"))
             {
                 IsNativePlayStation = true;
             }
@@ -268,9 +268,9 @@ namespace RalsaFen
         /// </summary>
         public static string GetGpButtonChar(GamepadButtons button)
         {
-            if (Glyphs.TryGetValue(button, out var glyphMap))
+            if (Glyphs.TryGetValue(button, out var glyph))
             {
-                return glyphMap;
+                return glyph;
             }
             else
             {
@@ -391,9 +391,8 @@ namespace RalsaFen
             // released in one frame is picked up on the next call.
             foreach (var btn in bindCandidates)
             {
-                var gBtn = btn.Type;
                 if (!btn.IsPressed && btn.WasPressed)
-                    return gBtn;
+                    return btn.Type;
             }
             for (int i = 0; i < 4; i++)
             {
@@ -421,9 +420,9 @@ namespace RalsaFen
 
         public static bool Unbind(BindType type, int index)
         {
-            bool did_bind = Bindings.Unbind(CurrentBindings, ButtonValues, ButtonToInt, "GamepadBinds", type, index);
-            if (did_bind) HaveBindsChanged = true;
-            return did_bind;
+            bool didUnbind = Bindings.Unbind(CurrentBindings, ButtonValues, ButtonToInt, "GamepadBinds", type, index);
+            if (didUnbind) HaveBindsChanged = true;
+            return didUnbind;
         }
         
         public static bool HaveBindsChanged { get; set; } = false;

@@ -468,10 +468,10 @@ namespace RalsaFen
 
 			// Second half: diagonals starting on the right column from row 1 down, covering the
 			// cells the first loop could not reach.
-			for (int x = 1; x < map.Height; ++x)
+			for (int y = 1; y < map.Height; ++y)
 			{
 				cx = map.Width - 1;
-				cy = x;
+				cy = y;
 				while (cx >= 0 && cy < map.Height)
 				{
 					yield return new Point(cx, cy);
@@ -1085,10 +1085,10 @@ namespace RalsaFen
 						// Node to pixel with 16 px tiles: centred on the node, 1.375 tiles above
 						// it. At node Y = 1 this is -6, so the text moves below the node to y =
 						// 32.
-						int x = Calc.Floor((playerTraversal.Current.X + 0.5) * 16);
-						int y = Calc.Floor((playerTraversal.Current.Y - 1.375) * 16);
+						int x = Calc.Floor((playerTraversal.Current.X + 0.5) * Core.TileSize);
+						int y = Calc.Floor((playerTraversal.Current.Y - 1.375) * Core.TileSize);
 						if (y <= 0)
-							y = Calc.Floor((playerTraversal.Current.Y + 1) * 16);
+							y = Calc.Floor((playerTraversal.Current.Y + 1) * Core.TileSize);
 						MainFont.DrawInto(StringMacros.ProcessBinds(entable ? EnterText : SwitchCharText), new Rectangle(x, y, 1, 1), Core.Colors.TextColor, HAlign.Center, VAlign.Top, false, true, Core.Colors.TextStroke);
 					}
 				}
@@ -1125,7 +1125,7 @@ namespace RalsaFen
 
 					progressTop = pPos.Y > 48 + Core.MainFontLinespace;
 				}
-				savedY = Convert.ToBoolean(progressTop) ? 48 : Core.ScreenHeight - 48;
+				savedY = progressTop.Value ? 48 : Core.ScreenHeight - 48;
 
 				MainFont.DrawAligned(SaveText, new Vector2(Core.ScreenWidth / 2, savedY), Core.Colors.LevelIndicatorText, HAlign.Center, VAlign.Center, Core.Colors.LevelIndicatorStroke);
 			}

@@ -335,15 +335,14 @@ public class DialogManager : DefaultSceneActionInput
         // Clamps to the last wrapped line, so asking for a block past the end gives the final
         // line. With 5 lines, textLine 6 gives index 4 (the fifth line), not an out-of-range
         // index.
-        int lineIndex = Math.Min(str.Lines.Count, textLine) - 1;
-        return str.Lines[lineIndex];
+        int wrappedLine = Math.Min(str.Lines.Count, textLine) - 1;
+        return str.Lines[wrappedLine];
     }
 
     private StringLine GetFinalLineInCurrentBlock(int blockStart)
     {
-        var _ = screenStr;
         // A block is three lines, so blockStart + 3 is the 1-based number of its last line.
-        return GetTextLine(blockStart + 3);
+        return GetTextLine(blockStart + LinesPerBox);
     }
 
     private int GetCurrentBlockLength(int blockStart)
@@ -390,12 +389,12 @@ public class DialogManager : DefaultSceneActionInput
         else
         {
             elapsedTime += Time.RealElapsed;
-            var entireDialog = GetTimePerChar();
+            var timePerChar = GetTimePerChar();
             // Counts the whole character intervals that have passed, and the remainder carries
             // into the next frame. At 1/30 s per char, 0.1 s gives 3 letters and leaves roughly 0
             // s.
-            int letters = Floor(Alpha(elapsedTime, entireDialog, false));
-            elapsedTime -= entireDialog.Multiply(letters);
+            int letters = Floor(Alpha(elapsedTime, timePerChar, false));
+            elapsedTime -= timePerChar.Multiply(letters);
 
             int newLength = GetCurrentBlockLength(textCurLine);
             length = Math.Min(newLength, length + letters);
@@ -450,7 +449,7 @@ public class DialogManager : DefaultSceneActionInput
             double height2 = height * Math.Max(1, animAlpha2);
 
             RectangleF source = new RectangleF(dialogTexture.Width * fadeFrame / 4, 0, dialogTexture.Width / 4, height),
-                       target = new RectangleF((480 - totalWidth) / 2, y - height2, source.Width, height2),
+                       target = new RectangleF((ScreenWidth - totalWidth) / 2, y - height2, source.Width, height2),
                        target2 = new RectangleF(target.Left + totalWidth - source.Width, target.Top, target.Width, target.Height);
 
             batch.DrawSrc(dialogTexture, source, target, HdrColors.White, SpriteEffects.None, 0);
@@ -532,7 +531,7 @@ public class DialogManager : DefaultSceneActionInput
                 var str = screenStr;
                 // The next press scrolls by up to three lines, but never past the last full block.
                 // If no lines remain, it moves to the next dialogue line.
-                scrollLines = Math.Min(3, str.Lines.Count - (textBlockLine + 3));
+                scrollLines = Math.Min(LinesPerBox, str.Lines.Count - (textBlockLine + LinesPerBox));
                 if (scrollLines > 0)
                 {
                     textBlockLine += scrollLines;

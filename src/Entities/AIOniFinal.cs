@@ -48,13 +48,13 @@ namespace RalsaFen.Entities
 			int startX = Calc.Floor(Parent.X + 2);
 			// Number of columns between two tiles right of the boss and two tiles short of the map
 			// edge; candidate positions are every third column in that span.
-			int maxBoulders = Parent.Map.Width-2 - startX;
+			int columnSpan = Parent.Map.Width-2 - startX;
 
 			// Columns are built once on first use and reshuffled on every later call, so the map
 			// width is read only once.
 			if(boulderLocations == null) {
 				boulderLocations = new List<int>();
-				for(int i = 0; i < maxBoulders; i += 3) {
+				for(int i = 0; i < columnSpan; i += 3) {
 					boulderLocations.Add(startX + i);
 				}
 			}
@@ -323,7 +323,7 @@ namespace RalsaFen.Entities
 							if(isDefeated)
 								goto _start;
 						}
-						Parent.Emote(new EmoteAnim(10, 0.25));
+						Parent.Emote(new EmoteAnim((int)OniAnim.WindingUpRoar, 0.25));
 						while(Parent.IsEmoting) {
 							yield return 1;
 							if(isDefeated)
@@ -421,7 +421,7 @@ namespace RalsaFen.Entities
 								}
 							}
 						}
-						Parent.Emote(new EmoteAnim(5, 1));
+						Parent.Emote(new EmoteAnim((int)OniAnim.Ground, 1));
 						while(Parent.IsEmoting) {
 							yield return 1;
 							if(stage != Stage.GiantRockSwing) {
@@ -445,7 +445,7 @@ namespace RalsaFen.Entities
 								goto _start;
 							}
 						}
-						Parent.Emote(new EmoteAnim(7, TimeSpan.FromSeconds(0.5), 1));
+						Parent.Emote(new EmoteAnim((int)OniAnim.MinionMontage, TimeSpan.FromSeconds(0.5), 1));
 						while(Parent.IsEmoting && !Parent.IsEmotePermaFrozen) {
 							yield return 1;
 							if(stage != Stage.GiantRockSwing) {

@@ -195,8 +195,7 @@ namespace RalsaFen.Entities
 
         protected override BaseAI CreateAI()
         {
-            var r = new AIBenkei(this, -1, -1);
-            return r;
+            return new AIBenkei(this, -1, -1);
         }
 
         protected override Entity _Clone()
@@ -210,7 +209,7 @@ namespace RalsaFen.Entities
             {
                 // Dead or dying shows the first frame of emote 16.
                 animState.Frame = animState.LastFrame = 0;
-                return Sprite.GetEmote(animState, false, 16);
+                return Sprite.GetEmote(animState, false, AIBenkei.HurtEmoteIndex);
             }
             else
                 return base.GetTex();

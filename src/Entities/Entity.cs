@@ -677,7 +677,7 @@ namespace RalsaFen.Entities
 
 			// A swim stroke only counts when liquid is also found half a tile above. Otherwise it
 			// is an ordinary jump out of the surface.
-			if (InLiquid && Physics.GetLiquidEnv(this, -0.5).Type != LiquidType.None)
+			if (InLiquid && Physics.GetLiquidEnv(this, Physics.JumpOutOfWaterOffset).Type != LiquidType.None)
 			{
 				// With JumpScalar 1 this is 0.015375. Each stroke adds between this and 70% of it
 				// to the upward speed. The stroke is weaker the faster the entity is already
@@ -978,8 +978,7 @@ namespace RalsaFen.Entities
 			}
 
 			// The default value has a zero offset and restarts the tick and index counters.
-			JiggleInfo jiggle = default(JiggleInfo);
-			return jiggle;
+			return default(JiggleInfo);
 		}
 
 		public virtual void OnPhysicsTick(TimeSpan elapsed)
@@ -1990,8 +1989,8 @@ namespace RalsaFen.Entities
 				Size projectileSize = projectile.HitboxSizePixels;
 				Vector2 graphicalCenter = projectile.GetGraphicalCenter(Position, true);
 				return new Rectangle(
-					(int)Calc.Floor(graphicalCenter.X - projectileSize.Width * .5),
-					(int)Calc.Floor(graphicalCenter.Y - projectileSize.Height * .5),
+					Calc.Floor(graphicalCenter.X - projectileSize.Width * .5),
+					Calc.Floor(graphicalCenter.Y - projectileSize.Height * .5),
 					projectileSize.Width,
 					projectileSize.Height);
 			}
@@ -2027,8 +2026,8 @@ namespace RalsaFen.Entities
 			double sprH2 = sprH - .25;
 
 			return Rectangle.FromLTRB(
-				(int)Calc.Floor((X - sprW2 / 2) * 16), (int)Calc.Floor((Y - sprH2) * 16),
-				(int)Calc.Floor((X + sprW2 / 2) * 16), (int)Calc.Floor((Y) * 16)
+				Calc.Floor((X - sprW2 / 2) * Core.TileSize), Calc.Floor((Y - sprH2) * Core.TileSize),
+				Calc.Floor((X + sprW2 / 2) * Core.TileSize), Calc.Floor((Y) * Core.TileSize)
 			);
 		}
 
@@ -2073,8 +2072,8 @@ namespace RalsaFen.Entities
 			}
 
 			volume = Rectangle.FromLTRB(
-				(int)Calc.Floor(X - cW / 2), (int)Calc.Floor(Y - cH),
-				(int)Calc.Ceiling(X + cW / 2), (int)Calc.Ceiling(Y)
+				Calc.Floor(X - cW / 2), Calc.Floor(Y - cH),
+				Calc.Ceiling(X + cW / 2), Calc.Ceiling(Y)
 			);
 			if (collisionStyle == CollisionBoxStyle.Default)
 			{
@@ -2211,7 +2210,7 @@ namespace RalsaFen.Entities
 		public static Vector2 SnapPositionToTile(Vector2 pos)
 		{
 			// Snaps to the horizontal centre of the tile and to the nearest whole row.
-			return new Vector2((int)Calc.Floor(pos.X) + .5, (int)Calc.Round(pos.Y));
+			return new Vector2(Calc.Floor(pos.X) + .5, Calc.Round(pos.Y));
 		}
 
 		public Entity Clone()
@@ -2408,10 +2407,10 @@ namespace RalsaFen.Entities
 
 			// In pixels. The size is the sprite plus the margin on both sides, and 16 px more is
 			// added below. The centre is at the sprite's mid-height.
-			int sW = spriteWidth * 16 + Calc.Ceiling(marginTilesX * 2 * 16);
-			int sH = spriteHeight * 16 + Calc.Ceiling(marginTilesY * 2 * 16);
+			int sW = spriteWidth * Core.TileSize + Calc.Ceiling(marginTilesX * 2 * Core.TileSize);
+			int sH = spriteHeight * Core.TileSize + Calc.Ceiling(marginTilesY * 2 * Core.TileSize);
 
-			return g.Renderer.Camera.IsOnScreen(entity.Position * 16 - new Vector2(0, spriteHeight * 16 / 2d),
+			return g.Renderer.Camera.IsOnScreen(entity.Position * Core.TileSize - new Vector2(0, spriteHeight * Core.TileSize / 2d),
 				sW / 2d + 16,
 				sH / 2d + 16);
 		}
@@ -2423,10 +2422,10 @@ namespace RalsaFen.Entities
 				g.Renderer.Camera == null)
 				return false;
 
-			int sW = Calc.Ceiling(marginTilesX * 2 * 16);
-			int sH = Calc.Ceiling(marginTilesY * 2 * 16);
+			int sW = Calc.Ceiling(marginTilesX * 2 * Core.TileSize);
+			int sH = Calc.Ceiling(marginTilesY * 2 * Core.TileSize);
 
-			return g.Renderer.Camera.IsOnScreen(pos * 16,
+			return g.Renderer.Camera.IsOnScreen(pos * Core.TileSize,
 				sW / 2d + 16,
 				sH / 2d + 16);
 		}
@@ -2449,11 +2448,11 @@ namespace RalsaFen.Entities
 			int spriteWidth = entity.Sprite != null ? entity.Sprite.SizeX : 0;
 			int spriteHeight = entity.Sprite != null ? entity.Sprite.SizeY : 0;
 
-			int sW = Calc.Ceiling((spriteWidth + marginTilesX * 2) * 16);
+			int sW = Calc.Ceiling((spriteWidth + marginTilesX * 2) * Core.TileSize);
 
-			return g.Renderer.Camera.PositionOffSide(entity.Position * 16 - new Vector2(0, spriteHeight / 2d),
+			return g.Renderer.Camera.PositionOffSide(entity.Position * Core.TileSize - new Vector2(0, spriteHeight / 2d),
 				entity.Mirror,
-				sW / 2d + 16) / 16;
+				sW / 2d + 16) / Core.TileSize;
 		}
 
 		public static RelativeOctant GetPlayerOctant(Entity source)

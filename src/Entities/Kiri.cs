@@ -48,9 +48,9 @@ namespace RalsaFen.Entities
         /// The low-flashing sets are built once into their backing fields. Palette index 2 is the
         /// flashing channel that gets toned down by the given factor.
         /// </summary>
-        private static string[] superFoxPalettesLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.7); } }
+        private static string[] superFoxPalettesLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesLF, superFoxPalettes, AssetType.KiriFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength); } }
         private static string[] superFoxPalettesSlow { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlow, superFoxPalettesSlowUnmodified, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.6); } }
-        private static string[] superFoxPalettesSlowLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.KiriFoxSprite, superPalFlashingIndices, 0.7); } }
+        private static string[] superFoxPalettesSlowLF { get { return ColorProfile.GetLowFlashingPalettes(ref _superFoxPalettesSlowLF, superFoxPalettesSlow, AssetType.KiriFoxSprite, superPalFlashingIndices, Core.ReducedFlashingStrength); } }
         private static readonly int[] superPalFlashingIndices = { 2 };
 
         public Kiri(int id, JVal data, RectangleF area)
@@ -305,7 +305,7 @@ namespace RalsaFen.Entities
                 // of direction, scaled by SuperChargeSpeedScalar. Diagonals use 0.75 on each axis,
                 // about 1.06 in length, so they land near the straight distance. The texture is a
                 // strip of 16x16 cells indexed by lookAt.
-                var at = pos + new Vector2(0, Sprite.SizeY / -2.0 * 16) + arrowOffset * SuperChargeSpeedScalar * 16;
+                var at = pos + new Vector2(0, Sprite.SizeY / -2.0 * Core.TileSize) + arrowOffset * SuperChargeSpeedScalar * Core.TileSize;
                 // This centres the cell on the target point using the texture height, which
                 // assumes square cells as tall as the strip.
                 at -= new Vector2(arrow.Height / 2, arrow.Height / 2);
@@ -712,7 +712,7 @@ namespace RalsaFen.Entities
                     // Dividing by 0.5 makes the rise finish at alpha 0.5, so the snack sits at
                     // hoverPos from 0.5 until 0.75.
                     double riseAlpha = Calc.Clamp(onigiriAlpha / 0.5, 0, 1);
-                    onigiriParticle.Position = Vector2.Lerp(onigiriInitialPos, hoverPos, ((EasingFormula)SineEase.Out).Ease(riseAlpha));
+                    onigiriParticle.Position = Vector2.Lerp(onigiriInitialPos, hoverPos, SineEase.Out.Ease(riseAlpha));
                 }
                 else if (onigiriAlpha < 1)
                 {

@@ -31,7 +31,7 @@ namespace RalsaFen.Entities
             if (json.ContainsKey("coinTime") && json["coinTime"].IsNumber)
             {
                 // Seconds converted to 100-nanosecond ticks, so 2.5 becomes 25,000,000 ticks.
-                duration = TimeSpan.FromTicks((long)(((double)json["coinTime"]) * 10000000.0));
+                duration = TimeSpan.FromTicks((long)(((double)json["coinTime"]) * TimeSpan.TicksPerSecond));
             }
         }
 
@@ -412,13 +412,13 @@ namespace RalsaFen.Entities
             {
                 // Without a game renderer the offset falls back to 16 pixels per tile, keeping the
                 // sprite drawn at the original spot.
-                RenderOffset = new Vector2(0.0, springHeight * -16.0);
+                RenderOffset = new Vector2(0.0, springHeight * -Core.TileSize);
             }
             else
             {
-                var og = gm.Renderer.GetRenderPosition(this);
-                var p = gm.Renderer.GetRenderPosition(originalPos.X, originalPos.Y);
-                RenderOffset = p - og;
+                var currentRenderPos = gm.Renderer.GetRenderPosition(this);
+                var originalRenderPos = gm.Renderer.GetRenderPosition(originalPos.X, originalPos.Y);
+                RenderOffset = originalRenderPos - currentRenderPos;
             }
             // Maps the spring height onto frames 0..8, 18 frames per tile: a height of 0.25 gives
             // frame 4, and anything at or above 0.5 stays at 8.

@@ -41,7 +41,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     public Oni(int id, JVal data, Vector2 pos) : base(id, Assets.Get<ISprite>(AssetType.OniSprite), data, pos)
     {
         animSpeed = 0.5;
-        RenderOffset = new Vector2(0, Calc.Round(11));
+        RenderOffset = new Vector2(0, 11);
         DoNotAutoActivate = true;
 
         animState.OnAnimEvent += AnimState_OnAnimEvent;
@@ -66,9 +66,9 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     }
     
     public override SuperDamageResult OnTakeSuperDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeSuperDamage(source) : SuperDamageResult.Invincible;
+        => AI is IOniAI oniAI ? oniAI.OnTakeSuperDamage(source) : SuperDamageResult.Invincible;
     public override ProjectileDamageResult OnTakeProjectileDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeProjectileDamage(source) : ProjectileDamageResult.Invincible;
+        => AI is IOniAI oniAI ? oniAI.OnTakeProjectileDamage(source) : ProjectileDamageResult.Invincible;
     public override StompResult Stomped(StompEventInfo eventInfo)
     {
         if (finalBoop)
@@ -95,7 +95,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
         return StompResult.None;
     }
     public override MeleeDamageResult OnTakeMeleeDamage(Entity source)
-        => AI is IOniAI kioAI ? kioAI.OnTakeMeleeDamage(source) : MeleeDamageResult.PlaySfx;
+        => AI is IOniAI oniAI ? oniAI.OnTakeMeleeDamage(source) : MeleeDamageResult.PlaySfx;
     /// <summary>
     /// Outside the final stomp, dying only stops the AI and plays the defeat emote; the entity
     /// stays alive, and IsArenaDefeated reports true from Dying.
@@ -121,10 +121,10 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     public override Rectangle GetHitbox()
     {
         return Rectangle.FromLTRB(
-            Calc.Floor((Mirror ? X - 2 : X - 4) * 16),
-            Calc.Floor((Y - 7) * 16),
-            Calc.Floor((Mirror ? X + 4 : X + 2) * 16),
-            Calc.Floor(Y * 16));
+            Calc.Floor((Mirror ? X - 2 : X - 4) * Core.TileSize),
+            Calc.Floor((Y - 7) * Core.TileSize),
+            Calc.Floor((Mirror ? X + 4 : X + 2) * Core.TileSize),
+            Calc.Floor(Y * Core.TileSize));
     }
 
     /// <summary>
@@ -235,11 +235,9 @@ public class Oni : Entity, IMeleeAttacker, IBoss
                     // For example, at speed 4 and 0.25 s elapsed, superPal goes up by 1 and the
                     // next palette in the cycle is chosen.
                     superPal += Time.GameElapsed.TotalSeconds * paletteAnimSpeed;
-                    var palette = Palette.GetPalette(
+                    Pal = Palette.GetPalette(
                         superOniPals[Calc.Floor(superPal) % superOniPals.Length]
                     );
-
-                    Pal = palette;
                 }
 
                 base.Animate();

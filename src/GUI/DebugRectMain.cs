@@ -120,7 +120,7 @@ namespace RalsaFen.GUI
         /// </summary>
         static List<Action> warpActions = new List<Action>
         {
-            () => Core.Container.EnterLevel("village", -32768, false),
+            () => Core.Container.EnterLevel("village", OverworldState.VillageLevelIndex, false),
             () =>
             {
                 // The advance step runs before the overworld mode is built, so the new
@@ -265,18 +265,17 @@ namespace RalsaFen.GUI
 
         public void Accept(GameInput e)
         {
-            CursorPos cursor = this.cursor;
-            switch (cursor)
+            switch (this.cursor)
             {
                 case CursorPos.DialogTester:
                     this.OpenDialogTester();
                     break;
                 case CursorPos.SwapPlayerCharacter:
-                    PlayerType originalA = Core.GetActivePlayer();
+                    PlayerType activePlayer = Core.GetActivePlayer();
                     // This toggles between the two characters. Any active player other than Kiri
                     // switches to Kiri.
-                    PlayerType swapB = originalA == PlayerType.Kiri ? PlayerType.Yuzu : PlayerType.Kiri;
-                    Core.GameState.SwapPlayer(swapB);
+                    PlayerType otherPlayer = activePlayer == PlayerType.Kiri ? PlayerType.Yuzu : PlayerType.Kiri;
+                    Core.GameState.SwapPlayer(otherPlayer);
                     // The current mode stack is cleared first, so the rebuilt overworld for the
                     // new character does not sit on top of modes built for the old one.
                     Core.Container.ClearMode();
@@ -352,7 +351,6 @@ namespace RalsaFen.GUI
 
         public void ChangeOption(int inc)
         {
-            CursorPos cursor = this.cursor;
         }
 
         public void Move(InputDirection dir, GameInput e)
@@ -396,8 +394,8 @@ namespace RalsaFen.GUI
             // This centres the window on a 480x270 screen. For example, with rect.Right at 15 and
             // a tile size of 16, X = (480 - 240) / 2 = 120. Y is then pushed down by half the
             // help-text height so the help text fits.
-            warpWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            warpWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            warpWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            warpWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             warpWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -432,12 +430,11 @@ namespace RalsaFen.GUI
             var suppressedCutscenes = Core.GameState.GetSuppressedCutscenesCopy();
 
             var suppressedCutsceneActions = new List<Action>();
-            foreach (var closureIndex in suppressedCutscenes)
+            foreach (var cutsceneName in suppressedCutscenes)
             {
                 // Each action captures its own copy of the name, so every entry unsuppresses its
                 // own cutscene.
-                var closureName = closureIndex;
-                suppressedCutsceneActions.Add(() => Core.GameState.UnsuppressCutscene(closureName));
+                suppressedCutsceneActions.Add(() => Core.GameState.UnsuppressCutscene(cutsceneName));
             }
 
             var unsuppressMenuWindow = new ScrollableListWindow(
@@ -451,8 +448,8 @@ namespace RalsaFen.GUI
             unsuppressMenu.Reset();
 
             var rect = unsuppressMenuWindow.CalculateWindowRect();
-            unsuppressMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            unsuppressMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            unsuppressMenuWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            unsuppressMenuWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             unsuppressMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -469,9 +466,8 @@ namespace RalsaFen.GUI
             flags.Sort();
 
             var flagActions = new List<Action>();
-            foreach (var closureIndex in flags)
+            foreach (var flagName in flags)
             {
-                var flagName = closureIndex;
                 flagActions.Add(() =>
                 {
                     // Accepting a flag toggles it: a flag that is set gets removed and a flag that
@@ -494,8 +490,8 @@ namespace RalsaFen.GUI
             flagsMenu.Reset();
 
             var rect = flagsMenuWindow.CalculateWindowRect();
-            flagsMenuWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            flagsMenuWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            flagsMenuWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            flagsMenuWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             flagsMenuWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {
@@ -560,8 +556,8 @@ namespace RalsaFen.GUI
             sceneMenu.Reset();
 
             Rectangle rect = sceneWindow.CalculateWindowRect();
-            sceneWindow.X = (480 - (rect.Right * Core.TileSize)) / 2;
-            sceneWindow.Y = (270 - (rect.Bottom * Core.TileSize)) / 2;
+            sceneWindow.X = (Core.ScreenWidth - (rect.Right * Core.TileSize)) / 2;
+            sceneWindow.Y = (Core.ScreenHeight - (rect.Bottom * Core.TileSize)) / 2;
             sceneWindow.Y += Window.HelpTextSize / 2;
             if (Open != null)
             {

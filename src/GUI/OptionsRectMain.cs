@@ -131,7 +131,7 @@ namespace RalsaFen.GUI {
 		public int OptionsCount {
 			get {
 				if (allOptions == null) return 0;
-				return allOptions.Length - (cheatsEnabled ? 0 : 4);
+				return allOptions.Length - (cheatsEnabled ? 0 : NumCheats);
 			}
 		}
 
@@ -384,8 +384,8 @@ namespace RalsaFen.GUI {
 			kbOptionsMenu.Reset();
 
 			Rectangle wndRect = kbOptionsWindow.CalculateWindowRect();
-			kbOptionsWindow.X = (480 - wndRect.Right * 16) / 2;
-			kbOptionsWindow.Y = (270 - wndRect.Bottom * 16) / 2;
+			kbOptionsWindow.X = (Core.ScreenWidth - wndRect.Right * Core.TileSize) / 2;
+			kbOptionsWindow.Y = (Core.ScreenHeight - wndRect.Bottom * Core.TileSize) / 2;
 			kbOptionsWindow.Y += Window.HelpTextSize / 2;
 
 			// Entering the bind menu counts as having chosen a keyboard preset; the flag is only
@@ -409,8 +409,8 @@ namespace RalsaFen.GUI {
 			gpOptionsMenu.Reset();
 
 			Rectangle wndRect = gpOptionsWindow.CalculateWindowRect();
-			gpOptionsWindow.X = (480 - wndRect.Right * 16) / 2;
-			gpOptionsWindow.Y = (270 - wndRect.Bottom * 16) / 2;
+			gpOptionsWindow.X = (Core.ScreenWidth - wndRect.Right * Core.TileSize) / 2;
+			gpOptionsWindow.Y = (Core.ScreenHeight - wndRect.Bottom * Core.TileSize) / 2;
 			gpOptionsWindow.Y += Window.HelpTextSize / 2;
 
 			if (Open != null) Open(gpOptionsMenu);
@@ -450,13 +450,12 @@ namespace RalsaFen.GUI {
 
 			int optionHeight = 16;
 			// Centres the block of rows vertically inside the window.
-			int yOptionsStart = y + (Rect.Height * 16 - VisibleRows * optionHeight) / 2;
+			int yOptionsStart = y + (Rect.Height * Core.TileSize - VisibleRows * optionHeight) / 2;
 			int optionLeft = x + 32;
-			int optionRight = x + Rect.Width * 16 - 32;
+			int optionRight = x + Rect.Width * Core.TileSize - 32;
 			// Starts one row above, because the draw loop adds optionHeight before each row.
 			int optY = yOptionsStart - optionHeight;
 
-			CursorPos[] curOptions = allOptions;
 			int numOptions = OptionsCount;
 			// Built once and reused each frame. The lambdas capture batch and the layout values
 			// from this first call, so later x, y or batch changes are not reflected.
@@ -488,24 +487,22 @@ namespace RalsaFen.GUI {
 				renderActions.Add(curY => RenderTextOption(batch, LevelSkipText, FormatOnOff(Core.SkipLevels), optionLeft, optionRight, curY));
 				renderActions.Add(curY => RenderTextOption(batch, DebugMenuText, FormatOnOff(Core.DebugMenuEnabled), optionLeft, optionRight, curY));
 			}
-			List<Action<int>> actions = renderActions;
 
 			for (int row = 0; row < VisibleRows; row++) {
 				// Stops at the trimmed count so hidden cheat rows are never drawn.
-				if (curOptions == null || scroll.View + row >= numOptions) break;
-				actions[scroll.View + row](optY += optionHeight);
+				if (allOptions == null || scroll.View + row >= numOptions) break;
+				renderActions[scroll.View + row](optY += optionHeight);
 			}
 
-			int cursorX = optionLeft;
 			int cursorY = yOptionsStart + scroll.Relative * optionHeight;
-			Menu.DrawCursor(batch, new Vector2(cursorX - 2, cursorY), true);
+			Menu.DrawCursor(batch, new Vector2(optionLeft - 2, cursorY), true);
 			
 			ScrollableWindow.DrawScrollIndicators(
 				batch, scroll, this, x, y, OptionsCount, VisibleRows);
 
 			// Converts back to the window's origin, since help text is placed relative to the
 			// whole window, not this rect.
-			int wndL = x - Rect.Left * 16, wndT = y - Rect.Top * 16;
+			int wndL = x - Rect.Left * Core.TileSize, wndT = y - Rect.Top * Core.TileSize;
 			if (toggleOptions.Contains(cursor)) {
 				Window.DrawHelpText(ToggleHelp, wndL, wndT);
 			} else if (rebindOptions.Contains(cursor)) {

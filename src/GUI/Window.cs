@@ -53,7 +53,7 @@ namespace RalsaFen.GUI
 
             foreach (WindowRect child in this.ChildAreas)
             {
-                child.Render(batch, x + child.Rect.Left * 16, y + child.Rect.Top * 16, pal);
+                child.Render(batch, x + child.Rect.Left * Core.TileSize, y + child.Rect.Top * Core.TileSize, pal);
             }
 
             batch.End();
@@ -141,7 +141,7 @@ namespace RalsaFen.GUI
             get
             {
                 _screenStr = _screenStr ?? Core.MakeDefaultScreenString(true);
-                _screenStr.Font = (IFont)Core.MainFont;
+                _screenStr.Font = Core.MainFont;
                 return _screenStr;
             }
         }
@@ -155,7 +155,7 @@ namespace RalsaFen.GUI
         {
             string render = StringMacros.ProcessBinds(text);
             ScreenString str = screenStr;
-            str.Font = (IFont)Core.MainFont;
+            str.Font = Core.MainFont;
             str.Value = render;
             str.Wrapped = false;
             str.WordWrap();

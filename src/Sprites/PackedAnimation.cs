@@ -146,9 +146,7 @@ namespace RalsaFen.Sprites
                 throw new AnimationDataException(
                     $"Error deserializing {GetType().Name} frames: {"image path was not a string value."}");
 
-            string path = (string)imagePath;
-
-            Image = LoadImage(path);
+            Image = LoadImage((string)imagePath);
         }
 
         protected virtual void NameFromJson(JVal json)
@@ -161,9 +159,7 @@ namespace RalsaFen.Sprites
                 throw new AnimationDataException(
                     $"Error deserializing {GetType().Name} frames: {"name was not a string value."}");
 
-            string nameStr = (string)name;
-
-            Name = nameStr; 
+            Name = (string)name; 
         }
 
         protected virtual void FramesFromJson(JVal json)
@@ -205,8 +201,8 @@ namespace RalsaFen.Sprites
                     {
                         var rect = jsonFrame["rectangle"];
                         region = LoadRegion(Image, (int) rect["x"], (int) rect["y"], (int) rect["width"], (int) rect["height"], frameIndex);
-                        var offest = jsonFrame["offset"];
-                        var offset = new FrameOffset((int) offest["x"], (int) offest["y"]);
+                        var jsonOffset = jsonFrame["offset"];
+                        var offset = new FrameOffset((int) jsonOffset["x"], (int) jsonOffset["y"]);
                         var duration = TimeSpan.FromSeconds((double) jsonFrame["duration"]);
                         frame = new Frame<TRegion>(region, offset, duration, (int) jsonFrame["baseWidth"], (int) jsonFrame["baseHeight"]);
                     }
