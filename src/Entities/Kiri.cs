@@ -859,7 +859,7 @@ namespace RalsaFen.Entities
             SlowFall = false;
         }
 
-        public override void Bounce(double scalar = 1.2)
+        public override void Bounce(double scalar = BounceJumpHeightScalar)
         {
             base.Bounce(scalar);
             ResetSpecials();

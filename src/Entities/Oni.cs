@@ -30,7 +30,7 @@ public class Oni : Entity, IMeleeAttacker, IBoss
     /// </summary>
     private static string[] superOniPalettes => _superOniPalettes ??= Palette.GetPaletteNamesStartingWith("superoni");
     private static string[] superOniPalettesLF
-        => ColorProfile.GetLowFlashingPalettes(ref _superOniPalettesLF, superOniPalettes, AssetType.OniSprite, superPalFlashingIndices, 0.7);
+        => ColorProfile.GetLowFlashingPalettes(ref _superOniPalettesLF, superOniPalettes, AssetType.OniSprite, superPalFlashingIndices, Core.ReducedFlashingStrength);
 
     bool lurking;
     Coroutine<int>? delurkCo;

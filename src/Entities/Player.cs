@@ -652,7 +652,7 @@ namespace RalsaFen.Entities
       base.Land();
     }
 
-    public override void Bounce(double scalar = 1.2)
+    public override void Bounce(double scalar = BounceJumpHeightScalar)
     {
       if(IsBootieSlam)
       {
