@@ -15,7 +15,7 @@ public class Snowball : Entity, IProjectile
 
     public Snowball(int id, JVal data, RectangleF area, bool mirrored = false) : this(id, data, PositionFromArea(area))
     {
-        // Redundant with the chained constructor, which already applies the flag.
+        // The chained constructor gets the default false, so the flag is applied here.
         this.Mirror = mirrored;
     }
 
