@@ -72,8 +72,7 @@ namespace RalsaFen.Entities
         /// X and Y already carry the flip offset, so it is taken out before OffsetPosition applies
         /// it again.
         /// </summary>
-        protected override Entity _Clone() => new ToriBg(ID, data,
-            new Vector2(X, Y) + OffsetPosition(new Vector2(0, 0), data) * new Vector2(-1, -1));
+        protected override Entity _Clone() => new ToriBg(ID, data, new Vector2(X, Y) - OffsetPosition(Vector2.Zero, data));
 
         protected override BaseAI CreateAI() => null;
 

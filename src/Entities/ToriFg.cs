@@ -56,8 +56,7 @@ namespace RalsaFen.Entities
             HasPhysicsVolume = false;
         }
 
-        protected override Entity _Clone() => new ToriFg(ID, data,
-            new Vector2(X, Y) + OffsetPosition(new Vector2(0, 0), data) * new Vector2(-1, -1));
+        protected override Entity _Clone() => new ToriFg(ID, data, new Vector2(X, Y) - OffsetPosition(Vector2.Zero, data));
 
         protected override BaseAI CreateAI() => null;
 
