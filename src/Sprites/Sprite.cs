@@ -87,15 +87,13 @@ namespace RalsaFen.Sprites
         {
             if (this.standing == null || this.standing.Count == 0)
             {
-                List<BasicSpriteFrame> list = this.moving;
                 // Calc.Mod wraps the floored frame counter into range, so a counter of 7.6 with 3
                 // frames gives index 7 mod 3 = 1.
-                f = Calc.Mod(Calc.Floor(state.Frame), list.Count);
-                return list[f];
+                f = Calc.Mod(Calc.Floor(state.Frame), this.moving.Count);
+                return this.moving[f];
             }
-            List<BasicSpriteFrame> list2 = this.standing;
-            f = Calc.Mod(Calc.Floor(state.Frame), list2.Count);
-            return list2[f];
+            f = Calc.Mod(Calc.Floor(state.Frame), this.standing.Count);
+            return this.standing[f];
         }
 
         public ISpriteFrame GetIdle(AnimState state, bool carrying)
