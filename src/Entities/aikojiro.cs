@@ -95,8 +95,8 @@ namespace RalsaFen.Entities
             double y = GetFloorY();
             Vector2 v = new Vector2(entPos.X, (entPos.Y + y) / 2);
             double angle = random.NextDouble() * System.Math.PI * 1.5;
-            Vector2 v2 = new Vector2(System.Math.Cos(angle - System.Math.PI / 4), System.Math.Sin(angle - System.Math.PI / 4));
-            Vector2 diff = (minAppleDist + random.NextDouble() * (maxAppleDist - minAppleDist)) * v2;
+            Vector2 direction = new Vector2(System.Math.Cos(angle - System.Math.PI / 4), System.Math.Sin(angle - System.Math.PI / 4));
+            Vector2 diff = (minAppleDist + random.NextDouble() * (maxAppleDist - minAppleDist)) * direction;
             diff *= new Vector2(1.5, -0.8);
             Vector2 pos = v + diff;
             if (pos.Y >= y - 0.75)
