@@ -99,8 +99,8 @@ namespace RalsaFen.Entities
                         to = 0;
                         var since = Time.Game - shineStart;
 
-                        // Both branches give 2 waves per second.
-                        int loop = Core.ReduceFlashing ? 2 : 2;
+                        // Reduced flashing halves the rate, from 2 waves per second to 1.
+                        int loop = Core.ReduceFlashing ? 1 : 2;
 
                         // convert into palette index
                         int index = (Calc.Wave(since.TotalSeconds * loop * Math.PI) * (palettes.Length - 1)).Round();
