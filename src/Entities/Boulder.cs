@@ -31,7 +31,7 @@ namespace RalsaFen.Entities {
 			if(ai != null) {
 				ai.Reset(this, direction, true, data);
 			} else {
-				CreateAI();
+				AI = CreateAI();
 
 				ai = AI as AISkull;
 				if(ai != null) {
