@@ -99,7 +99,7 @@ namespace RalsaFen.Entities
                         to = 0;
                         var since = Time.Game - shineStart;
 
-                        // Reduced flashing halves the rate, from 2 waves per second to 1.
+                        // Reduced flashing halves the rate, from one wave a second to one every two seconds.
                         int loop = Core.ReduceFlashing ? 1 : 2;
 
                         // convert into palette index
